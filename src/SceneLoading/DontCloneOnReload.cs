@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace MELROREN.SceneLoading
+{
+    /// <summary>
+    /// Destroys this copy if another object of the same name with this component already exists.
+    /// This keeps a reloaded scene from duplicating a persistent object.
+    /// </summary>
+    public class DontCloneOnReload : MonoBehaviour
+    {
+        private void Awake()
+        {
+            DontCloneOnReload[] objects = FindObjectsOfType<DontCloneOnReload>();
+
+            foreach (var obj in objects)
+            {
+                if (obj == this)
+                    continue;
+
+                // Only the name is compared, so different objects with the same name also count as
+                // duplicates.
+                if (obj.gameObject.name == name)
+                {
+                    DestroyImmediate(gameObject);
+                    break;
+                }
+            }
+        }
+    }
+}

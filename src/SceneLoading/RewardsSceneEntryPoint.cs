@@ -1,0 +1,14 @@
+using MELROREN.CardPacks;
+
+namespace MELROREN.SceneLoading
+{
+    /// <summary>
+    /// Loading this scene does nothing with the passed data.
+    /// </summary>
+    public class RewardsSceneEntryPoint : SceneEntryPoint
+    {
+        public override void OnSceneLoaded(ISceneData data)
+        {
+        }
+    }
+}

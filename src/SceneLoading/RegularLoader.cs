@@ -17,7 +17,7 @@ namespace MELROREN.SceneLoading
         [SerializeField]
         private ProgressBar progressbar;
 
-        public static void LoadScene(string scene, ISceneData data)
+        public static void LoadScene(string scene, ISceneData data = null)
         {
             LoadSceneWithScene(scene, data, SCENE_LOADING);
         }

@@ -1,0 +1,80 @@
+// Stand-in for the Unity engine: Resources (text assets read from the game's src/Resources, copied
+// beside the program; other assets are blank placeholders), TextAsset and ScriptableObject.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        /// <summary>The folder that holds the game's Resources files.</summary>
+        public static string RootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return (T)Load(path, typeof(T));
+        }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (systemTypeInstance == typeof(TextAsset))
+            {
+                string file = FindFile(path);
+                return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+            }
+            Object placeholder = (Object)Activator.CreateInstance(systemTypeInstance, true);
+            placeholder.name = Path.GetFileName(path);
+            return placeholder;
+        }
+
+        /// <summary>Art is not shipped: a folder or sprite sheet holds no assets.</summary>
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            return new T[0];
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return EngineLoop.CompleteNextFrame();
+        }
+
+        private static string FindFile(string path)
+        {
+            string directory = Path.Combine(RootPath, Path.GetDirectoryName(path) ?? string.Empty);
+            if (!Directory.Exists(directory))
+                return null;
+            foreach (string file in Directory.GetFiles(directory, Path.GetFileName(path) + ".*"))
+                return file;
+            return null;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() : this(string.Empty)
+        {
+        }
+
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; private set; }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            T instance = (T)Activator.CreateInstance(typeof(T), true);
+            EngineLoop.Send(instance, "Awake");
+            EngineLoop.Send(instance, "OnEnable");
+            return instance;
+        }
+    }
+}

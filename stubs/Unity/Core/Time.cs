@@ -1,0 +1,52 @@
+// Stand-in for the Unity engine: Time, advanced by EngineLoop by a fixed step each frame.
+namespace UnityEngine
+{
+    public class Time
+    {
+        private static double _time;
+
+        private static double _unscaledTime;
+
+        public static float time
+        {
+            get { return (float)_time; }
+        }
+
+        public static float unscaledTime
+        {
+            get { return (float)_unscaledTime; }
+        }
+
+        public static float deltaTime { get; private set; }
+
+        public static float unscaledDeltaTime { get; private set; }
+
+        public static float timeScale { get; set; } = 1.0f;
+
+        public static int frameCount { get; private set; }
+
+        public static float realtimeSinceStartup
+        {
+            get { return (float)_unscaledTime; }
+        }
+
+        internal static void Advance(float step)
+        {
+            frameCount++;
+            unscaledDeltaTime = step;
+            deltaTime = step * timeScale;
+            _unscaledTime += step;
+            _time += deltaTime;
+        }
+
+        internal static void Reset()
+        {
+            _time = 0.0;
+            _unscaledTime = 0.0;
+            deltaTime = 0.0f;
+            unscaledDeltaTime = 0.0f;
+            timeScale = 1.0f;
+            frameCount = 0;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Reflection;
+using MELROREN.SceneLoading;
+using MELROREN.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    public class SceneLoadingTests
+    {
+        private class Data : ISceneData
+        {
+        }
+
+        private class RecordingEntryPoint : SceneEntryPoint
+        {
+            public readonly List<ISceneData> Received = new List<ISceneData>();
+
+            public override void OnSceneLoaded(ISceneData data)
+            {
+                Received.Add(data);
+            }
+        }
+
+        /// <summary>Sets a serialized field, as a scene asset would.</summary>
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        [Fact]
+        public void RegularLoaderUnloadsOldScenesFadesAndHandsDataToRootEntryPoints()
+        {
+            EngineLoop.Reset();
+            CanvasGroup uiGroup = null;
+            ProgressBar progressBar = null;
+            RecordingEntryPoint rootEntry = null, childEntry = null;
+            SceneManager.RegisterScene("LoadingScreen", () =>
+            {
+                GameObject loader = new GameObject("Loader");
+                uiGroup = loader.AddComponent<CanvasGroup>();
+                GameObject bar = new GameObject("Bar", typeof(RectTransform));
+                bar.transform.SetParent(loader.transform);
+                progressBar = bar.AddComponent<ProgressBar>();
+                GameObject fill = new GameObject("Fill", typeof(RectTransform));
+                fill.transform.SetParent(bar.transform);
+                SetField(progressBar, "fill", fill.transform);
+                SetField(progressBar, "padding", new ProgressBar.Padding());
+                RegularLoader regularLoader = loader.AddComponent<RegularLoader>();
+                SetField(regularLoader, "uiGroup", uiGroup);
+                SetField(regularLoader, "progressbar", progressBar);
+            });
+            SceneManager.RegisterScene("Target", () =>
+            {
+                rootEntry = new GameObject("Entry").AddComponent<RecordingEntryPoint>();
+                childEntry = new GameObject("Child").AddComponent<RecordingEntryPoint>();
+                childEntry.transform.SetParent(rootEntry.transform);
+            });
+            SceneManager.LoadScene("Old");
+            EngineLoop.Frame();
+            GameObject oldObject = new GameObject("Old object");
+
+            List<string> events = new List<string>();
+            Loader.UnloadingSceneEventHandler unloading = s => events.Add("unloading " + s);
+            Loader.SceneUnloadedEventHandler unloaded = s => events.Add("unloaded " + s);
+            Loader.InitializingEntryPointsEventHandler initializing = s => events.Add("initializing " + s);
+            Loader.SceneLoadedEventHandler loaded = s => events.Add("loaded " + s);
+            Loader.UnloadingSceneEvent += unloading;
+            Loader.SceneUnloadedEvent += unloaded;
+            Loader.InitializingEntryPointsEvent += initializing;
+            Loader.SceneLoadedEvent += loaded;
+            try
+            {
+                Data data = new Data();
+                RegularLoader.LoadScene("Target", data);
+                RegularLoader.LoadScene("Other");
+
+                float maxAlpha = 0.0f;
+                Assert.True(EngineLoop.RunUntil(() =>
+                {
+                    if (uiGroup != null)
+                        maxAlpha = Mathf.Max(maxAlpha, uiGroup.alpha);
+                    return events.Contains("loaded Target");
+                }, 10.0f));
+
+                Assert.Equal(new[] { "unloading Old", "unloaded Old", "initializing Target", "loaded Target" }, events);
+                Assert.True(oldObject == null);
+                Assert.Equal(1, SceneManager.sceneCount);
+                Assert.Equal("Target", SceneManager.GetSceneAt(0).name);
+                Assert.Equal(new ISceneData[] { data }, rootEntry.Received);
+                Assert.Empty(childEntry.Received);
+                Assert.Equal(1.0f, maxAlpha);
+                Assert.Equal(0.0f, uiGroup.alpha);
+                Assert.Equal(1.0f, progressBar.Progress);
+                Assert.Empty(EngineLoop.Exceptions);
+
+                // The request made while loading was dropped; the next one after the load is taken.
+                EngineLoop.RunSeconds(2.0f);
+                Assert.False(SceneManager.GetSceneByName("Other").IsValid());
+                RegularLoader.LoadScene("Old");
+                Assert.True(EngineLoop.RunUntil(() => events.Contains("loaded Old"), 10.0f));
+                Assert.True(rootEntry == null);
+            }
+            finally
+            {
+                Loader.UnloadingSceneEvent -= unloading;
+                Loader.SceneUnloadedEvent -= unloaded;
+                Loader.InitializingEntryPointsEvent -= initializing;
+                Loader.SceneLoadedEvent -= loaded;
+            }
+        }
+    }
+}

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Scripts.MELROREN.AppData;
+using static Assets.Scripts.MELROREN.AppData;
 using IXBERO.Localization;
 using MELROREN.Properties;
 

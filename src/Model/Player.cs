@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using MELROREN.Controller;
 using MELROREN.Battle;
-using MELROREN.Storage;
 using MELROREN.Properties;
 using StorageHelpers;
 using IXBERO.Core.Utilities;

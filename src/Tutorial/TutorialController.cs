@@ -8,7 +8,6 @@ using MELROREN.Battle;
 using MELROREN.Battle.Card;
 using MELROREN.SceneLoading;
 using MELROREN.CardPacks;
-using MELROREN.Tutorial.Windows;
 using MELROREN.UI;
 using IXBERO.UI;
 using IXBERO.AlertSystem;

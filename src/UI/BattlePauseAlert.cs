@@ -1,8 +1,6 @@
 using UnityEngine;
 using IXBERO.AlertSystem;
-using Flow;
 using MELROREN.Controller;
-using MELROREN.Sound;
 using IXBERO.Localization;
 
 namespace MELROREN.UI {

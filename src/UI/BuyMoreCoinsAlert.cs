@@ -6,9 +6,7 @@ using MELROREN.Controller;
 using MELROREN.UI.Shop;
 using MELROREN.Utilities;
 
-using MELROREN.Backend;
 using MELROREN.Track;
-using MELROREN.Debugging;
 
 namespace MELROREN.UI {
     public class BuyMoreCoinsAlert : Alert {

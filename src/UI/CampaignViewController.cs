@@ -1,4 +1,3 @@
-using FreshMVC.Attributes;
 using IXBERO.AlertSystem;
 using MELROREN.CardPacks;
 using MELROREN.Controller;

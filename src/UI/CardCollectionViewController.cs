@@ -7,7 +7,6 @@ using MELROREN.Utilities;
 using MELROREN.Model;
 using MELROREN.Properties;
 using MELROREN.Controller;
-using MELROREN.Localization;
 using MELROREN.ExtensionMethods;
 using MELROREN.Tutorial;
 using MELROREN.Audio;

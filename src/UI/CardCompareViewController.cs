@@ -5,10 +5,9 @@ namespace MELROREN.UI
 	using UnityEngine;
 	using UnityEngine.EventSystems;
 	using UnityEngine.UI;
-	using ExtensionMethods;
+	using MELROREN.ExtensionMethods;
 	using MELROREN.Audio;
 	using MELROREN.Controller;
-	using MELROREN.Model.Properties;
 	using Model;
 
 	/// <summary>

@@ -9,7 +9,6 @@ namespace MELROREN.UI
 	using UnityEngine;
 	using MELROREN.Controller;
 	using MELROREN.Model;
-	using MELROREN.Model.Properties;
 	using CardProperties = MELROREN.Properties.CardProperties;
 
 	/// <summary>

@@ -4,9 +4,7 @@ using MELROREN.Audio;
 using MELROREN.Controller;
 using MELROREN.Model;
 using MELROREN.Track;
-using MELROREN.Utils;
 using UnityEngine;
-using IXBERO.Service;
 using MELROREN.CardPacks;
 
 namespace MELROREN.UI

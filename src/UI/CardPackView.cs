@@ -7,7 +7,6 @@ using MELROREN.Controller;
 using MELROREN.Effects;
 using MELROREN.Model;
 using MELROREN.Properties;
-using MELROREN.Store;
 using MELROREN.Utilities;
 using UnityEngine;
 using UnityEngine.UI;

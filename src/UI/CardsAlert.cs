@@ -3,7 +3,6 @@ using GameSparks.Core;
 using IXBERO.AlertSystem;
 using MELROREN.GameSparks;
 using MELROREN.Model;
-using MELROREN.IXBERO;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using IXBERO.Core.Utilities;
 using IXBERO.Localization;
 using MELROREN.Model;
 using MELROREN.Properties;
-using MELROREN.IXBERO;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
 using IXBERO.Localization;
-using IXBERO.Localization.Converters;
 using MELROREN.Controller;
 using MELROREN.Model;
 using MELROREN.SceneLoading;

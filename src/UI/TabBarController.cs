@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using IXBERO.AlertSystem;
 using IXBERO.Localization;
 using IXBERO.UI;
-using MELROREN.CardCollection;
 using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.GameSparks;

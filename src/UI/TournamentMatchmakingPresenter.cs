@@ -1,5 +1,4 @@
 using IXBERO.AlertSystem;
-using IXBERO.SceneLoading.Core;
 using MELROREN.Controller;
 using MELROREN.GameSparks;
 using MELROREN.Model;

@@ -51,7 +51,7 @@ namespace MELROREN
 		#endregion
 
 		#region Battle Constants
-		public const int BattleDeckSize = 8;
+		public const int NumCardsPerDeck = 8;
 		public const int PlayerHandSize = 4;
 		public const int AiHandSize = 2;
 		public const int TableDeckSize = 3;

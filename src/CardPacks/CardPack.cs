@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using MELROREN.Controller;
 using MELROREN.Model;
-using MELROREN.Model.Player;
+using static MELROREN.Model.Player;
 using MELROREN.Properties;
 using MELROREN.Utilities;
 using UnityEngine;

@@ -89,6 +89,8 @@ namespace MELROREN.Model
         const string TrophiesKey = "Trophies";
         const string BattlesWonKey = "BattlesWon";
         const string BattlesLostKey = "BattlesLost";
+        const string PvpBattlesWonKey = "PvpBattlesWon";
+        const string PvpBattlesLostKey = "PvpBattlesLost";
         const string FoundCollectionKey = "FoundCollection";
         const string BattleDeckAKey = "BattleDeckA";
         const string BattleDeckBKey = "BattleDeckB";
@@ -638,6 +640,8 @@ namespace MELROREN.Model
             Trophies = DictionaryField.Get(storage, 0L, TrophiesKey);
             BattlesWon = DictionaryField.Get(storage, 0L, BattlesWonKey);
             BattlesLost = DictionaryField.Get(storage, 0L, BattlesLostKey);
+            PvpBattlesWon = DictionaryField.Get(storage, 0L, PvpBattlesWonKey);
+            PvpBattlesLost = DictionaryField.Get(storage, 0L, PvpBattlesLostKey);
             FoundCardCollection = SubListDictionary<PlayerCard>.FromStorage(storage, FoundCollectionKey);
             BattleDeckA = new BattleDeck(CardNamesToDeck(SubList<string>.DeserializeOrCreateList(storage, BattleDeckAKey)));
             BattleDeckB = new BattleDeck(CardNamesToDeck(SubList<string>.DeserializeOrCreateList(storage, BattleDeckBKey)));
@@ -681,7 +685,7 @@ namespace MELROREN.Model
 
             // Both lists are sorted by name so a single forward walk can match them. For example,
             // with all names [Ant, Bee, Cat] and found [Bee], Ant and Cat become not-found cards.
-            foundCardCollection.Sort((a, b) => a.Name.CompareTo(b.Name));
+            foundCardCollection.Sort((x, y) => x.Name.CompareTo(y.Name));
             allCardNames.Sort();
 
             int a = 0;
@@ -781,6 +785,8 @@ namespace MELROREN.Model
             DictionaryField.Set(storage, TrophiesKey, Trophies);
             DictionaryField.Set(storage, BattlesWonKey, BattlesWon);
             DictionaryField.Set(storage, BattlesLostKey, BattlesLost);
+            DictionaryField.Set(storage, PvpBattlesWonKey, PvpBattlesWon);
+            DictionaryField.Set(storage, PvpBattlesLostKey, PvpBattlesLost);
             DictionaryField.Set(storage, FoundCollectionKey, SubListDictionary<PlayerCard>.ToStorage(FoundCardCollection));
             DictionaryField.Set(storage, BattleDeckAKey, SubList<string>.ToStorage(DeckToCardNames(BattleDeckA)));
             DictionaryField.Set(storage, BattleDeckBKey, SubList<string>.ToStorage(DeckToCardNames(BattleDeckB)));

@@ -156,9 +156,8 @@ namespace MELROREN.Properties {
                 UnityEngine.Debug.LogErrorFormat("Can't read checkpoint from '{0}'.", identifier);
                 return null;
             }
-            // The parsed numbers are 1-based, but the constructor adds 1 again, so "campaign_1_1"
-            // gives the key "campaign_2_2".
-            return new CheckpointProperties(territory, checkpoint);
+            // The parsed numbers are 1-based and the constructor takes 0-based ones.
+            return new CheckpointProperties(territory - 1, checkpoint - 1);
         }
     }
 }

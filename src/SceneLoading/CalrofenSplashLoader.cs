@@ -3,6 +3,7 @@ using IXBERO.AlertSystem.Animation;
 using IXBERO.Localization;
 using System.Collections;
 using MELROREN.Controller;
+using UI.Calrofen;
 using UnityEngine;
 
 namespace MELROREN.SceneLoading

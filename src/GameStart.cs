@@ -1,0 +1,61 @@
+using MELROREN.Audio;
+using MELROREN.Controller;
+using MELROREN.SceneLoading;
+using MELROREN.Track;
+using UnityEngine;
+
+namespace MELROREN
+{
+    /// <summary>
+    /// The intro scene's start. It makes RootController and the objects that live as long as the
+    /// app, then loads the first scene the player sees: the locked game when this version is
+    /// locked, else Main.
+    /// </summary>
+    public class GameStart : MonoBehaviour
+    {
+        private void Awake()
+        {
+            gameObject.AddComponent<DontDestroyOnLoad>();
+
+            if (RootController.Instance == null)
+            {
+                RootController.Create();
+            }
+
+            CreatePersistentObject<StorageController>();
+            CreatePersistentObject<StorageChecker>();
+            CreatePersistentObject<Tracking>();
+            CreatePersistentObject<AudioPlayer>();
+        }
+
+        private void Start()
+        {
+            if (RootController.Instance.GameLockController.IsInstallLocked())
+            {
+                CalrofenSplashLoader.LoadScene(Constants.SCENE_LOCKED_GAME, LockedGameSceneData.BetaEnded());
+            }
+            else
+            {
+                CalrofenSplashLoader.LoadScene(Constants.SCENE_MAIN, null);
+            }
+        }
+
+        /// <summary>
+        /// GameStats is no MonoBehaviour, so its play-time clock hears of pauses from here.
+        /// </summary>
+        private void OnApplicationPause(bool pause)
+        {
+            if (RootController.Instance != null)
+            {
+                RootController.Instance.GameStats.OnApplicationPause(pause);
+            }
+        }
+
+        private static void CreatePersistentObject<T>() where T : Component
+        {
+            var persistent = new GameObject(typeof(T).Name);
+            persistent.AddComponent<DontDestroyOnLoad>();
+            persistent.AddComponent<T>();
+        }
+    }
+}

@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using IXBERO.AlertSystem;
+using IXBERO.AlertSystem.Animation;
+using IXBERO.Storage;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Localization = IXBERO.Localization.Localization;
+
+namespace Game.Tests
+{
+    public class AlertTests : IDisposable
+    {
+        private class PlainAlert : Alert
+        {
+        }
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "alert-tests-" + Guid.NewGuid().ToString("N"));
+
+        public AlertTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            // A good save clears the storage warning a test left behind.
+            Application.persistentDataPath = Path.Combine(_folder, "data");
+            Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>());
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>Sets a serialized field, declared on the class or a base class, as a scene asset would.</summary>
+        private static void SetField(object target, string name, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
+        private static T MakeAlertPrefab<T>(string name) where T : Alert
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            T alert = go.AddComponent<T>();
+            SetField(alert, "canvas", go.AddComponent<Canvas>());
+            SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            return alert;
+        }
+
+        private static Button MakeButton(string name, Transform parent)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent);
+            Button button = go.AddComponent<Button>();
+            button.targetGraphic = go.AddComponent<Image>();
+            new GameObject("Label", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform);
+            return button;
+        }
+
+        private static GenericAlert MakeGenericAlertPrefab()
+        {
+            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
+            GameObject message = new GameObject("Message", typeof(RectTransform), typeof(Text));
+            message.transform.SetParent(alert.transform);
+            GameObject buttons = new GameObject("Buttons", typeof(RectTransform));
+            buttons.transform.SetParent(alert.transform);
+            Button template = MakeButton("ButtonTemplate", alert.transform);
+            template.gameObject.SetActive(false);
+            SetField(alert, "messageText", message.GetComponent<Text>());
+            SetField(alert, "buttonContainer", buttons.transform);
+            SetField(alert, "buttonPrefab", template);
+            SetField(alert, "closeButton", MakeButton("Close", alert.transform));
+            return alert;
+        }
+
+        /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>
+        private static AlertController MakeController(params Alert[] prefabs)
+        {
+            GameObject go = new GameObject("Alerts", typeof(RectTransform));
+            go.SetActive(false);
+            AlertController controller = go.AddComponent<AlertController>();
+            Button overlay = MakeButton("Overlay", go.transform);
+            SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
+            SetField(controller, "overlay", overlay.gameObject);
+            SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            go.SetActive(true);
+            return controller;
+        }
+
+        private static void Press(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(null));
+        }
+
+        private static string MessageOf(GenericAlert alert)
+        {
+            return alert.transform.Find("Message").GetComponent<Text>().text;
+        }
+
+        private static List<Button> ButtonsOf(GenericAlert alert)
+        {
+            List<Button> buttons = new List<Button>();
+            foreach (Transform child in alert.transform.Find("Buttons"))
+            {
+                if (child.gameObject.activeSelf)
+                    buttons.Add(child.GetComponent<Button>());
+            }
+            return buttons;
+        }
+
+        private static string LabelOf(Button button)
+        {
+            return button.GetComponentInChildren<Text>().text;
+        }
+
+        [Fact]
+        public void StorageCheckerShowsTheWriteFailureAlertAndItsButtonQuitsTheApp()
+        {
+            EngineLoop.Reset();
+            AlertController controller = MakeController(MakeGenericAlertPrefab());
+            GenericAlert alert = controller.GetAlert<GenericAlert>();
+            // A data folder under a plain file cannot be created, so saving fails.
+            string blocker = Path.Combine(_folder, "blocker");
+            File.WriteAllText(blocker, "");
+            Application.persistentDataPath = blocker;
+            Storage.Save(StorageLifecycle.Game, new Dictionary<string, object> { { "Coins", 5 } });
+            Assert.Equal(StorageWarning.CreateDirectoryUnauthorizedException, Storage.StorageWarning);
+
+            new GameObject("StorageChecker").AddComponent<StorageChecker>();
+            Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 3.0f));
+
+            Assert.Equal("disk_full_msg", MessageOf(alert));
+            List<Button> buttons = ButtonsOf(alert);
+            Assert.Single(buttons);
+            Assert.Equal("confirm_exit.title", LabelOf(buttons[0]));
+            Assert.True(controller.Overlay.activeSelf);
+            Assert.False(EngineLoop.QuitRequested);
+
+            Press(buttons[0]);
+
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.False(controller.Overlay.activeSelf);
+            Assert.True(EngineLoop.QuitRequested);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ASecondShowWaitsForItsAlertToHideAndShowAfterOthersWaitsForEveryAlert()
+        {
+            EngineLoop.Reset();
+            AlertController controller = MakeController(MakeGenericAlertPrefab(), MakeAlertPrefab<PlainAlert>("PlainAlert"));
+            GenericAlert generic = controller.GetAlert<GenericAlert>();
+            PlainAlert plain = controller.GetAlert<PlainAlert>();
+            List<string> log = new List<string>();
+
+            controller.Show<GenericAlert>(a =>
+            {
+                a.LookLikeOkAlert(Localization.Literal("first"));
+                a.AddOnHiddenEvent(x => log.Add("first hidden"));
+            });
+            controller.Show<GenericAlert>(a =>
+            {
+                a.LookLikeOkAlert(Localization.Literal("second"), () => log.Add("second ok"));
+                a.AddOnHiddenEvent(x => log.Add("second hidden"));
+            });
+            controller.Show<PlainAlert>();
+            controller.ShowAfterOthers<GenericAlert>(a => a.LookLikeOkAlert(Localization.Literal("third")));
+
+            // Another type shows at once on top, with the overlay right behind it.
+            Assert.Equal(AlertStatus.Shown, generic.Status);
+            Assert.Equal("first", MessageOf(generic));
+            Assert.Equal(AlertStatus.Shown, plain.Status);
+            Assert.Equal(plain.transform.GetSiblingIndex() - 1, controller.Overlay.transform.GetSiblingIndex());
+            Assert.True(controller.IsAlertShowing());
+
+            Press(ButtonsOf(generic)[0]);
+            Assert.Equal(AlertStatus.Hidden, generic.Status);
+            EngineLoop.Frame();
+
+            // The waiting show comes the frame after, and its hidden handler missed the first hide.
+            Assert.Equal(AlertStatus.Shown, generic.Status);
+            Assert.Equal("second", MessageOf(generic));
+            Assert.Equal(new[] { "first hidden" }, log);
+
+            Press(ButtonsOf(generic)[0]);
+            EngineLoop.Frame();
+            Assert.Equal(new[] { "first hidden", "second ok", "second hidden" }, log);
+            Assert.Equal(AlertStatus.Hidden, generic.Status);
+
+            plain.Hide();
+            Assert.False(controller.IsAlertShowing());
+            Assert.False(controller.Overlay.activeSelf);
+            EngineLoop.Frame();
+
+            Assert.Equal(AlertStatus.Shown, generic.Status);
+            Assert.Equal("third", MessageOf(generic));
+            Assert.True(controller.Overlay.activeSelf);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnimatedAlertsAreUpUntilTheirAnimationEndsAndAShowBetweenTwoHidesIsDropped()
+        {
+            EngineLoop.Reset();
+            PlainAlert prefab = MakeAlertPrefab<PlainAlert>("Spinner");
+            GameObject animations = new GameObject("Animations");
+            animations.transform.SetParent(prefab.transform);
+            foreach (string key in new[] { "Alert.Show.Fade", "Alert.Hide.Fade" })
+            {
+                UIAnimation animation = animations.AddComponent<UIAnimation>();
+                SetField(animation, "key", key);
+                SetField(animation, "duration", 0.5f);
+                SetField(animation, "canvasGroup", prefab.CanvasGroup);
+                SetField(animation, "fromAlpha", key.Contains("Show") ? 0.0f : 1.0f);
+                SetField(animation, "toAlpha", key.Contains("Show") ? 1.0f : 0.0f);
+                animation.enabled = false;
+            }
+            SetField(prefab, "animationsObject", animations);
+            AlertController controller = MakeController(prefab);
+            // Listeners may subscribe before the first show, as the tutorials do.
+            PlainAlert alert = controller.GetAlert<PlainAlert>();
+            int shownEvents = 0;
+            alert.ShownEvent += a => shownEvents++;
+            bool shownCallback = false;
+
+            controller.Show<PlainAlert>(null, a => shownCallback = true);
+            EngineLoop.RunSeconds(0.25f);
+
+            Assert.Equal(AlertStatus.Showing, alert.Status);
+            Assert.InRange(alert.CanvasGroup.alpha, 0.1f, 0.9f);
+            Assert.False(shownCallback);
+            EngineLoop.RunSeconds(0.3f);
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.Equal(1.0f, alert.CanvasGroup.alpha);
+            Assert.True(shownCallback);
+            Assert.Equal(1, shownEvents);
+
+            // Hidden, shown and hidden again while the hide animation plays: it ends hidden.
+            controller.Hide(alert);
+            Assert.Equal(AlertStatus.Hiding, alert.Status);
+            controller.Show<PlainAlert>();
+            controller.Hide(alert);
+            EngineLoop.RunSeconds(1.0f);
+
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.False(alert.gameObject.activeSelf);
+            Assert.False(controller.IsAlertShowing());
+            Assert.False(controller.Overlay.activeSelf);
+            Assert.Equal(1, shownEvents);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ClosingAYesNoAlertWithoutAPressAnswersNoAndOnlyCancellableAlertsCloseOnTheOverlay()
+        {
+            EngineLoop.Reset();
+            AlertController controller = MakeController(MakeGenericAlertPrefab());
+            GenericAlert alert = controller.GetAlert<GenericAlert>();
+            Button overlay = controller.Overlay.GetComponent<Button>();
+            Button close = alert.transform.Find("Close").GetComponent<Button>();
+            List<string> answers = new List<string>();
+
+            controller.Show<GenericAlert>(a =>
+            {
+                a.LookLikeYesNoAlert(Localization.Literal("sure?"), () => answers.Add("yes"), () => answers.Add("no"));
+                a.Cancellable = false;
+            });
+            Assert.False(close.gameObject.activeSelf);
+            Press(overlay);
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            alert.Cancellable = true;
+            Press(overlay);
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(new[] { "no" }, answers);
+
+            // A press answers once: the cancel answer does not follow the hide.
+            controller.Show<GenericAlert>(a => a.LookLikeYesNoAlert(Localization.Literal("again?"), () => answers.Add("yes"), () => answers.Add("no")));
+            Assert.True(alert.Cancellable);
+            List<Button> buttons = ButtonsOf(alert);
+            Assert.Equal(new[] { "yes", "no" }, buttons.ConvertAll(LabelOf));
+            Press(buttons[0]);
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(new[] { "no", "yes" }, answers);
+
+            // The close button hides an alert that is not cancellable; a single button is no cancel answer.
+            controller.Show<GenericAlert>(a =>
+            {
+                a.ConfigureAsSingleButtonAlert(Localization.Literal("store?"), Localization.Literal("visit"), () => answers.Add("visit"));
+                a.Cancellable = false;
+                a.CloseButtonEnabled = true;
+            });
+            Press(overlay);
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Press(close);
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(new[] { "no", "yes" }, answers);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}

@@ -34,29 +34,14 @@ namespace Game.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>Sets a serialized field, declared on the class or a base class, as a scene asset would.</summary>
-        private static void SetField(object target, string name, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
         /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
         private static T MakeAlertPrefab<T>(string name) where T : Alert
         {
             GameObject go = new GameObject(name, typeof(RectTransform));
             go.SetActive(false);
             T alert = go.AddComponent<T>();
-            SetField(alert, "canvas", go.AddComponent<Canvas>());
-            SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
+            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
             return alert;
         }
 
@@ -79,10 +64,10 @@ namespace Game.Tests
             buttons.transform.SetParent(alert.transform);
             Button template = MakeButton("ButtonTemplate", alert.transform);
             template.gameObject.SetActive(false);
-            SetField(alert, "messageText", message.GetComponent<Text>());
-            SetField(alert, "buttonContainer", buttons.transform);
-            SetField(alert, "buttonPrefab", template);
-            SetField(alert, "closeButton", MakeButton("Close", alert.transform));
+            Host.Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
+            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
+            Host.Scenes.SetField(alert, "buttonPrefab", template);
+            Host.Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
             return alert;
         }
 
@@ -93,9 +78,9 @@ namespace Game.Tests
             go.SetActive(false);
             AlertController controller = go.AddComponent<AlertController>();
             Button overlay = MakeButton("Overlay", go.transform);
-            SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
-            SetField(controller, "overlay", overlay.gameObject);
-            SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
+            Host.Scenes.SetField(controller, "overlay", overlay.gameObject);
+            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
             go.SetActive(true);
             return controller;
         }
@@ -221,14 +206,14 @@ namespace Game.Tests
             foreach (string key in new[] { "Alert.Show.Fade", "Alert.Hide.Fade" })
             {
                 UIAnimation animation = animations.AddComponent<UIAnimation>();
-                SetField(animation, "key", key);
-                SetField(animation, "duration", 0.5f);
-                SetField(animation, "canvasGroup", prefab.CanvasGroup);
-                SetField(animation, "fromAlpha", key.Contains("Show") ? 0.0f : 1.0f);
-                SetField(animation, "toAlpha", key.Contains("Show") ? 1.0f : 0.0f);
+                Host.Scenes.SetField(animation, "key", key);
+                Host.Scenes.SetField(animation, "duration", 0.5f);
+                Host.Scenes.SetField(animation, "canvasGroup", prefab.CanvasGroup);
+                Host.Scenes.SetField(animation, "fromAlpha", key.Contains("Show") ? 0.0f : 1.0f);
+                Host.Scenes.SetField(animation, "toAlpha", key.Contains("Show") ? 1.0f : 0.0f);
                 animation.enabled = false;
             }
-            SetField(prefab, "animationsObject", animations);
+            Host.Scenes.SetField(prefab, "animationsObject", animations);
             AlertController controller = MakeController(prefab);
             // Listeners may subscribe before the first show, as the tutorials do.
             PlainAlert alert = controller.GetAlert<PlainAlert>();

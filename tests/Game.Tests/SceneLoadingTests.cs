@@ -26,12 +26,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Sets a serialized field, as a scene asset would.</summary>
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         [Fact]
         public void RegularLoaderUnloadsOldScenesFadesAndHandsDataToRootEntryPoints()
         {
@@ -48,11 +42,11 @@ namespace Game.Tests
                 progressBar = bar.AddComponent<ProgressBar>();
                 GameObject fill = new GameObject("Fill", typeof(RectTransform));
                 fill.transform.SetParent(bar.transform);
-                SetField(progressBar, "fill", fill.transform);
-                SetField(progressBar, "padding", new ProgressBar.Padding());
+                Host.Scenes.SetField(progressBar, "fill", fill.transform);
+                Host.Scenes.SetField(progressBar, "padding", new ProgressBar.Padding());
                 RegularLoader regularLoader = loader.AddComponent<RegularLoader>();
-                SetField(regularLoader, "uiGroup", uiGroup);
-                SetField(regularLoader, "progressbar", progressBar);
+                Host.Scenes.SetField(regularLoader, "uiGroup", uiGroup);
+                Host.Scenes.SetField(regularLoader, "progressbar", progressBar);
             });
             SceneManager.RegisterScene("Target", () =>
             {

@@ -51,6 +51,11 @@ namespace UnityEngine
             Write("Error: ", message);
         }
 
+        public static void LogError(object message, Object context)
+        {
+            Write("Error: ", message);
+        }
+
         public static void LogErrorFormat(string format, params object[] args)
         {
             Write("Error: ", string.Format(format, args));

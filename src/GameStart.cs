@@ -1,4 +1,5 @@
 using MELROREN.Audio;
+using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
 using MELROREN.Track;
@@ -26,6 +27,7 @@ namespace MELROREN
             CreatePersistentObject<StorageChecker>();
             CreatePersistentObject<Tracking>();
             CreatePersistentObject<AudioPlayer>();
+            CreatePersistentObject<CardPackTimedHandler>();
         }
 
         private void Start()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IXBERO.Storage;
 using MELROREN.CardPacks;
+using MELROREN.IAP;
 using MELROREN.Model;
 using MELROREN.Properties;
 using MELROREN.Utilities;
@@ -24,6 +25,8 @@ namespace MELROREN.Controller
         private const string CampaignKey = "Campaign";
         private const string GameStatsKey = "GameStats";
         private const string CardPacksKey = "CardPacks";
+        private const string ShopKey = "Shop";
+        private const string CardPackDiscountsKey = "CardPackDiscounts";
         private const string GameSparksGameKey = "GameSparksGame";
         private const string VideoAdKey = "VideoAd";
 
@@ -50,6 +53,10 @@ namespace MELROREN.Controller
             CampaignController = new CampaignController(SubDictionary.GetOrCreate(_gameStorage, CampaignKey));
             GameStats = new GameStats(SubDictionary.GetOrCreate(_gameStorage, GameStatsKey));
             CardPackController = new CardPackRootController(SubDictionary.GetOrCreate(_gameStorage, CardPacksKey));
+            ShopController = new ShopController(SubDictionary.GetOrCreate(_gameStorage, ShopKey));
+            CardPackDiscountController = new CardPackDiscountController(SubDictionary.GetOrCreate(_gameStorage, CardPackDiscountsKey));
+            ShopController.Init();
+            CardPackDiscountController.Init(ShopController);
             CardSpriteLoadingController = new CardSpriteLoadingController();
 
             EventTools.Fire(RootControllerInitialized);
@@ -87,6 +94,10 @@ namespace MELROREN.Controller
         public GameStats GameStats { get; private set; }
 
         public CardPackRootController CardPackController { get; private set; }
+
+        public ShopController ShopController { get; private set; }
+
+        public CardPackDiscountController CardPackDiscountController { get; private set; }
 
         public CardSpriteLoadingController CardSpriteLoadingController { get; private set; }
 
@@ -147,6 +158,8 @@ namespace MELROREN.Controller
             _gameStorage[CampaignKey] = CampaignController.Serialize();
             _gameStorage[GameStatsKey] = GameStats.Serialize();
             _gameStorage[CardPacksKey] = CardPackController.Serialize();
+            _gameStorage[ShopKey] = ShopController.Serialize();
+            _gameStorage[CardPackDiscountsKey] = CardPackDiscountController.Serialize();
             return _gameStorage;
         }
 
@@ -156,7 +169,8 @@ namespace MELROREN.Controller
             {
                 GamePreferences, VersionUpdateController, GameLockController, RateGameController,
                 GameSparksControllerForever, GameSparksControllerGame, WebController, VideoAdController,
-                Player, CampaignController, GameStats, CardPackController, CardSpriteLoadingController
+                Player, CampaignController, GameStats, CardPackController, ShopController, CardPackDiscountController,
+                CardSpriteLoadingController
             };
         }
     }

@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Billing;
+using IXBERO.AlertSystem;
+using MELROREN;
+using MELROREN.CardPacks;
+using MELROREN.Controller;
+using MELROREN.IAP;
+using MELROREN.Model;
+using MELROREN.Properties;
+using MELROREN.UI;
+using MELROREN.UI.Shop;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The shop as the main scene uses it: its alerts answered as a player would.
+    /// </summary>
+    public class ShopTests : IDisposable
+    {
+        private const string DiamondsProduct = "com.cardstudio.diamonds.100";
+
+        private readonly string _resources = Resources.RootPath;
+        private readonly string _copies = Path.Combine(Path.GetTempPath(), "shop-resources-" + Guid.NewGuid().ToString("N"));
+        private TestGame _game;
+
+        public void Dispose()
+        {
+            if (_game != null)
+            {
+                _game.Dispose();
+            }
+            Resources.RootPath = _resources;
+            if (Directory.Exists(_copies))
+            {
+                Directory.Delete(_copies, true);
+            }
+        }
+
+        private static Player Player
+        {
+            get { return RootController.Instance.Player; }
+        }
+
+        private static ShopController Shop
+        {
+            get { return RootController.Instance.ShopController; }
+        }
+
+        /// <summary>A new game with the alerts of the main scene.</summary>
+        private void StartGame()
+        {
+            _game = new TestGame();
+            AddAlerts();
+        }
+
+        /// <summary>Starts again from the saved game; the alerts go with the old scene.</summary>
+        private void Restart()
+        {
+            _game.Restart();
+            AddAlerts();
+        }
+
+        private static void AddAlerts()
+        {
+            GameObject go = new GameObject("Alerts", typeof(RectTransform));
+            go.SetActive(false);
+            AlertController controller = go.AddComponent<AlertController>();
+            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert> { MakeGenericAlertPrefab(), MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab() });
+            go.SetActive(true);
+        }
+
+        private static T MakeAlertPrefab<T>(string name) where T : Alert
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            T alert = go.AddComponent<T>();
+            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
+            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            return alert;
+        }
+
+        private static T MakeChild<T>(string name, Transform parent) where T : Component
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent);
+            return go.AddComponent<T>();
+        }
+
+        private static Button MakeButton(string name, Transform parent)
+        {
+            Button button = MakeChild<Button>(name, parent);
+            MakeChild<Text>("Label", button.transform);
+            return button;
+        }
+
+        private static GenericAlert MakeGenericAlertPrefab()
+        {
+            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
+            Button template = MakeButton("ButtonTemplate", alert.transform);
+            template.gameObject.SetActive(false);
+            Host.Scenes.SetField(alert, "messageText", MakeChild<Text>("Message", alert.transform));
+            Host.Scenes.SetField(alert, "buttonContainer", MakeChild<RectTransform>("Buttons", alert.transform));
+            Host.Scenes.SetField(alert, "buttonPrefab", template);
+            return alert;
+        }
+
+        private static PurchaseCardAlert MakePurchaseCardAlertPrefab()
+        {
+            PurchaseCardAlert alert = MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
+            UIBareCardPresenter card = MakeChild<UIBareCardPresenter>("CardPrefab", alert.transform);
+            Host.Scenes.SetField(card, "backImage", MakeChild<Image>("Back", card.transform));
+            Host.Scenes.SetField(card, "frontImage", MakeChild<Image>("Front", card.transform));
+            Host.Scenes.SetField(card, "cardRarityImages", ScriptableObject.CreateInstance<CardFrameImages>());
+            Host.Scenes.SetField(alert, "plainCardPrefab", card);
+            Host.Scenes.SetField(alert, "cardRoot", MakeChild<RectTransform>("CardRoot", alert.transform));
+            Host.Scenes.SetField(alert, "priceColors", ScriptableObject.CreateInstance<PriceColors>());
+            Host.Scenes.SetField(alert, "neededForUpgradeRoot", MakeChild<RectTransform>("NeededForUpgrade", alert.transform).gameObject);
+            foreach (string field in new[] { "cardNameText", "cardRarityText", "buyOneButtonCostText", "buyFiveButtoncostText", "buyXButtonCostText", "buyXButtonAmountText" })
+            {
+                Host.Scenes.SetField(alert, field, MakeChild<Text>(field, alert.transform));
+            }
+            foreach (string field in new[] { "buyOneButton", "buyFiveButton", "buyXButton" })
+            {
+                Host.Scenes.SetField(alert, field, MakeButton(field, alert.transform));
+            }
+            return alert;
+        }
+
+        private static void Press(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(null));
+        }
+
+        /// <summary>Presses a buy button of the card alert that is up.</summary>
+        private static void PressCardAlertButton(string name)
+        {
+            PurchaseCardAlert alert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Press(alert.transform.Find(name).GetComponent<Button>());
+        }
+
+        /// <summary>Checks the generic alert's question and presses its button of that label ("yes", "no", "ok").</summary>
+        private static void Answer(string message, string label)
+        {
+            GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.Equal(message, alert.transform.Find("Message").GetComponent<Text>().text);
+            foreach (Transform child in alert.transform.Find("Buttons"))
+            {
+                if (child.gameObject.activeSelf && child.GetComponentInChildren<Text>().text == label)
+                {
+                    Press(child.GetComponent<Button>());
+                    EngineLoop.Frame();
+                    return;
+                }
+            }
+            throw new InvalidOperationException("No button labelled " + label);
+        }
+
+        /// <summary>Buys an item paid in diamonds or coins, answering yes to the shop's question.</summary>
+        private static void BuyWithYes(ShopItem item, string question)
+        {
+            Shop.TryPurchaseShopItem(item);
+            Answer(question, "yes");
+        }
+
+        private static CardShopItem CardOnSale(CardProperties.CardRarity rarity)
+        {
+            return Shop.CardItems.First(item => new CardProperties(item.CardName).Rarity == rarity);
+        }
+
+        private static CardPackShopItem PackOnSale(CardPackType type)
+        {
+            return Shop.CardPackItems.First(item => item.CardPackType == type);
+        }
+
+        [Fact]
+        public void DiamondsBuyCoinsAndCoinsBuyCardsThroughTheShopAndShortBalancesAreRefused()
+        {
+            StartGame();
+            Assert.Equal(200, Player.Coins);
+            Assert.Equal(20, Player.Diamonds);
+
+            // Five copies of the common on sale cost 10 + 15 + 20 + 25 + 30 coins.
+            CardShopItem common = CardOnSale(CardProperties.CardRarity.Common);
+            long copies = Player.GetCardByName(common.CardName).Progress;
+            Shop.TryPurchaseShopItem(common);
+            PressCardAlertButton("buyFiveButton");
+            Answer("Buy for 100 coins?", "yes");
+            Assert.Equal(100, Player.Coins);
+            Assert.Equal(copies + 5, Player.GetCardByName(common.CardName).Progress);
+            PurchaseCardAlert cardAlert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
+            Assert.Equal(AlertStatus.Hidden, cardAlert.Status);
+
+            // Five rares would cost 1000 coins: refused, and the card alert stays up until closed.
+            CardShopItem rare = CardOnSale(CardProperties.CardRarity.Rare);
+            long rareCopies = Player.GetCardByName(rare.CardName).Progress;
+            Shop.TryPurchaseShopItem(rare);
+            PressCardAlertButton("buyFiveButton");
+            Answer("you_need_more_coins", "ok");
+            Assert.Equal(100, Player.Coins);
+            Assert.Equal(rareCopies, Player.GetCardByName(rare.CardName).Progress);
+            cardAlert.Hide();
+
+            // 1000 coins cost 60 diamonds: refused with 20, bought with 120.
+            CoinShopItem coins = Shop.CoinItems.First(item => item.CoinsAmount == 1000);
+            Shop.TryPurchaseShopItem(coins);
+            Answer("you_need_more_diamonds", "ok");
+            Assert.Equal(20, Player.Diamonds);
+            Player.AddDiamonds(100);
+            BuyWithYes(coins, "Buy for 60 diamonds?");
+            Assert.Equal(1100, Player.Coins);
+            Assert.Equal(60, Player.Diamonds);
+            Assert.Equal(60, RootController.Instance.GameStats.DiamondsSpent);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AStorePurchaseFailsUnpaidAndOncePaidGivesItsDiamondsOnceAndIsRecorded()
+        {
+            StartGame();
+            // The store's products are the pricepoints' diamond products, at their default prices.
+            Assert.Equal(new long[] { 100, 550, 1200 }, Shop.DiamondItems.Select(item => item.Product.DiamondsAmount));
+            IAPShopItem diamonds = Shop.DiamondItems.First(item => item.Product.StoreProduct.Identifier == DiamondsProduct);
+            Assert.Equal(0.99m, diamonds.Product.StoreProduct.Price);
+
+            Shop.TryPurchaseShopItem(diamonds);
+            Answer("purchase.failed_title", "ok");
+            Assert.Equal(20, Player.Diamonds);
+            Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
+
+            BillingStore.SucceedNextPurchaseForTest(DiamondsProduct);
+            Shop.TryPurchaseShopItem(diamonds);
+            Answer("You bought " + DiamondsProduct + ".", "ok");
+            Assert.Equal(120, Player.Diamonds);
+            IAPPurchaseDatabase.Entry order = Assert.Single(IAPPurchaseDatabase.GetAllEntries());
+            Assert.Equal(DiamondsProduct, order.ProductId);
+            Assert.True(order.Consumed);
+
+            // The paid answer was for that one purchase only.
+            Shop.TryPurchaseShopItem(diamonds);
+            Answer("purchase.failed_title", "ok");
+            Restart();
+            Assert.Equal(120, Player.Diamonds);
+            Assert.True(Assert.Single(IAPPurchaseDatabase.GetAllEntries()).Consumed);
+        }
+
+        [Fact]
+        public void PackDiscountsHalveThePriceUntilBoughtOrTheirTimeIsUp()
+        {
+            StartGame();
+            CardPackDiscountController discounts = RootController.Instance.CardPackDiscountController;
+            var changed = new List<CardPackType>();
+            discounts.PackDiscountChangedEvent += changed.Add;
+            Player.AddDiamonds(1000);
+            Assert.Equal(60, PackOnSale(CardPackType.Gold).DiamondsCost);
+
+            // A timed discount: each pack keeps it until it is bought, and it is kept across a restart.
+            discounts.EnableTimedDiscounts(2f);
+            Assert.Equal(new[] { CardPackType.Gold, CardPackType.Platinum, CardPackType.Titanium }, changed.OrderBy(type => type));
+            Assert.Equal(30, PackOnSale(CardPackType.Gold).DiamondsCost);
+            Assert.Equal(75, PackOnSale(CardPackType.Platinum).DiamondsCost);
+            changed.Clear();
+            BuyWithYes(PackOnSale(CardPackType.Gold), "Buy for 30 diamonds?");
+            Assert.Equal(30, RootController.Instance.GameStats.DiamondsSpent);
+            Assert.Equal(new[] { CardPackType.Gold }, changed);
+            Assert.Equal(60, PackOnSale(CardPackType.Gold).DiamondsCost);
+            Restart();
+            discounts = RootController.Instance.CardPackDiscountController;
+            Assert.True(discounts.DiscountsAreTimed);
+            Assert.False(discounts.HasDiscount(CardPackType.Gold));
+            Assert.True(discounts.HasDiscount(CardPackType.Platinum));
+
+            // A one-time discount ends for every pack at the first discounted pack bought; coins do not end it.
+            discounts.EnableOneTimeDiscounts();
+            BuyWithYes(Shop.CoinItems[0], "Buy for 60 diamonds?");
+            Assert.True(discounts.HasDiscount(CardPackType.Gold));
+            BuyWithYes(PackOnSale(CardPackType.Titanium), "Buy for 200 diamonds?");
+            Assert.False(discounts.DiscountsAreAvailable);
+
+            // The timed handler ends a timed discount once its time is up.
+            new GameObject("CardPackTimedHandler").AddComponent<CardPackTimedHandler>();
+            discounts.EnableTimedDiscounts(1f);
+            EngineLoop.Frame();
+            Assert.True(discounts.DiscountsAreAvailable);
+            discounts.EnableTimedDiscounts(0f);
+            EngineLoop.RunSeconds(1.5f);
+            Assert.False(discounts.DiscountsAreAvailable);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>Game data whose card shop has its legendary day on the given day.</summary>
+        private void UseLegendaryDay(DayOfWeek day)
+        {
+            string copy = Path.Combine(_copies, Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(_resources, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, Path.GetRelativePath(_resources, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string properties = Path.Combine(copy, "properties.txt");
+            // The data counts from Monday = 0.
+            int index = ((int)day + 6) % 7;
+            File.WriteAllText(properties, File.ReadAllText(properties).Replace("cardShop.legendaryDay=5", "cardShop.legendaryDay=" + index));
+            Resources.RootPath = copy;
+        }
+
+        [Fact]
+        public void TheLegendaryDayOffersALegendaryOnceOneIsReachedUntilMidnight()
+        {
+            UseLegendaryDay(DateTime.Now.DayOfWeek);
+            StartGame();
+            // No legendary found and none in reach: a common, as on any day.
+            Assert.False(Shop.IsTodayLegendaryDay);
+            Assert.Equal(3, Shop.CardItems.Count);
+            CardOnSale(CardProperties.CardRarity.Common);
+
+            // The territory of the legendaries reached: a legendary in place of the common.
+            RootController.Instance.CampaignController.GetTerritory(1).Unlock();
+            Shop.UpdateCardsIfNecessary();
+            Assert.True(Shop.IsStateInLegendaryDay);
+            CardOnSale(CardProperties.CardRarity.Legendary);
+            Assert.Equal(DateTime.Today.ToUniversalTime().AddDays(1), Shop.CardsValidUntilUtc);
+
+            // Seen once per selection; the flag is kept with it.
+            int seenChanges = 0;
+            Shop.CardsSeenByPlayerChangedEvent += () => seenChanges++;
+            Assert.False(Shop.LegendaryCardsSeenByPlayer);
+            Shop.LegendaryCardsSeenByPlayer = true;
+            Shop.LegendaryCardsSeenByPlayer = true;
+            Assert.Equal(1, seenChanges);
+            List<string> selection = Shop.CardItems.Select(item => item.CardName).ToList();
+            Restart();
+            Assert.Equal(selection, Shop.CardItems.Select(item => item.CardName));
+            Assert.True(Shop.LegendaryCardsSeenByPlayer);
+
+            // Once the day is over the legendary selection goes, whatever time it had left.
+            UseLegendaryDay(DateTime.Now.AddDays(1).DayOfWeek);
+            Restart();
+            Assert.False(Shop.IsStateInLegendaryDay);
+            Assert.DoesNotContain(Shop.CardItems, item => new CardProperties(item.CardName).Rarity == CardProperties.CardRarity.Legendary);
+            Assert.False(Shop.LegendaryCardsSeenByPlayer);
+        }
+
+        [Fact]
+        public void EveryCopyBoughtRaisesTheCardsPriceForTheRestOfTheSelection()
+        {
+            StartGame();
+            CardShopItem common = CardOnSale(CardProperties.CardRarity.Common);
+            Assert.Equal(10, common.CoinCost(1));
+            Assert.Equal(100, common.CoinCost(5));
+            Assert.Equal(0, common.CoinCost(0));
+            Assert.Equal(100, CardOnSale(CardProperties.CardRarity.Rare).CoinCost(1));
+
+            // One copy bought: the next five are those after it, and the count outlives a restart.
+            Shop.PostProcessPurchase(common);
+            CardShopItem after = Shop.CardItems.Single(item => item.CardName == common.CardName);
+            Assert.Equal(15, after.CoinCost(1));
+            Assert.Equal(common.CoinCost(6) - common.CoinCost(1), after.CoinCost(5));
+            Restart();
+            Assert.Equal(15, Shop.CardItems.Single(item => item.CardName == common.CardName).CoinCost(1));
+        }
+    }
+}

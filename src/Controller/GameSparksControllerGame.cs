@@ -10,7 +10,8 @@ namespace MELROREN.Controller
     {
         public GameSparksControllerGame(Dictionary<string, object> storage)
         {
-            TournamentController = new TournamentController(storage);
+            // RootController makes GameSparksControllerForever, and its authenticator, before this.
+            TournamentController = new TournamentController(storage, RootController.Instance.GameSparksControllerForever.Authenticator);
         }
 
         public TournamentController TournamentController { get; private set; }

@@ -29,7 +29,9 @@ namespace GameSparks.Server
             RequestHandlers[".RegistrationRequest"] = Register;
             RequestHandlers[".AuthenticationRequest"] = Authenticate;
             RequestHandlers[".LogEventRequest"] = LogEvent;
+            RequestHandlers[".LogChallengeEventRequest"] = LogEvent;
             FeedEvents.Register(EventHandlers);
+            TournamentEvents.Register(EventHandlers);
         }
 
         /// <summary>While false the server cannot be reached: connecting fails and requests are not answered.</summary>
@@ -41,6 +43,7 @@ namespace GameSparks.Server
             PlayersByUserName.Clear();
             Sessions.Clear();
             FeedEvents.Reset();
+            TournamentEvents.Reset();
             Online = true;
         }
 

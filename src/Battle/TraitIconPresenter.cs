@@ -1,5 +1,5 @@
 using System.Collections;
-using MELROREN.Animation;
+using MELROREN.Effects;
 using MELROREN.ExtensionMethods;
 using MELROREN.Properties;
 using MELROREN.UI;

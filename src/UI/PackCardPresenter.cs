@@ -124,12 +124,12 @@ namespace MELROREN.UI
         }
 
         /// <summary>
-        /// With immediately true, the leave delay is skipped. The animator must reach the leave
+        /// With skipAnimation true, the leave delay is skipped. The animator must reach the leave
         /// state at normalized time 1 after the Leave trigger, or this coroutine waits forever.
         /// </summary>
-        public IEnumerator CoLeaveAndDestroy(bool immediately)
+        public IEnumerator CoLeaveAndDestroy(bool skipAnimation = false)
         {
-            if (!immediately)
+            if (!skipAnimation)
             {
                 yield return new WaitForSeconds(_leaveDelay);
             }

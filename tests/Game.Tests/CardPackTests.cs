@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MELROREN.CardPacks;
+using MELROREN.Controller;
+using MELROREN.Model;
+using MELROREN.UI;
+using IXBERO.AlertSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CardPackTests : IDisposable
+    {
+        private readonly TestGame _game = new TestGame();
+
+        private static CardPackRootController Packs
+        {
+            get { return RootController.Instance.CardPackController; }
+        }
+
+        private static Player Player
+        {
+            get { return RootController.Instance.Player; }
+        }
+
+        public void Dispose()
+        {
+            _game.Dispose();
+        }
+
+        [Fact]
+        public void AWonPackUnlocksInItsSlotAndSpeedingItUpOpensItForThePlayer()
+        {
+            var opened = new List<KeyValuePair<int, CardPack>>();
+            Packs.CardPackOpenedEvent += (slot, pack) => opened.Add(new KeyValuePair<int, CardPack>(slot, pack));
+
+            Assert.True(Packs.AddCardPackPromise(CardPackType.Bronze, 1));
+            CardPackPromise promise = Packs.GetPromise(0);
+            Assert.False(promise.IsUnlocking);
+
+            Packs.StartOpeningSlot(0);
+            Assert.True(Packs.IsUnlockingSomeSlot);
+            Assert.False(promise.IsAvailable);
+            // Bronze opens in a quarter of an hour; at the start the speed-up costs its maximum.
+            Assert.InRange(promise.TimeLeft.TotalMinutes, 14.9, 15.0);
+            Assert.Equal(6, promise.UpSpeedCostDiamonds);
+
+            // The opening survives a new start of the game.
+            _game.Restart();
+            promise = Packs.GetPromise(0);
+            Assert.True(promise.IsUnlocking);
+            Packs.CardPackOpenedEvent += (slot, pack) => opened.Add(new KeyValuePair<int, CardPack>(slot, pack));
+
+            Player.AddDiamonds(10);
+            long diamonds = Player.Diamonds;
+            long coins = Player.Coins;
+            Assert.True(Packs.SpeedUpPack(0));
+
+            Assert.Equal(diamonds - 6, Player.Diamonds);
+            Assert.Null(Packs.GetPromise(0));
+            Assert.False(Packs.IsUnlockingSomeSlot);
+            Assert.Single(opened);
+            Assert.Equal(0, opened[0].Key);
+            ICardPackEffect[] effects = opened[0].Value.Effects;
+            Assert.Equal(coins + effects.Where(e => e.Type == EffectTypes.Coins).Sum(e => e.Amount), Player.Coins);
+            var cardNames = effects.OfType<CardEffect>().Select(e => e.Name).ToList();
+            Assert.NotEmpty(cardNames);
+            Assert.All(cardNames, name => Assert.NotNull(Player.GetCardByName(name)));
+        }
+
+        [Fact]
+        public void SlotsRefuseAFifthPackOneSlotUnlocksAtATimeAndASpeedUpShortOfDiamondsIsRefused()
+        {
+            for (int i = 0; i < MELROREN.Constants.CardPackSlots; i++)
+            {
+                Assert.True(Packs.AddCardPackPromise(CardPackType.Silver, 1));
+            }
+            Assert.True(Packs.AllSlotsFull);
+            Assert.False(Packs.AddCardPackPromise(CardPackType.Bronze, 1));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, Packs.GetOccupiedSlots().Select(p => p.OccupiedSlotIndex).OrderBy(i => i));
+
+            Packs.StartOpeningSlot(2);
+            Packs.StartOpeningSlot(3);
+            Assert.Equal(2, Packs.CurrentlyUnlockingSlot.OccupiedSlotIndex);
+            Assert.False(Packs.GetPromise(3).IsUnlocking);
+
+            // A pack not yet unlocking costs the full maximum; a short balance spends nothing.
+            Assert.Equal(18, Packs.GetPromise(3).UpSpeedCostDiamonds);
+            Player.SpendDiamonds((int)Player.Diamonds - 17);
+            Assert.False(Packs.SpeedUpPack(3));
+            Assert.Equal(17, Player.Diamonds);
+            Assert.NotNull(Packs.GetPromise(3));
+
+            Player.AddDiamonds(1);
+            Assert.True(Packs.SpeedUpPack(3));
+            Assert.Equal(0, Player.Diamonds);
+            Assert.False(Packs.AllSlotsFull);
+            // The freed slot is the next one filled.
+            Assert.True(Packs.AddCardPackPromise(CardPackType.Bronze, 1));
+            Assert.Equal(CardPackType.Bronze, Packs.GetPromise(3).Type);
+        }
+
+        [Fact]
+        public void TheVictoryPackComesAfterEnoughWinsAndTheFreePackOnlyAfterItsWait()
+        {
+            // A new player waits a full period for the first free pack.
+            Assert.False(Packs.FreePackAvailable);
+            Assert.True(Packs.FreePackAvailableTimeStamp > DateTime.UtcNow);
+
+            int changes = 0;
+            Packs.VictoryPackAvailableChangedEvent += () => changes++;
+            var opened = new List<int>();
+            Packs.CardPackOpenedEvent += (slot, pack) => opened.Add(slot);
+
+            for (long i = 1; i < Packs.BattleWinsForFreePack; i++)
+            {
+                Packs.AddFreeVictoryPackProgress();
+            }
+            Assert.False(Packs.VictoriesPackAvailable);
+            Packs.AddFreeVictoryPackProgress();
+            Packs.AddFreeVictoryPackProgress();
+            Assert.True(Packs.VictoriesPackAvailable);
+            // Wins past the threshold are not banked.
+            Assert.Equal(Packs.BattleWinsForFreePack, Packs.BattleWinAwards);
+            Assert.Equal(1, changes);
+
+            long coins = Player.Coins;
+            Packs.ClaimFreeVictoryPack();
+            Assert.Equal(new[] { -1 }, opened);
+            Assert.Equal(0, Packs.BattleWinAwards);
+            Assert.False(Packs.VictoriesPackAvailable);
+            Assert.Equal(1, Packs.FreePacksClaimed);
+            Assert.Equal(2, changes);
+            Assert.True(Player.Coins > coins || Player.FoundCardCollection.Count > 0);
+        }
+
+        /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
+        private static T MakeAlertPrefab<T>(string name) where T : Alert
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            T alert = go.AddComponent<T>();
+            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
+            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            return alert;
+        }
+
+        private static GameObject AddChild(Component parent, string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+
+        private static OpenPackAlert MakeOpenPackAlertPrefab()
+        {
+            OpenPackAlert alert = MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
+            foreach (string text in new[] { "packNameText", "timeText", "speedUpCostText" })
+            {
+                Host.Scenes.SetField(alert, text, AddChild(alert, text, typeof(Text)).GetComponent<Text>());
+            }
+            foreach (string button in new[] { "startUnlockingButton", "speedUpButton", "freeSpeedUpButton" })
+            {
+                Host.Scenes.SetField(alert, button, AddChild(alert, button));
+            }
+            return alert;
+        }
+
+        private static GenericAlert MakeGenericAlertPrefab()
+        {
+            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
+            GameObject buttons = AddChild(alert, "Buttons");
+            GameObject template = AddChild(alert, "ButtonTemplate", typeof(Button), typeof(Image));
+            AddChild(template.transform, "Label", typeof(Text));
+            template.SetActive(false);
+            Host.Scenes.SetField(alert, "messageText", AddChild(alert, "Message", typeof(Text)).GetComponent<Text>());
+            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
+            Host.Scenes.SetField(alert, "buttonPrefab", template.GetComponent<Button>());
+            Host.Scenes.SetField(alert, "closeButton", AddChild(alert, "Close", typeof(Button), typeof(Image)).GetComponent<Button>());
+            return alert;
+        }
+
+        private static AlertController MakeAlertController(params Alert[] prefabs)
+        {
+            GameObject go = new GameObject("Alerts", typeof(RectTransform));
+            go.SetActive(false);
+            AlertController controller = go.AddComponent<AlertController>();
+            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
+            Host.Scenes.SetField(controller, "overlay", AddChild(controller, "Overlay", typeof(Button), typeof(Image)));
+            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            go.SetActive(true);
+            return controller;
+        }
+
+        private static OpenPackAlert ShowOpenPackAlert(AlertController alerts, int slot)
+        {
+            alerts.Show<OpenPackAlert>(alert => alert.SetData(Packs.GetPromise(slot)));
+            OpenPackAlert shown = alerts.GetAlert<OpenPackAlert>();
+            Assert.True(EngineLoop.RunUntil(() => shown.Status == AlertStatus.Shown, 3f));
+            return shown;
+        }
+
+        private static bool ButtonShown(OpenPackAlert alert, string name)
+        {
+            return alert.transform.Find(name).gameObject.activeSelf;
+        }
+
+        [Fact]
+        public void TheOpenPackAlertStartsUnlockingASlotAndSendsThePlayerShortOfDiamondsToTheShop()
+        {
+            AlertController alerts = MakeAlertController(MakeOpenPackAlertPrefab(), MakeGenericAlertPrefab());
+            Packs.AddCardPackPromise(CardPackType.Bronze, 1);
+            Packs.AddCardPackPromise(CardPackType.Silver, 1);
+
+            OpenPackAlert alert = ShowOpenPackAlert(alerts, 0);
+            Assert.Equal("cardpack.bronze", alert.transform.Find("packNameText").GetComponent<Text>().text);
+            Assert.Equal("6", alert.transform.Find("speedUpCostText").GetComponent<Text>().text);
+            Assert.True(ButtonShown(alert, "startUnlockingButton"));
+            Assert.False(ButtonShown(alert, "freeSpeedUpButton"));
+            alert.OnStartUnlockingClicked();
+            Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 3f));
+            Assert.Equal(0, Packs.CurrentlyUnlockingSlot.OccupiedSlotIndex);
+
+            // While slot 0 unlocks, slot 1 can only be sped up, and not with too few diamonds.
+            alert = ShowOpenPackAlert(alerts, 1);
+            Assert.False(ButtonShown(alert, "startUnlockingButton"));
+            Player.SpendDiamonds((int)Player.Diamonds - 17);
+            alert.OnSpeedUpClicked();
+            GenericAlert shop = alerts.GetAlert<GenericAlert>();
+            Assert.True(EngineLoop.RunUntil(() => shop.Status == AlertStatus.Shown, 3f));
+            Assert.Equal("get_more_diamonds_in_the_store", shop.transform.Find("Message").GetComponent<Text>().text);
+            Assert.Equal(17, Player.Diamonds);
+            Assert.NotNull(Packs.GetPromise(1));
+        }
+    }
+}

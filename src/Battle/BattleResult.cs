@@ -1,3 +1,4 @@
+using MELROREN.CardPacks;
 using MELROREN.Model;
 
 namespace MELROREN.Battle
@@ -12,5 +13,10 @@ namespace MELROREN.Battle
         public CheckpointData Checkpoint { get; set; }
 
         public int GoodyCoins { get; set; }
+
+        /// <summary>
+        /// The pack the battle gave, or null.
+        /// </summary>
+        public CardPack InstantiatedReward { get; set; }
     }
 }

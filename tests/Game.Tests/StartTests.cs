@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MELROREN;
 using MELROREN.Controller;
@@ -53,6 +54,14 @@ namespace Game.Tests
             Assert.Equal(200, player.Coins);
             Assert.Equal(20, player.Diamonds);
             Assert.Equal(1, player.Level);
+            // The main scene's entry point deals a new player the default deck and shows the campaign.
+            var defaultDeck = player.PlayerProperties.DefaultDeckCardNames;
+            List<string> deck = player.ActiveBattleDeck.ConvertAll(card => card.Name);
+            Assert.Equal(Constants.NumCardsPerDeck, defaultDeck.Count);
+            Assert.Equal(new HashSet<string>(defaultDeck), new HashSet<string>(deck));
+            Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
             player.AddCoins(50);
             player.OnPvpBattleEnded(true);
 
@@ -60,6 +69,9 @@ namespace Game.Tests
             player = RootController.Instance.Player;
             Assert.Equal(250, player.Coins);
             Assert.Equal(1, player.PvpBattlesWon);
+            // Read back in its saved order: a deck dealt again would come in another order.
+            Assert.Equal(deck, player.ActiveBattleDeck.ConvertAll(card => card.Name));
+            Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

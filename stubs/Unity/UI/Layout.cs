@@ -320,8 +320,17 @@ namespace UnityEngine.UI
         }
     }
 
-    // The game only holds one to reach its transform; the horizontal and vertical layouts are not needed.
+    // The game only holds one to reach its transform; the children are not placed.
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public override void CalculateLayoutInputVertical() { }
+
+        public override void SetLayoutHorizontal() { }
+
+        public override void SetLayoutVertical() { }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
     }
 

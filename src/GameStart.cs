@@ -3,6 +3,7 @@ using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
 using MELROREN.Track;
+using MELROREN.Webservice;
 using UnityEngine;
 
 namespace MELROREN
@@ -28,6 +29,7 @@ namespace MELROREN
             CreatePersistentObject<Tracking>();
             CreatePersistentObject<AudioPlayer>();
             CreatePersistentObject<CardPackTimedHandler>();
+            CreatePersistentObject<WebClient>();
         }
 
         private void Start()

@@ -47,6 +47,7 @@ namespace MELROREN.Controller
             RateGameController = new RateGameController(SubDictionary.GetOrCreate(_gameStorage, RateGameKey));
             GameSparksControllerForever = new GameSparksControllerForever();
             WebController = new WebController();
+            MultiplayerController = new MultiplayerOpponentsController();
             VideoAdController = new VideoAdController(SubDictionary.GetOrCreate(_gameStorage, VideoAdKey));
             GameSparksControllerGame = new GameSparksControllerGame(SubDictionary.GetOrCreate(_gameStorage, GameSparksGameKey));
             Player = new Player(SubDictionary.GetOrCreate(_gameStorage, PlayerKey));
@@ -84,6 +85,8 @@ namespace MELROREN.Controller
         public GameSparksControllerGame GameSparksControllerGame { get; private set; }
 
         public WebController WebController { get; private set; }
+
+        public MultiplayerOpponentsController MultiplayerController { get; private set; }
 
         public VideoAdController VideoAdController { get; private set; }
 
@@ -168,7 +171,7 @@ namespace MELROREN.Controller
             return new IController[]
             {
                 GamePreferences, VersionUpdateController, GameLockController, RateGameController,
-                GameSparksControllerForever, GameSparksControllerGame, WebController, VideoAdController,
+                GameSparksControllerForever, GameSparksControllerGame, WebController, MultiplayerController, VideoAdController,
                 Player, CampaignController, GameStats, CardPackController, ShopController, CardPackDiscountController,
                 CardSpriteLoadingController
             };

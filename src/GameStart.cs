@@ -29,6 +29,7 @@ namespace MELROREN
             CreatePersistentObject<Tracking>();
             CreatePersistentObject<AudioPlayer>();
             CreatePersistentObject<CardPackTimedHandler>();
+            CreatePersistentObject<CloudSaveRoutineController>();
             CreatePersistentObject<WebClient>();
         }
 

@@ -4,8 +4,8 @@ using MELROREN.GameSparks;
 namespace MELROREN.Controller
 {
     /// <summary>
-    /// The online parts that outlive a game: the connection to GameSparks, the player's account
-    /// and the friends feed. Creating it starts connecting.
+    /// The online parts that outlive a game: the connection to GameSparks, the player's account,
+    /// the friends feed and the leaderboards. Creating it starts connecting.
     /// </summary>
     public class GameSparksControllerForever : IController
     {
@@ -13,6 +13,7 @@ namespace MELROREN.Controller
         {
             Authenticator = new GameSparksAuthenticator();
             FeedController = new MELRORENFeedController(Authenticator);
+            LeaderboardsController = new LeaderboardsController(Authenticator);
 
             GS.GameSparksAvailable += OnGameSparksAvailable;
             GS.Initialise();
@@ -22,6 +23,8 @@ namespace MELROREN.Controller
         public GameSparksAuthenticator Authenticator { get; private set; }
 
         public MELRORENFeedController FeedController { get; private set; }
+
+        public LeaderboardsController LeaderboardsController { get; private set; }
 
         /// <summary>
         /// True once the connection has come up; it stays true if the connection is lost later.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IXBERO.Storage;
 using MELROREN.CardPacks;
+using MELROREN.GameSparks;
 using MELROREN.IAP;
 using MELROREN.Model;
 using MELROREN.Properties;
@@ -37,7 +38,10 @@ namespace MELROREN.Controller
         {
             Instance = this;
 
-            _gameStorage = Storage.Load(StorageLifecycle.Game);
+            // A cloud save the player chose before the restart replaces the saved game.
+            _gameStorage = MELRORENGameSparksCloudSaveController.HasCloudStorageOverride
+                ? MELRORENGameSparksCloudSaveController.ConsumeCloudStorageOverride()
+                : Storage.Load(StorageLifecycle.Game);
             bool hasSavedGame = _gameStorage.Count > 0;
 
             PropertiesManager = new PropertiesManager();

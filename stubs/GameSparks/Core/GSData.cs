@@ -219,6 +219,12 @@ namespace GameSparks.Core
             return this;
         }
 
+        public GSRequestData AddBoolean(string key, bool value)
+        {
+            BaseData[key] = value;
+            return this;
+        }
+
         public GSRequestData AddObject(string key, GSData value)
         {
             BaseData[key] = value;

@@ -30,8 +30,10 @@ namespace GameSparks.Server
             RequestHandlers[".AuthenticationRequest"] = Authenticate;
             RequestHandlers[".LogEventRequest"] = LogEvent;
             RequestHandlers[".LogChallengeEventRequest"] = LogEvent;
+            LeaderboardRequests.Register(RequestHandlers);
             FeedEvents.Register(EventHandlers);
             TournamentEvents.Register(EventHandlers);
+            CloudSaveEvents.Register(EventHandlers);
         }
 
         /// <summary>While false the server cannot be reached: connecting fails and requests are not answered.</summary>
@@ -44,6 +46,7 @@ namespace GameSparks.Server
             Sessions.Clear();
             FeedEvents.Reset();
             TournamentEvents.Reset();
+            CloudSaveEvents.Reset();
             Online = true;
         }
 

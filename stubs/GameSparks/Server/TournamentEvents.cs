@@ -56,6 +56,25 @@ namespace GameSparks.Server
             Current();
         }
 
+        /// <summary>
+        /// The entrants of the running tournament as leaderboard rows, scored by their trophies.
+        /// </summary>
+        internal static List<LeaderboardRow> TrophyStandings()
+        {
+            List<LeaderboardRow> rows = new List<LeaderboardRow>();
+            foreach (KeyValuePair<string, Entrant> pair in Current().Entrants)
+            {
+                rows.Add(new LeaderboardRow
+                {
+                    UserId = pair.Key,
+                    DisplayName = pair.Value.DisplayName,
+                    Score = pair.Value.Trophies,
+                    Deck = pair.Value.Deck
+                });
+            }
+            return rows;
+        }
+
         private static GSData Config
         {
             get

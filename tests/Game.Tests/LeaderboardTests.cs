@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameSparks;
+using GameSparks.Server;
+using MELROREN.Controller;
+using MELROREN.GameSparks;
+using MELROREN.Model;
+using MELROREN.Properties;
+using MELROREN.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LeaderboardTests : IDisposable
+    {
+        private readonly TestGame _game = new TestGame();
+
+        public LeaderboardTests()
+        {
+            GameServer.Reset();
+        }
+
+        private static Player Player
+        {
+            get { return RootController.Instance.Player; }
+        }
+
+        private static GameSparksControllerForever Forever
+        {
+            get { return RootController.Instance.GameSparksControllerForever; }
+        }
+
+        private static TournamentController Tournaments
+        {
+            get { return RootController.Instance.GameSparksControllerGame.TournamentController; }
+        }
+
+        public void Dispose()
+        {
+            _game.Dispose();
+            GameServer.Reset();
+        }
+
+        [Fact]
+        public void TheAroundMeBoardRanksPlayersByTrophiesAndShowsTheOwnDeck()
+        {
+            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
+            // Bob enters with a one-card deck, the others with the deck the game starts with.
+            BattleDeck startDeck = new BattleDeck(Player.ActiveBattleDeck);
+            string bobsCard = CardProperties.AllCardNames.First(n => startDeck.All(c => c.Name != n));
+            Player.AddCard(bobsCard, CardFoundSource.Shop, 1);
+            Player.ActiveBattleDeck.Clear();
+            Player.ActiveBattleDeck.Add(Player.GetCardByName(bobsCard));
+            EnterAndWin("Bob", 2);
+            Player.ActiveBattleDeck.Clear();
+            Player.ActiveBattleDeck.AddRange(startDeck);
+            EnterAndWin("Cid", 0);
+            EnterAndWin("Ann", 1);
+
+            GameObject prefab = new GameObject("EntryPrefab");
+            prefab.SetActive(false);
+            LeaderboardEntryPresenter presenter = prefab.AddComponent<LeaderboardEntryPresenter>();
+            Host.Scenes.SetField(presenter, "selectedUnderlay", new GameObject("Selected"));
+            Host.Scenes.SetField(presenter, "logInHint", new GameObject("LogIn"));
+            Host.Scenes.SetField(presenter, "rankLabel", new GameObject("Rank").AddComponent<TMPro.TextMeshProUGUI>());
+            Host.Scenes.SetField(presenter, "playerNameLabel", new GameObject("Name").AddComponent<TMPro.TextMeshProUGUI>());
+            Host.Scenes.SetField(presenter, "scoreLabel", new GameObject("Score").AddComponent<TMPro.TextMeshProUGUI>());
+
+            GameObject viewObject = new GameObject("Leaderboard");
+            viewObject.SetActive(false);
+            TopLeaderboardView view = viewObject.AddComponent<TopLeaderboardView>();
+            GameObject content = new GameObject("Content");
+            content.transform.SetParent(viewObject.transform);
+            ScrollRect scrollRect = viewObject.AddComponent<ScrollRect>();
+            Host.Scenes.SetField(view, "aroundMe", true);
+            Host.Scenes.SetField(view, "entryCount", 2);
+            Host.Scenes.SetField(view, "entryPresenterPrefab", prefab);
+            Host.Scenes.SetField(view, "scrollRect", scrollRect);
+            Host.Scenes.SetField(view, "content", content.transform);
+
+            view.ShowContent(true);
+            EngineLoop.RunSeconds(0.2f);
+
+            // Two rows around Ann, second of three: Bob above her, Cid left out.
+            List<LeaderboardEntryPresenter> rows = content.GetComponentsInChildren<LeaderboardEntryPresenter>()
+                .Where(r => r.gameObject.activeSelf).ToList();
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(new[] { "Bob", "Ann" }, rows.Select(r => r.PlayerName));
+            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank));
+            Assert.Equal(new[] { 60, 30 }, rows.Select(r => r.PrimaryScore));
+            Assert.Equal(new[] { false, true }, rows.Select(r => r.Selected));
+            // Bob's deck comes from the server; Ann's own row shows her local active deck.
+            Assert.Equal(new[] { bobsCard }, rows[0].Deck.Select(c => c.Name));
+            Assert.Same(Player.ActiveBattleDeck, rows[1].Deck);
+            // Ann's row is the last of two, so the list scrolls to the bottom.
+            Assert.Equal(0f, scrollRect.verticalNormalizedPosition);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void PagesFollowTheOffsetAndAMissingOwnRowOrLoginIsAnError()
+        {
+            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
+
+            // A guest is refused without asking the server.
+            LeaderboardsController.LeaderboardResult guest = Fetch(2, 0, false, false);
+            Assert.Equal(GSError.NotLoggedIn, guest.Error);
+            Assert.Null(guest.Leaderboard);
+
+            EnterAndWin("Bob", 3);
+            EnterAndWin("Cid", 2);
+            EnterAndWin("Dan", 1);
+
+            // From the offset on, with the ranks of the whole board; past the end, no rows.
+            LeaderboardsController.Leaderboard page = Fetch(2, 1, false, false).Leaderboard;
+            Assert.Equal(2, page.Count);
+            Assert.Equal(new[] { "Cid", "Dan" }, page.Entries.Select(e => e.DisplayName));
+            Assert.Equal(new long[] { 2, 3 }, page.Entries.Select(e => e.Rank));
+            Assert.Equal(new long[] { 60, 30 }, page.Entries.Select(e => e.Primary));
+            Assert.Equal(Forever.Authenticator.UserId, page.Entries[1].UserId);
+            LeaderboardsController.LeaderboardResult past = Fetch(2, 5, false, false);
+            Assert.True(past.Success);
+            Assert.Equal(0, past.Leaderboard.Count);
+
+            // Friends only: the stand-in server keeps no friends, so the player's own row alone.
+            LeaderboardsController.Leaderboard friends = Fetch(10, 0, true, true).Leaderboard;
+            Assert.Equal(new[] { "Dan" }, friends.Entries.Select(e => e.DisplayName));
+            Assert.Equal(1, friends.Entries[0].Rank);
+
+            // A player who has not entered the tournament has no row: the server's NO_ENTRY maps
+            // to NoLeaderboardEntry around the player, while the top of the board still loads.
+            RegisterAndLogIn("Eve");
+            LeaderboardsController.LeaderboardResult aroundEve = Fetch(2, 0, true, false);
+            Assert.Equal(GSError.NoLeaderboardEntry, aroundEve.Error);
+            Assert.Null(aroundEve.Leaderboard);
+            Assert.Equal(3, Fetch(10, 0, false, false).Leaderboard.Count);
+        }
+
+        /// <summary>Registers a new player, enters the tournament with it and wins matches.</summary>
+        private static void EnterAndWin(string name, int wins)
+        {
+            RegisterAndLogIn(name);
+            Player.AddCoins(100);
+            Assert.True(Run(Tournaments.FetchTournament).Success);
+            Assert.True(Run(cb => Tournaments.EnterTournament(Player, cb)).Success);
+            for (int i = 0; i < wins; i++)
+            {
+                Assert.True(Run(cb => Tournaments.RetrieveMatch(Player, cb)).Success);
+                OnlinePlayer opponent = Tournaments.StartMatch();
+                Assert.True(Run(cb => Tournaments.WinMatch(Player, opponent, cb)).Success);
+            }
+        }
+
+        private static void RegisterAndLogIn(string name)
+        {
+            GSError error = GSError.Other;
+            Forever.Authenticator.Register(name, name.ToLowerInvariant(), "secret", r => error = r.Error);
+            EngineLoop.RunSeconds(0.1f);
+            Assert.Equal(GSError.None, error);
+        }
+
+        private static LeaderboardsController.LeaderboardResult Fetch(int count, int offset, bool aroundMe, bool friendsOnly)
+        {
+            LeaderboardsController.LeaderboardResult result = null;
+            Forever.LeaderboardsController.GetLeaderboardData(count, offset, aroundMe, friendsOnly, r => result = r);
+            EngineLoop.RunSeconds(0.1f);
+            Assert.NotNull(result);
+            return result;
+        }
+
+        private static GameSparksControllerBase.Result Run(Action<Action<GameSparksControllerBase.Result>> call)
+        {
+            GameSparksControllerBase.Result result = null;
+            call(r => result = r);
+            EngineLoop.RunSeconds(0.1f);
+            Assert.NotNull(result);
+            return result;
+        }
+    }
+}

@@ -176,14 +176,16 @@ namespace MELROREN.GameSparks
         /// <returns>The opened pack, or null when none of that type is pending.</returns>
         public CardPack ApplyPendingCardPackTournamentReward(CardPackType packType)
         {
-            Reward found = _pendingTournamentRewards.Find(reward => reward is CardPackReward && ((CardPackReward)reward).PackType == packType);
-            if (found == null)
-            {
-                return null;
-            }
-            _pendingTournamentRewards.Remove(found);
-            found.Apply();
-            return ((CardPackReward)found).CreatedPack;
+            return ApplyPendingCardPack(_pendingTournamentRewards, packType);
+        }
+
+        /// <summary>
+        /// Opens one pending league pack of that type into the player's cards.
+        /// </summary>
+        /// <returns>The opened pack, or null when none of that type is pending.</returns>
+        public CardPack ApplyPendingCardPackLeagueReward(CardPackType packType)
+        {
+            return ApplyPendingCardPack(_pendingLeagueRewards, packType);
         }
 
         /// <summary>
@@ -224,6 +226,21 @@ namespace MELROREN.GameSparks
             {
                 EventTools.Fire(PendingRewardsChangedEvent);
             }
+        }
+
+        /// <summary>
+        /// Applies and removes the first pending pack of that type.
+        /// </summary>
+        private static CardPack ApplyPendingCardPack(List<Reward> pending, CardPackType packType)
+        {
+            Reward found = pending.Find(reward => reward is CardPackReward && ((CardPackReward)reward).PackType == packType);
+            if (found == null)
+            {
+                return null;
+            }
+            pending.Remove(found);
+            found.Apply();
+            return ((CardPackReward)found).CreatedPack;
         }
 
         /// <summary>

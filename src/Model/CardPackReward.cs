@@ -47,6 +47,15 @@ namespace MELROREN.Model
 
         public CardPack CreatedPack { get; private set; }
 
+        /// <summary>
+        /// Packs granted: one reward is always one pack (a payload with several packs gives
+        /// several rewards).
+        /// </summary>
+        public int Amount
+        {
+            get { return 1; }
+        }
+
         #region implemented abstract members of Reward
 
         public override void Apply()

@@ -22,7 +22,7 @@ namespace MELROREN.UI {
         /// <summary>
         /// Can be called again on the same alert; the previous card presenter is destroyed first.
         /// </summary>
-        public void Init(CardProperties card, int level) {
+        public void Init(CardProperties card, int level = 1) {
             if(Card != null) Destroy(Card.gameObject);
 
             Card = Instantiate(cardPresenterPrefab);

@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Linq;
+using MELROREN.Controller;
+using MELROREN.MultiTouch;
+using MELROREN.UI.WorldMap;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The world map scene: territories and checkpoints laid out from the map's data, and
+    /// territory selection.
+    /// </summary>
+    public class WorldMapTests : System.IDisposable
+    {
+        private readonly TestGame _game = new TestGame();
+
+        public void Dispose()
+        {
+            _game.Dispose();
+        }
+
+        [Fact]
+        public void TheMapShowsTheTerritoriesAndCheckpointsOfItsDataAndSelectingOneTellsItsIndex()
+        {
+            CampaignController campaign = RootController.Instance.CampaignController;
+            MapPresenter map = CreateMap();
+            Transform fancyMap = Object.FindObjectOfType<FancyMapPresenter>().transform;
+            MapViewDirector director = Object.FindObjectOfType<MapViewDirector>();
+            var selected = new List<int>();
+            director.OnTerritorySelectedEvent += selected.Add;
+
+            // The scene's baked territories are rebuilt from the data, one of each.
+            TerritoryPresenter[] territories = fancyMap.GetComponentsInChildren<TerritoryPresenter>();
+            Assert.Equal(new[] { "Territory1", "Territory2" }, territories.Select(t => t.name));
+            Assert.Equal(new Vector3(300f, 0f, 0f), territories[1].RectTransform.localPosition);
+            Assert.Equal(new Vector2(400f, 400f), territories[1].RectTransform.sizeDelta);
+            Assert.Equal(5, territories[1].PolygonCollider.GetPath(0).Length);
+            Assert.Same(campaign.GetTerritory(1), territories[1].TerritoryData);
+            CheckpointPresenter last = map.GetCheckpointPresenter(campaign.GetCheckpoint(1, 2));
+            Assert.Same(territories[1].transform, last.transform.parent);
+            Assert.Equal(new Vector3(120f, 50f, 0f), last.RectTransform.localPosition);
+            // A new player has reached the first checkpoint of the first territory only.
+            Assert.Equal(new[] { true, false, false, false, false, false },
+                territories.SelectMany(t => t.CheckpointPresenters).Select(c => c.IsReached));
+
+            // The locked territory cannot be entered; the unlocked one is focused and reported.
+            territories[1].OnPointerClick(new PointerEventData(null));
+            territories[0].OnPointerClick(new PointerEventData(null));
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal(0, director.CurrentTerritoryIndex);
+            Vector3 cameraAt = map.MapCamera.transform.position;
+            Assert.Equal(-300f, cameraAt.x, 1);
+            Assert.Equal(0f, cameraAt.y, 1);
+
+            director.ShowOverview();
+            Assert.Equal(new[] { 0, -1 }, selected);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void APinchZoomsAroundTheFingersWithinStretchedLimitsAndSpringsBackWhenReleased()
+        {
+            MapPresenter map = CreateMap();
+            Camera camera = map.MapCamera;
+            map.ZoomOutMaximally();
+            Assert.Equal(400f, camera.orthographicSize, 2);
+
+            // Fingers spreading from 100 to 125 px apart zoom in by 1.25, keeping the map point
+            // under their centre in place.
+            Vector2 centre = new Vector2(740f, 960f);
+            Vector3 pointUnderFingers = camera.ScreenToWorldPoint(centre);
+            var spread = new PinchEventData(null, centre - new Vector2(50f, 0f), centre + new Vector2(50f, 0f),
+                centre - new Vector2(62.5f, 0f), centre + new Vector2(62.5f, 0f));
+            map.OnBeginPinch(spread);
+            map.OnPinch(spread);
+            Assert.Equal(320f, camera.orthographicSize, 2);
+            Assert.Equal(pointUnderFingers.x, camera.ScreenToWorldPoint(centre).x, 1);
+
+            // Closing them far zooms out no further than the widest view plus the stretch, and
+            // the view springs back to the widest when they lift.
+            var close = new PinchEventData(null, centre - new Vector2(100f, 0f), centre + new Vector2(100f, 0f),
+                centre - new Vector2(25f, 0f), centre + new Vector2(25f, 0f));
+            map.OnPinch(close);
+            Assert.Equal(500f, camera.orthographicSize, 2);
+            map.OnEndPinch(close);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(400f, camera.orthographicSize, 2);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The world map scene as its objects and the MapPresenter's fields hold it, with the
+        /// territories baked in from the data as the editor leaves them.
+        /// </summary>
+        private static MapPresenter CreateMap()
+        {
+            GameObject root = new GameObject("WorldMap", typeof(RectTransform));
+            root.SetActive(false);
+            GameObject fancyMap = new GameObject("FancyMap", typeof(RectTransform));
+            fancyMap.transform.SetParent(root.transform);
+
+            GameObject territoryPrefab = new GameObject("TerritoryPrefab", typeof(RectTransform));
+            territoryPrefab.AddComponent<PolygonCollider2D>();
+            GameObject name = new GameObject("Name", typeof(RectTransform));
+            name.transform.SetParent(territoryPrefab.transform);
+            name.AddComponent<CanvasGroup>();
+            GameObject checkpointPrefab = new GameObject("CheckpointPrefab", typeof(RectTransform));
+
+            GameObject clamp = new GameObject("Clamp", typeof(RectTransform));
+            ((RectTransform)clamp.transform).sizeDelta = new Vector2(1400f, 800f);
+            GameObject dragTarget = new GameObject("DragTarget", typeof(RectTransform));
+            Camera camera = new GameObject("Camera").AddComponent<Camera>();
+            camera.transform.SetParent(dragTarget.transform);
+            camera.aspect = 1.5f;
+
+            MapViewDirector director = new GameObject("Director").AddComponent<MapViewDirector>();
+            MapPresenter map = root.AddComponent<MapPresenter>();
+            Host.Scenes.SetField(director, "mapPresenter", map);
+            Host.Scenes.SetField(map, "worldmapPropertiesFile", Resources.Load<TextAsset>("worldmap"));
+            Host.Scenes.SetField(map, "territoryPrefab", territoryPrefab.AddComponent<TerritoryPresenter>());
+            Host.Scenes.SetField(map, "checkpointPrefab", checkpointPrefab.AddComponent<CheckpointPresenter>());
+            Host.Scenes.SetField(map, "mapViewDirector", director);
+            Host.Scenes.SetField(map, "dragTarget", (RectTransform)dragTarget.transform);
+            Host.Scenes.SetField(map, "clampTransform", (RectTransform)clamp.transform);
+            Host.Scenes.SetField(map, "zoomCamera", camera);
+            Host.Scenes.SetField(map, "fancyMap", fancyMap.AddComponent<FancyMapPresenter>());
+            Host.Scenes.SetField(map, "territorySwitchCurve", AnimationCurve.EaseInOut(0f, 0f, 0.5f, 1f));
+            Host.Scenes.SetField(map, "territoryFadeCurve", AnimationCurve.Linear(0f, 0f, 0.3f, 1f));
+            Host.Scenes.SetField(map, "extendedZoomOutRange", 100f);
+            Host.Scenes.SetField(map, "pinchFalloffCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            Host.Scenes.SetField(map, "pinchPullBackCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            Host.Scenes.SetField(map, "pinchPullBackDuration", 0.25f);
+            map.LoadMapVisuals();
+
+            root.SetActive(true);
+            EngineLoop.Frame();
+            return map;
+        }
+    }
+}

@@ -20,7 +20,7 @@ public class EnergyBarSegment : MonoBehaviour
     [SerializeField]
     private GameObject disappearAnimationPrefab = null;
 
-    public void SetFill(bool filled, float preFillProgress)
+    public void SetFill(bool filled, float preFillProgress = 1.0f)
     {
         this.preFill.fillAmount = preFillProgress;
         this.fill.fillAmount = filled ? 1.0f : 0.0f;

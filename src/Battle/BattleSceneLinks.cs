@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using IXBERO.PopupSystem;
-
 using MELROREN.EndOfBattle;
 using MELROREN.UI;
 using MELROREN.Battle.Card;

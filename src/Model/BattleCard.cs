@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MELROREN.Controller;
 using MELROREN.Properties;
 
 namespace MELROREN.Model
@@ -101,6 +102,19 @@ namespace MELROREN.Model
         public float StunDuration { get { return Properties.StunDurationInSeconds; } }
 
         public float HealAmount { get { return Properties.GetHealAmountAtLevel(Level); } }
+
+        /// <summary>
+        /// A fresh poison effect at the card's level on every read, so each poisoned target ticks
+        /// on its own clock.
+        /// </summary>
+        public DamageOverTime PoisonInfliction
+        {
+            get
+            {
+                return new DamageOverTime(CardProperties.Trait.Poison, Properties.GetPoisonDamageAtLevel(Level),
+                    Properties.PoisonTicks, Properties.PoisonTickDurationInSeconds);
+            }
+        }
 
         /// <summary>
         /// Advances the card's clocks by one battle step. A stunned card's deployment and attack

@@ -24,7 +24,11 @@ namespace Game.Tests
         /// <summary>Ends a battle at the checkpoint as the checkpoint battle controller does.</summary>
         private static void Battle(CheckpointData checkpoint, bool won)
         {
-            var result = new BattleResult { PlayerWon = won, Checkpoint = checkpoint };
+            var result = new BattleResult
+            {
+                Result = won ? BattleResult.ResultType.PlayerWon : BattleResult.ResultType.OpponentWon,
+                Checkpoint = checkpoint
+            };
             if (won && checkpoint.ClaimGoody())
             {
                 result.GoodyCoins = 5;

@@ -34,57 +34,6 @@ namespace Game.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
-        private static T MakeAlertPrefab<T>(string name) where T : Alert
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(false);
-            T alert = go.AddComponent<T>();
-            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
-            return alert;
-        }
-
-        private static Button MakeButton(string name, Transform parent)
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent);
-            Button button = go.AddComponent<Button>();
-            button.targetGraphic = go.AddComponent<Image>();
-            new GameObject("Label", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform);
-            return button;
-        }
-
-        private static GenericAlert MakeGenericAlertPrefab()
-        {
-            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
-            GameObject message = new GameObject("Message", typeof(RectTransform), typeof(Text));
-            message.transform.SetParent(alert.transform);
-            GameObject buttons = new GameObject("Buttons", typeof(RectTransform));
-            buttons.transform.SetParent(alert.transform);
-            Button template = MakeButton("ButtonTemplate", alert.transform);
-            template.gameObject.SetActive(false);
-            Host.Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
-            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
-            Host.Scenes.SetField(alert, "buttonPrefab", template);
-            Host.Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
-            return alert;
-        }
-
-        /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>
-        private static AlertController MakeController(params Alert[] prefabs)
-        {
-            GameObject go = new GameObject("Alerts", typeof(RectTransform));
-            go.SetActive(false);
-            AlertController controller = go.AddComponent<AlertController>();
-            Button overlay = MakeButton("Overlay", go.transform);
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
-            Host.Scenes.SetField(controller, "overlay", overlay.gameObject);
-            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
-            go.SetActive(true);
-            return controller;
-        }
-
         private static void Press(Button button)
         {
             button.OnPointerClick(new PointerEventData(null));
@@ -115,7 +64,7 @@ namespace Game.Tests
         public void StorageCheckerShowsTheWriteFailureAlertAndItsButtonQuitsTheApp()
         {
             EngineLoop.Reset();
-            AlertController controller = MakeController(MakeGenericAlertPrefab());
+            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab());
             GenericAlert alert = controller.GetAlert<GenericAlert>();
             // A data folder under a plain file cannot be created, so saving fails.
             string blocker = Path.Combine(_folder, "blocker");
@@ -146,7 +95,7 @@ namespace Game.Tests
         public void ASecondShowWaitsForItsAlertToHideAndShowAfterOthersWaitsForEveryAlert()
         {
             EngineLoop.Reset();
-            AlertController controller = MakeController(MakeGenericAlertPrefab(), MakeAlertPrefab<PlainAlert>("PlainAlert"));
+            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab(), TestAlerts.MakeAlertPrefab<PlainAlert>("PlainAlert"));
             GenericAlert generic = controller.GetAlert<GenericAlert>();
             PlainAlert plain = controller.GetAlert<PlainAlert>();
             List<string> log = new List<string>();
@@ -200,7 +149,7 @@ namespace Game.Tests
         public void AnimatedAlertsAreUpUntilTheirAnimationEndsAndAShowBetweenTwoHidesIsDropped()
         {
             EngineLoop.Reset();
-            PlainAlert prefab = MakeAlertPrefab<PlainAlert>("Spinner");
+            PlainAlert prefab = TestAlerts.MakeAlertPrefab<PlainAlert>("Spinner");
             GameObject animations = new GameObject("Animations");
             animations.transform.SetParent(prefab.transform);
             foreach (string key in new[] { "Alert.Show.Fade", "Alert.Hide.Fade" })
@@ -214,7 +163,7 @@ namespace Game.Tests
                 animation.enabled = false;
             }
             Host.Scenes.SetField(prefab, "animationsObject", animations);
-            AlertController controller = MakeController(prefab);
+            AlertController controller = TestAlerts.MakeController(prefab);
             // Listeners may subscribe before the first show, as the tutorials do.
             PlainAlert alert = controller.GetAlert<PlainAlert>();
             int shownEvents = 0;
@@ -252,7 +201,7 @@ namespace Game.Tests
         public void ClosingAYesNoAlertWithoutAPressAnswersNoAndOnlyCancellableAlertsCloseOnTheOverlay()
         {
             EngineLoop.Reset();
-            AlertController controller = MakeController(MakeGenericAlertPrefab());
+            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab());
             GenericAlert alert = controller.GetAlert<GenericAlert>();
             Button overlay = controller.Overlay.GetComponent<Button>();
             Button close = alert.transform.Find("Close").GetComponent<Button>();

@@ -137,17 +137,6 @@ namespace Game.Tests
             Assert.True(Player.Coins > coins || Player.FoundCardCollection.Count > 0);
         }
 
-        /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
-        private static T MakeAlertPrefab<T>(string name) where T : Alert
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(false);
-            T alert = go.AddComponent<T>();
-            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
-            return alert;
-        }
-
         private static GameObject AddChild(Component parent, string name, params Type[] components)
         {
             GameObject go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
@@ -157,7 +146,7 @@ namespace Game.Tests
 
         private static OpenPackAlert MakeOpenPackAlertPrefab()
         {
-            OpenPackAlert alert = MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
+            OpenPackAlert alert = TestAlerts.MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
             foreach (string text in new[] { "packNameText", "timeText", "speedUpCostText" })
             {
                 Host.Scenes.SetField(alert, text, AddChild(alert, text, typeof(Text)).GetComponent<Text>());
@@ -167,32 +156,6 @@ namespace Game.Tests
                 Host.Scenes.SetField(alert, button, AddChild(alert, button));
             }
             return alert;
-        }
-
-        private static GenericAlert MakeGenericAlertPrefab()
-        {
-            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
-            GameObject buttons = AddChild(alert, "Buttons");
-            GameObject template = AddChild(alert, "ButtonTemplate", typeof(Button), typeof(Image));
-            AddChild(template.transform, "Label", typeof(Text));
-            template.SetActive(false);
-            Host.Scenes.SetField(alert, "messageText", AddChild(alert, "Message", typeof(Text)).GetComponent<Text>());
-            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
-            Host.Scenes.SetField(alert, "buttonPrefab", template.GetComponent<Button>());
-            Host.Scenes.SetField(alert, "closeButton", AddChild(alert, "Close", typeof(Button), typeof(Image)).GetComponent<Button>());
-            return alert;
-        }
-
-        private static AlertController MakeAlertController(params Alert[] prefabs)
-        {
-            GameObject go = new GameObject("Alerts", typeof(RectTransform));
-            go.SetActive(false);
-            AlertController controller = go.AddComponent<AlertController>();
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
-            Host.Scenes.SetField(controller, "overlay", AddChild(controller, "Overlay", typeof(Button), typeof(Image)));
-            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
-            go.SetActive(true);
-            return controller;
         }
 
         private static OpenPackAlert ShowOpenPackAlert(AlertController alerts, int slot)
@@ -211,7 +174,7 @@ namespace Game.Tests
         [Fact]
         public void TheOpenPackAlertStartsUnlockingASlotAndSendsThePlayerShortOfDiamondsToTheShop()
         {
-            AlertController alerts = MakeAlertController(MakeOpenPackAlertPrefab(), MakeGenericAlertPrefab());
+            AlertController alerts = TestAlerts.MakeController(MakeOpenPackAlertPrefab(), TestAlerts.MakeGenericAlertPrefab());
             Packs.AddCardPackPromise(CardPackType.Bronze, 1);
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
 

@@ -96,45 +96,6 @@ namespace Game.Tests
             return conflict.Value;
         }
 
-        private static Button MakeButton(string name, Transform parent)
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent);
-            Button button = go.AddComponent<Button>();
-            button.targetGraphic = go.AddComponent<Image>();
-            new GameObject("Label", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform);
-            return button;
-        }
-
-        /// <summary>The alert root of a scene with a GenericAlert, as AlertTests builds it.</summary>
-        private static GenericAlert MakeAlerts()
-        {
-            GameObject prefab = new GameObject("GenericAlert", typeof(RectTransform));
-            prefab.SetActive(false);
-            GenericAlert alert = prefab.AddComponent<GenericAlert>();
-            Host.Scenes.SetField(alert, "canvas", prefab.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-            GameObject message = new GameObject("Message", typeof(RectTransform), typeof(Text));
-            message.transform.SetParent(prefab.transform);
-            GameObject buttons = new GameObject("Buttons", typeof(RectTransform));
-            buttons.transform.SetParent(prefab.transform);
-            Button template = MakeButton("ButtonTemplate", prefab.transform);
-            template.gameObject.SetActive(false);
-            Host.Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
-            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
-            Host.Scenes.SetField(alert, "buttonPrefab", template);
-            Host.Scenes.SetField(alert, "closeButton", MakeButton("Close", prefab.transform));
-
-            GameObject go = new GameObject("Alerts", typeof(RectTransform));
-            go.SetActive(false);
-            AlertController controller = go.AddComponent<AlertController>();
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert> { alert });
-            Host.Scenes.SetField(controller, "overlay", MakeButton("Overlay", go.transform).gameObject);
-            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
-            go.SetActive(true);
-            return controller.GetAlert<GenericAlert>();
-        }
-
         /// <summary>The alert's answer button with that label ("yes" or "no").</summary>
         private static void Answer(GenericAlert alert, string label)
         {
@@ -166,7 +127,7 @@ namespace Game.Tests
 
             ((Dictionary<string, object>)save["Player"])["Coins"] = 999;
             PushFromOtherDevice(Storage.DictToString(save), 1);
-            GenericAlert alert = MakeAlerts();
+            GenericAlert alert = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
             RootController first = RootController.Instance;
             EngineLoop.ApplicationPause(true);
             EngineLoop.ApplicationPause(false);
@@ -232,7 +193,7 @@ namespace Game.Tests
                 Assert.True(HasConflict());
 
                 // "No" keeps the local game: it is pushed, and the other device's push is known.
-                GenericAlert alert = MakeAlerts();
+                GenericAlert alert = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
                 CloudSave.SynchronizeCloudSave();
                 Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 1.0f));
                 Answer(alert, "no");

@@ -35,11 +35,7 @@ namespace Game.Tests
 
         private static BuyMoreCoinsAlert MakeBuyMoreCoinsAlertPrefab()
         {
-            GameObject go = new GameObject("BuyMoreCoinsAlert", typeof(RectTransform));
-            go.SetActive(false);
-            BuyMoreCoinsAlert alert = go.AddComponent<BuyMoreCoinsAlert>();
-            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            BuyMoreCoinsAlert alert = TestAlerts.MakeAlertPrefab<BuyMoreCoinsAlert>("BuyMoreCoinsAlert");
             CoinShopItemPresenter item = MakeChild<CoinShopItemPresenter>("CoinShopItem", alert.transform);
             Host.Scenes.SetField(item, "coinsAmountText", MakeChild<Text>("Coins", item.transform));
             Host.Scenes.SetField(item, "diamondCostText", MakeChild<Text>("Cost", item.transform));
@@ -54,11 +50,7 @@ namespace Game.Tests
         public void BuyMoreCoinsOffersThePackageCoveringTheShortfallAndBuysItOnceDiamondsSuffice()
         {
             _game = new TestGame();
-            GameObject root = new GameObject("Alerts", typeof(RectTransform));
-            root.SetActive(false);
-            AlertController controller = root.AddComponent<AlertController>();
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert> { MakeBuyMoreCoinsAlertPrefab() });
-            root.SetActive(true);
+            AlertController controller = TestAlerts.MakeController(MakeBuyMoreCoinsAlertPrefab());
 
             Player player = RootController.Instance.Player;
             player.SpendDiamonds((int)player.Diamonds);

@@ -69,21 +69,7 @@ namespace Game.Tests
 
         private static void AddAlerts()
         {
-            GameObject go = new GameObject("Alerts", typeof(RectTransform));
-            go.SetActive(false);
-            AlertController controller = go.AddComponent<AlertController>();
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert> { MakeGenericAlertPrefab(), MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab() });
-            go.SetActive(true);
-        }
-
-        private static T MakeAlertPrefab<T>(string name) where T : Alert
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(false);
-            T alert = go.AddComponent<T>();
-            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
-            return alert;
+            TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab(), TestAlerts.MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab());
         }
 
         private static T MakeChild<T>(string name, Transform parent) where T : Component
@@ -93,27 +79,9 @@ namespace Game.Tests
             return go.AddComponent<T>();
         }
 
-        private static Button MakeButton(string name, Transform parent)
-        {
-            Button button = MakeChild<Button>(name, parent);
-            MakeChild<Text>("Label", button.transform);
-            return button;
-        }
-
-        private static GenericAlert MakeGenericAlertPrefab()
-        {
-            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
-            Button template = MakeButton("ButtonTemplate", alert.transform);
-            template.gameObject.SetActive(false);
-            Host.Scenes.SetField(alert, "messageText", MakeChild<Text>("Message", alert.transform));
-            Host.Scenes.SetField(alert, "buttonContainer", MakeChild<RectTransform>("Buttons", alert.transform));
-            Host.Scenes.SetField(alert, "buttonPrefab", template);
-            return alert;
-        }
-
         private static PurchaseCardAlert MakePurchaseCardAlertPrefab()
         {
-            PurchaseCardAlert alert = MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
+            PurchaseCardAlert alert = TestAlerts.MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
             UIBareCardPresenter card = MakeChild<UIBareCardPresenter>("CardPrefab", alert.transform);
             Host.Scenes.SetField(card, "backImage", MakeChild<Image>("Back", card.transform));
             Host.Scenes.SetField(card, "frontImage", MakeChild<Image>("Front", card.transform));
@@ -128,7 +96,7 @@ namespace Game.Tests
             }
             foreach (string field in new[] { "buyOneButton", "buyFiveButton", "buyXButton" })
             {
-                Host.Scenes.SetField(alert, field, MakeButton(field, alert.transform));
+                Host.Scenes.SetField(alert, field, TestAlerts.MakeButton(field, alert.transform));
             }
             return alert;
         }

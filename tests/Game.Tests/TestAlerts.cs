@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using IXBERO.AlertSystem;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Alert prefabs and the alert root as a scene holds them, built in code.
+    /// </summary>
+    public static class TestAlerts
+    {
+        /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
+        public static T MakeAlertPrefab<T>(string name) where T : Alert
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            T alert = go.AddComponent<T>();
+            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
+            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            return alert;
+        }
+
+        public static Button MakeButton(string name, Transform parent)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent);
+            Button button = go.AddComponent<Button>();
+            button.targetGraphic = go.AddComponent<Image>();
+            new GameObject("Label", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform);
+            return button;
+        }
+
+        public static GenericAlert MakeGenericAlertPrefab()
+        {
+            GenericAlert alert = MakeAlertPrefab<GenericAlert>("GenericAlert");
+            GameObject message = new GameObject("Message", typeof(RectTransform), typeof(Text));
+            message.transform.SetParent(alert.transform);
+            GameObject buttons = new GameObject("Buttons", typeof(RectTransform));
+            buttons.transform.SetParent(alert.transform);
+            Button template = MakeButton("ButtonTemplate", alert.transform);
+            template.gameObject.SetActive(false);
+            Host.Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
+            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
+            Host.Scenes.SetField(alert, "buttonPrefab", template);
+            Host.Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
+            return alert;
+        }
+
+        /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>
+        public static AlertController MakeController(params Alert[] prefabs)
+        {
+            GameObject go = new GameObject("Alerts", typeof(RectTransform));
+            go.SetActive(false);
+            AlertController controller = go.AddComponent<AlertController>();
+            Button overlay = MakeButton("Overlay", go.transform);
+            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
+            Host.Scenes.SetField(controller, "overlay", overlay.gameObject);
+            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            go.SetActive(true);
+            return controller;
+        }
+    }
+}

@@ -64,7 +64,7 @@ namespace Game.Tests
         public void StorageCheckerShowsTheWriteFailureAlertAndItsButtonQuitsTheApp()
         {
             EngineLoop.Reset();
-            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab());
+            AlertController controller = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab());
             GenericAlert alert = controller.GetAlert<GenericAlert>();
             // A data folder under a plain file cannot be created, so saving fails.
             string blocker = Path.Combine(_folder, "blocker");
@@ -95,7 +95,7 @@ namespace Game.Tests
         public void ASecondShowWaitsForItsAlertToHideAndShowAfterOthersWaitsForEveryAlert()
         {
             EngineLoop.Reset();
-            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab(), TestAlerts.MakeAlertPrefab<PlainAlert>("PlainAlert"));
+            AlertController controller = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab(), Host.Alerts.MakeAlertPrefab<PlainAlert>("PlainAlert"));
             GenericAlert generic = controller.GetAlert<GenericAlert>();
             PlainAlert plain = controller.GetAlert<PlainAlert>();
             List<string> log = new List<string>();
@@ -149,7 +149,7 @@ namespace Game.Tests
         public void AnimatedAlertsAreUpUntilTheirAnimationEndsAndAShowBetweenTwoHidesIsDropped()
         {
             EngineLoop.Reset();
-            PlainAlert prefab = TestAlerts.MakeAlertPrefab<PlainAlert>("Spinner");
+            PlainAlert prefab = Host.Alerts.MakeAlertPrefab<PlainAlert>("Spinner");
             GameObject animations = new GameObject("Animations");
             animations.transform.SetParent(prefab.transform);
             foreach (string key in new[] { "Alert.Show.Fade", "Alert.Hide.Fade" })
@@ -163,7 +163,7 @@ namespace Game.Tests
                 animation.enabled = false;
             }
             Host.Scenes.SetField(prefab, "animationsObject", animations);
-            AlertController controller = TestAlerts.MakeController(prefab);
+            AlertController controller = Host.Alerts.MakeController(prefab);
             // Listeners may subscribe before the first show, as the tutorials do.
             PlainAlert alert = controller.GetAlert<PlainAlert>();
             int shownEvents = 0;
@@ -201,7 +201,7 @@ namespace Game.Tests
         public void ClosingAYesNoAlertWithoutAPressAnswersNoAndOnlyCancellableAlertsCloseOnTheOverlay()
         {
             EngineLoop.Reset();
-            AlertController controller = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab());
+            AlertController controller = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab());
             GenericAlert alert = controller.GetAlert<GenericAlert>();
             Button overlay = controller.Overlay.GetComponent<Button>();
             Button close = alert.transform.Find("Close").GetComponent<Button>();

@@ -146,7 +146,7 @@ namespace Game.Tests
 
         private static OpenPackAlert MakeOpenPackAlertPrefab()
         {
-            OpenPackAlert alert = TestAlerts.MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
+            OpenPackAlert alert = Host.Alerts.MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
             foreach (string text in new[] { "packNameText", "timeText", "speedUpCostText" })
             {
                 Host.Scenes.SetField(alert, text, AddChild(alert, text, typeof(Text)).GetComponent<Text>());
@@ -174,7 +174,7 @@ namespace Game.Tests
         [Fact]
         public void TheOpenPackAlertStartsUnlockingASlotAndSendsThePlayerShortOfDiamondsToTheShop()
         {
-            AlertController alerts = TestAlerts.MakeController(MakeOpenPackAlertPrefab(), TestAlerts.MakeGenericAlertPrefab());
+            AlertController alerts = Host.Alerts.MakeController(MakeOpenPackAlertPrefab(), Host.Alerts.MakeGenericAlertPrefab());
             Packs.AddCardPackPromise(CardPackType.Bronze, 1);
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
 

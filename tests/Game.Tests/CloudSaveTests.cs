@@ -127,7 +127,7 @@ namespace Game.Tests
 
             ((Dictionary<string, object>)save["Player"])["Coins"] = 999;
             PushFromOtherDevice(Storage.DictToString(save), 1);
-            GenericAlert alert = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
+            GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
             RootController first = RootController.Instance;
             EngineLoop.ApplicationPause(true);
             EngineLoop.ApplicationPause(false);
@@ -193,7 +193,7 @@ namespace Game.Tests
                 Assert.True(HasConflict());
 
                 // "No" keeps the local game: it is pushed, and the other device's push is known.
-                GenericAlert alert = TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
+                GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
                 CloudSave.SynchronizeCloudSave();
                 Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 1.0f));
                 Answer(alert, "no");

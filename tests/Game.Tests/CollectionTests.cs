@@ -35,7 +35,7 @@ namespace Game.Tests
 
         private static BuyMoreCoinsAlert MakeBuyMoreCoinsAlertPrefab()
         {
-            BuyMoreCoinsAlert alert = TestAlerts.MakeAlertPrefab<BuyMoreCoinsAlert>("BuyMoreCoinsAlert");
+            BuyMoreCoinsAlert alert = Host.Alerts.MakeAlertPrefab<BuyMoreCoinsAlert>("BuyMoreCoinsAlert");
             CoinShopItemPresenter item = MakeChild<CoinShopItemPresenter>("CoinShopItem", alert.transform);
             Host.Scenes.SetField(item, "coinsAmountText", MakeChild<Text>("Coins", item.transform));
             Host.Scenes.SetField(item, "diamondCostText", MakeChild<Text>("Cost", item.transform));
@@ -50,7 +50,7 @@ namespace Game.Tests
         public void BuyMoreCoinsOffersThePackageCoveringTheShortfallAndBuysItOnceDiamondsSuffice()
         {
             _game = new TestGame();
-            AlertController controller = TestAlerts.MakeController(MakeBuyMoreCoinsAlertPrefab());
+            AlertController controller = Host.Alerts.MakeController(MakeBuyMoreCoinsAlertPrefab());
 
             Player player = RootController.Instance.Player;
             player.SpendDiamonds((int)player.Diamonds);

@@ -69,7 +69,7 @@ namespace Game.Tests
 
         private static void AddAlerts()
         {
-            TestAlerts.MakeController(TestAlerts.MakeGenericAlertPrefab(), TestAlerts.MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab());
+            Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab(), Host.Alerts.MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab());
         }
 
         private static T MakeChild<T>(string name, Transform parent) where T : Component
@@ -81,7 +81,7 @@ namespace Game.Tests
 
         private static PurchaseCardAlert MakePurchaseCardAlertPrefab()
         {
-            PurchaseCardAlert alert = TestAlerts.MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
+            PurchaseCardAlert alert = Host.Alerts.MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
             UIBareCardPresenter card = MakeChild<UIBareCardPresenter>("CardPrefab", alert.transform);
             Host.Scenes.SetField(card, "backImage", MakeChild<Image>("Back", card.transform));
             Host.Scenes.SetField(card, "frontImage", MakeChild<Image>("Front", card.transform));
@@ -96,7 +96,7 @@ namespace Game.Tests
             }
             foreach (string field in new[] { "buyOneButton", "buyFiveButton", "buyXButton" })
             {
-                Host.Scenes.SetField(alert, field, TestAlerts.MakeButton(field, alert.transform));
+                Host.Scenes.SetField(alert, field, Host.Alerts.MakeButton(field, alert.transform));
             }
             return alert;
         }

@@ -3,12 +3,12 @@ using IXBERO.AlertSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Game.Tests
+namespace Host
 {
     /// <summary>
-    /// Alert prefabs and the alert root as a scene holds them, built in code.
+    /// Alert prefabs and the alert root as the game's scenes hold them, built in code.
     /// </summary>
-    public static class TestAlerts
+    public static class Alerts
     {
         /// <summary>An alert prefab as the alert scene holds it: inactive, with its canvas and canvas group.</summary>
         public static T MakeAlertPrefab<T>(string name) where T : Alert
@@ -16,8 +16,8 @@ namespace Game.Tests
             GameObject go = new GameObject(name, typeof(RectTransform));
             go.SetActive(false);
             T alert = go.AddComponent<T>();
-            Host.Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
-            Host.Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
+            Scenes.SetField(alert, "canvas", go.AddComponent<Canvas>());
+            Scenes.SetField(alert, "canvasGroup", go.AddComponent<CanvasGroup>());
             return alert;
         }
 
@@ -40,10 +40,10 @@ namespace Game.Tests
             buttons.transform.SetParent(alert.transform);
             Button template = MakeButton("ButtonTemplate", alert.transform);
             template.gameObject.SetActive(false);
-            Host.Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
-            Host.Scenes.SetField(alert, "buttonContainer", buttons.transform);
-            Host.Scenes.SetField(alert, "buttonPrefab", template);
-            Host.Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
+            Scenes.SetField(alert, "messageText", message.GetComponent<Text>());
+            Scenes.SetField(alert, "buttonContainer", buttons.transform);
+            Scenes.SetField(alert, "buttonPrefab", template);
+            Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
             return alert;
         }
 
@@ -54,9 +54,9 @@ namespace Game.Tests
             go.SetActive(false);
             AlertController controller = go.AddComponent<AlertController>();
             Button overlay = MakeButton("Overlay", go.transform);
-            Host.Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
-            Host.Scenes.SetField(controller, "overlay", overlay.gameObject);
-            Host.Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
+            Scenes.SetField(controller, "overlay", overlay.gameObject);
+            Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
             go.SetActive(true);
             return controller;
         }

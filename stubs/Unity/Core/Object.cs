@@ -31,7 +31,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             Object obj = other as Object;
-            if (other != null && obj == null)
+            if (other != null && (object)obj == null)
                 return false;
             return this == obj;
         }
@@ -48,10 +48,11 @@ namespace UnityEngine
 
         public static bool operator ==(Object x, Object y)
         {
-            bool xNull = (object)x == null || x.destroyed;
-            bool yNull = (object)y == null || y.destroyed;
-            if (xNull || yNull)
-                return xNull && yNull;
+            // Only a comparison with null sees a destroyed object as null; two objects compare by reference.
+            if ((object)x == null)
+                return (object)y == null || y.destroyed;
+            if ((object)y == null)
+                return x.destroyed;
             return ReferenceEquals(x, y);
         }
 

@@ -27,9 +27,21 @@ namespace UnityEngine
             return placeholder;
         }
 
-        /// <summary>Art is not shipped: a folder or sprite sheet holds no assets.</summary>
+        /// <summary>
+        /// Art is not shipped: a sprite sheet gives a blank sprite for each slice that sprite-sheets.txt
+        /// names for its folder (the sheets' import settings); anything else holds no assets.
+        /// </summary>
         public static T[] LoadAll<T>(string path) where T : Object
         {
+            string file = FindFile("sprite-sheets");
+            if (typeof(T) != typeof(Sprite) || file == null)
+                return new T[0];
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string[] folderAndSlices = line.Split('=');
+                if (!line.StartsWith("#") && folderAndSlices.Length == 2 && folderAndSlices[0].Trim() == Path.GetDirectoryName(path))
+                    return Array.ConvertAll(folderAndSlices[1].Split(','), slice => (T)Load(slice.Trim(), typeof(T)));
+            }
             return new T[0];
         }
 

@@ -221,7 +221,7 @@ namespace MELROREN.Controller
             // still.
             UpdateTime();
 
-            if (!IsPaused)
+            if (!IsPaused && !_battleEnded)
             {
                 UpdateCardTimers();
                 ProcessActions();

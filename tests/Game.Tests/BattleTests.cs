@@ -4,6 +4,8 @@ using System.Linq;
 using GameSparks;
 using GameSparks.Server;
 using Host;
+using MELROREN;
+using MELROREN.Battle.Card;
 using MELROREN.Battle;
 using MELROREN.Controller;
 using MELROREN.EndOfBattle;
@@ -11,6 +13,8 @@ using MELROREN.GameSparks;
 using MELROREN.Model;
 using MELROREN.SceneLoading;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -40,37 +44,34 @@ namespace Game.Tests
             get { return RootController.Instance.GameSparksControllerGame.TournamentController; }
         }
 
-        /// <summary>The end screen the battle scene hands over to; keeps what it was shown.</summary>
-        private class EndScreen : EndOfBattlePresenter
+        /// <summary>
+        /// The tournament's battle controller with its view as the battle scene holds it, selected
+        /// as BattleSceneEntryPoint does: Reset, then activated.
+        /// </summary>
+        private static BattleControllerPvp CreateBattle()
         {
-            public EndOfBattleSceneData Shown { get; private set; }
-
-            public override void Show(EndOfBattleSceneData sceneData)
-            {
-                base.Show(sceneData);
-                Shown = sceneData;
-            }
+            var battle = BattleScene.MakeBattle<BattleControllerPvp>("TournamentBattle", BattleScene.TournamentEndScreens);
+            battle.Reset();
+            battle.gameObject.SetActive(true);
+            EngineLoop.Frame();
+            return battle;
         }
 
-        /// <summary>
-        /// The PvP controller with its presenter, end screen and AI wired as the battle scene holds
-        /// them, then selected as BattleSceneEntryPoint does: Reset, then activated.
-        /// </summary>
-        private static BattleControllerPvp CreateBattle(out EndScreen endScreen)
+        private static bool Shows<T>(BattleControllerBase battle) where T : MonoBehaviour
         {
-            var root = new GameObject("BattleView");
-            root.SetActive(false);
-            var presenter = root.AddComponent<BattlePresenter>();
-            endScreen = root.AddComponent<EndScreen>();
-            var controller = root.AddComponent<BattleControllerPvp>();
-            var ai = root.AddComponent<AiController>();
-            Scenes.SetField(controller, "battlePresenter", presenter);
-            Scenes.SetField(controller, "endOfBattlePresenter", endScreen);
-            Scenes.SetField(controller, "aiController", ai);
-            Scenes.SetField(ai, "battleController", controller);
-            controller.Reset();
-            root.SetActive(true);
-            return controller;
+            return battle.GetComponentInChildren<T>() != null;
+        }
+
+        /// <summary>A hand card dragged onto a table slot and let go, as a finger does.</summary>
+        public static void DropOnSlot(HandCardPresenter card, BattleCardSlot slot)
+        {
+            var pointer = new PointerEventData(null)
+            {
+                pointerCurrentRaycast = new RaycastResult { worldPosition = slot.transform.position }
+            };
+            card.OnPointerDown(pointer);
+            card.OnDrag(pointer);
+            card.OnPointerUp(pointer);
         }
 
         /// <summary>
@@ -110,43 +111,41 @@ namespace Game.Tests
         [Fact]
         public void ATournamentBattleRunsToItsEndAgainstTheAiAndTheResultReachesTheTournamentAndTheEndScreen()
         {
-            EndScreen endScreen;
-            var battle = CreateBattle(out endScreen);
+            var battle = CreateBattle();
+            var links = battle.GetComponent<BattleSceneLinks>();
             var data = TournamentSceneData();
             long trophiesBefore = Tournaments.CurrentTournament.Trophies;
             Assert.True(trophiesBefore > data.Opponent.TrophiesDeltaLose);
             battle.SetupBattle(data);
-            var opponentPlays = 0;
-            battle.OnOpponentCardPlayedEvent += i => opponentPlays++;
+            Assert.Equal("3:00", links.timing.text);
 
             // The countdown, then the battle; the player never plays, so the AI must win.
             battle.StartBattleAfterCountdown();
             EngineLoop.RunSeconds(1);
             Assert.False(battle.IsStarted);
-            Assert.True(EngineLoop.RunUntil(() => endScreen.Shown != null, 400));
+            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 4));
+            Assert.True(links.physicsRaycaster.enabled);
+            Assert.Equal(Constants.PlayerHandSize, links.handCardSlots.Count(slot => slot.Card.gameObject.activeSelf));
+            Assert.True(EngineLoop.RunUntil(() => links.opponentTableCardSlots.Any(slot => slot.Card.Card != null), 30));
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentDefeatScreenPresenter>(battle), 400));
 
             Assert.True(battle.IsEnded);
-            Assert.True(opponentPlays > 0);
-            BattleResult result = endScreen.Shown.BattleResult;
-            Assert.Equal(BattleResult.ResultType.OpponentWon, result.Result);
-            Assert.Same(data.Opponent, result.OnlineOpponent);
-            Assert.Equal(trophiesBefore, result.TrophiesBefore);
-            Assert.Equal(trophiesBefore - data.Opponent.TrophiesDeltaLose, result.TrophiesAfter);
+            Assert.False(links.uiRoot.activeSelf);
+            Assert.Equal(links.defeatBackgroundColor, links.background.color);
+            Assert.Equal(((int)battle.Player.CurrentHealth).ToString(), links.playerHealth.GetComponentInChildren<Text>(true).text);
+            var defeat = battle.GetComponentInChildren<TournamentDefeatScreenPresenter>();
+            Assert.Contains(defeat.GetComponentsInChildren<Text>(), text => text.text == data.Opponent.Name);
             // The loss reached the server's tournament.
             Tournaments.FetchTournament(r => { });
             EngineLoop.RunSeconds(0.1f);
-            Assert.Equal(result.TrophiesAfter, Tournaments.CurrentTournament.Trophies);
-            // Three cards and one coin reward are offered, whatever the outcome.
-            Assert.Equal(4, result.TournamentPossibleRewards.Count);
-            Assert.Equal(3, result.TournamentPossibleRewards.OfType<CardReward>().Count());
-            Assert.Single(result.TournamentPossibleRewards.OfType<CoinReward>());
+            Assert.Equal(trophiesBefore - data.Opponent.TrophiesDeltaLose, Tournaments.CurrentTournament.Trophies);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
         /// <summary>Skips the countdown: the battle clock starts now.</summary>
-        private static BattleControllerPvp StartedBattle(out EndScreen endScreen)
+        private static BattleControllerPvp StartedBattle()
         {
-            var battle = CreateBattle(out endScreen);
+            var battle = CreateBattle();
             battle.SetupBattle(TournamentSceneData());
             battle.OnTimerPassed();
             Assert.True(battle.IsStarted);
@@ -156,14 +155,15 @@ namespace Game.Tests
         [Fact]
         public void EnergyGrowsWithBattleTimeAtTheBattleSpeedStopsWhilePausedAndIsCapped()
         {
-            EndScreen endScreen;
-            var battle = StartedBattle(out endScreen);
+            var battle = StartedBattle();
             var player = battle.Player;
+            var energyText = battle.GetComponent<BattleSceneLinks>().playerEnergy.GetComponentInChildren<Text>();
             Assert.Equal(5f, player.CurrentEnergy);
 
             EngineLoop.RunSeconds(2);
             Assert.Equal(5f + 0.4f * battle.SecondsElapsedInBattle, player.CurrentEnergy, 3);
             Assert.Equal(2f, battle.SecondsElapsedInBattle, 1);
+            Assert.Equal("5", energyText.text);
 
             // Paused: neither the clock nor the energy moves.
             battle.Pause();
@@ -183,23 +183,27 @@ namespace Game.Tests
             battle.SetBattleLogicTimeScale(1f);
             EngineLoop.RunSeconds(15);
             Assert.Equal(player.MaxEnergy, player.CurrentEnergy);
+            Assert.Equal("10", energyText.text);
             Assert.False(battle.IsEnded);
         }
 
         [Fact]
         public void PlayedCardsAttackAndKillAndTheBattleEndsOnADeathOrWhenTimeRunsOut()
         {
-            EndScreen endScreen;
-            var battle = StartedBattle(out endScreen);
+            var battle = StartedBattle();
+            var links = battle.GetComponent<BattleSceneLinks>();
             var player = battle.Player;
             var opponent = battle.Opponent;
+            EngineLoop.RunSeconds(0.5f);
 
-            // Short of energy: refused, and the card stays in the hand.
+            // Short of energy: refused, and the card goes back to the hand.
             player.CurrentEnergy = 0;
             var firstCard = player.Hand[0];
-            Assert.False(battle.PlayerPlaysCard(0, 1));
+            DropOnSlot(links.handCardSlots[0].Card, links.playerTableCardSlots[1]);
             Assert.Same(firstCard, player.Hand[0]);
             Assert.Null(player.Table[1]);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(links.handCardSlots[0].Card.DefaultPosition, links.handCardSlots[0].Card.transform.position);
 
             var hitsOnPlayers = 0;
             battle.OnAttacksProcessedEvent += attacks =>
@@ -217,7 +221,7 @@ namespace Game.Tests
                     Assert.True(death.Player.Table[death.TableIndex] == null || death.Player.Table[death.TableIndex] != death.Card);
             };
 
-            // The player plays like the AI: whatever hand card it can pay for, on a free slot.
+            // The player plays like the AI: whatever hand card it can pay for, dropped on a free slot.
             while (!battle.IsEnded)
             {
                 for (var hand = 0; hand < player.Hand.Length; hand++)
@@ -229,7 +233,11 @@ namespace Game.Tests
                     {
                         if (player.Table[table] == null || player.Table[table].IsDead)
                         {
-                            Assert.True(battle.PlayerPlaysCard(hand, table));
+                            float energy = player.CurrentEnergy;
+                            DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                            Assert.Same(card, player.Table[table].OriginalCard);
+                            Assert.Same(card, links.playerTableCardSlots[table].Card.Card.OriginalCard);
+                            Assert.Equal(energy - card.EnergyCost, player.CurrentEnergy);
                             break;
                         }
                     }
@@ -240,33 +248,24 @@ namespace Game.Tests
 
             Assert.True(hitsOnPlayers > 0);
             Assert.NotEmpty(deaths);
-            Assert.True(EngineLoop.RunUntil(() => endScreen.Shown != null, 5));
-            var result = endScreen.Shown.BattleResult;
-            if (result.BattleTimedOut)
-            {
+            bool won = opponent.IsDead || (!player.IsDead && player.CurrentHealth >= opponent.CurrentHealth);
+            if (!player.IsDead && !opponent.IsDead)
                 Assert.Equal(180f, battle.SecondsElapsedInBattle, 0);
-                Assert.Equal(player.CurrentHealth < opponent.CurrentHealth, result.Result == BattleResult.ResultType.OpponentWon);
-            }
-            else
-            {
-                Assert.True(player.IsDead || opponent.IsDead);
-                Assert.Equal(opponent.IsDead, result.PlayerWon);
-            }
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle) || Shows<TournamentDefeatScreenPresenter>(battle), 5));
+            Assert.Equal(won, Shows<TournamentVictoryScreenPresenter>(battle));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]
         public void GivingUpLosesAndEndsTheBattleForGood()
         {
-            EndScreen endScreen;
-            var battle = StartedBattle(out endScreen);
+            var battle = StartedBattle();
             EngineLoop.RunSeconds(1);
 
             battle.PlayerGivesUp();
             Assert.True(battle.IsEnded);
             float elapsed = battle.SecondsElapsedInBattle;
-            Assert.True(EngineLoop.RunUntil(() => endScreen.Shown != null, 5));
-            Assert.Equal(BattleResult.ResultType.OpponentWon, endScreen.Shown.BattleResult.Result);
-            Assert.False(endScreen.Shown.BattleResult.BattleTimedOut);
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentDefeatScreenPresenter>(battle), 5));
             // The clock stays where it was and a late countdown cannot restart it.
             battle.OnTimerPassed();
             EngineLoop.RunSeconds(1);

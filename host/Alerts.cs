@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
+using MELROREN.SceneLoading;
+using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -47,6 +49,28 @@ namespace Host
             return alert;
         }
 
+        /// <summary>
+        /// The game's alert root, kept through scene loads until a restart, with the prefab of each alert
+        /// the game shows.
+        /// </summary>
+        public static AlertController Root()
+        {
+            AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), Prefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
+                Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
+                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), Prefab<MinimalCardInfoAlert>(),
+                Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
+                Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
+            root.gameObject.AddComponent<DontDestroyOnLoad>();
+            return root;
+        }
+
+        /// <summary>An alert prefab with its serialized fields wired as the alert scene holds them.</summary>
+        public static T Prefab<T>() where T : Alert
+        {
+            return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
+        }
+
         /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>
         public static AlertController MakeController(params Alert[] prefabs)
         {
@@ -54,9 +78,13 @@ namespace Host
             go.SetActive(false);
             AlertController controller = go.AddComponent<AlertController>();
             Button overlay = MakeButton("Overlay", go.transform);
+            GameObject prefabHolder = Scenes.Child(go, "Prefabs");
+            prefabHolder.SetActive(false);
+            foreach (Alert prefab in prefabs)
+                prefab.transform.SetParent(prefabHolder.transform);
             Scenes.SetField(controller, "alertPrefabs", new List<Alert>(prefabs));
             Scenes.SetField(controller, "overlay", overlay.gameObject);
-            Scenes.SetField(controller, "alertCamera", new GameObject("AlertCamera").AddComponent<Camera>());
+            Scenes.SetField(controller, "alertCamera", Scenes.Child(go, "AlertCamera").AddComponent<Camera>());
             go.SetActive(true);
             return controller;
         }

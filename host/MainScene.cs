@@ -13,31 +13,41 @@ namespace Host
     {
         public static void Compose()
         {
-            // The pager, its one tab view and the background behind the tabs.
+            // The pager with its views and the background behind the tabs.
             GameObject navigation = new GameObject("Navigation", typeof(RectTransform));
-            GameObject campaign = new GameObject("CampaignView", typeof(RectTransform));
-            GameObject background = new GameObject("Background");
-            campaign.transform.SetParent(navigation.transform);
-            background.transform.SetParent(navigation.transform);
-            CampaignViewController campaignView = campaign.AddComponent<CampaignViewController>();
+            NavigationController navigationController = navigation.AddComponent<NavigationController>();
+            ViewController[] views =
+            {
+                Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
+                Add<CardPackView>(navigation, "CardPackView"), Add<PvpViewController>(navigation, "PvpView"),
+                Add<ALDEFENViewController>(navigation, "SocialView"),
+            };
 
-            // The tab bar maps all five tabs; only the buttons in its row are pager tabs, here the campaign's.
+            // The campaign's four card-pack slots.
+            CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
+            SetField(cardPacks, "slots", new[]
+            {
+                Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot1"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot2"),
+                Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot3"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot4"),
+            });
+
+            // The tab bar maps all five tabs; the buttons in its row are the pager's tabs, in their order.
             GameObject tabBar = new GameObject("TabBar");
-            GameObject row = new GameObject("Buttons");
-            row.transform.SetParent(tabBar.transform);
+            tabBar.AddComponent<Animator>();
+            GameObject row = Child(tabBar, "Buttons");
             TabBarController tabBarController = tabBar.AddComponent<TabBarController>();
-            SetField(tabBarController, "navigationController", navigation.AddComponent<NavigationController>());
+            SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
-            SetField(tabBarController, "campaignButton", TabButton("CampaignButton", row));
-            SetField(tabBarController, "storeButton", TabButton("StoreButton", tabBar));
-            SetField(tabBarController, "cardsButton", TabButton("CardsButton", tabBar));
-            SetField(tabBarController, "aldefenButton", TabButton("SocialButton", tabBar));
-            SetField(tabBarController, "pvpButton", TabButton("PvpButton", tabBar));
+            SetField(tabBarController, "storeButton", Add<TabBarButton>(row, "StoreButton"));
+            SetField(tabBarController, "cardsButton", Add<TabBarButton>(tabBar, "CardsButton"));
+            SetField(tabBarController, "campaignButton", Add<TabBarButton>(row, "CampaignButton"));
+            SetField(tabBarController, "pvpButton", Add<TabBarButton>(row, "PvpButton"));
+            SetField(tabBarController, "aldefenButton", Add<TabBarButton>(row, "SocialButton"));
+            Wire(tabBarController);
 
-            NavigationController navigationController = navigation.GetComponent<NavigationController>();
             SetField(navigationController, "tabBar", tabBarController);
-            SetField(navigationController, "background", background.AddComponent<Image>());
-            SetField(navigationController, "viewControllers", new ViewController[] { campaignView });
+            SetField(navigationController, "viewControllers", views);
+            Wire(navigationController);
 
             // The friends feed: a list holding its line template, and the notice for a player not logged in.
             GameObject feed = new GameObject("FeedView");
@@ -56,21 +66,5 @@ namespace Host
             SetField(entryPoint, "defaultView", "CampaignView");
             SetField(entryPoint, "friendsFeed", feedView);
         }
-
-        /// <summary>A tab button with what the tab bar's lifecycle sets: its two graphics and its badges.</summary>
-        public static TabBarButton TabButton(string name, GameObject parent)
-        {
-            GameObject button = new GameObject(name);
-            button.transform.SetParent(parent.transform);
-            TabBarButton tab = button.AddComponent<TabBarButton>();
-            SetField(tab, "activeGraphics", Child(button, "Active"));
-            SetField(tab, "inactiveGraphics", Child(button, "Inactive"));
-            GameObject badge = Child(button, "Badge");
-            SetField(tab, "badgeRoot", badge);
-            SetField(tab, "badgeText", Child(badge, "Count").AddComponent<Text>());
-            SetField(tab, "exclamationBadgeRoot", Child(button, "Exclamation"));
-            return tab;
-        }
-
     }
 }

@@ -127,7 +127,7 @@ namespace Game.Tests
 
             ((Dictionary<string, object>)save["Player"])["Coins"] = 999;
             PushFromOtherDevice(Storage.DictToString(save), 1);
-            GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
+            GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
             RootController first = RootController.Instance;
             EngineLoop.ApplicationPause(true);
             EngineLoop.ApplicationPause(false);

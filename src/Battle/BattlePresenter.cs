@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using IXBERO.AlertSystem;
+using MELROREN.Battle.Card;
 using MELROREN.Controller;
 using MELROREN.Model;
 using MELROREN.Properties;
@@ -211,6 +213,36 @@ namespace MELROREN.Battle
         public void ShowBattleResult(EndOfBattleSceneData sceneData)
         {
             _battleController.EndOfBattlePresenter.Show(sceneData);
+        }
+
+        #endregion
+
+        #region Tutorial hooks
+
+        [SerializeField]
+        private BattleSceneLinks links;
+
+        /// <summary>
+        /// Raised once an opponent's card has landed on its table slot (presenter, table index).
+        /// </summary>
+        public event Action<BattleCardPresenter, int> OpponentPlayAnimationFinishedEvent;
+
+        /// <summary>
+        /// Raised once a drawn card has reached its hand slot (presenter, hand index).
+        /// </summary>
+        public event Action<HandCardPresenter, int> HandCardDrawAnimationFinishedEvent;
+
+        /// <summary>
+        /// A locked slot takes no card from the player's hand.
+        /// </summary>
+        public void SetPlayerTableSlotLocked(int tableIndex, bool locked)
+        {
+            links.playerTableCardSlots[tableIndex].SetLocked(locked);
+        }
+
+        public BattleCardSlot GetPlayerTableSlot(int tableIndex)
+        {
+            return links.playerTableCardSlots[tableIndex];
         }
 
         #endregion

@@ -16,7 +16,7 @@ namespace MELROREN.Controller
         protected BattleControllerBase BattleController { get { return battleController; } }
 
         /// <summary>
-        /// Read from the "ai" keys on first use.
+        /// Read from the "ai" keys on first use, unless a battle set its own.
         /// </summary>
         protected AIProperties Properties
         {
@@ -29,12 +29,20 @@ namespace MELROREN.Controller
         }
 
         /// <summary>
+        /// A battle with its own AI settings (a tutorial battle) sets them before it starts.
+        /// </summary>
+        public void SetProperties(AIProperties properties)
+        {
+            _properties = properties;
+        }
+
+        /// <summary>
         /// Does nothing outside a running battle, so the AI never plays before the start or after
-        /// the end.
+        /// the end, nor while it is disabled (a tutorial holding it back).
         /// </summary>
         public void NotifyEnergyIncreased()
         {
-            if (battleController == null || !battleController.IsStarted || battleController.IsEnded
+            if (!enabled || battleController == null || !battleController.IsStarted || battleController.IsEnded
                 || battleController.IsPaused)
                 return;
 

@@ -6,6 +6,7 @@ using MELROREN.GameSparks;
 using MELROREN.IAP;
 using MELROREN.Model;
 using MELROREN.Properties;
+using MELROREN.Tutorial;
 using MELROREN.Utilities;
 using StorageHelpers;
 
@@ -30,6 +31,7 @@ namespace MELROREN.Controller
         private const string CardPackDiscountsKey = "CardPackDiscounts";
         private const string GameSparksGameKey = "GameSparksGame";
         private const string VideoAdKey = "VideoAd";
+        private const string TutorialKey = "Tutorial";
 
         private readonly Dictionary<string, object> _gameStorage;
         private readonly Dictionary<string, object> _sessionStorage = new Dictionary<string, object>();
@@ -62,6 +64,8 @@ namespace MELROREN.Controller
             CardPackDiscountController = new CardPackDiscountController(SubDictionary.GetOrCreate(_gameStorage, CardPackDiscountsKey));
             ShopController.Init();
             CardPackDiscountController.Init(ShopController);
+            TutorialController = new TutorialController(SubDictionary.GetOrCreate(_gameStorage, TutorialKey));
+            TutorialController.Initialize();
             CardSpriteLoadingController = new CardSpriteLoadingController();
 
             EventTools.Fire(RootControllerInitialized);
@@ -107,6 +111,8 @@ namespace MELROREN.Controller
         public CardPackDiscountController CardPackDiscountController { get; private set; }
 
         public CardSpriteLoadingController CardSpriteLoadingController { get; private set; }
+
+        public TutorialController TutorialController { get; private set; }
 
         /// <summary>
         /// Makes the controllers from the saved game, or a new game when nothing is saved.
@@ -167,6 +173,7 @@ namespace MELROREN.Controller
             _gameStorage[CardPacksKey] = CardPackController.Serialize();
             _gameStorage[ShopKey] = ShopController.Serialize();
             _gameStorage[CardPackDiscountsKey] = CardPackDiscountController.Serialize();
+            _gameStorage[TutorialKey] = TutorialController.Serialize();
             return _gameStorage;
         }
 
@@ -177,7 +184,7 @@ namespace MELROREN.Controller
                 GamePreferences, VersionUpdateController, GameLockController, RateGameController,
                 GameSparksControllerForever, GameSparksControllerGame, WebController, MultiplayerController, VideoAdController,
                 Player, CampaignController, GameStats, CardPackController, ShopController, CardPackDiscountController,
-                CardSpriteLoadingController
+                CardSpriteLoadingController, TutorialController
             };
         }
     }

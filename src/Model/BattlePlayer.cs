@@ -88,6 +88,30 @@ namespace MELROREN.Model
             return CreateFromDeck(deck, properties.OpponentHealth);
         }
 
+        /// <summary>
+        /// The player's side of a tutorial battle: the tutorial's cards at their levels. It draws
+        /// nothing by itself; the tutorial deals its cards.
+        /// </summary>
+        public static BattlePlayer CreateTutorialPlayer(BattleTutorialProperties properties)
+        {
+            return CreateTutorialSide(properties.PlayerProperties, true);
+        }
+
+        /// <summary>
+        /// The opponent of a tutorial battle, dealt by the tutorial like the player's side.
+        /// </summary>
+        public static BattlePlayer CreateTutorialOpponent(BattleTutorialProperties properties)
+        {
+            return CreateTutorialSide(properties.OpponentProperties, false);
+        }
+
+        private static BattlePlayer CreateTutorialSide(TutorialPlayerProperties properties, bool isPlayer)
+        {
+            var side = new BattlePlayer(PlayerCard.GetCardListFrom(properties.Cards, properties.CardsLevels), properties.Health, isPlayer);
+            side.CanDrawCards = false;
+            return side;
+        }
+
         #endregion Creation
 
         /// <summary>

@@ -12,5 +12,17 @@ namespace MELROREN.Properties {
 				return this.GetProperty<int>("cardPackDiscountPlayerLevel", 1);
 			}
 		}
+
+		/// <summary>
+		/// Hours the level-up card pack discount lasts; 0 keeps it until the first discounted
+		/// purchase.
+		/// </summary>
+		public float CardPackDiscountDurationHours
+		{
+			get
+			{
+				return this.GetProperty<float>("cardPackDiscountDurationHours", 0f);
+			}
+		}
 	}
 }

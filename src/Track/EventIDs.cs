@@ -52,6 +52,7 @@ namespace MELROREN.Track
 
 		public static readonly EventID TutorialBattleStarted_01 = new EventID("Tutorial", "BattleStarted", "01");
 		public static readonly EventID TutorialBattleStarted_02 = new EventID("Tutorial", "BattleStarted", "02");
+		public static readonly EventID TutorialBattleStarted_03 = new EventID("Tutorial", "BattleStarted", "03");
 		public static readonly EventID TutorialBattleRealtime = new EventID("Tutorial", "BattleRealtime");
 		public static readonly EventID TutorialBattleCardpack = new EventID("Tutorial", "BattleCardpack");
 		public static readonly EventID TutorialWorldmapStart = new EventID("Tutorial", "WorldmapStart");

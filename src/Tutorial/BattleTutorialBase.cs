@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using MELROREN.Battle;
 using MELROREN.Battle.Card;
 using MELROREN.Controller;
-using MELROREN.CustomUi;
 using MELROREN.Model;
 using MELROREN.Properties;
 using MELROREN.SceneLoading;

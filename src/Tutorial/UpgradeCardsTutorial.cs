@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using MELROREN.UI;
 using MELROREN.Model;
+using MELROREN.Controller;
 using Invoker;
 using IXBERO.Localization;
 using MELROREN.Utilities;

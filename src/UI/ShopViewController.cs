@@ -16,6 +16,9 @@ namespace MELROREN.UI
         [SerializeField]
         private RectTransform diamondSection = null;
 
+        [SerializeField]
+        private RectTransform cardPackSection = null;
+
         public override string ViewName
         {
             get { return Constants.VIEW_SHOP; }
@@ -29,6 +32,14 @@ namespace MELROREN.UI
         public static void GotoDiamondSection()
         {
             Goto(shop => shop.diamondSection);
+        }
+
+        /// <summary>
+        /// Scrolls the shown shop to its card packs, where the level-up discounts are.
+        /// </summary>
+        public void ScrollToCardPacks()
+        {
+            scroller.ScrollTo(cardPackSection);
         }
 
         /// <summary>

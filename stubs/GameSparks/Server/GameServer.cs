@@ -34,6 +34,7 @@ namespace GameSparks.Server
             FeedEvents.Register(EventHandlers);
             TournamentEvents.Register(EventHandlers);
             CloudSaveEvents.Register(EventHandlers);
+            CampaignEvents.Register(EventHandlers);
         }
 
         /// <summary>While false the server cannot be reached: connecting fails and requests are not answered.</summary>
@@ -47,6 +48,7 @@ namespace GameSparks.Server
             FeedEvents.Reset();
             TournamentEvents.Reset();
             CloudSaveEvents.Reset();
+            CampaignEvents.Reset();
             Online = true;
         }
 

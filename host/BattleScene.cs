@@ -11,6 +11,7 @@ using MELROREN.Controller;
 using MELROREN.Effects;
 using MELROREN.EndOfBattle;
 using MELROREN.Properties;
+using MELROREN.SceneLoading;
 using Tweening;
 using MELROREN.UI;
 using Assets.Scripts.MELROREN.Battle;
@@ -25,6 +26,47 @@ namespace Host
     {
         /// <summary>The project's layer of the player's table slots, where a dragged hand card looks for a slot.</summary>
         public const int PlayerSlotsLayer = 8;
+
+        /// <summary>
+        /// The scene: the entry point with its four battle controllers (checkpoint, tutorial, PvP
+        /// and tournament), and the wake lock following the selected one.
+        /// </summary>
+        public static void Compose()
+        {
+            GameObject root = new GameObject("BattleSceneEntryPoint");
+            root.SetActive(false);
+            BattleSceneEntryPoint entryPoint = root.AddComponent<BattleSceneEntryPoint>();
+            BattleControllerCheckpoint checkpoint = MakeBattle<BattleControllerCheckpoint>("CheckpointBattle", RegularEndScreens<RegularEndOfBattlePresenter>);
+            BattleControllerTutorial tutorial = MakeBattle<BattleControllerTutorial>("TutorialBattle", RegularEndScreens<TutorialEndOfBattlePresenter>);
+            foreach (BattleControllerBase controller in new BattleControllerBase[] { checkpoint, tutorial })
+            {
+                // Retry after a defeat restarts the checkpoint battle.
+                DefeatScreenPresenter defeat = controller.GetComponentInChildren<DefeatScreenPresenter>(true);
+                SetField(defeat, "battleControllerCheckpoint", checkpoint);
+                SetField(defeat, "battleControllerTutorial", tutorial);
+            }
+            SetField(entryPoint, "_regularBattleController", checkpoint);
+            SetField(entryPoint, "_tutorialBattleController", tutorial);
+            SetField(entryPoint, "_pvpBattleController", MakeBattle<BattleControllerPvp>("PvpBattle", PvpEndScreens));
+            SetField(entryPoint, "_tournamentBattleController", MakeBattle<BattleControllerPvp>("TournamentBattle", TournamentEndScreens));
+            root.SetActive(true);
+
+            GameObject wakeLock = new GameObject("BattleWakeLock");
+            wakeLock.SetActive(false);
+            SetField(wakeLock.AddComponent<BattleWakeLock>(), "sceneEntryPoint", entryPoint);
+            wakeLock.SetActive(true);
+        }
+
+        /// <summary>The campaign's (and the tutorials') end screens: the coins and pack won, or the defeat with retry.</summary>
+        public static EndOfBattlePresenter RegularEndScreens<TPresenter>(GameObject root) where TPresenter : RegularEndOfBattlePresenter
+        {
+            VictoryScreenPresenter victory;
+            DefeatScreenPresenter defeat;
+            TPresenter presenter = EndScreens<TPresenter, VictoryScreenPresenter, DefeatScreenPresenter>(root, out victory, out defeat);
+            SetField(victory, "coinsText", TextChild(victory.gameObject, "Coins"));
+            SetField(victory, "rewardText", TextChild(victory.gameObject, "Reward"));
+            return presenter;
+        }
 
         /// <summary>
         /// A battle controller of type T on an inactive root named name, with its view and AI; the
@@ -125,10 +167,12 @@ namespace Host
         {
             PvpVictoryScreenPresenter victory;
             PvpDefeatScreenPresenter defeat;
-            return EndScreens<PvpEndOfBattlePresenter, PvpVictoryScreenPresenter, PvpDefeatScreenPresenter>(root, out victory, out defeat);
+            EndOfBattlePresenter presenter = EndScreens<PvpEndOfBattlePresenter, PvpVictoryScreenPresenter, PvpDefeatScreenPresenter>(root, out victory, out defeat);
+            OnlineEndScreens(victory, defeat);
+            return presenter;
         }
 
-        /// <summary>The end-of-battle presenter with its inactive victory and defeat screens; the defeat dissolves.</summary>
+        /// <summary>The end-of-battle presenter with its inactive victory and defeat screens.</summary>
         private static TPresenter EndScreens<TPresenter, TVictory, TDefeat>(GameObject root, out TVictory victory, out TDefeat defeat)
             where TPresenter : EndOfBattlePresenter where TVictory : MonoBehaviour where TDefeat : MonoBehaviour
         {
@@ -136,7 +180,6 @@ namespace Host
             TPresenter presenter = screens.AddComponent<TPresenter>();
             victory = EndScreen<TVictory>(screens, "Victory");
             defeat = EndScreen<TDefeat>(screens, "Defeat");
-            SetField(defeat, "dissolver", Dissolver(defeat.gameObject));
             SetField(presenter, "victoryScreen", victory);
             SetField(presenter, "defeatScreen", defeat);
             return presenter;
@@ -151,6 +194,7 @@ namespace Host
             TournamentVictoryScreenPresenter victory;
             TournamentDefeatScreenPresenter defeat;
             EndOfBattlePresenter presenter = EndScreens<TournamentEndOfBattlePresenter, TournamentVictoryScreenPresenter, TournamentDefeatScreenPresenter>(root, out victory, out defeat);
+            OnlineEndScreens(victory, defeat);
             foreach (MonoBehaviour screen in new MonoBehaviour[] { victory, defeat })
             {
                 SetField(screen, "battleButtonRoot", Child(screen.gameObject, "BattleButton"));
@@ -178,17 +222,26 @@ namespace Host
             return presenter;
         }
 
-        /// <summary>An inactive end screen with what all of them show: the names, the trophy change and the animator.</summary>
+        /// <summary>An inactive end screen with its animator.</summary>
         private static T EndScreen<T>(GameObject parent, string name) where T : MonoBehaviour
         {
             GameObject screen = Child(parent, name);
             screen.SetActive(false);
             T presenter = screen.AddComponent<T>();
             SetField(presenter, "animator", screen.AddComponent<Animator>());
-            SetField(presenter, "playerName", TextChild(screen, "PlayerName"));
-            SetField(presenter, "opponentName", TextChild(screen, "OpponentName"));
-            SetField(presenter, "trophyTextAnimator", Child(screen, "Trophies").AddComponent<NumberChangeAnimator>());
             return presenter;
+        }
+
+        /// <summary>What the online battles' end screens show: the two names and the trophy change; the defeat dissolves.</summary>
+        private static void OnlineEndScreens(MonoBehaviour victory, MonoBehaviour defeat)
+        {
+            foreach (MonoBehaviour screen in new[] { victory, defeat })
+            {
+                SetField(screen, "playerName", TextChild(screen.gameObject, "PlayerName"));
+                SetField(screen, "opponentName", TextChild(screen.gameObject, "OpponentName"));
+                SetField(screen, "trophyTextAnimator", Child(screen.gameObject, "Trophies").AddComponent<NumberChangeAnimator>());
+            }
+            SetField(defeat, "dissolver", Dissolver(defeat.gameObject));
         }
 
         private static DissolveAnimator Dissolver(GameObject screen)

@@ -3,6 +3,7 @@ using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
 using MELROREN.Track;
+using MELROREN.Tutorial;
 using MELROREN.Webservice;
 using UnityEngine;
 
@@ -11,10 +12,16 @@ namespace MELROREN
     /// <summary>
     /// The intro scene's start. It makes RootController and the objects that live as long as the
     /// app, then loads the first scene the player sees: the locked game when this version is
-    /// locked, else Main.
+    /// locked, the battle tutorial for a player who has not finished it, else Main.
     /// </summary>
     public class GameStart : MonoBehaviour
     {
+        /// <summary>
+        /// The tutorials' overlay, made once and kept as long as the app.
+        /// </summary>
+        [SerializeField]
+        private TutorialPresenter tutorialPresenterPrefab;
+
         private void Awake()
         {
             gameObject.AddComponent<DontDestroyOnLoad>();
@@ -31,6 +38,8 @@ namespace MELROREN
             CreatePersistentObject<CardPackTimedHandler>();
             CreatePersistentObject<CloudSaveRoutineController>();
             CreatePersistentObject<WebClient>();
+            CreatePersistentObject<LocalNotificationScheduler>();
+            Instantiate(tutorialPresenterPrefab).gameObject.AddComponent<DontDestroyOnLoad>();
         }
 
         private void Start()
@@ -38,6 +47,11 @@ namespace MELROREN
             if (RootController.Instance.GameLockController.IsInstallLocked())
             {
                 CalrofenSplashLoader.LoadScene(Constants.SCENE_LOCKED_GAME, LockedGameSceneData.BetaEnded());
+            }
+            else if (RootController.Instance.TutorialController.ShouldStartBattleTutorial())
+            {
+                // No scene data: the battle scene then starts the next battle tutorial.
+                CalrofenSplashLoader.LoadScene(Constants.SCENE_BATTLE, null);
             }
             else
             {

@@ -113,6 +113,7 @@ namespace Game.Tests
         [Fact]
         public void AGameIsPushedToTheCloudAndAnotherDevicesNewerSaveIsTakenAfterTheConflictAlertsYes()
         {
+            TestGame.SaveBattleTutorialsFinished();
             Host.Scenes.Start();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
             Register();

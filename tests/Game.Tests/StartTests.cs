@@ -24,6 +24,7 @@ namespace Game.Tests
         public StartTests()
         {
             Application.persistentDataPath = _folder;
+            TestGame.SaveBattleTutorialsFinished();
         }
 
         public void Dispose()

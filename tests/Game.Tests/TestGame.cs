@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using IXBERO.Storage;
 using MELROREN.Controller;
 using MELROREN.Track;
+using MELROREN.Tutorial;
 using UnityEngine;
 
 namespace Game.Tests
@@ -30,6 +33,19 @@ namespace Game.Tests
             EngineLoop.Reset();
             new GameObject("Tracking").AddComponent<Tracking>();
             RootController.Create();
+        }
+
+        /// <summary>
+        /// Saves a game in the data folder whose player has played the battle tutorials, so that the
+        /// next start goes to Main.
+        /// </summary>
+        public static void SaveBattleTutorialsFinished()
+        {
+            var finished = new List<object> { TutorialController.BattleTutorial_01Key, TutorialController.BattleTutorial_02Key, TutorialController.BattleTutorial_03Key };
+            Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>
+            {
+                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
+            });
         }
 
         public void Dispose()

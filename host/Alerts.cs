@@ -56,9 +56,9 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), Prefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
-                Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
-                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), Prefab<MinimalCardInfoAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardsPrefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
+                Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), CardsPrefab<CheckpointAlert>(),
+                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), CardsPrefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
@@ -69,6 +69,15 @@ namespace Host
         public static T Prefab<T>() where T : Alert
         {
             return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
+        }
+
+        /// <summary>An alert prefab showing cards, with an icon of every trait in its cards' icon lists.</summary>
+        public static T CardsPrefab<T>() where T : Alert
+        {
+            T alert = Prefab<T>();
+            foreach (MELROREN.Battle.TraitIconList list in alert.GetComponentsInChildren<MELROREN.Battle.TraitIconList>(true))
+                BattleScene.FillTraitIcons(list);
+            return alert;
         }
 
         /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>

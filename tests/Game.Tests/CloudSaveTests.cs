@@ -97,7 +97,7 @@ namespace Game.Tests
         }
 
         /// <summary>The alert's answer button with that label ("yes" or "no").</summary>
-        private static void Answer(GenericAlert alert, string label)
+        internal static void Answer(GenericAlert alert, string label)
         {
             foreach (Transform child in alert.transform.Find("Buttons"))
             {

@@ -37,14 +37,17 @@ namespace Game.Tests
 
         /// <summary>
         /// Saves a game in the data folder whose player has played the battle tutorials, so that the
-        /// next start goes to Main.
+        /// next start goes to Main; and the other tutorials named, too.
         /// </summary>
-        public static void SaveBattleTutorialsFinished()
+        public static void SaveBattleTutorialsFinished(params string[] alsoFinished)
         {
             var finished = new List<object> { TutorialController.BattleTutorial_01Key, TutorialController.BattleTutorial_02Key, TutorialController.BattleTutorial_03Key };
+            finished.AddRange(alsoFinished);
             Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>
             {
-                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
+                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } },
+                // Played with this version: no gift is owed from before the leaderboards.
+                { "VersionUpdate", new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } } }
             });
         }
 

@@ -142,5 +142,58 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("WorldMap").isLoaded && SceneManager.sceneCount == 1, 10));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void AWonBattleShowsTheVictoryScreenPaysItsCoinsAndTheGoodyOncePromisesAPackAndAdvancesTheTerritory()
+        {
+            var player = RootController.Instance.Player;
+            var checkpoint = Campaign.GetCheckpoint(0, 0);
+            checkpoint.EnableGoody();
+            long coins = player.Coins;
+            var battle = StartBattle(TapCheckpoint(checkpoint, true));
+            var links = battle.GetComponent<BattleSceneLinks>();
+
+            // Sent to the background, the battle pauses behind its pause alert and the screen may
+            // sleep; closing the alert goes on.
+            var wakeLock = UnityEngine.Object.FindObjectOfType<WakeLock>();
+            Assert.True(wakeLock.IsLockEnabled);
+            EngineLoop.ApplicationPause(true);
+            EngineLoop.ApplicationPause(false);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(battle.IsPaused);
+            Assert.False(wakeLock.IsLockEnabled);
+            AlertController.Instance.GetAlert<BattlePauseAlert>().OnCloseButtonClick();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(battle.IsPaused);
+
+            // The opponent is one hit from defeat; the player plays whatever it can pay for.
+            battle.Opponent.CurrentHealth = 1;
+            while (!battle.IsEnded)
+            {
+                var hand = Array.FindIndex(battle.Player.Hand, card => card != null && card.EnergyCost <= battle.Player.CurrentEnergy);
+                var table = Array.FindIndex(battle.Player.Table, card => card == null);
+                if (hand >= 0 && table >= 0)
+                    BattleTests.DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                EngineLoop.Frame();
+                Assert.True(battle.SecondsElapsedInBattle < 200);
+            }
+            Assert.True(EngineLoop.RunUntil(() => Shown<VictoryScreenPresenter>(battle) != null, 5));
+            Assert.Equal(links.victoryBackgroundColor, links.background.color);
+
+            // The coins shown are paid: the checkpoint's 20 and a tenth to three tenths of it from
+            // the goody, which is gone now.
+            var victory = Shown<VictoryScreenPresenter>(battle);
+            long won = long.Parse(victory.transform.Find("Coins").GetComponent<Text>().text);
+            Assert.InRange(won, 22, 26);
+            Assert.Equal(coins + won, player.Coins);
+            Assert.False(checkpoint.HasGoody);
+            Assert.Equal(1, checkpoint.TimesWon);
+            Assert.Equal(1, Campaign.GetTerritory(0).CurrentCheckpoint);
+            Assert.Single(RootController.Instance.CardPackController.GetOccupiedSlots());
+
+            victory.OnContinueButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

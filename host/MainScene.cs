@@ -19,7 +19,7 @@ namespace Host
             ViewController[] views =
             {
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
-                Add<CardPackView>(navigation, "CardPackView"), Add<PvpViewController>(navigation, "PvpView"),
+                CardPackView(navigation), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
             };
 
@@ -38,11 +38,11 @@ namespace Host
             TabBarController tabBarController = tabBar.AddComponent<TabBarController>();
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
-            SetField(tabBarController, "storeButton", Add<TabBarButton>(row, "StoreButton"));
-            SetField(tabBarController, "cardsButton", Add<TabBarButton>(tabBar, "CardsButton"));
-            SetField(tabBarController, "campaignButton", Add<TabBarButton>(row, "CampaignButton"));
-            SetField(tabBarController, "pvpButton", Add<TabBarButton>(row, "PvpButton"));
-            SetField(tabBarController, "aldefenButton", Add<TabBarButton>(row, "SocialButton"));
+            SetField(tabBarController, "storeButton", Tab(row, "StoreButton", tabBarController));
+            SetField(tabBarController, "cardsButton", Tab(tabBar, "CardsButton", tabBarController));
+            SetField(tabBarController, "campaignButton", Tab(row, "CampaignButton", tabBarController));
+            SetField(tabBarController, "pvpButton", Tab(row, "PvpButton", tabBarController));
+            SetField(tabBarController, "aldefenButton", Tab(row, "SocialButton", tabBarController));
             Wire(tabBarController);
 
             SetField(navigationController, "tabBar", tabBarController);
@@ -65,6 +65,33 @@ namespace Host
             MainSceneEntryPoint entryPoint = new GameObject("MainSceneEntryPoint").AddComponent<MainSceneEntryPoint>();
             SetField(entryPoint, "defaultView", "CampaignView");
             SetField(entryPoint, "friendsFeed", feedView);
+            SetField(entryPoint, "cardPackController", cardPacks);
+        }
+
+        /// <summary>A tab button whose tap the tab bar handles.</summary>
+        private static TabBarButton Tab(GameObject parent, string name, TabBarController tabBar)
+        {
+            TabBarButton tab = Add<TabBarButton>(parent, name);
+            tab.GetComponentInChildren<Button>().onClick.AddListener(() => tabBar.OnButtonClicked(tab));
+            return tab;
+        }
+
+        /// <summary>The view that opens card packs, with the prefabs of its cards and summary tiles.</summary>
+        public static CardPackView CardPackView(GameObject parent)
+        {
+            CardPackView view = Add<CardPackView>(parent, "CardPackView");
+            SetField(view, "cardPrefab", Prefab<PackCardPresenter>(view, "PackCard"));
+            GameObject cardInPack = Prefab<Generic3DCardPresenter>(view, "PackCardInPack");
+            // The card's front holds two materials: the rarity frame and the art.
+            cardInPack.transform.Find("frontImage").GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+            SetField(view, "cardPackCardPrefab", cardInPack);
+            // A blank background for each of the data's two territories.
+            SpriteArray backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
+            backgrounds.sprites = new[] { Resources.Load<Sprite>("Territory1"), Resources.Load<Sprite>("Territory2") };
+            SetField(view, "territoryBackgrounds", backgrounds);
+            PackSummaryPresenter summary = view.GetComponentInChildren<PackSummaryPresenter>(true);
+            SetField(summary, "cardSummaryCardPrefab", Prefab<PackCardSummaryPresenter>(summary, "SummaryCard"));
+            return view;
         }
     }
 }

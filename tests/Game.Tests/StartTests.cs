@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using IXBERO.AlertSystem;
 using MELROREN;
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
@@ -90,8 +91,67 @@ namespace Game.Tests
             StartUntil(Constants.SCENE_LOCKED_GAME);
         }
 
+        [Fact]
+        public void AnOlderSaveIsOfferedTheGiftOnceAndANewerVersionIsPromptedBeforeMain()
+        {
+            StartUntil(Constants.SCENE_MAIN);
+            Assert.False(AlertController.Instance.IsAlertShowing());
+            EngineLoop.Reset();
+            // A save from before the version that brought the gift has no entry of its own.
+            string save = Path.Combine(_folder, "Storage", "Game.json");
+            var game = IXBERO.Storage.Storage.StringToDict(File.ReadAllText(save));
+            game.Remove("VersionUpdate");
+            File.WriteAllText(save, IXBERO.Storage.Storage.DictToString(game));
+
+            StartUntil(Constants.SCENE_MAIN);
+            var gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            gift.Hide();
+            Assert.True(EngineLoop.RunUntil(() => NavigationController.Instance.CurrentView is CardPackView, 2.0f));
+            StartUntil(Constants.SCENE_MAIN);
+            EngineLoop.RunSeconds(1.0f);
+            Assert.False(AlertController.Instance.IsAlertShowing());
+
+            // The update prompt holds the loading screen until it is answered.
+            StartWith("game.versionLockDates=", "game.newestVersion=9.0.0\ngame.versionLockDates=");
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => AlertController.Instance != null && AlertController.Instance.GetAlert<GenericAlert>().Status == AlertStatus.Shown, 20.0f));
+            EngineLoop.RunSeconds(3.0f);
+            Assert.False(SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded);
+            AlertController.Instance.GetAlert<GenericAlert>().Hide();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void EveryTabOfMainShowsItsViewAndTheEndOfATournamentBattleReturnsToItsTab()
+        {
+            StartUntil(Constants.SCENE_MAIN);
+            foreach (var tab in new[] { "StoreButton:ShopView", "PvpButton:PvpView", "SocialButton:SocialView", "CampaignButton:CampaignView" })
+            {
+                string[] buttonAndView = tab.Split(':');
+                Array.Find(UnityEngine.Object.FindObjectsOfType<TabBarButton>(), button => button.name == buttonAndView[0]).GetComponentInChildren<Button>().onClick.Invoke();
+                EngineLoop.RunSeconds(1.0f);
+                Assert.Equal(buttonAndView[1], NavigationController.Instance.CurrentView.ViewName);
+                Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            }
+
+            RegularLoader.LoadScene(Constants.SCENE_MAIN, new EndOfBattleSceneData { TargetView = "PvpView" });
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1
+                && NavigationController.Instance.CurrentView is PvpViewController, 20.0f));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         /// <summary>Game data with a lock date for the version the game checks.</summary>
         private void StartWithLockDate(string date)
+        {
+            StartWith("game.versionLockDates=", "game.versionLockDates=1.3.9," + date);
+        }
+
+        /// <summary>Game data with one text replaced.</summary>
+        private void StartWith(string text, string replacement)
         {
             string copy = Path.Combine(_folder, "resources-" + Guid.NewGuid().ToString("N"));
             foreach (string file in Directory.GetFiles(_resources, "*", SearchOption.AllDirectories))
@@ -101,7 +161,7 @@ namespace Game.Tests
                 File.Copy(file, target);
             }
             string properties = Path.Combine(copy, "properties.txt");
-            File.WriteAllText(properties, File.ReadAllText(properties).Replace("game.versionLockDates=", "game.versionLockDates=1.3.9," + date));
+            File.WriteAllText(properties, File.ReadAllText(properties).Replace(text, replacement));
             Resources.RootPath = copy;
         }
 

@@ -5,6 +5,7 @@ using MELROREN.MultiTouch;
 using MELROREN.UI.WorldMap;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -91,53 +92,14 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        /// <summary>
-        /// The world map scene as its objects and the MapPresenter's fields hold it, with the
-        /// territories baked in from the data as the editor leaves them.
-        /// </summary>
+        /// <summary>The world map scene as the host composes it, loaded.</summary>
         private static MapPresenter CreateMap()
         {
-            GameObject root = new GameObject("WorldMap", typeof(RectTransform));
-            root.SetActive(false);
-            GameObject fancyMap = new GameObject("FancyMap", typeof(RectTransform));
-            fancyMap.transform.SetParent(root.transform);
-
-            GameObject territoryPrefab = new GameObject("TerritoryPrefab", typeof(RectTransform));
-            territoryPrefab.AddComponent<PolygonCollider2D>();
-            GameObject name = new GameObject("Name", typeof(RectTransform));
-            name.transform.SetParent(territoryPrefab.transform);
-            name.AddComponent<CanvasGroup>();
-            GameObject checkpointPrefab = new GameObject("CheckpointPrefab", typeof(RectTransform));
-
-            GameObject clamp = new GameObject("Clamp", typeof(RectTransform));
-            ((RectTransform)clamp.transform).sizeDelta = new Vector2(1400f, 800f);
-            GameObject dragTarget = new GameObject("DragTarget", typeof(RectTransform));
-            Camera camera = new GameObject("Camera").AddComponent<Camera>();
-            camera.transform.SetParent(dragTarget.transform);
-            camera.aspect = 1.5f;
-
-            MapViewDirector director = new GameObject("Director").AddComponent<MapViewDirector>();
-            MapPresenter map = root.AddComponent<MapPresenter>();
-            Host.Scenes.SetField(director, "mapPresenter", map);
-            Host.Scenes.SetField(map, "worldmapPropertiesFile", Resources.Load<TextAsset>("worldmap"));
-            Host.Scenes.SetField(map, "territoryPrefab", territoryPrefab.AddComponent<TerritoryPresenter>());
-            Host.Scenes.SetField(map, "checkpointPrefab", checkpointPrefab.AddComponent<CheckpointPresenter>());
-            Host.Scenes.SetField(map, "mapViewDirector", director);
-            Host.Scenes.SetField(map, "dragTarget", (RectTransform)dragTarget.transform);
-            Host.Scenes.SetField(map, "clampTransform", (RectTransform)clamp.transform);
-            Host.Scenes.SetField(map, "zoomCamera", camera);
-            Host.Scenes.SetField(map, "fancyMap", fancyMap.AddComponent<FancyMapPresenter>());
-            Host.Scenes.SetField(map, "territorySwitchCurve", AnimationCurve.EaseInOut(0f, 0f, 0.5f, 1f));
-            Host.Scenes.SetField(map, "territoryFadeCurve", AnimationCurve.Linear(0f, 0f, 0.3f, 1f));
-            Host.Scenes.SetField(map, "extendedZoomOutRange", 100f);
-            Host.Scenes.SetField(map, "pinchFalloffCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            Host.Scenes.SetField(map, "pinchPullBackCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
-            Host.Scenes.SetField(map, "pinchPullBackDuration", 0.25f);
-            map.LoadMapVisuals();
-
-            root.SetActive(true);
+            Host.Scenes.Register();
+            SceneManager.LoadScene(MELROREN.Constants.SCENE_WORLDMAP);
             EngineLoop.Frame();
-            return map;
+            EngineLoop.Frame();
+            return Object.FindObjectOfType<MapPresenter>();
         }
     }
 }

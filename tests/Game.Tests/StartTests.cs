@@ -25,6 +25,7 @@ namespace Game.Tests
         public StartTests()
         {
             Application.persistentDataPath = _folder;
+            TestGame.SaveBattleTutorialsFinished();
         }
 
         public void Dispose()

@@ -95,15 +95,7 @@ namespace Game.Tests
         [Fact]
         public void AnOlderSaveIsOfferedTheGiftOnceAndANewerVersionIsPromptedBeforeMain()
         {
-            StartUntil(Constants.SCENE_MAIN);
-            Assert.False(AlertController.Instance.IsAlertShowing());
-            EngineLoop.Reset();
-            // A save from before the version that brought the gift has no entry of its own.
-            string save = Path.Combine(_folder, "Storage", "Game.json");
-            var game = IXBERO.Storage.Storage.StringToDict(File.ReadAllText(save));
-            game.Remove("VersionUpdate");
-            File.WriteAllText(save, IXBERO.Storage.Storage.DictToString(game));
-
+            // The save made before each test is an older one: it has no entry of the version update.
             StartUntil(Constants.SCENE_MAIN);
             var gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
             Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));

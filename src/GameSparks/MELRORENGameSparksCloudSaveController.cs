@@ -119,9 +119,12 @@ namespace MELROREN.GameSparks
         public void SynchronizeCloudSaveBeforeCallback(System.Action callback)
         {
             FetchCloudSaveMetaData((meta, conflict) => {
-                // The local index map is replaced by the cloud map before the decision, even when
+                // The local index map is replaced by the cloud map before the decision, unless
                 // the cloud call failed or the player is not logged in.
-                _cloudSaveDeviceIndices = meta.DeviceSyncIndices();
+                if (meta.Success)
+                {
+                    _cloudSaveDeviceIndices = meta.DeviceSyncIndices();
+                }
                 if (conflict)
                 {
                     // The alert's yes action keeps the cloud copy and its no action keeps the

@@ -8,7 +8,6 @@ namespace MELROREN.Model
         Coins,
         Diamonds,
         CardPack,
-        Card,
-        Currency
+        Card
     }
 }

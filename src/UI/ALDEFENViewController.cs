@@ -16,7 +16,7 @@ namespace MELROREN.UI
 	{
 		[SerializeField] private Text friendcodeText;
 
-		public override string ViewName { get { return "ALDEFENView"; } }
+		public override string ViewName { get { return "SocialView"; } }
 
 		/// <summary>
 		/// The friend code is the web client's UserKey, passed as a literal so it is not

@@ -89,7 +89,7 @@ namespace MELROREN.UI
                 AnimateProfileBar = (bar, from, to, duration) => bar.AnimateDiamonds(from, to, duration),
                 IgnoreUpdates = (bar, value) => bar.IgnoreDiamondUpdates = value,
                 FlySpawner = flyingDiamondsSpawner,
-                FlyTweener = flyingCoinTweener,
+                FlyTweener = flyingDiamondTweener,
                 ValueAnimator = diamondsField,
             };
         }

@@ -71,7 +71,7 @@ namespace MELROREN.UI
 				coinSparkleEffect.SetActive(false);
 				coinRoot.SetActive(false);
 			}
-			else if (reward.RewardType == RewardType.Currency)
+			else if (reward.RewardType == RewardType.Coins)
 			{
 				presenter.SetCurrency(currenciesFrontTexture);
 				progressBar.SetCard(null);

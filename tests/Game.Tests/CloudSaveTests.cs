@@ -175,6 +175,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnOfflineSyncThenAnOnlineOneRaisesNoConflict()
+        {
+            using (new TestGame())
+            {
+                Register();
+                GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                GameServer.Online = false;
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                GameServer.Online = true;
+                Assert.True(EngineLoop.RunUntil(() => GS.Available && GS.Authenticated, 10.0f));
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                Assert.Equal(AlertStatus.Hidden, alert.Status);
+                Assert.Equal(3, PushesOfThisDevice());
+                Assert.Empty(EngineLoop.Exceptions);
+            }
+        }
+
+        [Fact]
         public void OnlyPushesThisDeviceHasNotSeenConflictAndKeepingTheLocalGameLearnsThem()
         {
             using (TestGame game = new TestGame())

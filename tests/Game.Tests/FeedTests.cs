@@ -39,6 +39,7 @@ namespace Game.Tests
         public void UnlockAndUpgradeOfALoggedInPlayerComeBackInTheFeed()
         {
             RootController.Create();
+            new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
             new GameObject("Tracking").AddComponent<MELROREN.Track.Tracking>();
             GameSparksControllerForever forever = RootController.Instance.GameSparksControllerForever;
             Assert.True(EngineLoop.RunUntil(() => forever.HasInitializedConnection, 1.0f));

@@ -28,6 +28,7 @@ namespace Game.Tests
             }
             RootController.Delete();
             EngineLoop.Reset();
+            new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
             new GameObject("Tracking").AddComponent<Tracking>();
             RootController.Create();
         }

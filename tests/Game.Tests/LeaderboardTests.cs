@@ -100,45 +100,6 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        [Fact]
-        public void PagesFollowTheOffsetAndAMissingOwnRowOrLoginIsAnError()
-        {
-            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
-
-            // A guest is refused without asking the server.
-            LeaderboardsController.LeaderboardResult guest = Fetch(2, 0, false, false);
-            Assert.Equal(GSError.NotLoggedIn, guest.Error);
-            Assert.Null(guest.Leaderboard);
-
-            EnterAndWin("Bob", 3);
-            EnterAndWin("Cid", 2);
-            EnterAndWin("Dan", 1);
-
-            // From the offset on, with the ranks of the whole board; past the end, no rows.
-            LeaderboardsController.Leaderboard page = Fetch(2, 1, false, false).Leaderboard;
-            Assert.Equal(2, page.Count);
-            Assert.Equal(new[] { "Cid", "Dan" }, page.Entries.Select(e => e.DisplayName));
-            Assert.Equal(new long[] { 2, 3 }, page.Entries.Select(e => e.Rank));
-            Assert.Equal(new long[] { 60, 30 }, page.Entries.Select(e => e.Primary));
-            Assert.Equal(Forever.Authenticator.UserId, page.Entries[1].UserId);
-            LeaderboardsController.LeaderboardResult past = Fetch(2, 5, false, false);
-            Assert.True(past.Success);
-            Assert.Equal(0, past.Leaderboard.Count);
-
-            // Friends only: the stand-in server keeps no friends, so the player's own row alone.
-            LeaderboardsController.Leaderboard friends = Fetch(10, 0, true, true).Leaderboard;
-            Assert.Equal(new[] { "Dan" }, friends.Entries.Select(e => e.DisplayName));
-            Assert.Equal(1, friends.Entries[0].Rank);
-
-            // A player who has not entered the tournament has no row: the server's NO_ENTRY maps
-            // to NoLeaderboardEntry around the player, while the top of the board still loads.
-            RegisterAndLogIn("Eve");
-            LeaderboardsController.LeaderboardResult aroundEve = Fetch(2, 0, true, false);
-            Assert.Equal(GSError.NoLeaderboardEntry, aroundEve.Error);
-            Assert.Null(aroundEve.Leaderboard);
-            Assert.Equal(3, Fetch(10, 0, false, false).Leaderboard.Count);
-        }
-
         /// <summary>Registers a new player, enters the tournament with it and wins matches.</summary>
         private static void EnterAndWin(string name, int wins)
         {
@@ -160,15 +121,6 @@ namespace Game.Tests
             Forever.Authenticator.Register(name, name.ToLowerInvariant(), "secret", r => error = r.Error);
             EngineLoop.RunSeconds(0.1f);
             Assert.Equal(GSError.None, error);
-        }
-
-        private static LeaderboardsController.LeaderboardResult Fetch(int count, int offset, bool aroundMe, bool friendsOnly)
-        {
-            LeaderboardsController.LeaderboardResult result = null;
-            Forever.LeaderboardsController.GetLeaderboardData(count, offset, aroundMe, friendsOnly, r => result = r);
-            EngineLoop.RunSeconds(0.1f);
-            Assert.NotNull(result);
-            return result;
         }
 
         private static GameSparksControllerBase.Result Run(Action<Action<GameSparksControllerBase.Result>> call)

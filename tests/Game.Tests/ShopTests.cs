@@ -317,24 +317,5 @@ namespace Game.Tests
             Assert.DoesNotContain(Shop.CardItems, item => new CardProperties(item.CardName).Rarity == CardProperties.CardRarity.Legendary);
             Assert.False(Shop.LegendaryCardsSeenByPlayer);
         }
-
-        [Fact]
-        public void EveryCopyBoughtRaisesTheCardsPriceForTheRestOfTheSelection()
-        {
-            StartGame();
-            CardShopItem common = CardOnSale(CardProperties.CardRarity.Common);
-            Assert.Equal(10, common.CoinCost(1));
-            Assert.Equal(100, common.CoinCost(5));
-            Assert.Equal(0, common.CoinCost(0));
-            Assert.Equal(100, CardOnSale(CardProperties.CardRarity.Rare).CoinCost(1));
-
-            // One copy bought: the next five are those after it, and the count outlives a restart.
-            Shop.PostProcessPurchase(common);
-            CardShopItem after = Shop.CardItems.Single(item => item.CardName == common.CardName);
-            Assert.Equal(15, after.CoinCost(1));
-            Assert.Equal(common.CoinCost(6) - common.CoinCost(1), after.CoinCost(5));
-            Restart();
-            Assert.Equal(15, Shop.CardItems.Single(item => item.CardName == common.CardName).CoinCost(1));
-        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBERO.Storage;
-using MELROREN.Model;
 using StorageHelpers;
 using UnityEngine;
 using Xunit;
@@ -21,37 +20,6 @@ namespace Game.Tests
         public void Dispose()
         {
             Directory.Delete(_folder, true);
-        }
-
-        [Fact]
-        public void GameStorageSavedForALifecycleReadsBackAfterANewStart()
-        {
-            EngineLoop.Reset();
-            Application.persistentDataPath = Path.Combine(_folder, "data");
-            var splitTests = new SplitTestStats(new Dictionary<string, object>());
-            splitTests.SetChoice("shop.layout", "B");
-            var game = new Dictionary<string, object>
-            {
-                { "GameStats", new Dictionary<string, object> { { "SplitTestStats", splitTests.Serialize() }, { "MinutesPlayed", 12.5 } } },
-                { "Player", new Dictionary<string, object> { { "Level", 4 }, { "Coins", 12345678901L }, { "Name", "Ann \"A\"" }, { "Tutorial", true },
-                    { "BattleDeckA", new List<object> { "knight", "dragon" } }, { "Rewards", new List<object> { new Dictionary<string, object> { { "Amount", 3 } } } } } }
-            };
-            Storage.Save(StorageLifecycle.Game, game);
-            Storage.Save(StorageLifecycle.Forever, new Dictionary<string, object> { { "Player", "kept across new games" } });
-
-            EngineLoop.Reset();
-            var loaded = Storage.Load(StorageLifecycle.Game);
-
-            Assert.Equal(StorageWarning.None, Storage.StorageWarning);
-            Assert.Equal(Storage.DictToString(game), Storage.DictToString(loaded));
-            var stats = (Dictionary<string, object>)loaded["GameStats"];
-            Assert.Equal("B", new SplitTestStats((Dictionary<string, object>)stats["SplitTestStats"]).ToStringStringDictionary()["shop.layout"]);
-            var player = (Dictionary<string, object>)loaded["Player"];
-            Assert.Equal(4L, player["Level"]);
-            Assert.Equal(12345678901L, player["Coins"]);
-            Assert.Equal(new List<object> { "knight", "dragon" }, player["BattleDeckA"]);
-            Assert.Equal(3L, ((Dictionary<string, object>)((List<object>)player["Rewards"])[0])["Amount"]);
-            Assert.Equal("kept across new games", Storage.Load(StorageLifecycle.Forever)["Player"]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
+using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -44,6 +45,17 @@ namespace Host
             Scenes.SetField(alert, "buttonContainer", buttons.transform);
             Scenes.SetField(alert, "buttonPrefab", template);
             Scenes.SetField(alert, "closeButton", MakeButton("Close", alert.transform));
+            return alert;
+        }
+
+        /// <summary>The settings alert: a toggle each for music, sound and notifications, and the version text.</summary>
+        public static SettingsAlert MakeSettingsAlertPrefab()
+        {
+            SettingsAlert alert = MakeAlertPrefab<SettingsAlert>("SettingsAlert");
+            Scenes.SetField(alert, "musicToggle", Scenes.Child(alert.gameObject, "MusicToggle").AddComponent<Toggle>());
+            Scenes.SetField(alert, "soundfxToggle", Scenes.Child(alert.gameObject, "SoundToggle").AddComponent<Toggle>());
+            Scenes.SetField(alert, "notificationsToggle", Scenes.Child(alert.gameObject, "NotificationsToggle").AddComponent<Toggle>());
+            Scenes.SetField(alert, "version", Scenes.Child(alert.gameObject, "Version").AddComponent<Text>());
             return alert;
         }
 

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using MELROREN.Model;
+using UnityEngine;
 
 namespace MELROREN.Controller
 {
     /// <summary>
     /// The player's settings, kept in the game's storage: music, sound, notifications and the
-    /// last tab chosen in each tab view. PreferenceChangedEvent names the key that was set.
+    /// last tab chosen in each tab view. PreferenceChangedEvent names the key that was set. Music
+    /// and sound are also kept in PlayerPrefs, which the splash reads before storage is loaded.
     /// </summary>
     public class GamePreferences : ObservableData, IController
     {
@@ -61,6 +63,10 @@ namespace MELROREN.Controller
 
         private void OnValueChanged(string key, object oldValue, object newValue)
         {
+            if (key == MusicOnKey || key == SoundOnKey)
+            {
+                PlayerPrefs.SetInt(key, (bool)newValue ? 1 : 0);
+            }
             if (PreferenceChangedEvent != null)
             {
                 PreferenceChangedEvent(key);

@@ -106,6 +106,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SoundTurnedOffInTheSettingsSilencesTheNextSplash()
+        {
+            StartUntil(Constants.SCENE_MAIN);
+            Host.Alerts.MakeController(Host.Alerts.MakeSettingsAlertPrefab());
+            UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnSettingsButtonClicked();
+            EngineLoop.RunSeconds(0.5f);
+            Toggle sound = UnityEngine.Object.FindObjectOfType<SettingsAlert>().transform.Find("SoundToggle").GetComponent<Toggle>();
+            Assert.True(sound.isOn);
+            sound.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Assert.False(RootController.Instance.GamePreferences.SoundOn);
+
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(UnityEngine.Object.FindObjectOfType<SplashSparkling>().GetComponent<AudioSource>().enabled);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void RestartSavesAndTheNextStartRestoresThePreferencesOfANewGame()
         {
             StartUntil(Constants.SCENE_MAIN);

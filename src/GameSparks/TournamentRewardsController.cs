@@ -229,18 +229,21 @@ namespace MELROREN.GameSparks
         }
 
         /// <summary>
-        /// Applies and removes the first pending pack of that type.
+        /// Applies and removes the first pending pack of that type. The pack's cards are added
+        /// without the pack-opened event: the caller shows the pack view over the tournament tab
+        /// itself, where the event would switch Main to the pack view and away from the tab.
         /// </summary>
         private static CardPack ApplyPendingCardPack(List<Reward> pending, CardPackType packType)
         {
-            Reward found = pending.Find(reward => reward is CardPackReward && ((CardPackReward)reward).PackType == packType);
+            CardPackReward found = (CardPackReward)pending.Find(reward => reward is CardPackReward && ((CardPackReward)reward).PackType == packType);
             if (found == null)
             {
                 return null;
             }
             pending.Remove(found);
-            found.Apply();
-            return ((CardPackReward)found).CreatedPack;
+            found.CreatePack();
+            found.CreatedPack.Apply();
+            return found.CreatedPack;
         }
 
         /// <summary>

@@ -1,39 +1,33 @@
+using System;
 using IXBERO.AlertSystem;
+using MELROREN.Controller;
 using UnityEngine;
 
 namespace MELROREN.UI
 {
     /// <summary>
-    /// Asks the player to rate the game in the store. It is offered on every
-    /// AttemptsBetweenRequests-th attempt until the player rates the game or declines for good.
+    /// Asks the player to rate the game in the store, when RateGameController allows it. Showing it
+    /// records the time asked and consumes the server's tokens; rating the game or declining for
+    /// good ends the asking.
     /// </summary>
     public class RatingRequestAlert : Alert
     {
-        private const string AnsweredKey = "RatingRequest.Answered";
-        private const string AttemptsKey = "RatingRequest.Attempts";
-        private const int AttemptsBetweenRequests = 5;
-
         public static void AttemptToShowPopup()
         {
-            if (!AlertController.IsAvailable || PlayerPrefs.GetInt(AnsweredKey, 0) == 1)
+            RateGameController rateGame = RootController.Instance.RateGameController;
+            if (!AlertController.IsAvailable || !rateGame.MayShowRatingPopup())
             {
                 return;
             }
 
-            int attempts = PlayerPrefs.GetInt(AttemptsKey, 0) + 1;
-            if (attempts < AttemptsBetweenRequests)
-            {
-                PlayerPrefs.SetInt(AttemptsKey, attempts);
-                return;
-            }
-
-            PlayerPrefs.SetInt(AttemptsKey, 0);
+            rateGame.LastTimeRatingAsked = DateTime.UtcNow;
+            rateGame.ConsumeAllTokens();
             AlertController.Instance.Show<RatingRequestAlert>();
         }
 
         public void OnRateClicked()
         {
-            SetAnswered();
+            RootController.Instance.RateGameController.HasGivenRating = true;
             Application.OpenURL(Constants.AppStoreURL);
             Hide();
         }
@@ -45,13 +39,8 @@ namespace MELROREN.UI
 
         public void OnNeverClicked()
         {
-            SetAnswered();
+            RootController.Instance.RateGameController.HasGivenRating = true;
             Hide();
-        }
-
-        private static void SetAnswered()
-        {
-            PlayerPrefs.SetInt(AnsweredKey, 1);
         }
     }
 }

@@ -109,10 +109,9 @@ namespace Game.Tests
         public void SoundTurnedOffInTheSettingsSilencesTheNextSplash()
         {
             StartUntil(Constants.SCENE_MAIN);
-            Host.Alerts.MakeController(Host.Alerts.MakeSettingsAlertPrefab());
             UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnSettingsButtonClicked();
             EngineLoop.RunSeconds(0.5f);
-            Toggle sound = UnityEngine.Object.FindObjectOfType<SettingsAlert>().transform.Find("SoundToggle").GetComponent<Toggle>();
+            Toggle sound = UnityEngine.Object.FindObjectOfType<SettingsAlert>().transform.Find("soundfxToggle").GetComponent<Toggle>();
             Assert.True(sound.isOn);
             sound.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
             Assert.False(RootController.Instance.GamePreferences.SoundOn);

@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+
+using IXBERO.AlertSystem;
 using IXBERO.Localization;
 
 using MELROREN.Controller;
 using MELROREN.GameSparks;
+using MELROREN.Model;
 using MELROREN.Properties;
 
 using UnityEngine;
@@ -12,7 +16,9 @@ namespace MELROREN.UI
 	/// <summary>
 	/// The friends feed: one line of text per entry of the last fetched feed, newest first, each a
 	/// copy of entryTemplate. While nobody is logged in the list is empty and loggedOutNotice
-	/// shows; a failed fetch keeps the lines already shown.
+	/// shows; a failed fetch keeps the lines already shown. A line of another player's card
+	/// request shows the button under its template while the player may donate to it. After each
+	/// fetch the player's own requests that are done are claimed, and the copies given.
 	/// </summary>
 	public class FeedView : ViewController
 	{
@@ -26,6 +32,44 @@ namespace MELROREN.UI
 		private GameObject loggedOutNotice;
 
 		public override string ViewName { get { return "FeedView"; } }
+
+		private static GameSparksControllerForever Forever
+		{
+			get { return RootController.Instance.GameSparksControllerForever; }
+		}
+
+		/// <summary>
+		/// Logging in or out shows the feed of the new state, also while the view is not shown.
+		/// </summary>
+		protected override void Start()
+		{
+			base.Start();
+			Forever.Authenticator.LoggedInEvent += NotifyFeedChanged;
+			Forever.Authenticator.LoggedOutEvent += NotifyFeedChanged;
+		}
+
+		protected override void OnDestroy()
+		{
+			Forever.Authenticator.LoggedOutEvent -= NotifyFeedChanged;
+			Forever.Authenticator.LoggedInEvent -= NotifyFeedChanged;
+			base.OnDestroy();
+		}
+
+		/// <summary>
+		/// Request button handler: the player picks one of the found cards that may be asked for.
+		/// </summary>
+		public void OnRequestClicked()
+		{
+			var requestProperties = new CardRequestProperties();
+			List<PlayerCard> cards = RootController.Instance.Player.FoundCardCollection.FindAll(card => requestProperties.MaxRequestForRarity(card.Rarity) > 0);
+			AlertController.Instance.Show<CardRequestAlert>(alert =>
+			{
+				// The alert is made once and kept, so the handler is added only once.
+				alert.OnRequestSent -= ShowCachedEntries;
+				alert.OnRequestSent += ShowCachedEntries;
+				alert.SetData(cards);
+			});
+		}
 
 		/// <summary>
 		/// Fetches the feed again and shows it when the answer comes.
@@ -44,6 +88,59 @@ namespace MELROREN.UI
 				if (result.Success || !loggedIn)
 				{
 					FillEntries(loggedIn ? forever.FeedController.FriendsFeedCache : null);
+				}
+
+				if (result.Success)
+				{
+					ClaimFulfilledRequests();
+				}
+			});
+		}
+
+		/// <summary>
+		/// The request just sent is already in the cache.
+		/// </summary>
+		private void ShowCachedEntries()
+		{
+			if (this == null) { return; }
+
+			FillEntries(Forever.FeedController.FriendsFeedCache);
+		}
+
+		/// <summary>
+		/// Gives one copy of the card asked for: the player keeps at least one, and is paid the
+		/// reward of the card's rarity in coins.
+		/// </summary>
+		private void Donate(MELRORENFeedController.CardRequestEntry request)
+		{
+			Player player = RootController.Instance.Player;
+			Forever.FeedController.NotifyCardDonated(request.EntryId, request.CardName);
+			request.OnCardDonated(Forever.Authenticator.UserId);
+			player.RemoveCard(request.CardName, 1);
+			player.AddCoins(new CardRequestProperties().RewardForRarity(new CardProperties(request.CardName).Rarity));
+			ShowCachedEntries();
+		}
+
+		/// <summary>
+		/// Claims the player's requests that are done; once the server has closed them, their
+		/// copies join the collection and each is shown in its alert. A failed claim leaves them
+		/// open on the server, so the next fetch brings them back.
+		/// </summary>
+		private static void ClaimFulfilledRequests()
+		{
+			MELRORENFeedController feed = Forever.FeedController;
+			List<string> requestIds = feed.GetUnclaimedRequests();
+			if (requestIds.Count == 0) { return; }
+
+			List<FeedController.Entry> requests = feed.RequestCache.FindAll(x => requestIds.Contains(x.EntryId));
+			feed.NotifyCardRequestsClaimed(requestIds, result =>
+			{
+				if (!result.Success) { return; }
+
+				foreach (MELRORENFeedController.CardRequestEntry request in requests)
+				{
+					RootController.Instance.Player.AddCard(request.CardName, CardFoundSource.Unknown, request.AmountDonated);
+					AlertController.Instance.Show<CardRequestFulfilledAlert>(alert => alert.SetData(request));
 				}
 			});
 		}
@@ -64,6 +161,11 @@ namespace MELROREN.UI
 				Text line = Instantiate(entryTemplate, entryList);
 				line.gameObject.SetActive(true);
 				line.SetOriginalText(Describe(entry));
+
+				var request = entry as MELRORENFeedController.CardRequestEntry;
+				Button donateButton = line.GetComponentInChildren<Button>(true);
+				donateButton.gameObject.SetActive(request != null && Forever.FeedController.CanDonate(request));
+				donateButton.onClick.AddListener(() => Donate(request));
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace MELROREN.UI.Shop
 {
 	/// <summary>
 	/// Shows one shop item that has no presenter of its own (a card pack, coins, diamonds): its name
-	/// and price, and reports the click of its buy button.
+	/// and price, and reports the buy click.
 	/// </summary>
 	public class ShopItemPresenter : MonoBehaviour
 	{
@@ -17,18 +17,10 @@ namespace MELROREN.UI.Shop
 
 		[SerializeField]
 		private Text priceText;
-
-		[SerializeField]
-		private Button buyButton;
 		#endregion
 
 		private ShopItem _item;
 		private Action<ShopItem> _onBuy;
-
-		private void Awake()
-		{
-			buyButton.onClick.AddListener(OnBuyClicked);
-		}
 
 		/// <summary>
 		/// Shows the item; onBuy is called with it when the buy button is clicked.
@@ -44,7 +36,7 @@ namespace MELROREN.UI.Shop
 		/// <summary>
 		/// Buy button handler.
 		/// </summary>
-		private void OnBuyClicked()
+		public void OnBuyClicked()
 		{
 			_onBuy(_item);
 		}

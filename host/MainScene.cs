@@ -31,6 +31,8 @@ namespace Host
                 Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot3"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot4"),
             });
 
+            ShopView.Compose((ShopViewController)views[1]);
+
             // The tab bar maps all five tabs; the buttons in its row are the pager's tabs, in their order.
             GameObject tabBar = new GameObject("TabBar");
             tabBar.AddComponent<Animator>();
@@ -61,6 +63,9 @@ namespace Host
             SetField(feedView, "entryList", entries.transform);
             SetField(feedView, "entryTemplate", template.AddComponent<Text>());
             SetField(feedView, "loggedOutNotice", loggedOut);
+            // A line's donate button, and the button that asks for cards.
+            Alerts.MakeButton("Donate", template.transform);
+            Alerts.MakeButton("Request", feed.transform).onClick.AddListener(feedView.OnRequestClicked);
 
             MainSceneEntryPoint entryPoint = new GameObject("MainSceneEntryPoint").AddComponent<MainSceneEntryPoint>();
             SetField(entryPoint, "defaultView", "CampaignView");

@@ -53,52 +53,45 @@ namespace Game.Tests
             get { return RootController.Instance.ShopController; }
         }
 
-        /// <summary>A new game with the alerts of the main scene.</summary>
+        /// <summary>A new game with the game's alerts.</summary>
         private void StartGame()
         {
             _game = new TestGame();
-            AddAlerts();
+            Host.Alerts.Root();
         }
 
-        /// <summary>Starts again from the saved game; the alerts go with the old scene.</summary>
+        /// <summary>Starts again from the saved game; the alerts go with the old game.</summary>
         private void Restart()
         {
             _game.Restart();
-            AddAlerts();
+            Host.Alerts.Root();
         }
 
-        private static void AddAlerts()
+        /// <summary>A new player's game started as the host starts it, on the shop tab.</summary>
+        private ShopViewController OpenShopTab()
         {
-            Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab(), Host.Alerts.MakeAlertPrefab<BusyWaitingAlert>("BusyWaitingAlert"), MakePurchaseCardAlertPrefab());
+            _game = new TestGame();
+            _game.StartMain();
+            TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
+            tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/StoreButton").GetComponent<TabBarButton>());
+            EngineLoop.RunSeconds(1.0f);
+            return Assert.IsType<ShopViewController>(NavigationController.Instance.CurrentView);
         }
 
-        private static T MakeChild<T>(string name, Transform parent) where T : Component
+        /// <summary>The shop item of the section showing that name; its price and its buy click.</summary>
+        private static ShopItemPresenter Item(ShopViewController shop, string section, string name)
         {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent);
-            return go.AddComponent<T>();
+            return shop.transform.Find(section).GetComponentsInChildren<ShopItemPresenter>().Single(item => Label(item, "nameText") == name);
         }
 
-        private static PurchaseCardAlert MakePurchaseCardAlertPrefab()
+        private static string Label(Component item, string name)
         {
-            PurchaseCardAlert alert = Host.Alerts.MakeAlertPrefab<PurchaseCardAlert>("PurchaseCardAlert");
-            UIBareCardPresenter card = MakeChild<UIBareCardPresenter>("CardPrefab", alert.transform);
-            Host.Scenes.SetField(card, "backImage", MakeChild<Image>("Back", card.transform));
-            Host.Scenes.SetField(card, "frontImage", MakeChild<Image>("Front", card.transform));
-            Host.Scenes.SetField(card, "cardRarityImages", ScriptableObject.CreateInstance<CardFrameImages>());
-            Host.Scenes.SetField(alert, "plainCardPrefab", card);
-            Host.Scenes.SetField(alert, "cardRoot", MakeChild<RectTransform>("CardRoot", alert.transform));
-            Host.Scenes.SetField(alert, "priceColors", ScriptableObject.CreateInstance<PriceColors>());
-            Host.Scenes.SetField(alert, "neededForUpgradeRoot", MakeChild<RectTransform>("NeededForUpgrade", alert.transform).gameObject);
-            foreach (string field in new[] { "cardNameText", "cardRarityText", "buyOneButtonCostText", "buyFiveButtoncostText", "buyXButtonCostText", "buyXButtonAmountText" })
-            {
-                Host.Scenes.SetField(alert, field, MakeChild<Text>(field, alert.transform));
-            }
-            foreach (string field in new[] { "buyOneButton", "buyFiveButton", "buyXButton" })
-            {
-                Host.Scenes.SetField(alert, field, Host.Alerts.MakeButton(field, alert.transform));
-            }
-            return alert;
+            return item.transform.Find(name).GetComponent<Text>().text;
+        }
+
+        private static ShopCardPresenter CardTile(ShopViewController shop, CardProperties.CardRarity rarity)
+        {
+            return shop.transform.Find("Cards").GetComponentsInChildren<ShopCardPresenter>().First(tile => tile.Card.Rarity == rarity);
         }
 
         private static void Press(Button button)
@@ -150,62 +143,77 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DiamondsBuyCoinsAndCoinsBuyCardsThroughTheShopAndShortBalancesAreRefused()
+        public void TheShopTabSellsCardsForCoinsAndCoinsAndPacksForDiamondsAndRefusesShortBalances()
         {
-            StartGame();
+            ShopViewController shop = OpenShopTab();
             Assert.Equal(200, Player.Coins);
             Assert.Equal(20, Player.Diamonds);
+            Assert.Equal(3, shop.transform.Find("Cards").childCount);
 
             // Five copies of the common on sale cost 10 + 15 + 20 + 25 + 30 coins.
-            CardShopItem common = CardOnSale(CardProperties.CardRarity.Common);
-            long copies = Player.GetCardByName(common.CardName).Progress;
-            Shop.TryPurchaseShopItem(common);
+            PlayerCard common = CardTile(shop, CardProperties.CardRarity.Common).Card;
+            long copies = common.Progress;
+            Press(CardTile(shop, CardProperties.CardRarity.Common).GetComponent<Button>());
             PressCardAlertButton("buyFiveButton");
             Answer("Buy for 100 coins?", "yes");
             Assert.Equal(100, Player.Coins);
-            Assert.Equal(copies + 5, Player.GetCardByName(common.CardName).Progress);
+            Assert.Equal(copies + 5, common.Progress);
             PurchaseCardAlert cardAlert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
             Assert.Equal(AlertStatus.Hidden, cardAlert.Status);
 
             // Five rares would cost 1000 coins: refused, and the card alert stays up until closed.
-            CardShopItem rare = CardOnSale(CardProperties.CardRarity.Rare);
-            long rareCopies = Player.GetCardByName(rare.CardName).Progress;
-            Shop.TryPurchaseShopItem(rare);
+            PlayerCard rare = CardTile(shop, CardProperties.CardRarity.Rare).Card;
+            long rareCopies = rare.Progress;
+            Press(CardTile(shop, CardProperties.CardRarity.Rare).GetComponent<Button>());
             PressCardAlertButton("buyFiveButton");
             Answer("you_need_more_coins", "ok");
             Assert.Equal(100, Player.Coins);
-            Assert.Equal(rareCopies, Player.GetCardByName(rare.CardName).Progress);
+            Assert.Equal(rareCopies, rare.Progress);
             cardAlert.Hide();
+            EngineLoop.RunSeconds(1.0f);
 
             // 1000 coins cost 60 diamonds: refused with 20, bought with 120.
-            CoinShopItem coins = Shop.CoinItems.First(item => item.CoinsAmount == 1000);
-            Shop.TryPurchaseShopItem(coins);
+            ShopItemPresenter coins = Item(shop, "Coins", "1000 coins");
+            Assert.Equal("60 diamonds", Label(coins, "priceText"));
+            coins.OnBuyClicked();
             Answer("you_need_more_diamonds", "ok");
             Assert.Equal(20, Player.Diamonds);
             Player.AddDiamonds(100);
-            BuyWithYes(coins, "Buy for 60 diamonds?");
+            coins.OnBuyClicked();
+            Answer("Buy for 60 diamonds?", "yes");
             Assert.Equal(1100, Player.Coins);
             Assert.Equal(60, Player.Diamonds);
-            Assert.Equal(60, RootController.Instance.GameStats.DiamondsSpent);
+
+            // A discount halves the gold pack's price in the list; the pack bought opens in the pack view.
+            RootController.Instance.CardPackDiscountController.EnableTimedDiscounts(2f);
+            EngineLoop.Frame();
+            ShopItemPresenter gold = Item(shop, "CardPacks", "cardpack.gold");
+            Assert.Equal("30 diamonds", Label(gold, "priceText"));
+            gold.OnBuyClicked();
+            Answer("Buy for 30 diamonds?", "yes");
+            Assert.Equal(30, Player.Diamonds);
+            EngineLoop.RunSeconds(1.0f);
+            Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]
-        public void AStorePurchaseFailsUnpaidAndOncePaidGivesItsDiamondsOnceAndIsRecorded()
+        public void TheDiamondSectionListsTheStoresProductsWhosePurchaseFailsUnpaidAndOncePaidGivesItsDiamondsOnce()
         {
-            StartGame();
+            ShopViewController shop = OpenShopTab();
             // The store's products are the pricepoints' diamond products, at their default prices.
-            Assert.Equal(new long[] { 100, 550, 1200 }, Shop.DiamondItems.Select(item => item.Product.DiamondsAmount));
-            IAPShopItem diamonds = Shop.DiamondItems.First(item => item.Product.StoreProduct.Identifier == DiamondsProduct);
-            Assert.Equal(0.99m, diamonds.Product.StoreProduct.Price);
+            Assert.Equal(new[] { "100 diamonds", "550 diamonds", "1200 diamonds" },
+                shop.transform.Find("Diamonds").GetComponentsInChildren<ShopItemPresenter>().Select(item => Label(item, "nameText")));
+            ShopItemPresenter diamonds = Item(shop, "Diamonds", "100 diamonds");
+            Assert.StartsWith("0.99", Label(diamonds, "priceText"));
 
-            Shop.TryPurchaseShopItem(diamonds);
+            diamonds.OnBuyClicked();
             Answer("purchase.failed_title", "ok");
             Assert.Equal(20, Player.Diamonds);
             Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
 
             BillingStore.SucceedNextPurchaseForTest(DiamondsProduct);
-            Shop.TryPurchaseShopItem(diamonds);
+            diamonds.OnBuyClicked();
             Answer("You bought " + DiamondsProduct + ".", "ok");
             Assert.Equal(120, Player.Diamonds);
             IAPPurchaseDatabase.Entry order = Assert.Single(IAPPurchaseDatabase.GetAllEntries());
@@ -213,9 +221,9 @@ namespace Game.Tests
             Assert.True(order.Consumed);
 
             // The paid answer was for that one purchase only.
-            Shop.TryPurchaseShopItem(diamonds);
+            diamonds.OnBuyClicked();
             Answer("purchase.failed_title", "ok");
-            Restart();
+            _game.StartMain();
             Assert.Equal(120, Player.Diamonds);
             Assert.True(Assert.Single(IAPPurchaseDatabase.GetAllEntries()).Consumed);
         }

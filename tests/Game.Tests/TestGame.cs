@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -30,6 +33,15 @@ namespace Game.Tests
             EngineLoop.Reset();
             new GameObject("Tracking").AddComponent<Tracking>();
             RootController.Create();
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

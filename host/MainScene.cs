@@ -1,6 +1,7 @@
 // What the Main scene holds, in place of its scene asset: the navigation with its tab views, the
 // tab bar, the friends feed and the scene's entry point.
 using MELROREN;
+using MELROREN.Battle;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
 using UnityEngine;
@@ -85,11 +86,10 @@ namespace Host
         public static CardPackView CardPackView(GameObject parent)
         {
             CardPackView view = Add<CardPackView>(parent, "CardPackView");
-            SetField(view, "cardPrefab", Prefab<PackCardPresenter>(view, "PackCard"));
-            GameObject cardInPack = Prefab<Generic3DCardPresenter>(view, "PackCardInPack");
-            // The card's front holds two materials: the rarity frame and the art.
-            cardInPack.transform.Find("frontImage").GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
-            SetField(view, "cardPackCardPrefab", cardInPack);
+            GameObject card = Prefab<PackCardPresenter>(view, "PackCard");
+            SetField(card.GetComponentInChildren<TraitIconController>(true), "traitIconsPrefab", BattleScene.TraitIconsPrefab(card.transform.parent.gameObject));
+            SetField(view, "cardPrefab", card);
+            SetField(view, "cardPackCardPrefab", Prefab<Generic3DCardPresenter>(view, "PackCardInPack"));
             // A blank background for each of the data's two territories.
             SpriteArray backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
             backgrounds.sprites = new[] { Resources.Load<Sprite>("Territory1"), Resources.Load<Sprite>("Territory2") };

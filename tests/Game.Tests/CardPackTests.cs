@@ -32,6 +32,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APackOpenedInMainRevealsEachCardThenItsSummaryAndLeavesForTheCampaignTwiceInARun()
+        {
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished();
+            _game.StartMain();
+            CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
+            var shown = new List<ICardPackEffect>();
+            view.EffectShownEvent += shown.Add;
+            for (int round = 0; round < 2; round++)
+            {
+                shown.Clear();
+                CardPack pack = null;
+                view.CardPackShowingEvent += showing => pack = showing;
+                Packs.OpenPackImmediately(CardPackType.Free, CardFoundSource.FreeCardPack);
+                EngineLoop.RunSeconds(3.0f);
+                Assert.Same(view, NavigationController.Instance.CurrentView);
+                // The first card shows by itself once the pack is in; each tap shows the next, then the summary.
+                for (int tap = 0; tap < pack.Effects.Count(); tap++)
+                {
+                    view.OnPackClicked();
+                    EngineLoop.RunSeconds(1.0f);
+                }
+                // Cards come first, then coins and diamonds.
+                Assert.Equal(pack.Effects.OrderBy(effect => effect.Type == EffectTypes.Card ? 0 : 1), shown);
+                Assert.Equal(pack.Effects.Count(), view.GetComponentsInChildren<PackCardSummaryPresenter>().Length);
+
+                view.OnContinueClicked();
+                EngineLoop.RunSeconds(3.0f);
+                Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
+            }
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void AWonPackUnlocksInItsSlotAndSpeedingItUpOpensItForThePlayer()
         {
             var opened = new List<KeyValuePair<int, CardPack>>();

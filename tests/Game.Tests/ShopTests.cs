@@ -191,9 +191,11 @@ namespace Game.Tests
             EngineLoop.Frame();
             ShopItemPresenter gold = Item(shop, "CardPacks", "cardpack.gold");
             Assert.Equal("30 diamonds", Label(gold, "priceText"));
+            CardPack bought = null;
+            NavigationController.Instance.GetViewOfType<CardPackView>().CardPackShowingEvent += pack => bought = pack;
             gold.OnBuyClicked();
             Answer("Buy for 30 diamonds?", "yes");
-            Assert.Equal(30, Player.Diamonds);
+            Assert.Equal(30 + bought.Effects.OfType<DiamondEffect>().Sum(effect => effect.Amount), Player.Diamonds);
             EngineLoop.RunSeconds(1.0f);
             Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: Animator (holds its parameters and the state last played, advanced by game time; no state machine runs),
-// AnimatorStateInfo, legacy Animation and AnimationState, AnimationClip.
+// Stand-in for the Unity engine: Animator (holds its parameters and the state it plays, advanced by game time through its
+// controller's states), RuntimeAnimatorController, AnimatorStateInfo, legacy Animation and AnimationState, AnimationClip.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -34,8 +34,39 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// The animator controller asset. Unity's is made in the editor; in the stand-in its maker names the
+    /// state an animator enters first, the state each state goes on to once it has played, and the
+    /// triggers that lead from any state to another.
+    /// </summary>
+    public sealed class RuntimeAnimatorController : Object
+    {
+        internal readonly string entry;
+        internal readonly Dictionary<int, string> next = new Dictionary<int, string>();
+        internal readonly Dictionary<int, string> triggers = new Dictionary<int, string>();
+
+        public RuntimeAnimatorController(string entryState)
+        {
+            entry = entryState;
+        }
+
+        public RuntimeAnimatorController Then(string state, string nextState)
+        {
+            next[Animator.StringToHash(state)] = nextState;
+            return this;
+        }
+
+        public RuntimeAnimatorController On(string trigger, string state)
+        {
+            triggers[Animator.StringToHash(trigger)] = state;
+            return this;
+        }
+    }
+
     public sealed class Animator : Behaviour
     {
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
         // The stand-in gives every state this length (Unity takes it from the state's clip).
         public const float StateLength = 1f;
 
@@ -92,8 +123,15 @@ namespace UnityEngine
         public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
 
         // A trigger is a bool that stays set until reset (no transition consumes it here); GetBool reads it, as in Unity.
-        public void SetTrigger(string name) { SetBool(name, true); }
-        public void SetTrigger(int id) { SetBool(id, true); }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id)
+        {
+            string state;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.triggers.TryGetValue(id, out state))
+                Play(state, 0);
+            else
+                SetBool(id, true);
+        }
         public void ResetTrigger(string name) { SetBool(name, false); }
         public void ResetTrigger(int id) { SetBool(id, false); }
 
@@ -113,8 +151,20 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             LayerState layer;
+            if (!m_Layers.ContainsKey(layerIndex) && layerIndex == 0 && runtimeAnimatorController != null)
+                Play(runtimeAnimatorController.entry, 0);
             if (!m_Layers.TryGetValue(layerIndex, out layer))
                 return new AnimatorStateInfo { m_Length = StateLength, m_Speed = 1 };
+            // A state that has played goes on to its next state at the moment it ended.
+            string nextState;
+            while (!m_Stopped && m_Speed > 0 && Normalized(layer) >= 1 && runtimeAnimatorController != null
+                && runtimeAnimatorController.next.TryGetValue(layer.shortName, out nextState))
+            {
+                float ended = layer.syncTime + (1 - layer.normalizedAtSync) * StateLength / m_Speed;
+                Play(nextState, 0);
+                layer = m_Layers[0];
+                layer.syncTime = ended;
+            }
             return new AnimatorStateInfo
             {
                 m_FullPath = layer.fullPath,

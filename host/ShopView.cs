@@ -8,10 +8,11 @@ namespace Host
 {
     public static class ShopView
     {
-        /// <summary>The card pack, coin, card and diamond sections; the coin and diamond ones are scrolled to.</summary>
+        /// <summary>The card pack, coin, card and diamond sections; all but the cards' are scrolled to.</summary>
         public static void Compose(ShopViewController shop)
         {
-            SetField(shop, "cardPackList", Section(shop, "CardPacks"));
+            SetField(shop, "cardPackSection", Section(shop, "CardPacks"));
+            SetField(shop, "cardPackList", shop.transform.Find("CardPacks"));
             SetField(shop, "coinSection", Section(shop, "Coins"));
             SetField(shop, "coinList", shop.transform.Find("Coins"));
             SetField(shop, "cardList", Section(shop, "Cards"));

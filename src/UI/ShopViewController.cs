@@ -24,6 +24,9 @@ namespace MELROREN.UI
         private RectTransform diamondSection = null;
 
         [SerializeField]
+        private RectTransform cardPackSection = null;
+
+        [SerializeField]
         private Transform cardPackList = null;
 
         [SerializeField]
@@ -156,6 +159,14 @@ namespace MELROREN.UI
         public static void GotoDiamondSection()
         {
             Goto(shop => shop.diamondSection);
+        }
+
+        /// <summary>
+        /// Scrolls the shown shop to its card packs, where the level-up discounts are.
+        /// </summary>
+        public void ScrollToCardPacks()
+        {
+            scroller.ScrollTo(cardPackSection);
         }
 
         /// <summary>

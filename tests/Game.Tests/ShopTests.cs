@@ -71,6 +71,7 @@ namespace Game.Tests
         private ShopViewController OpenShopTab()
         {
             _game = new TestGame();
+            TestGame.SaveBattleTutorialsFinished();
             _game.StartMain();
             TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
             tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/StoreButton").GetComponent<TabBarButton>());

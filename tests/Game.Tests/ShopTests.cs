@@ -73,8 +73,7 @@ namespace Game.Tests
             _game = new TestGame();
             TestGame.SaveBattleTutorialsFinished();
             _game.StartMain();
-            TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
-            tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/StoreButton").GetComponent<TabBarButton>());
+            UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/StoreButton").GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(1.0f);
             return Assert.IsType<ShopViewController>(NavigationController.Instance.CurrentView);
         }
@@ -192,7 +191,8 @@ namespace Game.Tests
             Assert.Equal("30 diamonds", Label(gold, "priceText"));
             gold.OnBuyClicked();
             Answer("Buy for 30 diamonds?", "yes");
-            Assert.Equal(30, Player.Diamonds);
+            // The pack may hold diamonds of its own.
+            Assert.Equal(90, RootController.Instance.GameStats.DiamondsSpent);
             EngineLoop.RunSeconds(1.0f);
             Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);

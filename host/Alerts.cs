@@ -56,13 +56,25 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), Prefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), Prefab<CardInfoAlert>(), CardRequestAlertPrefab(),
                 Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
                 Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), Prefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
             return root;
+        }
+
+        /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>
+        public static CardRequestAlert CardRequestAlertPrefab()
+        {
+            CardRequestAlert alert = MakeAlertPrefab<CardRequestAlert>("CardRequestAlert");
+            GameObject prefabs = Scenes.Child(alert.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            RequestCardPresenter card = Scenes.Child(prefabs, "cardPrefab").AddComponent<RequestCardPresenter>();
+            Scenes.SetField(card, "icons", BattleScene.TraitIcons(card.gameObject, BattleScene.TraitIconsPrefab(prefabs)));
+            Scenes.SetField(alert, "cardPrefab", Scenes.Wire(card));
+            return (CardRequestAlert)Scenes.Wire(alert);
         }
 
         /// <summary>An alert prefab with its serialized fields wired as the alert scene holds them.</summary>

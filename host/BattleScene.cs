@@ -380,7 +380,7 @@ namespace Host
             return renderer;
         }
 
-        private static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
+        public static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
         {
             TraitIconController icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
             SetField(icons, "traitIconsPrefab", prefab);
@@ -397,7 +397,7 @@ namespace Host
         }
 
         /// <summary>One icon of every trait, and of every heal and attack direction combination.</summary>
-        private static TraitIconList TraitIconsPrefab(GameObject prefabs)
+        public static TraitIconList TraitIconsPrefab(GameObject prefabs)
         {
             GameObject list = Child(prefabs, "TraitIcons");
             List<TraitIconPresenter> icons = new List<TraitIconPresenter>();

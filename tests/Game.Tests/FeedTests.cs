@@ -9,7 +9,10 @@ using MELROREN.Controller;
 using MELROREN.GameSparks;
 using MELROREN.Model;
 using MELROREN.Properties;
+using MELROREN.UI;
+using IXBERO.AlertSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -33,6 +36,73 @@ namespace Game.Tests
             {
                 Directory.Delete(_folder, true);
             }
+        }
+
+        /// <summary>The feed's lines as shown, newest first.</summary>
+        private static string[] Lines(FeedView feed)
+        {
+            return feed.transform.Find("Entries").Cast<Transform>().Where(line => line.gameObject.activeSelf).Select(line => line.GetComponent<Text>().text).ToArray();
+        }
+
+        /// <summary>The donate button of the feed's one line.</summary>
+        private static Button DonateButton(FeedView feed)
+        {
+            return feed.transform.Find("Entries").Cast<Transform>().Single(line => line.gameObject.activeSelf).GetComponentInChildren<Button>(true);
+        }
+
+        private static void SignIn(Action<Action<GameSparksControllerBase.Result>> signIn)
+        {
+            GSError error = GSError.Other;
+            signIn(result => error = result.Error);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(GSError.None, error);
+        }
+
+        [Fact]
+        public void AnEpicAskedForInTheFeedIsGivenByAnotherPlayerAndClaimedWithItsLinesInWords()
+        {
+            // One device, two accounts: Bob has a spare sorceress to give, Ann asks for one.
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
+            Player player = RootController.Instance.Player;
+            player.AddCard("sorceress", CardFoundSource.Shop, 2);
+            GameSparksAuthenticator authenticator = RootController.Instance.GameSparksControllerForever.Authenticator;
+            FeedView feed = UnityEngine.Object.FindObjectOfType<FeedView>();
+            GameObject loggedOutNotice = feed.transform.Find("LoggedOutNotice").gameObject;
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(loggedOutNotice.activeSelf);
+
+            // Logging in leaves the notice; Ann asks for the epic, of which one copy is wanted.
+            SignIn(done => authenticator.Register("Ann", "ann", "secret", done));
+            Assert.False(loggedOutNotice.activeSelf);
+            feed.transform.Find("Request").GetComponent<Button>().onClick.Invoke();
+            CardRequestAlert requestAlert = AlertController.Instance.GetAlert<CardRequestAlert>();
+            Assert.Equal(AlertStatus.Shown, requestAlert.Status);
+            requestAlert.GetComponentsInChildren<RequestCardPresenter>().Single(card => card.Card.Name == "sorceress").OnCardClicked();
+            requestAlert.OnOkClicked();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(new[] { "Cards asked for: Sorceress, 0 of 1 given." }, Lines(feed));
+            Assert.False(DonateButton(feed).gameObject.activeSelf);
+
+            // Bob gives his spare copy and is paid the epic's reward; the request is then filled.
+            authenticator.Logout();
+            SignIn(done => authenticator.Register("Bob", "bob", "secret", done));
+            long coins = player.Coins;
+            Button donate = DonateButton(feed);
+            Assert.True(donate.gameObject.activeSelf);
+            donate.onClick.Invoke();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(1, player.GetCardByName("sorceress").Progress);
+            Assert.Equal(coins + 500, player.Coins);
+            Assert.Equal(new[] { "Cards asked for: Sorceress, 1 of 1 given." }, Lines(feed));
+            Assert.False(DonateButton(feed).gameObject.activeSelf);
+
+            // Back as Ann, the filled request is claimed: the copy reaches the collection and its alert shows.
+            authenticator.Logout();
+            SignIn(done => authenticator.Login("ann", "secret", done));
+            Assert.Equal(AlertStatus.Shown, AlertController.Instance.GetAlert<CardRequestFulfilledAlert>().Status);
+            Assert.Equal(2, player.GetCardByName("sorceress").Progress);
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

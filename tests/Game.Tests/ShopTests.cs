@@ -72,7 +72,7 @@ namespace Game.Tests
         {
             _game = new TestGame();
             TestGame.SaveBattleTutorialsFinished();
-            _game.StartMain();
+            TestGame.StartMain();
             UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/StoreButton").GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(1.0f);
             return Assert.IsType<ShopViewController>(NavigationController.Instance.CurrentView);
@@ -224,7 +224,7 @@ namespace Game.Tests
             // The paid answer was for that one purchase only.
             diamonds.OnBuyClicked();
             Answer("purchase.failed_title", "ok");
-            _game.StartMain();
+            TestGame.StartMain();
             Assert.Equal(120, Player.Diamonds);
             Assert.True(Assert.Single(IAPPurchaseDatabase.GetAllEntries()).Consumed);
         }

@@ -40,7 +40,7 @@ namespace Game.Tests
         }
 
         /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
-        public void StartMain()
+        public static void StartMain()
         {
             EngineLoop.Reset();
             RootController.Delete();

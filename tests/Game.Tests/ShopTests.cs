@@ -71,6 +71,7 @@ namespace Game.Tests
         private ShopViewController OpenShopTab()
         {
             _game = new TestGame();
+            RootController.Delete();
             TestGame.SaveBattleTutorialsFinished();
             TestGame.StartMain();
             UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/StoreButton").GetComponentInChildren<Button>().onClick.Invoke();

@@ -39,15 +39,6 @@ namespace Game.Tests
             RootController.Create();
         }
 
-        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
-        public static void StartMain()
-        {
-            EngineLoop.Reset();
-            RootController.Delete();
-            Host.Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
-        }
-
         /// <summary>
         /// Saves a game in the data folder whose player has played the battle tutorials, so that the
         /// next start goes to Main.
@@ -59,6 +50,15 @@ namespace Game.Tests
             {
                 { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
             });
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public static void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameSparks;
@@ -105,6 +106,53 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>An open request for knights, made ageSeconds ago, with the donors' user ids and amounts.</summary>
+        private static MELRORENFeedController.CardRequestEntry Request(string userId, long donated, double ageSeconds, params object[] donors)
+        {
+            var data = new Dictionary<string, object>
+            {
+                { "CardName", "knight" }, { "AmountDonated", donated }, { "AmountNeeded", 2L }, { "RequestStatus", "Open" },
+                { "DonatedData", donors.Select(donor => new Dictionary<string, object> { { "UserId", donor }, { "Amount", 1L } }).ToList() }
+            };
+            return new MELRORENFeedController.CardRequestEntry(new GSData(new Dictionary<string, object>
+            {
+                { "Id", Guid.NewGuid().ToString("N") }, { "UserId", userId }, { "Data", data },
+                { "Created", (long)(DateTime.UtcNow.AddSeconds(-ageSeconds) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds }
+            }));
+        }
+
+        [Fact]
+        public void ADonationNeedsAnotherPlayersOpenRequestRoomAndASpareCopyAndADoneRequestWithDonationsIsClaimedOnce()
+        {
+            RootController.Create();
+            GameSparksControllerForever forever = RootController.Instance.GameSparksControllerForever;
+            Assert.True(EngineLoop.RunUntil(() => forever.HasInitializedConnection, 1.0f));
+            SignIn(done => forever.Authenticator.Register("Ann", "ann", "secret", done));
+            string me = forever.Authenticator.UserId;
+            MELRORENFeedController feed = forever.FeedController;
+            Player player = RootController.Instance.Player;
+            player.AddCard("knight", CardFoundSource.Shop, 2);
+            double expired = new CardRequestProperties().TimeToLive.TotalSeconds + 60;
+
+            // A rare: one copy from each donor, while the request is another player's, open and not filled.
+            Assert.True(feed.CanDonate(Request("bob", 1, 0, "carl")));
+            Assert.False(feed.CanDonate(Request(me, 0, 0)));
+            Assert.False(feed.CanDonate(Request("bob", 2, 0, "carl", "dan")));
+            Assert.False(feed.CanDonate(Request("bob", 0, expired)));
+            Assert.False(feed.CanDonate(Request("bob", 1, 0, me)));
+            // The donor keeps one copy: a removal takes at most the copies beyond it.
+            player.RemoveCard("knight", 5);
+            Assert.Equal(1, player.GetCardByName("knight").Progress);
+            Assert.False(feed.CanDonate(Request("bob", 0, 0)));
+
+            // The player's requests are claimable once filled or expired, never without a donation, and each once.
+            var filled = Request(me, 2, 0, "bob", "carl");
+            var lapsed = Request(me, 1, expired, "bob");
+            feed.RequestCache.AddRange(new[] { Request(me, 1, 0, "bob"), Request(me, 0, expired), filled, lapsed });
+            Assert.Equal(new[] { filled.EntryId, lapsed.EntryId }, feed.GetUnclaimedRequests());
+            Assert.Empty(feed.GetUnclaimedRequests());
+        }
+
         [Fact]
         public void UnlockAndUpgradeOfALoggedInPlayerComeBackInTheFeed()
         {
@@ -170,7 +218,7 @@ namespace Game.Tests
             authenticator.Login("ann", "secret", r => error = r.Error);
             EngineLoop.RunSeconds(0.1f);
             Assert.Equal(GSError.None, error);
-            forever.FeedController.NotifyCardRequestsClaimed(new System.Collections.Generic.List<string> { "no-such-request" }, r => error = r.Error);
+            forever.FeedController.NotifyCardRequestsClaimed(new List<string> { "no-such-request" }, r => error = r.Error);
             EngineLoop.RunSeconds(0.1f);
             Assert.Equal(GSError.Other, error);
 

@@ -380,7 +380,7 @@ namespace Host
             return renderer;
         }
 
-        private static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
+        public static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
         {
             TraitIconController icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
             SetField(icons, "traitIconsPrefab", prefab);

@@ -36,7 +36,7 @@ namespace Game.Tests
         {
             RootController.Delete();
             TestGame.SaveBattleTutorialsFinished();
-            _game.StartMain();
+            TestGame.StartMain();
             CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
             var shown = new List<ICardPackEffect>();
             view.EffectShownEvent += shown.Add;

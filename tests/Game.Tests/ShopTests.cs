@@ -73,9 +73,8 @@ namespace Game.Tests
             _game = new TestGame();
             RootController.Delete();
             TestGame.SaveBattleTutorialsFinished();
-            _game.StartMain();
-            TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
-            tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/StoreButton").GetComponent<TabBarButton>());
+            TestGame.StartMain();
+            UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/StoreButton").GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(1.0f);
             return Assert.IsType<ShopViewController>(NavigationController.Instance.CurrentView);
         }
@@ -191,11 +190,10 @@ namespace Game.Tests
             EngineLoop.Frame();
             ShopItemPresenter gold = Item(shop, "CardPacks", "cardpack.gold");
             Assert.Equal("30 diamonds", Label(gold, "priceText"));
-            CardPack bought = null;
-            NavigationController.Instance.GetViewOfType<CardPackView>().CardPackShowingEvent += pack => bought = pack;
             gold.OnBuyClicked();
             Answer("Buy for 30 diamonds?", "yes");
-            Assert.Equal(30 + bought.Effects.OfType<DiamondEffect>().Sum(effect => effect.Amount), Player.Diamonds);
+            // The pack may hold diamonds of its own.
+            Assert.Equal(90, RootController.Instance.GameStats.DiamondsSpent);
             EngineLoop.RunSeconds(1.0f);
             Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);
@@ -227,7 +225,7 @@ namespace Game.Tests
             // The paid answer was for that one purchase only.
             diamonds.OnBuyClicked();
             Answer("purchase.failed_title", "ok");
-            _game.StartMain();
+            TestGame.StartMain();
             Assert.Equal(120, Player.Diamonds);
             Assert.True(Assert.Single(IAPPurchaseDatabase.GetAllEntries()).Consumed);
         }

@@ -56,9 +56,9 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), Prefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardInfoAlertPrefab(), Prefab<CardRequestAlert>(),
                 Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
-                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), Prefab<MinimalCardInfoAlert>(),
+                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), LevelupAlertPrefab(), Prefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
@@ -69,6 +69,25 @@ namespace Host
         public static T Prefab<T>() where T : Alert
         {
             return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
+        }
+
+        /// <summary>A card at a level, its trait icons made from the icon list in the alert's prefabs.</summary>
+        public static CardInfoAlert CardInfoAlertPrefab()
+        {
+            CardInfoAlert alert = Prefab<CardInfoAlert>();
+            CollectionViews.AddTraitIcons(alert.gameObject);
+            return alert;
+        }
+
+        /// <summary>The level reached and the player's health, which the alert's clip counts up by what the level adds.</summary>
+        public static LevelupAlert LevelupAlertPrefab()
+        {
+            LevelupAlert alert = Prefab<LevelupAlert>();
+            NumberChangeAnimator health = alert.GetComponentInChildren<NumberChangeAnimator>(true);
+            health.CountDownField.AddComponent<Text>();
+            health.CountUpField.AddComponent<Text>();
+            health.gameObject.AddComponent<CountUp>();
+            return alert;
         }
 
         /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>
@@ -87,6 +106,15 @@ namespace Host
             Scenes.SetField(controller, "alertCamera", Scenes.Child(go, "AlertCamera").AddComponent<Camera>());
             go.SetActive(true);
             return controller;
+        }
+
+        /// <summary>The level-up alert's clip: shown, it counts the health up over a second.</summary>
+        private class CountUp : MonoBehaviour
+        {
+            private void OnEnable()
+            {
+                StartCoroutine(GetComponent<NumberChangeAnimator>().Animate(1.0f));
+            }
         }
     }
 }

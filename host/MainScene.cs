@@ -21,7 +21,9 @@ namespace Host
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
                 Add<CardPackView>(navigation, "CardPackView"), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
+                CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
+            CollectionViews.AddTraitIcons(navigation);
 
             // The campaign's four card-pack slots.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
@@ -39,7 +41,7 @@ namespace Host
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
             SetField(tabBarController, "storeButton", Add<TabBarButton>(row, "StoreButton"));
-            SetField(tabBarController, "cardsButton", Add<TabBarButton>(tabBar, "CardsButton"));
+            SetField(tabBarController, "cardsButton", Add<TabBarButton>(row, "CardsButton"));
             SetField(tabBarController, "campaignButton", Add<TabBarButton>(row, "CampaignButton"));
             SetField(tabBarController, "pvpButton", Add<TabBarButton>(row, "PvpButton"));
             SetField(tabBarController, "aldefenButton", Add<TabBarButton>(row, "SocialButton"));

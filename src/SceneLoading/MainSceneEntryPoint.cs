@@ -81,6 +81,15 @@ namespace MELROREN.SceneLoading
             {
                 NavigationController.Instance.ViewShownEvent -= OnViewShown;
             }
+            RootController.Instance.Player.LevelChangedEvent -= OnPlayerLevelChanged;
+        }
+
+        /// <summary>
+        /// The level-up alert waits until the alerts already up or waiting have gone.
+        /// </summary>
+        private void OnPlayerLevelChanged(int oldLevel, int newLevel)
+        {
+            AlertController.Instance.ShowAfterOthers<LevelupAlert>(alert => alert.Init(oldLevel, newLevel));
         }
 
         private void OnViewShown(ViewController view)
@@ -119,6 +128,7 @@ namespace MELROREN.SceneLoading
         {
             CheckPurchaseDatabase();
             RootController.Instance.Player.EnsureDeckSizes();
+            RootController.Instance.Player.LevelChangedEvent += OnPlayerLevelChanged;
         }
 
         /// <summary>

@@ -1,85 +1,306 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using IXBERO.AlertSystem;
+using IXBERO.Storage;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Model;
+using MELROREN.Tutorial;
 using MELROREN.UI;
 using MELROREN.UI.Shop;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The alert offering coins for diamonds when coins run short, as the main scene holds it.
+    /// The cards tab of Main as the host composes it (collection, decks, card info, upgrade, compare)
+    /// for a player past the tutorials, and the alerts its screens show.
     /// </summary>
     public class CollectionTests : IDisposable
     {
-        private TestGame _game;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "collection-tests-" + Guid.NewGuid().ToString("N"));
+
+        public CollectionTests()
+        {
+            Application.persistentDataPath = _folder;
+        }
 
         public void Dispose()
         {
-            if (_game != null)
+            EngineLoop.Reset();
+            RootController.Delete();
+            if (Directory.Exists(_folder))
             {
-                _game.Dispose();
+                Directory.Delete(_folder, true);
             }
         }
 
-        private static T MakeChild<T>(string name, Transform parent) where T : Component
+        private static Player Player
         {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent);
-            return go.AddComponent<T>();
+            get { return RootController.Instance.Player; }
         }
 
-        private static BuyMoreCoinsAlert MakeBuyMoreCoinsAlertPrefab()
+        /// <summary>Starts the app as the host runs it until Main is up, for a player back after playing every tutorial.</summary>
+        private static void StartInMain()
         {
-            BuyMoreCoinsAlert alert = Host.Alerts.MakeAlertPrefab<BuyMoreCoinsAlert>("BuyMoreCoinsAlert");
-            CoinShopItemPresenter item = MakeChild<CoinShopItemPresenter>("CoinShopItem", alert.transform);
-            Host.Scenes.SetField(item, "coinsAmountText", MakeChild<Text>("Coins", item.transform));
-            Host.Scenes.SetField(item, "diamondCostText", MakeChild<Text>("Cost", item.transform));
-            Host.Scenes.SetField(alert, "coinShopItem", item);
-            Host.Scenes.SetField(alert, "buyButton", MakeChild<RectTransform>("Buy", alert.transform).gameObject);
-            Host.Scenes.SetField(alert, "notEnoughFundsButton", MakeChild<RectTransform>("NotEnoughFunds", alert.transform).gameObject);
-            Host.Scenes.SetField(alert, "notEnoughFundsText", MakeChild<Text>("NotEnoughFundsText", alert.transform));
-            return alert;
+            for (int start = 0; start < 2; ++start)
+            {
+                EngineLoop.Reset();
+                RootController.Delete();
+                if (start == 1)
+                {
+                    Dictionary<string, object> game = Storage.Load(StorageLifecycle.Game);
+                    ((Dictionary<string, object>)game["Tutorial"])["FinishedTutorials"] = new List<object>(TutorialController.Tutorials);
+                    Storage.Save(StorageLifecycle.Game, game);
+                }
+                Host.Scenes.Start();
+                Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            }
+        }
+
+        /// <summary>Taps the cards button of the tab bar.</summary>
+        private static CardCollectionViewController OpenCardsTab()
+        {
+            TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
+            tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/CardsButton").GetComponent<TabBarButton>());
+            EngineLoop.RunSeconds(1.0f);
+            return (CardCollectionViewController)NavigationController.Instance.CurrentView;
+        }
+
+        private static List<CollectionCardPresenter> Cards(Component view, string path)
+        {
+            return view.transform.Find(path).Cast<Transform>().Where(card => card.gameObject.activeSelf)
+                .Select(card => card.GetComponent<CollectionCardPresenter>()).ToList();
+        }
+
+        private static List<CollectionCardPresenter> Deck(Component view)
+        {
+            return Cards(view, "topBattleDeckRow").Concat(Cards(view, "bottomBattleDeckRow")).ToList();
+        }
+
+        private static string Names(IEnumerable<CollectionCardPresenter> cards)
+        {
+            return string.Join(",", cards.Select(card => card.Card.Name));
+        }
+
+        private static string Text(Component root, string path)
+        {
+            return root.transform.Find(path).GetComponent<Text>().text;
+        }
+
+        /// <summary>Opens the card's menu, then taps the menu's use button and the deck slot given.</summary>
+        private static void PutInDeck(CardCollectionViewController view, CollectionCardPresenter card, int slot)
+        {
+            card.OnCardClicked();
+            Assert.True(card.transform.Find("useButton").gameObject.activeSelf);
+            card.OnUseClicked();
+            EngineLoop.RunSeconds(1.0f);
+            Deck(view)[slot].OnCardClicked();
+            EngineLoop.RunSeconds(1.0f);
+        }
+
+        /// <summary>Taps the card, then the button of its menu given (upgrade or info); both open the card's info.</summary>
+        private static CardInfoViewController OpenInfo(CollectionCardPresenter card, string button)
+        {
+            card.OnCardClicked();
+            Assert.True(card.transform.Find(button).gameObject.activeSelf);
+            if (button == "upgradeButton")
+            {
+                card.OnUpgradeClicked();
+            }
+            else
+            {
+                card.OnInfoClicked();
+            }
+            EngineLoop.RunSeconds(1.0f);
+            return (CardInfoViewController)NavigationController.Instance.CurrentView;
+        }
+
+        [Fact]
+        public void TheCardsTabShowsTheDeckTheCollectionAndTheCardsStillToFindSortsThemAndSwitchesDecks()
+        {
+            StartInMain();
+            Player.AddCard("sorceress", CardFoundSource.Shop);
+            GameObject badge = UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/CardsButton/badgeRoot").gameObject;
+            Assert.True(badge.activeSelf);
+            CardCollectionViewController view = OpenCardsTab();
+
+            // The deck by energy cost, the found card not in it, and the cards of the next territory locked.
+            Assert.Equal("scout,wolf,acolyte,archer,footman,mystic,shieldbearer,knight", Names(Deck(view)));
+            Assert.Equal("sorceress", Names(Cards(view, "collectionSection/cardsParent")));
+            Assert.False(view.transform.Find("Battleground1").gameObject.activeSelf);
+            List<CollectionCardPresenter> locked = Cards(view, "Battleground2/cardsParent");
+            Assert.Equal("assassin,dragon,necromancer,phoenix,shaman,titan,troll", Names(locked));
+            Assert.All(locked, card => Assert.True(card.transform.Find("lockOverlay").gameObject.activeSelf));
+
+            // Seen once, the new card is shown to the player and its badge goes.
+            Assert.True(view.transform.Find("clickCatcher").gameObject.activeSelf);
+            EngineLoop.RunSeconds(2.0f);
+            Assert.False(view.transform.Find("clickCatcher").gameObject.activeSelf);
+            Assert.Empty(Player.NewlyAddedCards);
+            Assert.False(badge.activeSelf);
+
+            // Each sort order, highest first for health, damage and damage per second; tapped again, reversed.
+            var orders = new Dictionary<string, Func<PlayerCard, float>>
+            {
+                { "energyCostButton", card => card.EnergyCost }, { "deployTimeButton", card => card.DeploymentDurationInSeconds },
+                { "healthButton", card => -card.Health }, { "attackTimeButton", card => card.AttackCooldownDurationInSeconds },
+                { "damageButton", card => -card.Attack }, { "damagePerSecondButton", card => -card.DamagePerSecond },
+            };
+            foreach (var order in orders.Reverse())
+            {
+                Button button = view.transform.Find("sortOrderController/" + order.Key).GetComponent<Button>();
+                view.SortOrderController.OnButtonClicked(button);
+                List<float> values = Deck(view).Select(card => order.Value(card.Card)).ToList();
+                Assert.Equal(values.OrderBy(value => value), values);
+                view.SortOrderController.OnButtonClicked(button);
+                values = Deck(view).Select(card => order.Value(card.Card)).ToList();
+                Assert.Equal(values.OrderByDescending(value => value), values);
+            }
+
+            // Deck B takes the sorceress in the slot tapped; deck A keeps its cards.
+            view.DeckSelectionController.OnButtonBClicked();
+            CollectionCardPresenter sorceress = Cards(view, "collectionSection/cardsParent")[0];
+            string swapped = Deck(view)[2].Card.Name;
+            PutInDeck(view, sorceress, 2);
+            Assert.Equal(1, Player.ActiveDeckIndex);
+            Assert.Equal("sorceress", Deck(view)[2].Card.Name);
+            Assert.Equal(swapped, Names(Cards(view, "collectionSection/cardsParent")));
+            Assert.Contains(Player.ActiveBattleDeck, card => card.Name == "sorceress");
+            Assert.False(view.transform.Find("previewCardParent").gameObject.activeSelf);
+            view.DeckSelectionController.OnButtonAClicked();
+            Assert.DoesNotContain(Deck(view), card => card.Card.Name == "sorceress");
+            Assert.Equal("sorceress", Names(Cards(view, "collectionSection/cardsParent")));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void CardInfoShowsTheStatsPerLevelAndAnUpgradeSpendsCoinsForXpUpToTheLevelUpAlert()
+        {
+            StartInMain();
+            Player.AddCard("footman", CardFoundSource.Shop);
+            Player.AddXP(16);
+            CardCollectionViewController view = OpenCardsTab();
+            CardInfoViewController info = OpenInfo(Deck(view).Single(card => card.Card.Name == "footman"), "upgradeButton");
+
+            // 20 damage every 3 seconds at level 1, 22 at level 2, where no upgrade is offered.
+            Assert.Equal("6.7", Text(info, "damagePerSecondElement/valueField"));
+            Assert.Equal("5", Text(info, "upgradeValueLabel"));
+            Button upgrade = info.transform.Find("upgradeButton").GetComponent<Button>();
+            Assert.True(upgrade.interactable);
+            info.ScrollLeft();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal("7.3", Text(info, "damagePerSecondElement/valueField"));
+            Assert.False(upgrade.interactable);
+            info.ScrollRight();
+            EngineLoop.RunSeconds(1.0f);
+
+            // The upgrade costs 5 coins and gives 5 XP, reaching level 2 of the player: 70 more health.
+            long coins = Player.Coins;
+            info.OnUpgradeClicked();
+            Assert.Equal(2, info.Card.Level);
+            Assert.Equal(coins - 5, Player.Coins);
+            Assert.Equal(21, Player.Experience);
+            Assert.Equal(2, Player.Level);
+            EngineLoop.RunSeconds(2.0f);
+            LevelupAlert alert = AlertController.Instance.GetAlert<LevelupAlert>();
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.Equal("Level 2 reached!", Text(alert, "levelReachedText"));
+            Assert.Equal("1070", Text(alert, "healthAnimator/countUpField"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnUpgradeIsRefusedWithoutTheCopiesAndShortOfCoinsOffersTheCoinsMissing()
+        {
+            StartInMain();
+            CardCollectionViewController view = OpenCardsTab();
+            CardInfoViewController info = OpenInfo(Deck(view).Single(card => card.Card.Name == "archer"), "infoButton");
+
+            // One copy is short of the two level 2 takes: nothing is spent.
+            long coins = Player.Coins;
+            Assert.False(info.transform.Find("upgradeButton").GetComponent<Button>().interactable);
+            info.OnUpgradeClicked();
+            Assert.Equal(1, info.Card.Level);
+            Assert.Equal(coins, Player.Coins);
+
+            // With the copy but 2 coins of the 5, the red button offers the smallest coin package.
+            Player.AddCard("archer", CardFoundSource.Shop);
+            Player.SpendCoins((int)coins - 2);
+            Assert.True(info.transform.Find("redUpgradeButton").gameObject.activeSelf);
+            info.OnUpgradeClicked();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal(1, info.Card.Level);
+            Assert.Equal(2, Player.Coins);
+            BuyMoreCoinsAlert alert = AlertController.Instance.GetAlert<BuyMoreCoinsAlert>();
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.Equal("1000", Text(alert, "coinShopItem/coinsAmountText"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ACollectionCardIsComparedStatByStatWithADeckCardAndChosenTakesItsPlaceInTheDeck()
+        {
+            StartInMain();
+            Player.AddCard("sorceress", CardFoundSource.Shop);
+            CardCollectionViewController view = OpenCardsTab();
+            OpenInfo(Cards(view, "collectionSection/cardsParent")[0], "infoButton").OnCompareClicked();
+            EngineLoop.RunSeconds(1.0f);
+            var compare = (CardCompareViewController)NavigationController.Instance.CurrentView;
+
+            // First the knight, of the same energy cost: its stats coloured against the sorceress's.
+            Assert.Equal("sorceress.name", Text(compare, "title"));
+            string[] stats = { "energyCostText", "damageText", "healthText", "deployTimeText", "hitSpeedText", "dpsText" };
+            Assert.Equal(new[] { "5", "40", "150", "2.0", "3.0", "13.3" }, stats.Select(stat => Text(compare, "cardStats/" + stat)));
+            Assert.Equal(new[] { "5", "35", "220", "2.0", "3.0", "11.7" }, stats.Select(stat => Text(compare, "compareStats/" + stat)));
+            Assert.Equal(new[] { Color.white, Color.red, Color.green, Color.white, Color.white, Color.red },
+                stats.Select(stat => compare.transform.Find("compareStats/" + stat).GetComponent<Text>().color));
+
+            // Chosen: back in its info, used, and put in the knight's slot.
+            compare.OnCloseClicked();
+            EngineLoop.RunSeconds(1.0f);
+            ((CardInfoViewController)NavigationController.Instance.CurrentView).OnUseClicked();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Same(view, NavigationController.Instance.CurrentView);
+            Deck(view)[7].OnCardClicked();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal("sorceress", Deck(view)[7].Card.Name);
+            Assert.DoesNotContain(Player.ActiveBattleDeck, card => card.Name == "knight");
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]
         public void BuyMoreCoinsOffersThePackageCoveringTheShortfallAndBuysItOnceDiamondsSuffice()
         {
-            _game = new TestGame();
-            AlertController controller = Host.Alerts.MakeController(MakeBuyMoreCoinsAlertPrefab());
-
-            Player player = RootController.Instance.Player;
-            player.SpendDiamonds((int)player.Diamonds);
-            player.AddDiamonds(100);
-            long coins = player.Coins;
+            StartInMain();
+            Player.SpendDiamonds((int)Player.Diamonds);
+            Player.AddDiamonds(100);
+            long coins = Player.Coins;
 
             // 2000 short: 1000 coins (60) is too few, 5500 (300) is the smallest that covers it.
-            BuyMoreCoinsAlert alert = null;
-            controller.Show<BuyMoreCoinsAlert>(a =>
-            {
-                alert = a;
-                a.SetData(coins + 2000);
-            });
+            AlertController.Instance.Show<BuyMoreCoinsAlert>(a => a.SetData(coins + 2000));
             EngineLoop.RunSeconds(0.5f);
+            BuyMoreCoinsAlert alert = AlertController.Instance.GetAlert<BuyMoreCoinsAlert>();
             Transform shown = alert.transform;
-            Assert.Equal("5500", shown.Find("CoinShopItem/Coins").GetComponent<Text>().text);
-            Assert.Equal("300", shown.Find("NotEnoughFundsText").GetComponent<Text>().text);
-            Assert.False(shown.Find("Buy").gameObject.activeSelf);
-            Assert.True(shown.Find("NotEnoughFunds").gameObject.activeSelf);
+            Assert.Equal("5500", Text(alert, "coinShopItem/coinsAmountText"));
+            Assert.Equal("300", Text(alert, "notEnoughFundsText"));
+            Assert.False(shown.Find("buyButton").gameObject.activeSelf);
+            Assert.True(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
 
             // Diamonds arriving while the alert is open swap the buttons.
-            player.AddDiamonds(250);
-            Assert.True(shown.Find("Buy").gameObject.activeSelf);
-            Assert.False(shown.Find("NotEnoughFunds").gameObject.activeSelf);
+            Player.AddDiamonds(250);
+            Assert.True(shown.Find("buyButton").gameObject.activeSelf);
+            Assert.False(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
 
-            shown.Find("CoinShopItem").GetComponent<CoinShopItemPresenter>().OnBuyClicked();
+            shown.Find("coinShopItem").GetComponent<CoinShopItemPresenter>().OnBuyClicked();
             EngineLoop.RunSeconds(0.5f);
-            Assert.Equal(50, player.Diamonds);
-            Assert.Equal(coins + 5500, player.Coins);
+            Assert.Equal(50, Player.Diamonds);
+            Assert.Equal(coins + 5500, Player.Coins);
             Assert.NotEqual(AlertStatus.Shown, alert.Status);
             Assert.Empty(EngineLoop.Exceptions);
         }

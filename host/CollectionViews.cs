@@ -1,0 +1,179 @@
+// What the Main scene holds for the card screens, in place of its scene asset: the card collection
+// (the cards tab, where decks are built), the card info and the card compare views, each wired as
+// Scenes.Wire leaves a scene, with what wiring cannot tell set here.
+using IXBERO.AlertSystem.Animation;
+using MELROREN.Battle;
+using MELROREN.Effects;
+using MELROREN.Properties;
+using MELROREN.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Scenes;
+
+namespace Host
+{
+    public static class CollectionViews
+    {
+        /// <summary>Seconds the used card flies into the deck slot tapped before its clip's end event.</summary>
+        private const float SwitchSeconds = 0.5f;
+
+        /// <summary>Seconds a view's open transition lasts; the view is shown at its end.</summary>
+        private const float OpenSeconds = 0.25f;
+
+        /// <summary>The card rows' stick strength: the offset from the card chosen shrinks to a hundredth a second.</summary>
+        private const float ScrollStickStrength = 100f;
+
+        /// <summary>
+        /// The deck builder: the list (deck rows, found cards not in the deck, one section per territory)
+        /// scrolled by the component beside it, and the used card's preview with its flight clip.
+        /// </summary>
+        public static CardCollectionViewController CardCollectionView(GameObject navigation)
+        {
+            CardCollectionViewController controller = View<CardCollectionViewController>(navigation, "CardCollectionView");
+            GameObject view = controller.gameObject;
+            ScrollRect list = Child(view, "cardsList").AddComponent<ScrollRect>();
+            SetField(controller, "cardsList", list);
+            SetField(controller, "scrollToPositionComponent", list.gameObject.AddComponent<ScrollToPosition>());
+            CardCollectionSection[] territories = new CardCollectionSection[new CampaignProperties().TerritoryCount];
+            for (int i = 0; i < territories.Length; ++i)
+            {
+                territories[i] = Add<CardCollectionSection>(view, "Battleground" + (i + 1));
+            }
+            SetField(controller, "battlegroundSections", territories);
+            OwnChildren(controller, "topBattleDeckRow", "bottomBattleDeckRow");
+
+            GameObject preview = Child(view, "previewCardParent");
+            preview.SetActive(false);
+            preview.AddComponent<Animator>();
+            preview.AddComponent<SwitchAnimation>();
+            SetField(preview.AddComponent<PreviewCard>(), "collectionView", controller);
+            SetField(controller, "previewCardParent", preview);
+
+            // The card presenter wiggles only while a deck slot is to be tapped; its new-card clip lasts a second.
+            CollectionCardPresenter card = Child(Prefabs(controller), "cardPrefab").AddComponent<CollectionCardPresenter>();
+            WiggleElement wiggle = (WiggleElement)Wire(card.gameObject.AddComponent<WiggleElement>());
+            wiggle.enabled = false;
+            SetField(card, "wiggler", wiggle);
+            Animation newCard = Child(card.gameObject, "newCardAnimation").AddComponent<Animation>();
+            newCard.clip = new AnimationClip { name = "NewCard", length = 1.0f };
+            SetField(card, "newCardAnimation", newCard);
+            SetField(controller, "cardPrefab", Wire(card));
+            Wire(controller);
+            return controller;
+        }
+
+        /// <summary>One card: its stats per level in a row of the card at each level, upgrade, use and compare.</summary>
+        public static CardInfoViewController CardInfoView(GameObject navigation)
+        {
+            CardInfoViewController controller = View<CardInfoViewController>(navigation, "CardInfoView");
+            SetField(controller, "scrollStickStrength", ScrollStickStrength);
+            OwnChildren(controller, "cardsScrollViewContent", "cardsScrollViewport");
+            Wire(controller);
+            controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
+            return controller;
+        }
+
+        /// <summary>A card beside each other found card in turn, stat by stat, the better and worse in their colours.</summary>
+        public static CardCompareViewController CardCompareView(GameObject navigation)
+        {
+            CardCompareViewController controller = View<CardCompareViewController>(navigation, "CardCompareView");
+            SetField(controller, "scrollStickStrength", ScrollStickStrength);
+            OwnChildren(controller, "cardRoot", "cardsScrollViewContent");
+            foreach (string name in new[] { "cardStats", "compareStats" })
+            {
+                CardStatsPresenter stats = Add<CardStatsPresenter>(controller.gameObject, name);
+                SetField(stats, "betterColor", Color.green);
+                SetField(stats, "worseColor", Color.red);
+                SetField(stats, "equalColor", Color.white);
+                SetField(controller, name, stats);
+            }
+            Wire(controller);
+            controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
+            return controller;
+        }
+
+        /// <summary>
+        /// Gives each trait icon list among the root's prefabs an icon for each trait, and for attack
+        /// and heal one for each set of directions.
+        /// </summary>
+        public static void AddTraitIcons(GameObject root)
+        {
+            foreach (TraitIconList list in root.transform.Find("Prefabs").GetComponentsInChildren<TraitIconList>(true))
+            {
+                foreach (CardProperties.Trait trait in new[] { CardProperties.Trait.StrikeBack, CardProperties.Trait.Shield, CardProperties.Trait.Ambush,
+                    CardProperties.Trait.FastAttacker, CardProperties.Trait.Rampage, CardProperties.Trait.Revive, CardProperties.Trait.Energize,
+                    CardProperties.Trait.Drain, CardProperties.Trait.Stun, CardProperties.Trait.Poison })
+                {
+                    SetField(Add<TraitIconPresenter>(list.gameObject, trait.ToString()), "trait", trait);
+                }
+                // Bits 1, 2 and 4 are the left, middle and right directions.
+                for (int directions = 1; directions < 8; ++directions)
+                {
+                    AttackIconPresenter attack = Add<AttackIconPresenter>(list.gameObject, "Attack" + directions);
+                    SetField(attack, "trait", CardProperties.Trait.MultipleAttackDirections);
+                    SetField(attack, "left", (directions & 1) != 0);
+                    SetField(attack, "middle", (directions & 2) != 0);
+                    SetField(attack, "right", (directions & 4) != 0);
+                    if (directions < 4)
+                    {
+                        HealIconPresenter heal = Add<HealIconPresenter>(list.gameObject, "Heal" + directions);
+                        SetField(heal, "trait", CardProperties.Trait.Heal);
+                        SetField(heal, "left", (directions & 1) != 0);
+                        SetField(heal, "right", (directions & 2) != 0);
+                    }
+                }
+                SetField(list, "traitPresenters", new System.Collections.Generic.List<TraitIconPresenter>(list.GetComponentsInChildren<TraitIconPresenter>(true)));
+            }
+        }
+
+        /// <summary>Sets the transform fields named to children of their own: wiring would give them the owner's.</summary>
+        private static void OwnChildren(Component owner, params string[] fields)
+        {
+            foreach (string field in fields)
+            {
+                SetField(owner, field, Child(owner.gameObject, field).transform);
+            }
+        }
+
+        /// <summary>A view under the navigation, inactive until the navigation shows it, with the open transition it plays then.</summary>
+        private static T View<T>(GameObject navigation, string name) where T : ViewController
+        {
+            GameObject view = Child(navigation, name);
+            view.SetActive(false);
+            UIAnimation open = Child(view, "transitionsObject").AddComponent<UIAnimation>();
+            SetField(open, "key", "View.Open.Fade");
+            SetField(open, "duration", OpenSeconds);
+            open.enabled = false;
+            T controller = view.AddComponent<T>();
+            SetField(controller, "transitionsObject", open.gameObject);
+            return controller;
+        }
+
+        /// <summary>
+        /// The preview card's animator: a ToSlot trigger starts the flight into that deck slot, whose
+        /// clip ends with the event telling the preview card the switch is over.
+        /// </summary>
+        private class SwitchAnimation : MonoBehaviour
+        {
+            private float _endTime = -1f;
+
+            private void Update()
+            {
+                Animator animator = GetComponent<Animator>();
+                for (int slot = 0; slot < 8; ++slot)
+                {
+                    if (animator.GetBool("ToSlot" + slot))
+                    {
+                        animator.ResetTrigger("ToSlot" + slot);
+                        _endTime = Time.time + SwitchSeconds;
+                    }
+                }
+                if (_endTime >= 0f && Time.time >= _endTime)
+                {
+                    _endTime = -1f;
+                    GetComponent<PreviewCard>().OnUseAnimationFinish();
+                }
+            }
+        }
+    }
+}

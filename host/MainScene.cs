@@ -19,7 +19,7 @@ namespace Host
             ViewController[] views =
             {
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
-                Add<CardPackView>(navigation, "CardPackView"), Add<PvpViewController>(navigation, "PvpView"),
+                CardPackView(navigation), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
                 CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
@@ -33,6 +33,8 @@ namespace Host
                 Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot3"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot4"),
             });
 
+            ShopView.Compose((ShopViewController)views[1]);
+
             // The tab bar maps all five tabs; the buttons in its row are the pager's tabs, in their order.
             GameObject tabBar = new GameObject("TabBar");
             tabBar.AddComponent<Animator>();
@@ -40,11 +42,11 @@ namespace Host
             TabBarController tabBarController = tabBar.AddComponent<TabBarController>();
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
-            SetField(tabBarController, "storeButton", Add<TabBarButton>(row, "StoreButton"));
-            SetField(tabBarController, "cardsButton", Add<TabBarButton>(row, "CardsButton"));
-            SetField(tabBarController, "campaignButton", Add<TabBarButton>(row, "CampaignButton"));
-            SetField(tabBarController, "pvpButton", Add<TabBarButton>(row, "PvpButton"));
-            SetField(tabBarController, "aldefenButton", Add<TabBarButton>(row, "SocialButton"));
+            SetField(tabBarController, "storeButton", Tab(row, "StoreButton", tabBarController));
+            SetField(tabBarController, "cardsButton", Tab(row, "CardsButton", tabBarController));
+            SetField(tabBarController, "campaignButton", Tab(row, "CampaignButton", tabBarController));
+            SetField(tabBarController, "pvpButton", Tab(row, "PvpButton", tabBarController));
+            SetField(tabBarController, "aldefenButton", Tab(row, "SocialButton", tabBarController));
             Wire(tabBarController);
 
             SetField(navigationController, "tabBar", tabBarController);
@@ -63,10 +65,40 @@ namespace Host
             SetField(feedView, "entryList", entries.transform);
             SetField(feedView, "entryTemplate", template.AddComponent<Text>());
             SetField(feedView, "loggedOutNotice", loggedOut);
+            // A line's donate button, and the button that asks for cards.
+            Alerts.MakeButton("Donate", template.transform);
+            Alerts.MakeButton("Request", feed.transform).onClick.AddListener(feedView.OnRequestClicked);
 
             MainSceneEntryPoint entryPoint = new GameObject("MainSceneEntryPoint").AddComponent<MainSceneEntryPoint>();
             SetField(entryPoint, "defaultView", "CampaignView");
             SetField(entryPoint, "friendsFeed", feedView);
+            SetField(entryPoint, "cardPackController", cardPacks);
+        }
+
+        /// <summary>A tab button whose tap the tab bar handles.</summary>
+        private static TabBarButton Tab(GameObject parent, string name, TabBarController tabBar)
+        {
+            TabBarButton tab = Add<TabBarButton>(parent, name);
+            tab.GetComponentInChildren<Button>().onClick.AddListener(() => tabBar.OnButtonClicked(tab));
+            return tab;
+        }
+
+        /// <summary>The view that opens card packs, with the prefabs of its cards and summary tiles.</summary>
+        public static CardPackView CardPackView(GameObject parent)
+        {
+            CardPackView view = Add<CardPackView>(parent, "CardPackView");
+            SetField(view, "cardPrefab", Prefab<PackCardPresenter>(view, "PackCard"));
+            GameObject cardInPack = Prefab<Generic3DCardPresenter>(view, "PackCardInPack");
+            // The card's front holds two materials: the rarity frame and the art.
+            cardInPack.transform.Find("frontImage").GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+            SetField(view, "cardPackCardPrefab", cardInPack);
+            // A blank background for each of the data's two territories.
+            SpriteArray backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
+            backgrounds.sprites = new[] { Resources.Load<Sprite>("Territory1"), Resources.Load<Sprite>("Territory2") };
+            SetField(view, "territoryBackgrounds", backgrounds);
+            PackSummaryPresenter summary = view.GetComponentInChildren<PackSummaryPresenter>(true);
+            SetField(summary, "cardSummaryCardPrefab", Prefab<PackCardSummaryPresenter>(summary, "SummaryCard"));
+            return view;
         }
     }
 }

@@ -113,6 +113,7 @@ namespace Game.Tests
         [Fact]
         public void AGameIsPushedToTheCloudAndAnotherDevicesNewerSaveIsTakenAfterTheConflictAlertsYes()
         {
+            TestGame.SaveBattleTutorialsFinished();
             Host.Scenes.Start();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
             Register();
@@ -170,6 +171,28 @@ namespace Game.Tests
                 EngineLoop.RunSeconds(6.0f);
                 Assert.Equal(2, PushesOfThisDevice());
                 Assert.Equal(204L, Convert.ToInt64(((Dictionary<string, object>)Storage.StringToDict(Pull().LastSyncData())["Player"])["Coins"]));
+                Assert.Empty(EngineLoop.Exceptions);
+            }
+        }
+
+        [Fact]
+        public void AnOfflineSyncThenAnOnlineOneRaisesNoConflict()
+        {
+            using (new TestGame())
+            {
+                Register();
+                GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                GameServer.Online = false;
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                GameServer.Online = true;
+                Assert.True(EngineLoop.RunUntil(() => GS.Available && GS.Authenticated, 10.0f));
+                CloudSave.SynchronizeCloudSave();
+                EngineLoop.RunSeconds(0.2f);
+                Assert.Equal(AlertStatus.Hidden, alert.Status);
+                Assert.Equal(3, PushesOfThisDevice());
                 Assert.Empty(EngineLoop.Exceptions);
             }
         }

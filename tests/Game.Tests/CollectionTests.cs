@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using IXBERO.AlertSystem;
 using IXBERO.Storage;
@@ -23,20 +22,13 @@ namespace Game.Tests
     /// </summary>
     public class CollectionTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "collection-tests-" + Guid.NewGuid().ToString("N"));
-
-        public CollectionTests()
-        {
-            Application.persistentDataPath = _folder;
-        }
+        private TestGame _game;
 
         public void Dispose()
         {
-            EngineLoop.Reset();
-            RootController.Delete();
-            if (Directory.Exists(_folder))
+            if (_game != null)
             {
-                Directory.Delete(_folder, true);
+                _game.Dispose();
             }
         }
 
@@ -46,28 +38,20 @@ namespace Game.Tests
         }
 
         /// <summary>Starts the app as the host runs it until Main is up, for a player back after playing every tutorial.</summary>
-        private static void StartInMain()
+        private void StartInMain()
         {
-            for (int start = 0; start < 2; ++start)
-            {
-                EngineLoop.Reset();
-                RootController.Delete();
-                if (start == 1)
-                {
-                    Dictionary<string, object> game = Storage.Load(StorageLifecycle.Game);
-                    ((Dictionary<string, object>)game["Tutorial"])["FinishedTutorials"] = new List<object>(TutorialController.Tutorials);
-                    Storage.Save(StorageLifecycle.Game, game);
-                }
-                Host.Scenes.Start();
-                Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
-            }
+            _game = new TestGame();
+            RootController.Instance.SaveAll();
+            Dictionary<string, object> game = Storage.Load(StorageLifecycle.Game);
+            ((Dictionary<string, object>)game["Tutorial"])["FinishedTutorials"] = new List<object>(TutorialController.Tutorials);
+            Storage.Save(StorageLifecycle.Game, game);
+            _game.StartMain();
         }
 
         /// <summary>Taps the cards button of the tab bar.</summary>
         private static CardCollectionViewController OpenCardsTab()
         {
-            TabBarController tabBar = UnityEngine.Object.FindObjectOfType<TabBarController>();
-            tabBar.OnButtonClicked(tabBar.transform.Find("Buttons/CardsButton").GetComponent<TabBarButton>());
+            UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/CardsButton").GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(1.0f);
             return (CardCollectionViewController)NavigationController.Instance.CurrentView;
         }
@@ -254,7 +238,7 @@ namespace Game.Tests
             var compare = (CardCompareViewController)NavigationController.Instance.CurrentView;
 
             // First the knight, of the same energy cost: its stats coloured against the sorceress's.
-            Assert.Equal("sorceress.name", Text(compare, "title"));
+            Assert.Equal("Sorceress", Text(compare, "title"));
             string[] stats = { "energyCostText", "damageText", "healthText", "deployTimeText", "hitSpeedText", "dpsText" };
             Assert.Equal(new[] { "5", "40", "150", "2.0", "3.0", "13.3" }, stats.Select(stat => Text(compare, "cardStats/" + stat)));
             Assert.Equal(new[] { "5", "35", "220", "2.0", "3.0", "11.7" }, stats.Select(stat => Text(compare, "compareStats/" + stat)));

@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using IXBERO.Storage;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
+using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -28,8 +34,31 @@ namespace Game.Tests
             }
             RootController.Delete();
             EngineLoop.Reset();
+            new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
             new GameObject("Tracking").AddComponent<Tracking>();
             RootController.Create();
+        }
+
+        /// <summary>
+        /// Saves a game in the data folder whose player has played the battle tutorials, so that the
+        /// next start goes to Main.
+        /// </summary>
+        public static void SaveBattleTutorialsFinished()
+        {
+            var finished = new List<object> { TutorialController.BattleTutorial_01Key, TutorialController.BattleTutorial_02Key, TutorialController.BattleTutorial_03Key };
+            Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>
+            {
+                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
+            });
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

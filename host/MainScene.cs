@@ -22,7 +22,9 @@ namespace Host
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
                 CardPackView(navigation), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
+                CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
+            CollectionViews.AddTraitIcons(navigation);
 
             // The campaign's four card-pack slots.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
@@ -42,7 +44,7 @@ namespace Host
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
             SetField(tabBarController, "storeButton", Tab(row, "StoreButton", tabBarController));
-            SetField(tabBarController, "cardsButton", Tab(tabBar, "CardsButton", tabBarController));
+            SetField(tabBarController, "cardsButton", Tab(row, "CardsButton", tabBarController));
             SetField(tabBarController, "campaignButton", Tab(row, "CampaignButton", tabBarController));
             SetField(tabBarController, "pvpButton", Tab(row, "PvpButton", tabBarController));
             SetField(tabBarController, "aldefenButton", Tab(row, "SocialButton", tabBarController));

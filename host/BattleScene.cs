@@ -380,7 +380,7 @@ namespace Host
             return renderer;
         }
 
-        private static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
+        public static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
         {
             TraitIconController icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
             SetField(icons, "traitIconsPrefab", prefab);
@@ -396,17 +396,10 @@ namespace Host
             return Activator.CreateInstance(typeof(List<>).MakeGenericType(handle));
         }
 
-        private static TraitIconList TraitIconsPrefab(GameObject prefabs)
+        /// <summary>One icon of every trait, and of every heal and attack direction combination.</summary>
+        public static TraitIconList TraitIconsPrefab(GameObject prefabs)
         {
-            TraitIconList list = Child(prefabs, "TraitIcons").AddComponent<TraitIconList>();
-            FillTraitIcons(list);
-            return list;
-        }
-
-        /// <summary>One icon of every trait, and of every heal and attack direction combination, in the list.</summary>
-        public static void FillTraitIcons(TraitIconList traitIcons)
-        {
-            GameObject list = traitIcons.gameObject;
+            GameObject list = Child(prefabs, "TraitIcons");
             List<TraitIconPresenter> icons = new List<TraitIconPresenter>();
             foreach (CardProperties.Trait trait in Enum.GetValues(typeof(CardProperties.Trait)))
             {
@@ -436,7 +429,9 @@ namespace Host
                     icons.Add(TraitIcon<TraitIconPresenter>(list, trait, trait.ToString()));
                 }
             }
+            TraitIconList traitIcons = list.AddComponent<TraitIconList>();
             SetField(traitIcons, "traitPresenters", icons);
+            return traitIcons;
         }
 
         private static T TraitIcon<T>(GameObject list, CardProperties.Trait trait, string name) where T : TraitIconPresenter

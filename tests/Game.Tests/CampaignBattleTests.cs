@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IXBERO.AlertSystem;
+using IXBERO.Storage;
 using MELROREN;
 using MELROREN.Battle;
 using MELROREN.Controller;
@@ -34,6 +36,10 @@ namespace Game.Tests
             // start with the countdown and the map shows no tutorial.
             TestGame.SaveBattleTutorialsFinished(TutorialController.FirstOfficialBattleTutorialKey, TutorialController.AbilitiesTutorialKey,
                 TutorialController.WorldViewTutorialKey);
+            // Saved by this version: no gift is owed from before the leaderboards.
+            var save = Storage.Load(StorageLifecycle.Game);
+            save["VersionUpdate"] = new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } };
+            Storage.Save(StorageLifecycle.Game, save);
             EngineLoop.Reset();
             RootController.Delete();
             Host.Scenes.Start();

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBERO.Storage;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
 using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -31,6 +34,7 @@ namespace Game.Tests
             }
             RootController.Delete();
             EngineLoop.Reset();
+            new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
             new GameObject("Tracking").AddComponent<Tracking>();
             RootController.Create();
         }
@@ -45,10 +49,17 @@ namespace Game.Tests
             finished.AddRange(alsoFinished);
             Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>
             {
-                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } },
-                // Played with this version: no gift is owed from before the leaderboards.
-                { "VersionUpdate", new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } } }
+                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
             });
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public static void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

@@ -61,12 +61,18 @@ namespace Game.Tests
             get { return RootController.Instance.CampaignController; }
         }
 
-        /// <summary>A tap on the checkpoint's presenter on the world map.</summary>
-        private static CheckpointAlert TapCheckpoint(CheckpointData checkpoint, bool reached)
+        /// <summary>Main's battle button, until the world map is up.</summary>
+        private static MapPresenter OpenWorldMap()
         {
-            var presenter = new GameObject("Checkpoint", typeof(RectTransform)).AddComponent<CheckpointPresenter>();
-            presenter.SetCheckpointData(checkpoint, reached);
-            presenter.OnPointerClick(new PointerEventData(null));
+            UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnBattleClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_WORLDMAP).isLoaded && SceneManager.sceneCount == 1, 10));
+            return UnityEngine.Object.FindObjectOfType<MapPresenter>();
+        }
+
+        /// <summary>A tap on the checkpoint's presenter on the world map.</summary>
+        private static CheckpointAlert TapCheckpoint(MapPresenter map, CheckpointData checkpoint)
+        {
+            map.GetCheckpointPresenter(checkpoint).OnPointerClick(new PointerEventData(null));
             EngineLoop.RunSeconds(0.5f);
             return AlertController.Instance.GetAlert<CheckpointAlert>();
         }
@@ -90,8 +96,9 @@ namespace Game.Tests
         public void ATappedCheckpointShowsItsOpponentAndItsBattlePlaysUntilThePlayerGivesUpAndGoesBackToTheMap()
         {
             // A checkpoint not reached takes no tap; a reached one shows its opponent and rewards.
-            Assert.Equal(AlertStatus.Hidden, TapCheckpoint(Campaign.GetCheckpoint(0, 1), false).Status);
-            var alert = TapCheckpoint(Campaign.GetCheckpoint(0, 0), true);
+            var map = OpenWorldMap();
+            Assert.Equal(AlertStatus.Hidden, TapCheckpoint(map, Campaign.GetCheckpoint(0, 1)).Status);
+            var alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
             Assert.Equal(AlertStatus.Shown, alert.Status);
             var texts = alert.GetComponentsInChildren<Text>(true).Select(text => text.text).ToList();
             Assert.Contains("battleground_1", texts);
@@ -103,7 +110,7 @@ namespace Game.Tests
             Assert.False(next.interactable);
             Campaign.GetTerritory(1).Unlock();
             alert.Hide();
-            alert = TapCheckpoint(Campaign.GetCheckpoint(0, 0), true);
+            alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
             Assert.True(next.interactable);
             alert.FireNextClickedEvent();
             Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_2");
@@ -146,6 +153,9 @@ namespace Game.Tests
             Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
             Shown<DefeatScreenPresenter>(battle).OnContinueButtonClicked();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("WorldMap").isLoaded && SceneManager.sceneCount == 1, 10));
+            var entryPoint = UnityEngine.Object.FindObjectOfType<WorldMapSceneEntryPoint>();
+            Assert.True(entryPoint.NavigatedFromLostBattle);
+            Assert.Same(Campaign.GetCheckpoint(0, 0), entryPoint.LostBattleCheckpoint);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -156,7 +166,7 @@ namespace Game.Tests
             var checkpoint = Campaign.GetCheckpoint(0, 0);
             checkpoint.EnableGoody();
             long coins = player.Coins;
-            var battle = StartBattle(TapCheckpoint(checkpoint, true));
+            var battle = StartBattle(TapCheckpoint(OpenWorldMap(), checkpoint));
             var links = battle.GetComponent<BattleSceneLinks>();
 
             // Sent to the background, the battle pauses behind its pause alert and the screen may

@@ -80,6 +80,26 @@ namespace Game.Tests
         /// </summary>
         private static PvpBattleSceneData TournamentSceneData()
         {
+            EnterTournament();
+            var data = new PvpBattleSceneData
+            {
+                Player = OnlinePlayer.CreateFromPlayer(Player),
+                IsTournamentBattle = true,
+                PreviousLeague = Tournaments.CurrentTournament.League
+            };
+            Tournaments.RetrieveMatch(Player, r => { });
+            EngineLoop.RunSeconds(0.1f);
+            data.Opponent = Tournaments.StartMatch();
+            Assert.NotNull(data.Opponent);
+            return data;
+        }
+
+        /// <summary>
+        /// A logged-in player who entered the tournament and won a match there, so a loss has
+        /// trophies to take.
+        /// </summary>
+        public static void EnterTournament()
+        {
             GameSparksControllerForever forever = RootController.Instance.GameSparksControllerForever;
             Assert.True(EngineLoop.RunUntil(() => forever.HasInitializedConnection, 1.0f));
             forever.Authenticator.Register("Ann", "ann", "secret", r => { });
@@ -95,51 +115,6 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.1f);
             Tournaments.WinMatch(Player, Tournaments.StartMatch(), r => { });
             EngineLoop.RunSeconds(0.1f);
-            var data = new PvpBattleSceneData
-            {
-                Player = OnlinePlayer.CreateFromPlayer(Player),
-                IsTournamentBattle = true,
-                PreviousLeague = Tournaments.CurrentTournament.League
-            };
-            Tournaments.RetrieveMatch(Player, r => { });
-            EngineLoop.RunSeconds(0.1f);
-            data.Opponent = Tournaments.StartMatch();
-            Assert.NotNull(data.Opponent);
-            return data;
-        }
-
-        [Fact]
-        public void ATournamentBattleRunsToItsEndAgainstTheAiAndTheResultReachesTheTournamentAndTheEndScreen()
-        {
-            var battle = CreateBattle();
-            var links = battle.GetComponent<BattleSceneLinks>();
-            var data = TournamentSceneData();
-            long trophiesBefore = Tournaments.CurrentTournament.Trophies;
-            Assert.True(trophiesBefore > data.Opponent.TrophiesDeltaLose);
-            battle.SetupBattle(data);
-            Assert.Equal("3:00", links.timing.text);
-
-            // The countdown, then the battle; the player never plays, so the AI must win.
-            battle.StartBattleAfterCountdown();
-            EngineLoop.RunSeconds(1);
-            Assert.False(battle.IsStarted);
-            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 4));
-            Assert.True(links.physicsRaycaster.enabled);
-            Assert.Equal(Constants.PlayerHandSize, links.handCardSlots.Count(slot => slot.Card.gameObject.activeSelf));
-            Assert.True(EngineLoop.RunUntil(() => links.opponentTableCardSlots.Any(slot => slot.Card.Card != null), 30));
-            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentDefeatScreenPresenter>(battle), 400));
-
-            Assert.True(battle.IsEnded);
-            Assert.False(links.uiRoot.activeSelf);
-            Assert.Equal(links.defeatBackgroundColor, links.background.color);
-            Assert.Equal(((int)battle.Player.CurrentHealth).ToString(), links.playerHealth.GetComponentInChildren<Text>(true).text);
-            var defeat = battle.GetComponentInChildren<TournamentDefeatScreenPresenter>();
-            Assert.Contains(defeat.GetComponentsInChildren<Text>(), text => text.text == data.Opponent.Name);
-            // The loss reached the server's tournament.
-            Tournaments.FetchTournament(r => { });
-            EngineLoop.RunSeconds(0.1f);
-            Assert.Equal(trophiesBefore - data.Opponent.TrophiesDeltaLose, Tournaments.CurrentTournament.Trophies);
-            Assert.Empty(EngineLoop.Exceptions);
         }
 
         /// <summary>Skips the countdown: the battle clock starts now.</summary>

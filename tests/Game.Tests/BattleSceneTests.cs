@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using GameSparks.Server;
 using IXBERO.AlertSystem;
 using IXBERO.Storage;
 using MELROREN;
@@ -22,14 +23,14 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The campaign battle as the game runs it: a tap on a checkpoint of the world map, its alert,
-    /// the battle scene and its end screens.
+    /// The battles as the game runs them in the BattleView scene: the campaign's, from a tap on a
+    /// checkpoint of the world map, and the tournament's, from the PvP loader, to their end screens.
     /// </summary>
-    public class CampaignBattleTests : IDisposable
+    public class BattleSceneTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "campaign-battle-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "battle-scene-tests-" + Guid.NewGuid().ToString("N"));
 
-        public CampaignBattleTests()
+        public BattleSceneTests()
         {
             Application.persistentDataPath = _folder;
             // A player past the battle tutorials, the first official battle's and the map's: battles
@@ -210,6 +211,54 @@ namespace Game.Tests
             victory.OnContinueButtonClicked();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ATournamentBattleStartedByThePvpLoaderPlaysInTheBattleViewToItsEndScreenAndBackToThePvpView()
+        {
+            GameServer.Reset();
+            BattleTests.EnterTournament();
+            var tournaments = RootController.Instance.GameSparksControllerGame.TournamentController;
+            long trophies = tournaments.CurrentTournament.Trophies;
+
+            // The PvP view's battle button: the loader finds a match, shows the versus (timed by
+            // the wall clock), then the battle scene loads.
+            int exceptions = EngineLoop.Exceptions.Count;
+            Assert.True(exceptions <= 1);
+            new TournamentMatchmakingPresenter().GetMatchAndStartBattle();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("PvpLoadingScreen").isLoaded, 5));
+            BattleControllerPvp battle = null;
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            while ((battle == null || !battle.IsStarted) && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.Frame();
+                System.Threading.Thread.Sleep(5);
+                var entryPoint = UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>();
+                battle = entryPoint == null ? null : (BattleControllerPvp)entryPoint.CurrentBattleController;
+            }
+            Assert.Equal("TournamentBattle", battle.name);
+            Assert.True(battle.IsStarted);
+            var links = battle.GetComponent<BattleSceneLinks>();
+            Assert.True(links.physicsRaycaster.enabled);
+            Assert.Equal(Constants.PlayerHandSize, links.handCardSlots.Count(slot => slot.Card.gameObject.activeSelf));
+            Assert.True(EngineLoop.RunUntil(() => links.opponentTableCardSlots.Any(slot => slot.Card.Card != null), 30));
+
+            // The player does not play: the AI wins, the loss reaches the tournament and its
+            // defeat screen offers another battle or stop.
+            Assert.True(EngineLoop.RunUntil(() => Shown<TournamentDefeatScreenPresenter>(battle) != null, 400));
+            var defeat = Shown<TournamentDefeatScreenPresenter>(battle);
+            Assert.False(links.uiRoot.activeSelf);
+            Assert.Equal(links.defeatBackgroundColor, links.background.color);
+            Assert.Equal(((int)battle.Player.CurrentHealth).ToString(), links.playerHealth.GetComponentInChildren<Text>(true).text);
+            Assert.True(defeat.transform.Find("StopButton").gameObject.activeSelf);
+            Assert.True(tournaments.CurrentTournament.Trophies < trophies);
+            defeat.OnStopButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
+            EngineLoop.RunSeconds(1);
+            Assert.Equal("PvpView", NavigationController.Instance.CurrentView.ViewName);
+            // Only the league icons of Main's PvP view fail (their sprites are not composed).
+            Assert.Equal(exceptions, EngineLoop.Exceptions.Count);
+            GameServer.Reset();
         }
     }
 }

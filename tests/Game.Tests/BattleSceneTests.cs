@@ -88,6 +88,27 @@ namespace Game.Tests
             return battle;
         }
 
+        /// <summary>
+        /// The pause button, which pauses behind the pause alert, then the alert's restart or
+        /// give-up, confirmed; true when the alert offered the restart.
+        /// </summary>
+        private static bool ConfirmFromPauseAlert(BattleControllerBase battle, bool restart)
+        {
+            battle.GetComponent<BattleSceneLinks>().pauseButton.GetComponent<PauseButton>().OnClicked();
+            EngineLoop.RunSeconds(0.5f);
+            var pause = AlertController.Instance.GetAlert<BattlePauseAlert>();
+            Assert.Equal(AlertStatus.Shown, pause.Status);
+            Assert.True(battle.IsPaused);
+            bool restartOffered = pause.transform.Find("restartButton").gameObject.activeSelf;
+            if (restart)
+                pause.OnRestartButtonClick();
+            else
+                pause.OnGiveUpButtonClick();
+            EngineLoop.RunSeconds(0.5f);
+            CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "yes");
+            return restartOffered;
+        }
+
         private static T Shown<T>(BattleControllerBase battle) where T : MonoBehaviour
         {
             return battle.GetComponentInChildren<T>();
@@ -139,16 +160,10 @@ namespace Game.Tests
             float elapsed = battle.SecondsElapsedInBattle;
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
-            links.pauseButton.GetComponent<PauseButton>().OnClicked();
-            EngineLoop.RunSeconds(0.5f);
-            var pause = AlertController.Instance.GetAlert<BattlePauseAlert>();
-            Assert.Equal(AlertStatus.Shown, pause.Status);
-            Assert.True(battle.IsPaused);
 
-            // Give up, confirmed: the defeat screen, then back to the map with the lost battle.
-            pause.OnGiveUpButtonClick();
-            EngineLoop.RunSeconds(0.5f);
-            CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "yes");
+            // The pause alert's give-up, confirmed: the defeat screen, then back to the map with
+            // the lost battle.
+            Assert.True(ConfirmFromPauseAlert(battle, false));
             Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
             Assert.Equal(1, RootController.Instance.Player.BattlesLost);
             Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
@@ -183,6 +198,18 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.5f);
             Assert.False(battle.IsPaused);
 
+            // Restarting from the pause alert, confirmed, loads the checkpoint's battle anew.
+            Assert.True(ConfirmFromPauseAlert(battle, true));
+            var first = battle;
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                var entryPoint = UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>();
+                battle = entryPoint == null ? null : (BattleControllerCheckpoint)entryPoint.CurrentBattleController;
+                return battle != null && battle != first && battle.IsStarted;
+            }, 20));
+            Assert.Same(checkpoint, battle.CheckPoint);
+            links = battle.GetComponent<BattleSceneLinks>();
+
             // The opponent is one hit from defeat; the player plays whatever it can pay for.
             battle.Opponent.CurrentHealth = 1;
             while (!battle.IsEnded)
@@ -213,8 +240,27 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// Until the PvP loader's battle has started: its match-found and versus screens are timed
+        /// by the wall clock.
+        /// </summary>
+        private static BattleControllerPvp StartedPvpBattle()
+        {
+            BattleControllerPvp battle = null;
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            while ((battle == null || !battle.IsStarted) && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.Frame();
+                System.Threading.Thread.Sleep(5);
+                var entryPoint = UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>();
+                battle = entryPoint == null ? null : (BattleControllerPvp)entryPoint.CurrentBattleController;
+            }
+            Assert.True(battle.IsStarted);
+            return battle;
+        }
+
         [Fact]
-        public void ATournamentBattleStartedByThePvpLoaderPlaysInTheBattleViewToItsEndScreenAndBackToThePvpView()
+        public void TournamentAndPvpBattlesStartedByThePvpLoaderPlayInTheBattleViewToTheirEndScreens()
         {
             GameServer.Reset();
             BattleTests.EnterTournament();
@@ -227,17 +273,8 @@ namespace Game.Tests
             Assert.True(exceptions <= 1);
             new TournamentMatchmakingPresenter().GetMatchAndStartBattle();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("PvpLoadingScreen").isLoaded, 5));
-            BattleControllerPvp battle = null;
-            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-            while ((battle == null || !battle.IsStarted) && DateTime.UtcNow < deadline)
-            {
-                EngineLoop.Frame();
-                System.Threading.Thread.Sleep(5);
-                var entryPoint = UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>();
-                battle = entryPoint == null ? null : (BattleControllerPvp)entryPoint.CurrentBattleController;
-            }
+            var battle = StartedPvpBattle();
             Assert.Equal("TournamentBattle", battle.name);
-            Assert.True(battle.IsStarted);
             var links = battle.GetComponent<BattleSceneLinks>();
             Assert.True(links.physicsRaycaster.enabled);
             Assert.Equal(Constants.PlayerHandSize, links.handCardSlots.Count(slot => slot.Card.gameObject.activeSelf));
@@ -256,6 +293,17 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
             EngineLoop.RunSeconds(1);
             Assert.Equal("PvpView", NavigationController.Instance.CurrentView.ViewName);
+
+            // A PvP battle outside the tournament plays in the same view: it offers no restart, and
+            // giving up ends on the PvP defeat screen, which goes on to the PvP scene.
+            PvpLoader.LoadScene("BattleView", OnlinePlayer.CreateFromPlayer(RootController.Instance.Player), false, 0);
+            battle = StartedPvpBattle();
+            Assert.Equal("PvpBattle", battle.name);
+            Assert.False(ConfirmFromPauseAlert(battle, false));
+            Assert.True(EngineLoop.RunUntil(() => Shown<PvpDefeatScreenPresenter>(battle) != null, 5));
+            Assert.Equal(1, RootController.Instance.Player.PvpBattlesLost);
+            Shown<PvpDefeatScreenPresenter>(battle).OnContinueButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_PVP).isLoaded && SceneManager.sceneCount == 1, 10));
             // Only the league icons of Main's PvP view fail (their sprites are not composed).
             Assert.Equal(exceptions, EngineLoop.Exceptions.Count);
             GameServer.Reset();

@@ -2,10 +2,15 @@ using System;
 using System.Collections.Generic;
 using GameSparks;
 using GameSparks.Server;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.GameSparks;
 using MELROREN.Model;
+using MELROREN.RewardsScreen;
+using MELROREN.SceneLoading;
+using MELROREN.UI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -33,6 +38,42 @@ namespace Game.Tests
         {
             _game.Dispose();
             GameServer.Reset();
+        }
+
+        [Fact]
+        public void AfterAPvpWinTheChestsOpenForTheirCostsAndDoneLeavesForThePvpScene()
+        {
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
+            RegularLoader.LoadScene(Constants.SCENE_REWARDS, null);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_REWARDS).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            var rewards = UnityEngine.Object.FindObjectOfType<RewardsSceneController>();
+            ChestPresenter[] chests = UnityEngine.Object.FindObjectsOfType<ChestPresenter>();
+            // The first chest is free, the second costs 20 diamonds: two taps, the opening tap, then one to take the reward.
+            foreach (var chest in new[] { chests[0], chests[1] })
+            {
+                long diamonds = Player.Diamonds;
+                chest.OnPointerClick(null);
+                for (int tap = 0; tap < 20 && !chest.WasOpened; tap++)
+                {
+                    EngineLoop.RunSeconds(0.5f);
+                    rewards.OnScreenClicked();
+                    CardPackView packView = UnityEngine.Object.FindObjectOfType<CardPackView>();
+                    if (packView != null)
+                    {
+                        packView.OnPackClicked();
+                        packView.OnContinueClicked();
+                    }
+                }
+                Assert.True(chest.WasOpened);
+                Assert.Equal(chest == chests[0] ? diamonds : diamonds - 20, Player.Diamonds);
+                EngineLoop.RunSeconds(2.0f);
+            }
+
+            rewards.OnDoneClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_PVP).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

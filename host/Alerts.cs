@@ -56,9 +56,9 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardInfoAlertPrefab(), CardRequestAlertPrefab(),
-                Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
-                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), LevelupAlertPrefab(), Prefab<MinimalCardInfoAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardsPrefab<CardInfoAlert>(), CardRequestAlertPrefab(),
+                Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), CardsPrefab<CheckpointAlert>(),
+                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), LevelupAlertPrefab(), CardsPrefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
@@ -83,10 +83,10 @@ namespace Host
             return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
         }
 
-        /// <summary>A card at a level, its trait icons made from the icon list in the alert's prefabs.</summary>
-        public static CardInfoAlert CardInfoAlertPrefab()
+        /// <summary>An alert showing cards, their trait icons made from the icon lists in the alert's prefabs.</summary>
+        public static T CardsPrefab<T>() where T : Alert
         {
-            CardInfoAlert alert = Prefab<CardInfoAlert>();
+            T alert = Prefab<T>();
             CollectionViews.AddTraitIcons(alert.gameObject);
             return alert;
         }

@@ -5,6 +5,7 @@ using System.Reflection;
 using MELROREN;
 using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Host.Scenes;
 
@@ -39,7 +40,7 @@ namespace Host
             return gameStart;
         }
 
-        /// <summary>The overlay as its prefab holds it; the click overlay's button raises the screen click.</summary>
+        /// <summary>The overlay as its prefab holds it; its click overlay and its text raise the screen click.</summary>
         private static TutorialPresenter Presenter(GameObject parent)
         {
             GameObject root = Child(parent, "TutorialPresenter");
@@ -56,10 +57,12 @@ namespace Host
             SetField(textPresenter, "animator", text.AddComponent<Animator>());
             Wire(textPresenter);
             text.AddComponent<TextAnimation>().text = textPresenter;
+            text.AddComponent<Button>();
+            text.AddComponent<ScreenClick>().presenter = presenter;
             SetField(presenter, "text", textPresenter);
 
             Button click = Alerts.MakeButton("ClickOverlay", root.transform);
-            click.onClick.AddListener(presenter.OnScreenClicked);
+            click.gameObject.AddComponent<ScreenClick>().presenter = presenter;
             click.gameObject.SetActive(false);
             SetField(presenter, "clickOverlay", click.gameObject);
             Wire(presenter);
@@ -78,9 +81,31 @@ namespace Host
             return presenter;
         }
 
+        /// <summary>
+        /// A tap where the tutorial waits for one: the click overlay over the screen while it is up,
+        /// else the text.
+        /// </summary>
+        public static void Tap()
+        {
+            Transform root = TutorialPresenter.Instance.transform;
+            Transform target = root.Find("ClickOverlay").gameObject.activeInHierarchy ? root.Find("ClickOverlay") : root.Find("Text");
+            target.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
+        }
+
         private static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>The button's click, as the prefab's persistent listener: the overlay's screen click.</summary>
+        private class ScreenClick : MonoBehaviour
+        {
+            public TutorialPresenter presenter;
+
+            private void Awake()
+            {
+                GetComponent<Button>().onClick.AddListener(presenter.OnScreenClicked);
+            }
         }
 
         /// <summary>

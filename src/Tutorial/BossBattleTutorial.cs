@@ -1,19 +1,12 @@
 namespace MELROREN.Tutorial
 {
     /// <summary>
-    /// The first boss, at the end of the first battleground: a stronger opponent. The countdown
-    /// starts once it is read.
+    /// The first boss, at the end of the first battleground: a stronger opponent.
     /// </summary>
-    public class BossBattleTutorial : ExplanationTutorial
+    public class BossBattleTutorial : BattleStartTutorial
     {
         public BossBattleTutorial(TutorialController controller) : base(controller, "tutorial_boss_battle", "opponentHealthBar")
         {
-        }
-
-        protected override void OnExplanationRead()
-        {
-            base.OnExplanationRead();
-            Controller.BattleController.StartBattleAfterCountdown();
         }
     }
 }

@@ -1,19 +1,12 @@
 namespace MELROREN.Tutorial
 {
     /// <summary>
-    /// The first battle after the battle tutorials: it lasts only as long as the timer runs. The
-    /// countdown starts once it is read.
+    /// The first battle after the battle tutorials: it lasts only as long as the timer runs.
     /// </summary>
-    public class FirstOfficialBattleTutorial : ExplanationTutorial
+    public class FirstOfficialBattleTutorial : BattleStartTutorial
     {
         public FirstOfficialBattleTutorial(TutorialController controller) : base(controller, "tutorial_first_official_battle", "battleTimer")
         {
-        }
-
-        protected override void OnExplanationRead()
-        {
-            base.OnExplanationRead();
-            Controller.BattleController.StartBattleAfterCountdown();
         }
     }
 }

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using Host;
+using IXBERO.AlertSystem;
+using MELROREN;
+using MELROREN.CardPacks;
+using MELROREN.Controller;
+using MELROREN.Model;
+using MELROREN.Tutorial;
+using MELROREN.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The tutorials as a player meets them in the running game: each starts where TutorialController
+    /// says, shows its text over the host's overlay, ends on its tap or action and stays finished
+    /// after a restart.
+    /// </summary>
+    public sealed class TutorialTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + Guid.NewGuid().ToString("N"));
+
+        public TutorialTests()
+        {
+            Application.persistentDataPath = _folder;
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        private static TutorialController Tutorials
+        {
+            get { return RootController.Instance.TutorialController; }
+        }
+
+        /// <summary>Saves what runs, quits and starts the app anew, until the scene is up.</summary>
+        private static void StartUntil(string scene)
+        {
+            if (RootController.Instance != null)
+            {
+                RootController.Instance.SaveAll();
+            }
+            EngineLoop.Reset();
+            RootController.Delete();
+            Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && SceneManager.sceneCount == 1, 30.0f));
+        }
+
+        /// <summary>The tutorial of the type runs with its text up; a tap ends it as finished.</summary>
+        private static void ReadAndTap<T>(string key) where T : TutorialBase
+        {
+            Assert.IsType<T>(Tutorials.CurrentTutorial);
+            EngineLoop.RunSeconds(0.2f);
+            Assert.True(TutorialPresenter.Instance.GetComponentInChildren<TutorialTextPresenter>(true).IsShowing);
+            TutorialOverlay.Tap();
+            Assert.True(Tutorials.HasFinishedTutorial(key));
+            Assert.Null(Tutorials.CurrentTutorial);
+        }
+
+        [Fact]
+        public void MainsTutorialsStartOnTheirViewsAndAlertsEndOnTheTapOrTheShopAndStayFinished()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            StartUntil(Constants.SCENE_MAIN);
+            var navigation = NavigationController.Instance;
+            Player player = RootController.Instance.Player;
+
+            // The campaign view with a pack in a slot explains the packs.
+            navigation.Show("ShopView");
+            Assert.Null(Tutorials.CurrentTutorial);
+            RootController.Instance.CardPackController.AddCardPackPromise(CardPackType.Bronze, 1);
+            navigation.Show("CampaignView");
+            ReadAndTap<CardPacksTutorial>(TutorialController.CardPacksTutorialKey);
+
+            // The level-up alert, then the discount it leads to from level 3 on: the packs are
+            // discounted and the store badged until the shop is shown, scrolled to its packs.
+            player.AddXP(20);
+            player.AddXP(30);
+            AlertController.Instance.Show<LevelupAlert>(alert => alert.Init(1, player.Level));
+            EngineLoop.RunSeconds(1.0f);
+            ReadAndTap<PlayerLevelUpTutorial>(TutorialController.PlayerLevelUpTutorialKey);
+            AlertController.Instance.GetAlert<LevelupAlert>().Hide();
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is CardPackDiscountTutorial, 5.0f));
+            Assert.True(RootController.Instance.CardPackDiscountController.DiscountsAreAvailable);
+            Assert.True(Tutorials.ShouldShowStoreBadge);
+            navigation.Show("ShopView");
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.HasFinishedTutorial(TutorialController.CardPackDiscountTutorialKey), 5.0f));
+            Assert.True(Tutorials.HasScrolledToCardPacksInShop);
+            Assert.False(Tutorials.ShouldShowStoreBadge);
+
+            // After a restart the same packs, views and alerts start nothing.
+            StartUntil(Constants.SCENE_MAIN);
+            NavigationController.Instance.Show("CampaignView");
+            AlertController.Instance.Show<LevelupAlert>(alert => alert.Init(3, 4));
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Null(Tutorials.CurrentTutorial);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}

@@ -3,9 +3,11 @@ using System.IO;
 using Host;
 using IXBERO.AlertSystem;
 using MELROREN;
+using MELROREN.Battle;
 using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.Model;
+using MELROREN.SceneLoading;
 using MELROREN.Tutorial;
 using MELROREN.UI;
 using UnityEngine;
@@ -56,15 +58,75 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && SceneManager.sceneCount == 1, 30.0f));
         }
 
-        /// <summary>The tutorial of the type runs with its text up; a tap ends it as finished.</summary>
+        /// <summary>Loads the scene as the game does and runs until it is up.</summary>
+        private static void LoadUntil(string scene, ISceneData data = null)
+        {
+            RegularLoader.LoadScene(scene, data);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && SceneManager.sceneCount == 1, 30.0f));
+        }
+
+        /// <summary>The battle of the checkpoint, as the checkpoint alert's battle button starts it.</summary>
+        private static BattleSceneData CheckpointBattle(CheckpointData checkpoint)
+        {
+            return new BattleSceneData(BattlePlayer.CreatePlayerBattlePlayer(RootController.Instance.Player), BattlePlayer.CreateOpponentForCheckpoint(checkpoint), checkpoint);
+        }
+
+        /// <summary>The tutorial of the type starts with its text up; a tap ends it as finished.</summary>
         private static void ReadAndTap<T>(string key) where T : TutorialBase
         {
-            Assert.IsType<T>(Tutorials.CurrentTutorial);
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is T, 5.0f));
             EngineLoop.RunSeconds(0.2f);
             Assert.True(TutorialPresenter.Instance.GetComponentInChildren<TutorialTextPresenter>(true).IsShowing);
             TutorialOverlay.Tap();
             Assert.True(Tutorials.HasFinishedTutorial(key));
+            Assert.False(Tutorials.CurrentTutorial is T);
+        }
+
+        [Fact]
+        public void TheWorldMapTutorialsLeadToTheFirstOfficialBattleAndPointAtLaterAndEarlierBattlegroundsOnce()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            StartUntil(Constants.SCENE_MAIN);
+            CampaignController campaign = RootController.Instance.CampaignController;
+
+            // The first visit: two texts, then the way into the first battleground and its battle.
+            LoadUntil(Constants.SCENE_WORLDMAP);
+            Assert.IsType<WorldMapTutorial>(Tutorials.CurrentTutorial);
+            EngineLoop.RunSeconds(0.2f);
+            TutorialOverlay.Tap();
+            TutorialOverlay.Tap();
+            Assert.False(TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf);
+            UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(0);
+            EngineLoop.RunSeconds(1.0f);
+            Assert.True(TutorialPresenter.Instance.transform.Find("pointer").gameObject.activeSelf);
+            Assert.IsType<WorldMapTutorial>(Tutorials.CurrentTutorial);
+            LoadUntil(Constants.SCENE_BATTLE, CheckpointBattle(campaign.GetCheckpoint(0, 0)));
+            Assert.True(Tutorials.HasFinishedTutorial(TutorialController.WorldViewTutorialKey));
+
+            // That battle is the first after the battle tutorials: its countdown waits for the tap.
+            var battle = UnityEngine.Object.FindObjectOfType<BattleControllerCheckpoint>();
+            EngineLoop.RunSeconds(4.0f);
+            Assert.False(battle.IsStarted);
+            ReadAndTap<FirstOfficialBattleTutorial>(TutorialController.FirstOfficialBattleTutorialKey);
+            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 5.0f));
+
+            // A later battleground, selected on the map.
+            LoadUntil(Constants.SCENE_WORLDMAP);
             Assert.Null(Tutorials.CurrentTutorial);
+            UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(1);
+            ReadAndTap<BattlegroundTutorial>(TutorialController.BattlegroundTutorialKey);
+
+            // Back from a battle lost in the second battleground: the earlier ones, then replaying.
+            var lost = new BattleResult { Result = BattleResult.ResultType.OpponentWon, Checkpoint = campaign.GetCheckpoint(1, 0) };
+            LoadUntil(Constants.SCENE_WORLDMAP, new EndOfBattleSceneData { BattleResult = lost });
+            ReadAndTap<PreviousBattlegroundsTutorial>(TutorialController.PreviousBattlegroundsTutorialKey);
+            ReadAndTap<ReplayBattlegroundsTutorial>(TutorialController.ReplayBattlegroundsTutorialKey);
+
+            StartUntil(Constants.SCENE_MAIN);
+            LoadUntil(Constants.SCENE_WORLDMAP, new EndOfBattleSceneData { BattleResult = lost });
+            UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(1);
+            Assert.Null(Tutorials.CurrentTutorial);
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

@@ -9,9 +9,9 @@ namespace MELROREN.EndOfBattle {
     /// </summary>
     public class TutorialEndOfBattlePresenter : RegularEndOfBattlePresenter {
         public override void LeaveBattleScene() {
-            // The base class may already have called LoadScene with Main or WorldMap before one of
-            // the loads below is requested.
-            base.LeaveBattleScene();
+            // Only the stats of the base classes' leaving: their load of Main or WorldMap would
+            // make the loader drop the load below.
+            PlayerDataServerCallHandler.SendGameStats();
 
             var tutorialController = RootController.Instance.TutorialController;
             if (tutorialController.ShouldStartBattleTutorial()) {

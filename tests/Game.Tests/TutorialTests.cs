@@ -58,11 +58,15 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && SceneManager.sceneCount == 1, 30.0f));
         }
 
-        /// <summary>Loads the scene as the game does and runs until it is up.</summary>
+        /// <summary>Loads the scene as the game does and runs until the loader has brought it up.</summary>
         private static void LoadUntil(string scene, ISceneData data = null)
         {
+            bool loaded = false;
+            Loader.SceneLoadedEventHandler onLoaded = name => loaded |= name == scene;
+            Loader.SceneLoadedEvent += onLoaded;
             RegularLoader.LoadScene(scene, data);
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && SceneManager.sceneCount == 1, 30.0f));
+            Assert.True(EngineLoop.RunUntil(() => loaded, 30.0f));
+            Loader.SceneLoadedEvent -= onLoaded;
         }
 
         /// <summary>The battle of the checkpoint, as the checkpoint alert's battle button starts it.</summary>
@@ -126,6 +130,38 @@ namespace Game.Tests
             LoadUntil(Constants.SCENE_WORLDMAP, new EndOfBattleSceneData { BattleResult = lost });
             UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(1);
             Assert.Null(Tutorials.CurrentTutorial);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheBossAndAbilitiesTutorialsStartInTheirBattlesAndAnAbilityIsExplainedWhileTheBattleWaits()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            StartUntil(Constants.SCENE_MAIN);
+            CampaignController campaign = RootController.Instance.CampaignController;
+            LoadUntil(Constants.SCENE_BATTLE, CheckpointBattle(campaign.GetCheckpoint(0, 0)));
+            ReadAndTap<FirstOfficialBattleTutorial>(TutorialController.FirstOfficialBattleTutorialKey);
+
+            // The first battleground's boss: its countdown waits for the tap.
+            LoadUntil(Constants.SCENE_BATTLE, CheckpointBattle(campaign.GetTerritory(0).Checkpoints[campaign.GetTerritory(0).Checkpoints.Count - 1]));
+            var battle = UnityEngine.Object.FindObjectOfType<BattleControllerCheckpoint>();
+            ReadAndTap<BossBattleTutorial>(TutorialController.BossBattleTutorialKey);
+            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 5.0f));
+
+            // Another battle: the first card with an ability pauses it until the explanation is read.
+            LoadUntil(Constants.SCENE_BATTLE, CheckpointBattle(campaign.GetCheckpoint(0, 1)));
+            battle = UnityEngine.Object.FindObjectOfType<BattleControllerCheckpoint>();
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is AbilitiesTutorial, 120.0f));
+            Assert.True(battle.IsPaused);
+            EngineLoop.RunSeconds(0.2f);
+            TutorialOverlay.Tap();
+            Assert.False(battle.IsPaused);
+            Assert.Null(Tutorials.CurrentTutorial);
+
+            // The abilities explained are kept; the tutorial goes on in later battles.
+            StartUntil(Constants.SCENE_MAIN);
+            Assert.NotEmpty((System.Collections.IList)Tutorials.AbilitiesTutorial.Serialize()["ExplainedTraits"]);
+            Assert.False(Tutorials.HasFinishedTutorial(TutorialController.AbilitiesTutorialKey));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -173,6 +173,11 @@ namespace Game.Tests
             var navigation = NavigationController.Instance;
             Player player = RootController.Instance.Player;
 
+            // A pack with coins and a card already owned explains the coins.
+            var packs = navigation.GetViewOfType<CampaignViewController>().CardPackController;
+            packs.OpenCardPack(CardPackRootController.CreateSingleCardCardPack(player.FoundCardCollection[0].Name, 10, CardFoundSource.Campaign), "CampaignView");
+            ReadAndTap<CoinsTutorial>(TutorialController.CoinsTutorialKey);
+
             // The campaign view with a pack in a slot explains the packs.
             navigation.Show("ShopView");
             Assert.Null(Tutorials.CurrentTutorial);

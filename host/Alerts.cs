@@ -56,13 +56,25 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardsPrefab<CardInfoAlert>(), Prefab<CardRequestAlert>(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardInfoAlertPrefab(), CardRequestAlertPrefab(),
                 Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), CardsPrefab<CheckpointAlert>(),
-                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), CardsPrefab<MinimalCardInfoAlert>(),
+                Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), LevelupAlertPrefab(), CardsPrefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
             return root;
+        }
+
+        /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>
+        public static CardRequestAlert CardRequestAlertPrefab()
+        {
+            CardRequestAlert alert = MakeAlertPrefab<CardRequestAlert>("CardRequestAlert");
+            GameObject prefabs = Scenes.Child(alert.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            RequestCardPresenter card = Scenes.Child(prefabs, "cardPrefab").AddComponent<RequestCardPresenter>();
+            Scenes.SetField(card, "icons", BattleScene.TraitIcons(card.gameObject, BattleScene.TraitIconsPrefab(prefabs)));
+            Scenes.SetField(alert, "cardPrefab", Scenes.Wire(card));
+            return (CardRequestAlert)Scenes.Wire(alert);
         }
 
         /// <summary>An alert prefab with its serialized fields wired as the alert scene holds them.</summary>
@@ -77,6 +89,25 @@ namespace Host
             T alert = Prefab<T>();
             foreach (MELROREN.Battle.TraitIconList list in alert.GetComponentsInChildren<MELROREN.Battle.TraitIconList>(true))
                 BattleScene.FillTraitIcons(list);
+            return alert;
+        }
+
+        /// <summary>A card at a level, its trait icons made from the icon list in the alert's prefabs.</summary>
+        public static CardInfoAlert CardInfoAlertPrefab()
+        {
+            CardInfoAlert alert = Prefab<CardInfoAlert>();
+            CollectionViews.AddTraitIcons(alert.gameObject);
+            return alert;
+        }
+
+        /// <summary>The level reached and the player's health, which the alert's clip counts up by what the level adds.</summary>
+        public static LevelupAlert LevelupAlertPrefab()
+        {
+            LevelupAlert alert = Prefab<LevelupAlert>();
+            NumberChangeAnimator health = alert.GetComponentInChildren<NumberChangeAnimator>(true);
+            health.CountDownField.AddComponent<Text>();
+            health.CountUpField.AddComponent<Text>();
+            health.gameObject.AddComponent<CountUp>();
             return alert;
         }
 
@@ -96,6 +127,15 @@ namespace Host
             Scenes.SetField(controller, "alertCamera", Scenes.Child(go, "AlertCamera").AddComponent<Camera>());
             go.SetActive(true);
             return controller;
+        }
+
+        /// <summary>The level-up alert's clip: shown, it counts the health up over a second.</summary>
+        private class CountUp : MonoBehaviour
+        {
+            private void OnEnable()
+            {
+                StartCoroutine(GetComponent<NumberChangeAnimator>().Animate(1.0f));
+            }
         }
     }
 }

@@ -380,7 +380,7 @@ namespace Host
             return renderer;
         }
 
-        private static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
+        public static TraitIconController TraitIcons(GameObject card, TraitIconList prefab)
         {
             TraitIconController icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
             SetField(icons, "traitIconsPrefab", prefab);
@@ -396,7 +396,8 @@ namespace Host
             return Activator.CreateInstance(typeof(List<>).MakeGenericType(handle));
         }
 
-        private static TraitIconList TraitIconsPrefab(GameObject prefabs)
+        /// <summary>A list holding one icon of every trait (see FillTraitIcons).</summary>
+        public static TraitIconList TraitIconsPrefab(GameObject prefabs)
         {
             TraitIconList list = Child(prefabs, "TraitIcons").AddComponent<TraitIconList>();
             FillTraitIcons(list);

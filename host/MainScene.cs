@@ -1,6 +1,7 @@
 // What the Main scene holds, in place of its scene asset: the navigation with its tab views, the
 // tab bar, the friends feed and the scene's entry point.
 using MELROREN;
+using MELROREN.Battle;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
 using UnityEngine;
@@ -21,7 +22,9 @@ namespace Host
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
                 CardPackView(navigation), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
+                CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
+            CollectionViews.AddTraitIcons(navigation);
 
             // The campaign's four card-pack slots.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
@@ -31,6 +34,8 @@ namespace Host
                 Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot3"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot4"),
             });
 
+            ShopView.Compose((ShopViewController)views[1]);
+
             // The tab bar maps all five tabs; the buttons in its row are the pager's tabs, in their order.
             GameObject tabBar = new GameObject("TabBar");
             tabBar.AddComponent<Animator>();
@@ -39,7 +44,7 @@ namespace Host
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
             SetField(tabBarController, "storeButton", Tab(row, "StoreButton", tabBarController));
-            SetField(tabBarController, "cardsButton", Tab(tabBar, "CardsButton", tabBarController));
+            SetField(tabBarController, "cardsButton", Tab(row, "CardsButton", tabBarController));
             SetField(tabBarController, "campaignButton", Tab(row, "CampaignButton", tabBarController));
             SetField(tabBarController, "pvpButton", Tab(row, "PvpButton", tabBarController));
             SetField(tabBarController, "aldefenButton", Tab(row, "SocialButton", tabBarController));
@@ -61,6 +66,9 @@ namespace Host
             SetField(feedView, "entryList", entries.transform);
             SetField(feedView, "entryTemplate", template.AddComponent<Text>());
             SetField(feedView, "loggedOutNotice", loggedOut);
+            // A line's donate button, and the button that asks for cards.
+            Alerts.MakeButton("Donate", template.transform);
+            Alerts.MakeButton("Request", feed.transform).onClick.AddListener(feedView.OnRequestClicked);
 
             MainSceneEntryPoint entryPoint = new GameObject("MainSceneEntryPoint").AddComponent<MainSceneEntryPoint>();
             SetField(entryPoint, "defaultView", "CampaignView");
@@ -80,11 +88,10 @@ namespace Host
         public static CardPackView CardPackView(GameObject parent)
         {
             CardPackView view = Add<CardPackView>(parent, "CardPackView");
-            SetField(view, "cardPrefab", Prefab<PackCardPresenter>(view, "PackCard"));
-            GameObject cardInPack = Prefab<Generic3DCardPresenter>(view, "PackCardInPack");
-            // The card's front holds two materials: the rarity frame and the art.
-            cardInPack.transform.Find("frontImage").GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
-            SetField(view, "cardPackCardPrefab", cardInPack);
+            GameObject card = Prefab<PackCardPresenter>(view, "PackCard");
+            SetField(card.GetComponentInChildren<TraitIconController>(true), "traitIconsPrefab", BattleScene.TraitIconsPrefab(card.transform.parent.gameObject));
+            SetField(view, "cardPrefab", card);
+            SetField(view, "cardPackCardPrefab", Prefab<Generic3DCardPresenter>(view, "PackCardInPack"));
             // A blank background for each of the data's two territories.
             SpriteArray backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
             backgrounds.sprites = new[] { Resources.Load<Sprite>("Territory1"), Resources.Load<Sprite>("Territory2") };

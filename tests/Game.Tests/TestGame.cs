@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBERO.Storage;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
 using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -50,6 +53,15 @@ namespace Game.Tests
                 // Played with this version: no gift is owed from before the leaderboards.
                 { "VersionUpdate", new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } } }
             });
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public static void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

@@ -27,6 +27,9 @@ namespace Game.Tests
 
         public TutorialTests()
         {
+            // Whatever an earlier test left running quits before the data folder changes.
+            EngineLoop.Reset();
+            RootController.Delete();
             Application.persistentDataPath = _folder;
         }
 

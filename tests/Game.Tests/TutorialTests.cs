@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using IXBERO.AlertSystem;
 using MELROREN;
@@ -87,6 +88,83 @@ namespace Game.Tests
             TutorialOverlay.Tap();
             Assert.True(Tutorials.HasFinishedTutorial(key));
             Assert.False(Tutorials.CurrentTutorial is T);
+        }
+
+        /// <summary>
+        /// Plays as a player does until done: taps where the tutorial waits for a tap (and goes on
+        /// after a lost tutorial battle), and while the overlay leaves the battle open, drops a hand
+        /// card it can pay for on a free slot that is not locked.
+        /// </summary>
+        private static bool PlayUntil(Func<bool> done, float seconds)
+        {
+            float nextMove = 0f;
+            return EngineLoop.RunUntil(() =>
+            {
+                if (done() || Time.time < nextMove)
+                    return done();
+                nextMove = Time.time + 0.25f;
+                TutorialOverlay.Tap();
+                GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
+                if (alert != null && alert.Status == AlertStatus.Shown)
+                    CloudSaveTests.Answer(alert, "continue_message_simple");
+                var battle = UnityEngine.Object.FindObjectOfType<BattleControllerTutorial>();
+                if (battle == null || !battle.IsStarted || battle.IsEnded || TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf)
+                    return false;
+                var links = battle.GetComponent<BattleSceneLinks>();
+                var card = links.handCardSlots.Select(slot => slot.Card).FirstOrDefault(hand => hand.Card != null
+                    && battle.Player.Hand.Contains(hand.Card) && hand.Card.EnergyCost <= battle.Player.CurrentEnergy);
+                var free = Enumerable.Range(0, 3).Where(i => battle.Player.Table[i] == null && !links.playerTableCardSlots[i].IsLocked);
+                if (card != null && free.Any())
+                    BattleTests.DropOnSlot(card, links.playerTableCardSlots[free.First()]);
+                return false;
+            }, seconds);
+        }
+
+        /// <summary>The battle of the tutorial of the type, once it has started.</summary>
+        private static BattleControllerTutorial TutorialBattle<T>() where T : BattleTutorialBase
+        {
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is T && UnityEngine.Object.FindObjectOfType<BattleControllerTutorial>() != null
+                && UnityEngine.Object.FindObjectOfType<BattleControllerTutorial>().IsStarted, 20.0f));
+            return UnityEngine.Object.FindObjectOfType<BattleControllerTutorial>();
+        }
+
+        [Fact]
+        public void ANewPlayerPlaysTheBattleTutorialsInOrderResumesAfterARestartAndReachesMainWithTheStartingPack()
+        {
+            StartUntil(Constants.SCENE_BATTLE);
+            int cardsFound = RootController.Instance.Player.FoundCardCollection.Count;
+
+            // The first lesson: one card dealt, the side slots locked, the AI held back and the
+            // battle paused while the texts explain.
+            var battle = TutorialBattle<BattleTutorial_01>();
+            Assert.True(battle.IsPaused);
+            Assert.False(battle.AiController.enabled);
+            Assert.True(battle.BattlePresenter.GetPlayerTableSlot(0).IsLocked && battle.BattlePresenter.GetPlayerTableSlot(2).IsLocked);
+            Assert.Equal(1, battle.Player.Hand.Count(card => card != null));
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(TutorialPresenter.Instance.GetComponentInChildren<TutorialTextPresenter>(true).IsShowing);
+            Assert.True(PlayUntil(() => battle.IsEnded, 120.0f));
+            Assert.True(battle.PlayerWon);
+            Assert.All(battle.Opponent.Table, card => Assert.Null(card));
+            Assert.True(PlayUntil(() => Tutorials.HasFinishedTutorial(TutorialController.BattleTutorial_01Key), 10.0f));
+
+            // The second, cut short by a restart: it starts again, the first is not shown again.
+            battle = TutorialBattle<BattleTutorial_02>();
+            Assert.True(PlayUntil(() => battle.Opponent.Table[1] != null, 20.0f));
+            StartUntil(Constants.SCENE_BATTLE);
+            battle = TutorialBattle<BattleTutorial_02>();
+            Assert.True(PlayUntil(() => Tutorials.HasFinishedTutorial(TutorialController.BattleTutorial_02Key), 300.0f));
+
+            // The third ends with the starting pack and the way to Main.
+            battle = TutorialBattle<BattleTutorial_03>();
+            Assert.True(PlayUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 300.0f));
+            Assert.True(Tutorials.HasFinishedTutorial(TutorialController.BattleTutorial_03Key));
+            Assert.False(Tutorials.ShouldStartBattleTutorial());
+            Assert.True(RootController.Instance.Player.FoundCardCollection.Count > cardsFound);
+            // The pack opens at once, with its tutorial pointing at the cards button and its badge.
+            Assert.True(PlayUntil(() => Tutorials.HasFinishedTutorial(TutorialController.StartingCardPackTutorialKey), 10.0f));
+            Assert.True(Tutorials.ShouldShowCardCollectionBadge);
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

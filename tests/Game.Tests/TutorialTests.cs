@@ -13,6 +13,7 @@ using MELROREN.Tutorial;
 using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -243,6 +244,71 @@ namespace Game.Tests
             StartUntil(Constants.SCENE_MAIN);
             Assert.NotEmpty((System.Collections.IList)Tutorials.AbilitiesTutorial.Serialize()["ExplainedTraits"]);
             Assert.False(Tutorials.HasFinishedTutorial(TutorialController.AbilitiesTutorialKey));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>Taps the cards button of the tab bar.</summary>
+        private static CardCollectionViewController OpenCardsTab()
+        {
+            NavigationController.Instance.Show("CampaignView");
+            EngineLoop.RunSeconds(1.0f);
+            UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/CardsButton").GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(1.0f);
+            return (CardCollectionViewController)NavigationController.Instance.CurrentView;
+        }
+
+        [Fact]
+        public void TheCardsTabsTutorialsShowTheDeckNewCardsAnUpgradeToItsEndAndATraitOnceEach()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            StartUntil(Constants.SCENE_MAIN);
+            Player player = RootController.Instance.Player;
+
+            // The first visit shows the deck and badges the campaign next.
+            OpenCardsTab();
+            ReadAndTap<DeckViewTutorial>(TutorialController.DeckViewTutorialKey);
+            Assert.True(Tutorials.ShouldShowCampaignViewBadge);
+
+            // A card found and not in the deck.
+            player.AddCard("troll", CardFoundSource.Shop);
+            OpenCardsTab();
+            ReadAndTap<NewCardsInDeckTutorial>(TutorialController.NewCardsInDeckTutorialKey);
+
+            // A card with the copies and coins for its upgrade: pointed at, upgraded in its info, then
+            // three texts on what upgrades give.
+            player.AddCard("footman", CardFoundSource.Shop);
+            CardCollectionViewController view = OpenCardsTab();
+            Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is UpgradeCardsTutorial, 2.0f));
+            EngineLoop.RunSeconds(0.2f);
+            TutorialOverlay.Tap();
+            EngineLoop.RunSeconds(2.0f);
+            Assert.True(TutorialPresenter.Instance.transform.Find("pointer").gameObject.activeSelf);
+            CollectionCardPresenter footman = view.GetComponentsInChildren<CollectionCardPresenter>().First(card => card.Card != null && card.Card.Name == "footman");
+            footman.OnCardClicked();
+            footman.OnUpgradeClicked();
+            EngineLoop.RunSeconds(1.0f);
+            var info = (CardInfoViewController)NavigationController.Instance.CurrentView;
+            info.OnUpgradeClicked();
+            Assert.Equal(2, info.Card.Level);
+            info.OnCloseClicked();
+            EngineLoop.RunSeconds(1.0f);
+            for (int text = 0; text < 3; text++)
+            {
+                Assert.IsType<UpgradeCardsTutorial>(Tutorials.CurrentTutorial);
+                TutorialOverlay.Tap();
+            }
+            Assert.True(Tutorials.HasFinishedTutorial(TutorialController.UpgradeCardsTutorialKey));
+
+            // The first card shown with a trait: its trait explained at its icons.
+            CollectionCardPresenter shieldbearer = view.GetComponentsInChildren<CollectionCardPresenter>().First(card => card.Card != null && card.Card.Name == "shieldbearer");
+            shieldbearer.OnCardClicked();
+            shieldbearer.OnInfoClicked();
+            ReadAndTap<TraitIconTutorial>(TutorialController.TraitIconTutorialKey);
+
+            StartUntil(Constants.SCENE_MAIN);
+            player.AddCard("footman", CardFoundSource.Shop);
+            OpenCardsTab();
+            Assert.Null(Tutorials.CurrentTutorial);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

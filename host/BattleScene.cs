@@ -210,7 +210,7 @@ namespace Host
             GameObject progress = Child(victory.gameObject, "CardProgress");
             PackViewProgressBarAnimator progressAnimator = progress.AddComponent<PackViewProgressBarAnimator>();
             SetField(progressAnimator, "progressBar", Progress(progress));
-            SetField(progressAnimator, "barHighlight", progress.AddComponent<PeriodicHighlight>());
+            SetField(progressAnimator, "barHighlight", Wire(progress.AddComponent<PeriodicHighlight>()));
             SetField(progressAnimator, "fillImage", Child(progress, "Fill").AddComponent<Image>());
             SetField(progressAnimator, "iconImage", Child(progress, "Icon").AddComponent<Image>());
             SetField(progressAnimator, "animator", progress.AddComponent<Animator>());
@@ -283,7 +283,7 @@ namespace Host
             GameObject progress = Child(card, "ProgressBar");
             CardProgressBar progressBar = progress.AddComponent<CardProgressBar>();
             SetField(progressBar, "progressBarRoot", Child(progress, "Root"));
-            SetField(progressBar, "progressBarHighlight", progress.AddComponent<PeriodicHighlight>());
+            SetField(progressBar, "progressBarHighlight", Wire(progress.AddComponent<PeriodicHighlight>()));
             SetField(progressBar, "progressBarFill", Child(progress, "Fill").AddComponent<Image>());
             SetField(progressBar, "progressBarLabel", Child(progress, "Label").AddComponent<TMPro.TextMeshProUGUI>());
             SetField(progressBar, "progressBarIcon", Child(progress, "Icon").AddComponent<Image>());
@@ -447,7 +447,9 @@ namespace Host
             SetField(icon, "traitImage", go.AddComponent<Image>());
             SetField(icon, "additiveImage", Child(go, "Additive").AddComponent<Image>());
             SetField(icon, "layoutElement", go.AddComponent<LayoutElement>());
-            SetField(icon, "animator", go.AddComponent<Animator>());
+            Animator animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Animations.For(typeof(TraitIconPresenter));
+            SetField(icon, "animator", animator);
             return icon;
         }
 

@@ -210,17 +210,7 @@ namespace Game.Tests
             Assert.Same(checkpoint, battle.CheckPoint);
             links = battle.GetComponent<BattleSceneLinks>();
 
-            // The opponent is one hit from defeat; the player plays whatever it can pay for.
-            battle.Opponent.CurrentHealth = 1;
-            while (!battle.IsEnded)
-            {
-                var hand = Array.FindIndex(battle.Player.Hand, card => card != null && card.EnergyCost <= battle.Player.CurrentEnergy);
-                var table = Array.FindIndex(battle.Player.Table, card => card == null);
-                if (hand >= 0 && table >= 0)
-                    BattleTests.DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
-                EngineLoop.Frame();
-                Assert.True(battle.SecondsElapsedInBattle < 200);
-            }
+            BattleTests.WinAgainstAnOpponentOneHitFromDefeat(battle);
             Assert.True(EngineLoop.RunUntil(() => Shown<VictoryScreenPresenter>(battle) != null, 5));
             Assert.Equal(links.victoryBackgroundColor, links.background.color);
 

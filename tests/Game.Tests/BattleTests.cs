@@ -12,6 +12,7 @@ using MELROREN.EndOfBattle;
 using MELROREN.GameSparks;
 using MELROREN.Model;
 using MELROREN.SceneLoading;
+using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -72,6 +73,25 @@ namespace Game.Tests
             card.OnPointerDown(pointer);
             card.OnDrag(pointer);
             card.OnPointerUp(pointer);
+        }
+
+        /// <summary>
+        /// The opponent is one hit from defeat; the player drops whatever hand card it can pay for
+        /// on a free slot until the battle ends.
+        /// </summary>
+        public static void WinAgainstAnOpponentOneHitFromDefeat(BattleControllerBase battle)
+        {
+            var links = battle.GetComponent<BattleSceneLinks>();
+            battle.Opponent.CurrentHealth = 1;
+            while (!battle.IsEnded)
+            {
+                var hand = Array.FindIndex(battle.Player.Hand, card => card != null && card.EnergyCost <= battle.Player.CurrentEnergy);
+                var table = Array.FindIndex(battle.Player.Table, card => card == null);
+                if (hand >= 0 && table >= 0)
+                    DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                EngineLoop.Frame();
+                Assert.True(battle.SecondsElapsedInBattle < 200);
+            }
         }
 
         /// <summary>
@@ -245,6 +265,31 @@ namespace Game.Tests
             battle.OnTimerPassed();
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
+        }
+
+        [Fact]
+        public void AWonTournamentBattleOffersThreeCardsAndCoinsAndThePickedRewardIsGiven()
+        {
+            var battle = StartedBattle();
+            var links = battle.GetComponent<BattleSceneLinks>();
+            WinAgainstAnOpponentOneHitFromDefeat(battle);
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle), 5));
+            Assert.Equal(links.victoryBackgroundColor, links.background.color);
+
+            var victory = battle.GetComponentInChildren<TournamentVictoryScreenPresenter>();
+            var rewards = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Select(card => card.Reward).ToList();
+            Assert.Equal(3, rewards.OfType<CardReward>().Count());
+            Assert.Single(rewards.OfType<CoinReward>());
+            long coins = RootController.Instance.Player.Coins;
+            var coinCard = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Single(card => card.Reward is CoinReward);
+            coinCard.OnPointerClick(new PointerEventData(null));
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, RootController.Instance.Player.Coins);
+            // Another pick gives nothing more; the buttons to go on follow.
+            victory.GetComponentsInChildren<VictoryScreenCardPresenter>().First(card => card.Reward is CardReward).OnPointerClick(new PointerEventData(null));
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, RootController.Instance.Player.Coins);
+            Assert.True(EngineLoop.RunUntil(() => victory.transform.Find("StopButton").gameObject.activeSelf
+                || victory.transform.Find("ContinueButton").gameObject.activeSelf, 5));
+            Assert.Empty(EngineLoop.Exceptions);
         }
     }
 }

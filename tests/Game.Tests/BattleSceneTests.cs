@@ -155,14 +155,22 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => battle.Opponent.Table.Any(c => c != null), 30));
             Assert.Equal("2:", links.timing.text.Substring(0, 2));
 
-            // Half speed, then the pause alert; the battle stands still behind it.
+            // A tap on a hand card shows what it is.
+            links.handCardSlots[1].Card.OnPointerClick(new PointerEventData(null));
+            EngineLoop.RunSeconds(0.5f);
+            var info = AlertController.Instance.GetAlert<CardInfoAlert>();
+            Assert.Equal(AlertStatus.Shown, info.Status);
+            Assert.Same(battle.Player.Hand[1].Properties, info.Card.Card);
+            info.OnCloseClicked();
+
+            // The speed button halves the battle clock.
             links.speedButton.GetComponent<SpeedButton>().OnClicked();
             float elapsed = battle.SecondsElapsedInBattle;
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
 
-            // The pause alert's give-up, confirmed: the defeat screen, then back to the map with
-            // the lost battle.
+            // The pause button stops the battle behind its alert; giving up there, confirmed, shows
+            // the defeat screen, then the map with the lost battle.
             Assert.True(ConfirmFromPauseAlert(battle, false));
             Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
             Assert.Equal(1, RootController.Instance.Player.BattlesLost);

@@ -23,6 +23,8 @@ namespace Host
                 Add<ALDEFENViewController>(navigation, "SocialView"),
             };
 
+            TournamentTab.Compose((PvpViewController)views[3]);
+
             // The campaign's four card-pack slots.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
             SetField(cardPacks, "slots", new[]

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBERO.Storage;
+using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
 using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -47,6 +50,15 @@ namespace Game.Tests
             {
                 { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
             });
+        }
+
+        /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
+        public void StartMain()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
         }
 
         public void Dispose()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using IXBERO.AlertSystem;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
+using Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -60,7 +61,7 @@ namespace Host
                 Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), Prefab<CheckpointAlert>(),
                 Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), Prefab<LevelupAlert>(), Prefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
-                Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
+                TournamentRewardsAlertPrefab(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
             return root;
         }
@@ -69,6 +70,15 @@ namespace Host
         public static T Prefab<T>() where T : Alert
         {
             return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
+        }
+
+        /// <summary>The end-of-tournament rewards alert: its coins and its diamonds fly along a track each.</summary>
+        public static TournamentRewardsAlert TournamentRewardsAlertPrefab()
+        {
+            TournamentRewardsAlert alert = MakeAlertPrefab<TournamentRewardsAlert>("TournamentRewardsAlert");
+            Scenes.SetField(alert, "flyingCoinTweener", Scenes.Add<TransformToTargetTweenerTrack>(alert.gameObject, "FlyingCoinTrack"));
+            Scenes.SetField(alert, "flyingDiamondTweener", Scenes.Add<TransformToTargetTweenerTrack>(alert.gameObject, "FlyingDiamondTrack"));
+            return (TournamentRewardsAlert)Scenes.Wire(alert);
         }
 
         /// <summary>The alert root of the scene: its fields are set before it wakes, as when a scene loads.</summary>

@@ -210,7 +210,7 @@ namespace Host
             GameObject progress = Child(victory.gameObject, "CardProgress");
             PackViewProgressBarAnimator progressAnimator = progress.AddComponent<PackViewProgressBarAnimator>();
             SetField(progressAnimator, "progressBar", Progress(progress));
-            SetField(progressAnimator, "barHighlight", progress.AddComponent<PeriodicHighlight>());
+            SetField(progressAnimator, "barHighlight", Wire(progress.AddComponent<PeriodicHighlight>()));
             SetField(progressAnimator, "fillImage", Child(progress, "Fill").AddComponent<Image>());
             SetField(progressAnimator, "iconImage", Child(progress, "Icon").AddComponent<Image>());
             SetField(progressAnimator, "animator", progress.AddComponent<Animator>());
@@ -275,15 +275,18 @@ namespace Host
                 SetField(tweener, "tracks", new TweenerTrackBase[0]);
                 SetField(presenter, tween, tweener);
             }
+            // The coin look is off until a coin reward is set.
             SetField(presenter, "coinSparkleEffect", Child(card, "CoinSparkle"));
             SetField(presenter, "coinRoot", Child(card, "Coin"));
+            card.transform.Find("CoinSparkle").gameObject.SetActive(false);
+            card.transform.Find("Coin").gameObject.SetActive(false);
             SetField(presenter, "progressRoot", Child(card, "Progress"));
             SetField(presenter, "currenciesFrontTexture", new Texture2D());
             SetField(presenter, "ffwdSpeed", 4f);
             GameObject progress = Child(card, "ProgressBar");
             CardProgressBar progressBar = progress.AddComponent<CardProgressBar>();
             SetField(progressBar, "progressBarRoot", Child(progress, "Root"));
-            SetField(progressBar, "progressBarHighlight", progress.AddComponent<PeriodicHighlight>());
+            SetField(progressBar, "progressBarHighlight", Wire(progress.AddComponent<PeriodicHighlight>()));
             SetField(progressBar, "progressBarFill", Child(progress, "Fill").AddComponent<Image>());
             SetField(progressBar, "progressBarLabel", Child(progress, "Label").AddComponent<TMPro.TextMeshProUGUI>());
             SetField(progressBar, "progressBarIcon", Child(progress, "Icon").AddComponent<Image>());

@@ -12,6 +12,7 @@ using MELROREN.EndOfBattle;
 using MELROREN.GameSparks;
 using MELROREN.Model;
 using MELROREN.SceneLoading;
+using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -270,6 +271,32 @@ namespace Game.Tests
             battle.OnTimerPassed();
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
+        }
+
+        [Fact]
+        public void ATournamentVictoryShowsItsCoinRewardAndPickingItGivesTheCoins()
+        {
+            var battle = StartedBattle();
+            // The opponent is down to its last point, and the player plays whatever it can until a hit ends it.
+            battle.Opponent.CurrentHealth = 1;
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                for (int hand = 0; hand < battle.Player.Hand.Length; hand++)
+                    for (int table = 0; table < battle.Player.Table.Length; table++)
+                        battle.PlayerPlaysCard(hand, table);
+                return Shows<TournamentVictoryScreenPresenter>(battle);
+            }, 200));
+            var victory = battle.GetComponentInChildren<TournamentVictoryScreenPresenter>();
+            victory.AnimEvent_ShowCards();
+            EngineLoop.RunSeconds(2);
+
+            var coinCard = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().First(card => card.Reward is CoinReward);
+            Assert.True(coinCard.transform.Find("Coin").gameObject.activeSelf);
+            long coins = Player.Coins;
+            coinCard.OnPointerClick(new PointerEventData(null));
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, Player.Coins);
+            Assert.Equal("Coins", victory.transform.Find("cardTitle").GetComponent<Text>().text);
+            Assert.Empty(EngineLoop.Exceptions);
         }
     }
 }

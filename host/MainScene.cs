@@ -1,6 +1,7 @@
 // What the Main scene holds, in place of its scene asset: the navigation with its tab views, the
 // tab bar, the friends feed and the scene's entry point.
 using MELROREN;
+using MELROREN.Battle;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
 using UnityEngine;
@@ -21,7 +22,9 @@ namespace Host
                 Add<CampaignViewController>(navigation, "CampaignView"), Add<ShopViewController>(navigation, "ShopView"),
                 CardPackView(navigation), Add<PvpViewController>(navigation, "PvpView"),
                 Add<ALDEFENViewController>(navigation, "SocialView"),
+                CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
+            CollectionViews.AddTraitIcons(navigation);
 
             TournamentTab.Compose((PvpViewController)views[3]);
 
@@ -43,7 +46,7 @@ namespace Host
             SetField(tabBarController, "navigationController", navigationController);
             SetField(tabBarController, "buttons", row.AddComponent<HorizontalLayoutGroup>());
             SetField(tabBarController, "storeButton", Tab(row, "StoreButton", tabBarController));
-            SetField(tabBarController, "cardsButton", Tab(tabBar, "CardsButton", tabBarController));
+            SetField(tabBarController, "cardsButton", Tab(row, "CardsButton", tabBarController));
             SetField(tabBarController, "campaignButton", Tab(row, "CampaignButton", tabBarController));
             SetField(tabBarController, "pvpButton", Tab(row, "PvpButton", tabBarController));
             SetField(tabBarController, "aldefenButton", Tab(row, "SocialButton", tabBarController));
@@ -87,11 +90,10 @@ namespace Host
         public static CardPackView CardPackView(GameObject parent)
         {
             CardPackView view = Add<CardPackView>(parent, "CardPackView");
-            SetField(view, "cardPrefab", Prefab<PackCardPresenter>(view, "PackCard"));
-            GameObject cardInPack = Prefab<Generic3DCardPresenter>(view, "PackCardInPack");
-            // The card's front holds two materials: the rarity frame and the art.
-            cardInPack.transform.Find("frontImage").GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
-            SetField(view, "cardPackCardPrefab", cardInPack);
+            GameObject card = Prefab<PackCardPresenter>(view, "PackCard");
+            SetField(card.GetComponentInChildren<TraitIconController>(true), "traitIconsPrefab", BattleScene.TraitIconsPrefab(card.transform.parent.gameObject));
+            SetField(view, "cardPrefab", card);
+            SetField(view, "cardPackCardPrefab", Prefab<Generic3DCardPresenter>(view, "PackCardInPack"));
             // A blank background for each of the data's two territories.
             SpriteArray backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
             backgrounds.sprites = new[] { Resources.Load<Sprite>("Territory1"), Resources.Load<Sprite>("Territory2") };

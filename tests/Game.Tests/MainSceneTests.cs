@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using GameSparks;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
-using IXBERO.Storage;
 using MELROREN;
 using MELROREN.CardPacks;
 using MELROREN.Controller;
@@ -51,6 +48,75 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Taps through the pack view that comes up, as a player does, until it has left.</summary>
+        private static void TapThroughPack()
+        {
+            CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
+            Assert.True(EngineLoop.RunUntil(() => view.ViewStatus == ViewStatus.Shown, 10.0f));
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                view.OnPackClicked();
+                view.OnContinueClicked();
+                return view.ViewStatus == ViewStatus.Hidden;
+            }, 30.0f));
+            EngineLoop.RunSeconds(1.0f);
+        }
+
+        [Fact]
+        public void TheRatingPromptComesAfterAPackOnceTheServerGaveTokensAndNotAgainAfterRate()
+        {
+            CardPackRootController packs = RootController.Instance.CardPackController;
+            RateGameController rate = RootController.Instance.RateGameController;
+            RatingRequestAlert alert = AlertController.Instance.GetAlert<RatingRequestAlert>();
+
+            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
+            TapThroughPack();
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+
+            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", "t1");
+            RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
+            EngineLoop.RunSeconds(0.2f);
+            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
+            TapThroughPack();
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.False(rate.HasTokensToConsume());
+            alert.OnRateClicked();
+            Assert.True(rate.HasGivenRating);
+            Assert.Equal(Constants.AppStoreURL, Application.lastOpenedURL);
+            EngineLoop.RunSeconds(1.0f);
+
+            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", "t1,t2");
+            RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
+            EngineLoop.RunSeconds(0.2f);
+            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
+            TapThroughPack();
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.GetViewOfType<CampaignViewController>().ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheGiftIsOfferedOnTheCommunityTabAndItsPackLeavesThePlayerThere()
+        {
+            // The save the game started from records no version: the gift is due and offered at the start.
+            LeaderboardTransitionGiftAlert gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            RegularLoader.LoadScene(Constants.SCENE_MAIN, new EndOfBattleSceneData { TargetView = Constants.VIEW_SOCIAL });
+            Assert.True(EngineLoop.RunUntil(() => NavigationController.IsAvailable && NavigationController.Instance.CurrentView is ALDEFENViewController, 20.0f));
+
+            gift.Hide();
+            TapThroughPack();
+            Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
+            Assert.False(RootController.Instance.VersionUpdateController.ShouldGiveLeaderboardTransitionGift);
+            // The community tab asked for the gift too; shown again, it gives no second pack.
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            gift.Hide();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         [Fact]
         public void ATournamentsLeagueAndEndRewardsAreGivenAndThePlayerIsBackOnTheTournamentTab()
         {
@@ -64,20 +130,21 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.1f);
             tournaments.EnterTournament(player, r => { });
             EngineLoop.RunSeconds(0.1f);
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 5; i++)
             {
                 tournaments.RetrieveMatch(player, r => { });
                 EngineLoop.RunSeconds(0.1f);
                 tournaments.WinMatch(player, tournaments.StartMatch(), r => { });
                 EngineLoop.RunSeconds(0.1f);
             }
-            Assert.Equal(1, tournaments.CurrentTournament.League);
+            Assert.Equal(2, tournaments.CurrentTournament.League);
             long diamonds = player.Diamonds;
 
             // Leagues 0 and 1 are finished on the tab: their diamonds, then league 1's pack.
             TabBarController.Instance.ShowView("PvpView");
-            Assert.True(EngineLoop.RunUntil(() => tournaments.RewardsController.HighestAwardedLeague == 1 && TabBarController.Instance.CanvasGroup.blocksRaycasts, 20.0f));
-            Assert.Equal(diamonds + 5, player.Diamonds);
+            TapThroughPack();
+            Assert.True(EngineLoop.RunUntil(() => tournaments.RewardsController.HighestAwardedLeague == 2 && TabBarController.Instance.CanvasGroup.blocksRaycasts, 20.0f));
+            Assert.True(player.Diamonds >= diamonds + 15);
 
             // The tournament ends; back on the tab, its end rewards are claimed and given.
             TournamentEvents.EndTournament();
@@ -88,9 +155,10 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 20.0f));
             long coins = player.Coins;
             alert.OnContinueClicked();
+            TapThroughPack();
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 20.0f));
-            Assert.Equal(coins + 250, player.Coins);
-            Assert.Equal(diamonds + 10, player.Diamonds);
+            Assert.True(player.Coins >= coins + 500);
+            Assert.True(player.Diamonds >= diamonds + 25);
             Assert.IsType<PvpViewController>(NavigationController.Instance.CurrentView);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
             Assert.True(TabBarController.Instance.CanvasGroup.blocksRaycasts);

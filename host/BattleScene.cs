@@ -275,8 +275,11 @@ namespace Host
                 SetField(tweener, "tracks", new TweenerTrackBase[0]);
                 SetField(presenter, tween, tweener);
             }
+            // The coin look is off until a coin reward is set.
             SetField(presenter, "coinSparkleEffect", Child(card, "CoinSparkle"));
             SetField(presenter, "coinRoot", Child(card, "Coin"));
+            card.transform.Find("CoinSparkle").gameObject.SetActive(false);
+            card.transform.Find("Coin").gameObject.SetActive(false);
             SetField(presenter, "progressRoot", Child(card, "Progress"));
             SetField(presenter, "currenciesFrontTexture", new Texture2D());
             SetField(presenter, "ffwdSpeed", 4f);

@@ -26,6 +26,8 @@ namespace Host
             };
             CollectionViews.AddTraitIcons(navigation);
 
+            TournamentTab.Compose((PvpViewController)views[3]);
+
             // The campaign's four card-pack slots.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
             SetField(cardPacks, "slots", new[]

@@ -276,17 +276,22 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle), 5));
             Assert.Equal(links.victoryBackgroundColor, links.background.color);
 
+            // The screen's clip shows the cards.
             var victory = battle.GetComponentInChildren<TournamentVictoryScreenPresenter>();
+            victory.AnimEvent_ShowCards();
+            EngineLoop.RunSeconds(2);
             var rewards = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Select(card => card.Reward).ToList();
             Assert.Equal(3, rewards.OfType<CardReward>().Count());
             Assert.Single(rewards.OfType<CoinReward>());
-            long coins = RootController.Instance.Player.Coins;
             var coinCard = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Single(card => card.Reward is CoinReward);
+            Assert.True(coinCard.transform.Find("Coin").gameObject.activeSelf);
+            long coins = Player.Coins;
             coinCard.OnPointerClick(new PointerEventData(null));
-            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, RootController.Instance.Player.Coins);
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, Player.Coins);
+            Assert.Equal("Coins", victory.transform.Find("cardTitle").GetComponent<Text>().text);
             // Another pick gives nothing more; the buttons to go on follow.
             victory.GetComponentsInChildren<VictoryScreenCardPresenter>().First(card => card.Reward is CardReward).OnPointerClick(new PointerEventData(null));
-            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, RootController.Instance.Player.Coins);
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, Player.Coins);
             Assert.True(EngineLoop.RunUntil(() => victory.transform.Find("StopButton").gameObject.activeSelf
                 || victory.transform.Find("ContinueButton").gameObject.activeSelf, 5));
             Assert.Empty(EngineLoop.Exceptions);

@@ -53,7 +53,7 @@ namespace Game.Tests
             // The first chest is free, the second costs 20 diamonds: two taps, the opening tap, then one to take the reward.
             foreach (var chest in new[] { chests[0], chests[1] })
             {
-                long diamonds = Player.Diamonds;
+                long spent = RootController.Instance.GameStats.DiamondsSpent;
                 chest.OnPointerClick(null);
                 for (int tap = 0; tap < 20 && !chest.WasOpened; tap++)
                 {
@@ -67,7 +67,8 @@ namespace Game.Tests
                     }
                 }
                 Assert.True(chest.WasOpened);
-                Assert.Equal(chest == chests[0] ? diamonds : diamonds - 20, Player.Diamonds);
+                // A chest's reward may hold diamonds of its own.
+                Assert.Equal(chest == chests[0] ? spent : spent + 20, RootController.Instance.GameStats.DiamondsSpent);
                 EngineLoop.RunSeconds(2.0f);
             }
 

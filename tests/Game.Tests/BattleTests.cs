@@ -296,5 +296,33 @@ namespace Game.Tests
                 || victory.transform.Find("ContinueButton").gameObject.activeSelf, 5));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void ABattleWhoseTimeRunsOutInTheFrameOfAKillingHitEndsOnce()
+        {
+            var battle = StartedBattle();
+            var links = battle.GetComponent<BattleSceneLinks>();
+            var ends = 0;
+            battle.OnBattleDidEndEvent += () => ends++;
+            var hitsOnTheOpponent = 0;
+            battle.OnAttacksProcessedEvent += attacks => hitsOnTheOpponent += attacks.Count(attack => attack.IsAttackingPlayer);
+            // The opponent plays nothing, so the player's card hits the opponent itself.
+            battle.Opponent.EnergyGainPerSecond = 0;
+            battle.Opponent.CurrentEnergy = 0;
+            DropOnSlot(links.handCardSlots[0].Card, links.playerTableCardSlots[1]);
+            var card = battle.Player.Table[1];
+            Assert.True(EngineLoop.RunUntil(() => hitsOnTheOpponent > 0, 60));
+            // The next attack is on its way when the opponent is down to its last point.
+            Assert.True(EngineLoop.RunUntil(() => card.SecondsSinceLastAttack < card.AttackDurationInSeconds / 2, 60));
+            battle.Opponent.CurrentHealth = 1;
+
+            // One frame takes the battle clock past its end: time runs out, and the hit is due.
+            battle.SetBattleLogicTimeScale(200f / EngineLoop.FrameTime);
+            EngineLoop.Frame();
+            Assert.True(battle.IsEnded);
+            Assert.Equal(1, ends);
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle), 5));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

@@ -169,6 +169,7 @@ namespace Host
             PvpDefeatScreenPresenter defeat;
             EndOfBattlePresenter presenter = EndScreens<PvpEndOfBattlePresenter, PvpVictoryScreenPresenter, PvpDefeatScreenPresenter>(root, out victory, out defeat);
             OnlineEndScreens(victory, defeat);
+            defeat.gameObject.AddComponent<EndScreenClip>().clipEvent = defeat.StartDissolving;
             return presenter;
         }
 
@@ -195,6 +196,15 @@ namespace Host
             TournamentDefeatScreenPresenter defeat;
             EndOfBattlePresenter presenter = EndScreens<TournamentEndOfBattlePresenter, TournamentVictoryScreenPresenter, TournamentDefeatScreenPresenter>(root, out victory, out defeat);
             OnlineEndScreens(victory, defeat);
+            victory.gameObject.AddComponent<EndScreenClip>().clipEvent = victory.AnimEvent_ShowCards;
+            // The defeat's clip dissolves the screen and, in its branch for a league lost, tells of it.
+            Animator defeatAnimator = defeat.GetComponent<Animator>();
+            defeat.gameObject.AddComponent<EndScreenClip>().clipEvent = () =>
+            {
+                defeat.StartDissolving();
+                if (defeatAnimator.GetBool("DidDecreaseLeague"))
+                    defeat.OnLeagueDecreased();
+            };
             foreach (MonoBehaviour screen in new MonoBehaviour[] { victory, defeat })
             {
                 SetField(screen, "battleButtonRoot", Child(screen.gameObject, "BattleButton"));
@@ -499,6 +509,30 @@ namespace Host
         private static Text TextChild(GameObject parent, string name)
         {
             return Child(parent, name).AddComponent<Text>();
+        }
+
+        /// <summary>An end screen's clip: it raises its event a second after the screen shows.</summary>
+        private class EndScreenClip : MonoBehaviour
+        {
+            private const float EventSeconds = 1.0f;
+
+            public Action clipEvent;
+
+            private float _shownTime;
+
+            private void OnEnable()
+            {
+                _shownTime = Time.time;
+            }
+
+            private void Update()
+            {
+                if (Time.time - _shownTime >= EventSeconds)
+                {
+                    clipEvent();
+                    enabled = false;
+                }
+            }
         }
     }
 }

@@ -278,7 +278,6 @@ namespace Game.Tests
 
             // The screen's clip shows the cards.
             var victory = battle.GetComponentInChildren<TournamentVictoryScreenPresenter>();
-            victory.AnimEvent_ShowCards();
             EngineLoop.RunSeconds(2);
             var rewards = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Select(card => card.Reward).ToList();
             Assert.Equal(3, rewards.OfType<CardReward>().Count());

@@ -62,22 +62,28 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.0f);
         }
 
+        /// <summary>The server lists the tokens (if any) and the game fetches them; then a pack is opened and tapped through.</summary>
+        private static void OpenAPackAfterTokens(string tokens)
+        {
+            if (tokens != null)
+            {
+                WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", tokens);
+                RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
+                EngineLoop.RunSeconds(0.2f);
+            }
+            RootController.Instance.CardPackController.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
+            TapThroughPack();
+        }
+
         [Fact]
         public void TheRatingPromptComesAfterAPackOnceTheServerGaveTokensAndNotAgainAfterRate()
         {
-            CardPackRootController packs = RootController.Instance.CardPackController;
             RateGameController rate = RootController.Instance.RateGameController;
             RatingRequestAlert alert = AlertController.Instance.GetAlert<RatingRequestAlert>();
-
-            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
-            TapThroughPack();
+            OpenAPackAfterTokens(null);
             Assert.Equal(AlertStatus.Hidden, alert.Status);
 
-            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", "t1");
-            RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
-            EngineLoop.RunSeconds(0.2f);
-            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
-            TapThroughPack();
+            OpenAPackAfterTokens("t1");
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.False(rate.HasTokensToConsume());
             alert.OnRateClicked();
@@ -85,11 +91,7 @@ namespace Game.Tests
             Assert.Equal(Constants.AppStoreURL, Application.lastOpenedURL);
             EngineLoop.RunSeconds(1.0f);
 
-            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", "t1,t2");
-            RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
-            EngineLoop.RunSeconds(0.2f);
-            packs.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
-            TapThroughPack();
+            OpenAPackAfterTokens("t1,t2");
             Assert.Equal(AlertStatus.Hidden, alert.Status);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.GetViewOfType<CampaignViewController>().ViewStatus);
             Assert.Empty(EngineLoop.Exceptions);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using IXBERO.Storage;
 using IXBERO.AlertSystem;
 using MELROREN;
 using MELROREN.Controller;
@@ -95,7 +96,10 @@ namespace Game.Tests
         [Fact]
         public void AnOlderSaveIsOfferedTheGiftOnceAndANewerVersionIsPromptedBeforeMain()
         {
-            // The save made before each test is an older one: it has no entry of the version update.
+            // An older save: it has no entry of the version update.
+            Dictionary<string, object> save = Storage.Load(StorageLifecycle.Game);
+            save.Remove("VersionUpdate");
+            Storage.Save(StorageLifecycle.Game, save);
             StartUntil(Constants.SCENE_MAIN);
             var gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
             Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));

@@ -1,6 +1,6 @@
 // What the tournament tab of the Main scene holds beyond the references Wire gives it: the league
 // list in its scroll view, the league prefab with an icon for each league of the tournament, and
-// the profile bar that the rewards count into.
+// the profile bar that the rewards count into, with the texts of its counters.
 using MELROREN;
 using MELROREN.UI;
 using UnityEngine;
@@ -23,7 +23,12 @@ namespace Host
             icons.sprites = new[] { Resources.Load<Sprite>("League1"), Resources.Load<Sprite>("League2"), Resources.Load<Sprite>("League3"), Resources.Load<Sprite>("League4") };
             SetField(league, "leagueIcons", icons);
             SetField(leagues, "leaguePrefab", league);
-            Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>());
+            GameObject profileBar = Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>()).gameObject;
+            foreach (NumberChangeAnimator counter in profileBar.GetComponentsInChildren<NumberChangeAnimator>(true))
+            {
+                counter.CountDownField.AddComponent<Text>();
+                counter.CountUpField.AddComponent<Text>();
+            }
         }
     }
 }

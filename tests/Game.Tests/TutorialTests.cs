@@ -51,7 +51,7 @@ namespace Game.Tests
         }
 
         /// <summary>Saves what runs, quits and starts the app anew, until the scene is up.</summary>
-        private static void StartUntil(string scene)
+        internal static void StartUntil(string scene)
         {
             if (RootController.Instance != null)
             {
@@ -64,7 +64,7 @@ namespace Game.Tests
         }
 
         /// <summary>Loads the scene as the game does and runs until the loader has brought it up.</summary>
-        private static void LoadUntil(string scene, ISceneData data = null)
+        internal static void LoadUntil(string scene, ISceneData data = null)
         {
             bool loaded = false;
             Loader.SceneLoadedEventHandler onLoaded = name => loaded |= name == scene;
@@ -75,7 +75,7 @@ namespace Game.Tests
         }
 
         /// <summary>The battle of the checkpoint, as the checkpoint alert's battle button starts it.</summary>
-        private static BattleSceneData CheckpointBattle(CheckpointData checkpoint)
+        internal static BattleSceneData CheckpointBattle(CheckpointData checkpoint)
         {
             return new BattleSceneData(BattlePlayer.CreatePlayerBattlePlayer(RootController.Instance.Player), BattlePlayer.CreateOpponentForCheckpoint(checkpoint), checkpoint);
         }
@@ -93,10 +93,10 @@ namespace Game.Tests
 
         /// <summary>
         /// Plays as a player does until done: taps where the tutorial waits for a tap (and goes on
-        /// after a lost tutorial battle), and while the overlay leaves the battle open, drops a hand
+        /// after a lost tutorial battle), and while no overlay covers the battle, drops a hand
         /// card it can pay for on a free slot that is not locked.
         /// </summary>
-        private static bool PlayUntil(Func<bool> done, float seconds)
+        internal static bool PlayUntil(Func<bool> done, float seconds)
         {
             float nextMove = 0f;
             return EngineLoop.RunUntil(() =>
@@ -108,7 +108,7 @@ namespace Game.Tests
                 GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
                 if (alert != null && alert.Status == AlertStatus.Shown)
                     CloudSaveTests.Answer(alert, "continue_message_simple");
-                var battle = UnityEngine.Object.FindObjectOfType<BattleControllerTutorial>();
+                var battle = UnityEngine.Object.FindObjectOfType<BattleControllerBase>();
                 if (battle == null || !battle.IsStarted || battle.IsEnded || TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf)
                     return false;
                 var links = battle.GetComponent<BattleSceneLinks>();

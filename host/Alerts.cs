@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using IXBERO.AlertSystem;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
+using Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,11 +57,11 @@ namespace Host
         public static AlertController Root()
         {
             AlertController root = MakeController(MakeGenericAlertPrefab(), Prefab<ALDEFENLoginAlert>(), Prefab<ALDEFENNewsletterRegisterAlert>(),
-                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardInfoAlertPrefab(), CardRequestAlertPrefab(),
+                Prefab<BattlePauseAlert>(), Prefab<BusyWaitingAlert>(), Prefab<BuyMoreCoinsAlert>(), CardsPrefab<CardInfoAlert>(), CardRequestAlertPrefab(),
                 Prefab<CardRequestFulfilledAlert>(), Prefab<CardsAlert>(), Prefab<CardsInBattlegroundAlert>(), CardsPrefab<CheckpointAlert>(),
                 Prefab<JoinTournamentAlert>(), Prefab<LeaderboardTransitionGiftAlert>(), LevelupAlertPrefab(), CardsPrefab<MinimalCardInfoAlert>(),
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
-                Prefab<TournamentRewardsAlert>(), Prefab<TraitExplanationAlert>());
+                TournamentRewardsAlertPrefab(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
             return root;
         }
@@ -83,19 +84,19 @@ namespace Host
             return (T)Scenes.Wire(MakeAlertPrefab<T>(typeof(T).Name));
         }
 
-        /// <summary>An alert prefab showing cards, with an icon of every trait in its cards' icon lists.</summary>
+        /// <summary>The end-of-tournament rewards alert: its coins and its diamonds fly along a track each.</summary>
+        public static TournamentRewardsAlert TournamentRewardsAlertPrefab()
+        {
+            TournamentRewardsAlert alert = MakeAlertPrefab<TournamentRewardsAlert>("TournamentRewardsAlert");
+            Scenes.SetField(alert, "flyingCoinTweener", Scenes.Add<TransformToTargetTweenerTrack>(alert.gameObject, "FlyingCoinTrack"));
+            Scenes.SetField(alert, "flyingDiamondTweener", Scenes.Add<TransformToTargetTweenerTrack>(alert.gameObject, "FlyingDiamondTrack"));
+            return (TournamentRewardsAlert)Scenes.Wire(alert);
+        }
+
+        /// <summary>An alert showing cards, their trait icons made from the icon lists in the alert's prefabs.</summary>
         public static T CardsPrefab<T>() where T : Alert
         {
             T alert = Prefab<T>();
-            foreach (MELROREN.Battle.TraitIconList list in alert.GetComponentsInChildren<MELROREN.Battle.TraitIconList>(true))
-                BattleScene.FillTraitIcons(list);
-            return alert;
-        }
-
-        /// <summary>A card at a level, its trait icons made from the icon list in the alert's prefabs.</summary>
-        public static CardInfoAlert CardInfoAlertPrefab()
-        {
-            CardInfoAlert alert = Prefab<CardInfoAlert>();
             CollectionViews.AddTraitIcons(alert.gameObject);
             return alert;
         }

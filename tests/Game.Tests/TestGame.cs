@@ -49,9 +49,7 @@ namespace Game.Tests
             finished.AddRange(alsoFinished);
             Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>
             {
-                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } },
-                // Played with this version: no gift is owed from before the leaderboards.
-                { "VersionUpdate", new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } } }
+                { "Tutorial", new Dictionary<string, object> { { "FinishedTutorials", finished } } }
             });
         }
 

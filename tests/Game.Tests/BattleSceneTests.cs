@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameSparks.Server;
+using IXBERO.AlertSystem;
+using IXBERO.Storage;
+using MELROREN;
+using MELROREN.Battle;
+using MELROREN.Controller;
+using MELROREN.EndOfBattle;
+using MELROREN.Model;
+using MELROREN.SceneLoading;
+using MELROREN.Tutorial;
+using MELROREN.UI;
+using MELROREN.UI.WorldMap;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The battles as the game runs them in the BattleView scene: the campaign's, from a tap on a
+    /// checkpoint of the world map, and the tournament's, from the PvP loader, to their end screens.
+    /// </summary>
+    public class BattleSceneTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "battle-scene-tests-" + Guid.NewGuid().ToString("N"));
+
+        public BattleSceneTests()
+        {
+            Application.persistentDataPath = _folder;
+            // A player past the battle tutorials, the first official battle's and the map's: battles
+            // start with the countdown and the map shows no tutorial.
+            TestGame.SaveBattleTutorialsFinished(TutorialController.FirstOfficialBattleTutorialKey, TutorialController.AbilitiesTutorialKey,
+                TutorialController.WorldViewTutorialKey);
+            // Saved by this version: no gift is owed from before the leaderboards.
+            var save = Storage.Load(StorageLifecycle.Game);
+            save["VersionUpdate"] = new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } };
+            Storage.Save(StorageLifecycle.Game, save);
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        private static CampaignController Campaign
+        {
+            get { return RootController.Instance.CampaignController; }
+        }
+
+        /// <summary>Main's battle button, until the world map is up.</summary>
+        private static MapPresenter OpenWorldMap()
+        {
+            UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnBattleClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_WORLDMAP).isLoaded && SceneManager.sceneCount == 1, 10));
+            return UnityEngine.Object.FindObjectOfType<MapPresenter>();
+        }
+
+        /// <summary>A tap on the checkpoint's presenter on the world map.</summary>
+        private static CheckpointAlert TapCheckpoint(MapPresenter map, CheckpointData checkpoint)
+        {
+            map.GetCheckpointPresenter(checkpoint).OnPointerClick(new PointerEventData(null));
+            EngineLoop.RunSeconds(0.5f);
+            return AlertController.Instance.GetAlert<CheckpointAlert>();
+        }
+
+        /// <summary>From the alert's battle button until the countdown has started the battle.</summary>
+        private static BattleControllerCheckpoint StartBattle(CheckpointAlert alert)
+        {
+            alert.OnBattleClicked();
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>() != null, 10));
+            var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
+            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));
+            return battle;
+        }
+
+        private static T Shown<T>(BattleControllerBase battle) where T : MonoBehaviour
+        {
+            return battle.GetComponentInChildren<T>();
+        }
+
+        [Fact]
+        public void ATappedCheckpointShowsItsOpponentAndItsBattlePlaysUntilThePlayerGivesUpAndGoesBackToTheMap()
+        {
+            // A checkpoint not reached takes no tap; a reached one shows its opponent and rewards.
+            var map = OpenWorldMap();
+            Assert.Equal(AlertStatus.Hidden, TapCheckpoint(map, Campaign.GetCheckpoint(0, 1)).Status);
+            var alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            var texts = alert.GetComponentsInChildren<Text>(true).Select(text => text.text).ToList();
+            Assert.Contains("battleground_1", texts);
+            Assert.Contains("+20", texts);
+            Assert.Equal(8, alert.GetComponentsInChildren<UICardPresenter>().Length);
+            // Next shows the next territory's current checkpoint once it is unlocked; previous
+            // comes back.
+            Button next = alert.GetComponentsInChildren<Button>(true).Single(b => b.name == "nextButton");
+            Assert.False(next.interactable);
+            Campaign.GetTerritory(1).Unlock();
+            alert.Hide();
+            alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
+            Assert.True(next.interactable);
+            alert.FireNextClickedEvent();
+            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_2");
+            Assert.False(next.interactable);
+            alert.FirePreviousClickedEvent();
+            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_1");
+
+            var battle = StartBattle(alert);
+            var links = battle.GetComponent<BattleSceneLinks>();
+            Assert.Same(Campaign.GetCheckpoint(0, 0), battle.CheckPoint);
+            Assert.Equal("3:00", links.timing.text);
+            Assert.Equal(0.3f, battle.Opponent.EnergyGainPerSecond);
+
+            // A hand card dropped on a slot is played and paid for.
+            var card = battle.Player.Hand[0];
+            float energy = battle.Player.CurrentEnergy;
+            BattleTests.DropOnSlot(links.handCardSlots[0].Card, links.playerTableCardSlots[0]);
+            Assert.Same(card, battle.Player.Table[0].OriginalCard);
+            Assert.Equal(energy - card.EnergyCost, battle.Player.CurrentEnergy, 3);
+            Assert.True(EngineLoop.RunUntil(() => battle.Opponent.Table.Any(c => c != null), 30));
+            Assert.Equal("2:", links.timing.text.Substring(0, 2));
+
+            // Half speed, then the pause alert; the battle stands still behind it.
+            links.speedButton.GetComponent<SpeedButton>().OnClicked();
+            float elapsed = battle.SecondsElapsedInBattle;
+            EngineLoop.RunSeconds(1);
+            Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
+            links.pauseButton.GetComponent<PauseButton>().OnClicked();
+            EngineLoop.RunSeconds(0.5f);
+            var pause = AlertController.Instance.GetAlert<BattlePauseAlert>();
+            Assert.Equal(AlertStatus.Shown, pause.Status);
+            Assert.True(battle.IsPaused);
+
+            // Give up, confirmed: the defeat screen, then back to the map with the lost battle.
+            pause.OnGiveUpButtonClick();
+            EngineLoop.RunSeconds(0.5f);
+            CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "yes");
+            Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
+            Assert.Equal(1, RootController.Instance.Player.BattlesLost);
+            Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
+            Shown<DefeatScreenPresenter>(battle).OnContinueButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("WorldMap").isLoaded && SceneManager.sceneCount == 1, 10));
+            var entryPoint = UnityEngine.Object.FindObjectOfType<WorldMapSceneEntryPoint>();
+            Assert.True(entryPoint.NavigatedFromLostBattle);
+            Assert.Same(Campaign.GetCheckpoint(0, 0), entryPoint.LostBattleCheckpoint);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AWonBattleShowsTheVictoryScreenPaysItsCoinsAndTheGoodyOncePromisesAPackAndAdvancesTheTerritory()
+        {
+            var player = RootController.Instance.Player;
+            var checkpoint = Campaign.GetCheckpoint(0, 0);
+            checkpoint.EnableGoody();
+            long coins = player.Coins;
+            var battle = StartBattle(TapCheckpoint(OpenWorldMap(), checkpoint));
+            var links = battle.GetComponent<BattleSceneLinks>();
+
+            // Sent to the background, the battle pauses behind its pause alert and the screen may
+            // sleep; closing the alert goes on.
+            var wakeLock = UnityEngine.Object.FindObjectOfType<WakeLock>();
+            Assert.True(wakeLock.IsLockEnabled);
+            EngineLoop.ApplicationPause(true);
+            EngineLoop.ApplicationPause(false);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(battle.IsPaused);
+            Assert.False(wakeLock.IsLockEnabled);
+            AlertController.Instance.GetAlert<BattlePauseAlert>().OnCloseButtonClick();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(battle.IsPaused);
+
+            // The opponent is one hit from defeat; the player plays whatever it can pay for.
+            battle.Opponent.CurrentHealth = 1;
+            while (!battle.IsEnded)
+            {
+                var hand = Array.FindIndex(battle.Player.Hand, card => card != null && card.EnergyCost <= battle.Player.CurrentEnergy);
+                var table = Array.FindIndex(battle.Player.Table, card => card == null);
+                if (hand >= 0 && table >= 0)
+                    BattleTests.DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                EngineLoop.Frame();
+                Assert.True(battle.SecondsElapsedInBattle < 200);
+            }
+            Assert.True(EngineLoop.RunUntil(() => Shown<VictoryScreenPresenter>(battle) != null, 5));
+            Assert.Equal(links.victoryBackgroundColor, links.background.color);
+
+            // The coins shown are paid: the checkpoint's 20 and a tenth to three tenths of it from
+            // the goody, which is gone now.
+            var victory = Shown<VictoryScreenPresenter>(battle);
+            long won = long.Parse(victory.transform.Find("Coins").GetComponent<Text>().text);
+            Assert.InRange(won, 22, 26);
+            Assert.Equal(coins + won, player.Coins);
+            Assert.False(checkpoint.HasGoody);
+            Assert.Equal(1, checkpoint.TimesWon);
+            Assert.Equal(1, Campaign.GetTerritory(0).CurrentCheckpoint);
+            Assert.Single(RootController.Instance.CardPackController.GetOccupiedSlots());
+
+            victory.OnContinueButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ATournamentBattleStartedByThePvpLoaderPlaysInTheBattleViewToItsEndScreenAndBackToThePvpView()
+        {
+            GameServer.Reset();
+            BattleTests.EnterTournament();
+            var tournaments = RootController.Instance.GameSparksControllerGame.TournamentController;
+            long trophies = tournaments.CurrentTournament.Trophies;
+
+            // The PvP view's battle button: the loader finds a match, shows the versus (timed by
+            // the wall clock), then the battle scene loads.
+            int exceptions = EngineLoop.Exceptions.Count;
+            Assert.True(exceptions <= 1);
+            new TournamentMatchmakingPresenter().GetMatchAndStartBattle();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("PvpLoadingScreen").isLoaded, 5));
+            BattleControllerPvp battle = null;
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            while ((battle == null || !battle.IsStarted) && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.Frame();
+                System.Threading.Thread.Sleep(5);
+                var entryPoint = UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>();
+                battle = entryPoint == null ? null : (BattleControllerPvp)entryPoint.CurrentBattleController;
+            }
+            Assert.Equal("TournamentBattle", battle.name);
+            Assert.True(battle.IsStarted);
+            var links = battle.GetComponent<BattleSceneLinks>();
+            Assert.True(links.physicsRaycaster.enabled);
+            Assert.Equal(Constants.PlayerHandSize, links.handCardSlots.Count(slot => slot.Card.gameObject.activeSelf));
+            Assert.True(EngineLoop.RunUntil(() => links.opponentTableCardSlots.Any(slot => slot.Card.Card != null), 30));
+
+            // The player does not play: the AI wins, the loss reaches the tournament and its
+            // defeat screen offers another battle or stop.
+            Assert.True(EngineLoop.RunUntil(() => Shown<TournamentDefeatScreenPresenter>(battle) != null, 400));
+            var defeat = Shown<TournamentDefeatScreenPresenter>(battle);
+            Assert.False(links.uiRoot.activeSelf);
+            Assert.Equal(links.defeatBackgroundColor, links.background.color);
+            Assert.Equal(((int)battle.Player.CurrentHealth).ToString(), links.playerHealth.GetComponentInChildren<Text>(true).text);
+            Assert.True(defeat.transform.Find("StopButton").gameObject.activeSelf);
+            Assert.True(tournaments.CurrentTournament.Trophies < trophies);
+            defeat.OnStopButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
+            EngineLoop.RunSeconds(1);
+            Assert.Equal("PvpView", NavigationController.Instance.CurrentView.ViewName);
+            // Only the league icons of Main's PvP view fail (their sprites are not composed).
+            Assert.Equal(exceptions, EngineLoop.Exceptions.Count);
+            GameServer.Reset();
+        }
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using GameSparks.Server;
+using IXBERO.AlertSystem;
+using MELROREN;
+using MELROREN.CardPacks;
+using MELROREN.Controller;
+using MELROREN.GameSparks;
+using MELROREN.Model;
+using MELROREN.SceneLoading;
+using MELROREN.UI;
+using MELROREN.Webservice;
+using Services.Web;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs a player does from Main, started as the host starts the game.
+    /// </summary>
+    public class MainSceneTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "main-tests-" + Guid.NewGuid().ToString("N"));
+
+        public MainSceneTests()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            WebServer.Reset();
+            GameServer.Reset();
+            Application.persistentDataPath = _folder;
+            TestGame.SaveBattleTutorialsFinished();
+            Host.Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            RootController.Delete();
+            WebServer.Reset();
+            GameServer.Reset();
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        /// <summary>Taps through the pack view that comes up, as a player does, until it has left.</summary>
+        private static void TapThroughPack()
+        {
+            CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
+            Assert.True(EngineLoop.RunUntil(() => view.ViewStatus == ViewStatus.Shown, 10.0f));
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                view.OnPackClicked();
+                view.OnContinueClicked();
+                return view.ViewStatus == ViewStatus.Hidden;
+            }, 30.0f));
+            EngineLoop.RunSeconds(1.0f);
+        }
+
+        /// <summary>The server lists the tokens (if any) and the game fetches them; then a pack is opened and tapped through.</summary>
+        private static void OpenAPackAfterTokens(string tokens)
+        {
+            if (tokens != null)
+            {
+                WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", tokens);
+                RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
+                EngineLoop.RunSeconds(0.2f);
+            }
+            RootController.Instance.CardPackController.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
+            TapThroughPack();
+        }
+
+        [Fact]
+        public void TheRatingPromptComesAfterAPackOnceTheServerGaveTokensAndNotAgainAfterRate()
+        {
+            RateGameController rate = RootController.Instance.RateGameController;
+            RatingRequestAlert alert = AlertController.Instance.GetAlert<RatingRequestAlert>();
+            OpenAPackAfterTokens(null);
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+
+            OpenAPackAfterTokens("t1");
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.False(rate.HasTokensToConsume());
+            alert.OnRateClicked();
+            Assert.True(rate.HasGivenRating);
+            Assert.Equal(Constants.AppStoreURL, Application.lastOpenedURL);
+            EngineLoop.RunSeconds(1.0f);
+
+            OpenAPackAfterTokens("t1,t2");
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.GetViewOfType<CampaignViewController>().ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheGiftIsOfferedOnTheCommunityTabAndItsPackLeavesThePlayerThere()
+        {
+            // The save the game started from records no version: the gift is due and offered at the start.
+            LeaderboardTransitionGiftAlert gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            RegularLoader.LoadScene(Constants.SCENE_MAIN, new EndOfBattleSceneData { TargetView = Constants.VIEW_SOCIAL });
+            Assert.True(EngineLoop.RunUntil(() => NavigationController.IsAvailable && NavigationController.Instance.CurrentView is ALDEFENViewController, 20.0f));
+
+            gift.Hide();
+            TapThroughPack();
+            Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
+            Assert.False(RootController.Instance.VersionUpdateController.ShouldGiveLeaderboardTransitionGift);
+            // The community tab asked for the gift too; shown again, it gives no second pack.
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            gift.Hide();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ATournamentsLeagueAndEndRewardsAreGivenAndThePlayerIsBackOnTheTournamentTab()
+        {
+            GameSparksControllerForever forever = RootController.Instance.GameSparksControllerForever;
+            TournamentController tournaments = RootController.Instance.GameSparksControllerGame.TournamentController;
+            Player player = RootController.Instance.Player;
+            Assert.True(EngineLoop.RunUntil(() => forever.HasInitializedConnection, 1.0f));
+            forever.Authenticator.Register("Ann", "ann", "secret", r => { });
+            EngineLoop.RunSeconds(0.1f);
+            tournaments.FetchTournament(r => { });
+            EngineLoop.RunSeconds(0.1f);
+            tournaments.EnterTournament(player, r => { });
+            EngineLoop.RunSeconds(0.1f);
+            for (int i = 0; i < 5; i++)
+            {
+                tournaments.RetrieveMatch(player, r => { });
+                EngineLoop.RunSeconds(0.1f);
+                tournaments.WinMatch(player, tournaments.StartMatch(), r => { });
+                EngineLoop.RunSeconds(0.1f);
+            }
+            Assert.Equal(2, tournaments.CurrentTournament.League);
+            long diamonds = player.Diamonds;
+
+            // Leagues 0 and 1 are finished on the tab: their diamonds, then league 1's pack.
+            TabBarController.Instance.ShowView("PvpView");
+            TapThroughPack();
+            Assert.True(EngineLoop.RunUntil(() => tournaments.RewardsController.HighestAwardedLeague == 2 && TabBarController.Instance.CanvasGroup.blocksRaycasts, 20.0f));
+            Assert.True(player.Diamonds >= diamonds + 15);
+
+            // The tournament ends; back on the tab, its end rewards are claimed and given.
+            TournamentEvents.EndTournament();
+            TabBarController.Instance.ShowView("CampaignView");
+            EngineLoop.RunSeconds(1.0f);
+            TabBarController.Instance.ShowView("PvpView");
+            TournamentRewardsAlert alert = AlertController.Instance.GetAlert<TournamentRewardsAlert>();
+            Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 20.0f));
+            long coins = player.Coins;
+            alert.OnContinueClicked();
+            TapThroughPack();
+            Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 20.0f));
+            Assert.True(player.Coins >= coins + 500);
+            Assert.True(player.Diamonds >= diamonds + 25);
+            Assert.IsType<PvpViewController>(NavigationController.Instance.CurrentView);
+            Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            Assert.True(TabBarController.Instance.CanvasGroup.blocksRaycasts);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}

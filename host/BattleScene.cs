@@ -12,9 +12,9 @@ using MELROREN.Effects;
 using MELROREN.EndOfBattle;
 using MELROREN.Properties;
 using MELROREN.SceneLoading;
-using Tweening;
 using MELROREN.UI;
 using Assets.Scripts.MELROREN.Battle;
+using Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -122,8 +122,8 @@ namespace Host
             links.opponentHealth = HealthBar(links.uiRoot, "OpponentHealth");
             links.playerDamagePositions = new[] { new Vector3(-2f, -2f, 0f), new Vector3(0f, -2f, 0f), new Vector3(2f, -2f, 0f) };
             links.opponentDamagePositions = new[] { new Vector3(-2f, 5f, 0f), new Vector3(0f, 5f, 0f), new Vector3(2f, 5f, 0f) };
-            GameObject vignet = Child(links.uiRoot, "HealthVignet");
-            links.playerHealthVignet = vignet.AddComponent<HealthVignet>();
+            links.playerHealthVignet = Child(links.uiRoot, "HealthVignet").AddComponent<HealthVignet>();
+            GameObject vignet = Child(links.playerHealthVignet.gameObject, "Vignet");
             SetField(links.playerHealthVignet, "fadeAnimation", vignet.AddComponent<CanvasGroupFader>());
             SetField(links.playerHealthVignet, "vignetImage", vignet.AddComponent<RawImage>());
             links.playerEnergy = EnergyBar(links.uiRoot, "PlayerEnergy", prefabs);
@@ -450,7 +450,9 @@ namespace Host
             SetField(icon, "traitImage", go.AddComponent<Image>());
             SetField(icon, "additiveImage", Child(go, "Additive").AddComponent<Image>());
             SetField(icon, "layoutElement", go.AddComponent<LayoutElement>());
-            SetField(icon, "animator", go.AddComponent<Animator>());
+            Animator animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Animations.For(typeof(TraitIconPresenter));
+            SetField(icon, "animator", animator);
             return icon;
         }
 

@@ -76,6 +76,25 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The opponent is one hit from defeat; the player drops whatever hand card it can pay for
+        /// on a free slot until the battle ends.
+        /// </summary>
+        public static void WinAgainstAnOpponentOneHitFromDefeat(BattleControllerBase battle)
+        {
+            var links = battle.GetComponent<BattleSceneLinks>();
+            battle.Opponent.CurrentHealth = 1;
+            while (!battle.IsEnded)
+            {
+                var hand = Array.FindIndex(battle.Player.Hand, card => card != null && card.EnergyCost <= battle.Player.CurrentEnergy);
+                var table = Array.FindIndex(battle.Player.Table, card => card == null);
+                if (hand >= 0 && table >= 0)
+                    DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                EngineLoop.Frame();
+                Assert.True(battle.SecondsElapsedInBattle < 200);
+            }
+        }
+
+        /// <summary>
         /// A logged-in player who entered the tournament and was matched, as PvpLoader passes the
         /// battle to the scene.
         /// </summary>
@@ -249,28 +268,60 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATournamentVictoryShowsItsCoinRewardAndPickingItGivesTheCoins()
+        public void AWonTournamentBattleOffersThreeCardsAndCoinsAndThePickedRewardIsGiven()
         {
             var battle = StartedBattle();
-            // The opponent is down to its last point, and the player plays whatever it can until a hit ends it.
-            battle.Opponent.CurrentHealth = 1;
-            Assert.True(EngineLoop.RunUntil(() =>
-            {
-                for (int hand = 0; hand < battle.Player.Hand.Length; hand++)
-                    for (int table = 0; table < battle.Player.Table.Length; table++)
-                        battle.PlayerPlaysCard(hand, table);
-                return Shows<TournamentVictoryScreenPresenter>(battle);
-            }, 200));
+            var links = battle.GetComponent<BattleSceneLinks>();
+            WinAgainstAnOpponentOneHitFromDefeat(battle);
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle), 5));
+            Assert.Equal(links.victoryBackgroundColor, links.background.color);
+
+            // The screen's clip shows the cards.
             var victory = battle.GetComponentInChildren<TournamentVictoryScreenPresenter>();
             victory.AnimEvent_ShowCards();
             EngineLoop.RunSeconds(2);
-
-            var coinCard = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().First(card => card.Reward is CoinReward);
+            var rewards = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Select(card => card.Reward).ToList();
+            Assert.Equal(3, rewards.OfType<CardReward>().Count());
+            Assert.Single(rewards.OfType<CoinReward>());
+            var coinCard = victory.GetComponentsInChildren<VictoryScreenCardPresenter>().Single(card => card.Reward is CoinReward);
             Assert.True(coinCard.transform.Find("Coin").gameObject.activeSelf);
             long coins = Player.Coins;
             coinCard.OnPointerClick(new PointerEventData(null));
             Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, Player.Coins);
             Assert.Equal("Coins", victory.transform.Find("cardTitle").GetComponent<Text>().text);
+            // Another pick gives nothing more; the buttons to go on follow.
+            victory.GetComponentsInChildren<VictoryScreenCardPresenter>().First(card => card.Reward is CardReward).OnPointerClick(new PointerEventData(null));
+            Assert.Equal(coins + ((CoinReward)coinCard.Reward).Amount, Player.Coins);
+            Assert.True(EngineLoop.RunUntil(() => victory.transform.Find("StopButton").gameObject.activeSelf
+                || victory.transform.Find("ContinueButton").gameObject.activeSelf, 5));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ABattleWhoseTimeRunsOutInTheFrameOfAKillingHitEndsOnce()
+        {
+            var battle = StartedBattle();
+            var links = battle.GetComponent<BattleSceneLinks>();
+            var ends = 0;
+            battle.OnBattleDidEndEvent += () => ends++;
+            var hitsOnTheOpponent = 0;
+            battle.OnAttacksProcessedEvent += attacks => hitsOnTheOpponent += attacks.Count(attack => attack.IsAttackingPlayer);
+            // The opponent plays nothing, so the player's card hits the opponent itself.
+            battle.Opponent.EnergyGainPerSecond = 0;
+            battle.Opponent.CurrentEnergy = 0;
+            DropOnSlot(links.handCardSlots[0].Card, links.playerTableCardSlots[1]);
+            var card = battle.Player.Table[1];
+            Assert.True(EngineLoop.RunUntil(() => hitsOnTheOpponent > 0, 60));
+            // The next attack is on its way when the opponent is down to its last point.
+            Assert.True(EngineLoop.RunUntil(() => card.SecondsSinceLastAttack < card.AttackDurationInSeconds / 2, 60));
+            battle.Opponent.CurrentHealth = 1;
+
+            // One frame takes the battle clock past its end: time runs out, and the hit is due.
+            battle.SetBattleLogicTimeScale(200f / EngineLoop.FrameTime);
+            EngineLoop.Frame();
+            Assert.True(battle.IsEnded);
+            Assert.Equal(1, ends);
+            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle), 5));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

@@ -58,6 +58,10 @@ namespace MELROREN.Tutorial
 
         #region Texts and pointers
 
+        /// <summary>
+        /// The text at the overlay's text position of the key; with pointer it shows its overlay,
+        /// the mark pointing from it.
+        /// </summary>
         protected void ShowText(Localization.RawString text, string positionKey, bool pointer, bool playSound = false)
         {
             Presenter.ShowText(text, Presenter.GetTextPosition(positionKey), pointer);

@@ -267,8 +267,6 @@ namespace Game.Tests
 
             // The PvP view's battle button: the loader finds a match, shows the versus (timed by
             // the wall clock), then the battle scene loads.
-            int exceptions = EngineLoop.Exceptions.Count;
-            Assert.True(exceptions <= 1);
             new TournamentMatchmakingPresenter().GetMatchAndStartBattle();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("PvpLoadingScreen").isLoaded, 5));
             var battle = StartedPvpBattle();
@@ -302,8 +300,7 @@ namespace Game.Tests
             Assert.Equal(1, RootController.Instance.Player.PvpBattlesLost);
             Shown<PvpDefeatScreenPresenter>(battle).OnContinueButtonClicked();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_PVP).isLoaded && SceneManager.sceneCount == 1, 10));
-            // Only the league icons of Main's PvP view fail (their sprites are not composed).
-            Assert.Equal(exceptions, EngineLoop.Exceptions.Count);
+            Assert.Empty(EngineLoop.Exceptions);
             GameServer.Reset();
         }
     }

@@ -409,10 +409,18 @@ namespace Host
             return Activator.CreateInstance(typeof(List<>).MakeGenericType(handle));
         }
 
-        /// <summary>One icon of every trait, and of every heal and attack direction combination.</summary>
+        /// <summary>A list holding an icon of every trait (see FillTraitIcons).</summary>
         public static TraitIconList TraitIconsPrefab(GameObject prefabs)
         {
-            GameObject list = Child(prefabs, "TraitIcons");
+            TraitIconList traitIcons = Child(prefabs, "TraitIcons").AddComponent<TraitIconList>();
+            FillTraitIcons(traitIcons);
+            return traitIcons;
+        }
+
+        /// <summary>One icon of every trait, and of every heal and attack direction combination, in the list.</summary>
+        public static void FillTraitIcons(TraitIconList traitIcons)
+        {
+            GameObject list = traitIcons.gameObject;
             List<TraitIconPresenter> icons = new List<TraitIconPresenter>();
             foreach (CardProperties.Trait trait in Enum.GetValues(typeof(CardProperties.Trait)))
             {
@@ -442,9 +450,7 @@ namespace Host
                     icons.Add(TraitIcon<TraitIconPresenter>(list, trait, trait.ToString()));
                 }
             }
-            TraitIconList traitIcons = list.AddComponent<TraitIconList>();
             SetField(traitIcons, "traitPresenters", icons);
-            return traitIcons;
         }
 
         private static T TraitIcon<T>(GameObject list, CardProperties.Trait trait, string name) where T : TraitIconPresenter

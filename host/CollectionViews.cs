@@ -40,7 +40,6 @@ namespace Host
                 territories[i] = Add<CardCollectionSection>(view, "Battleground" + (i + 1));
             }
             SetField(controller, "battlegroundSections", territories);
-            OwnChildren(controller, "topBattleDeckRow", "bottomBattleDeckRow");
 
             GameObject preview = Child(view, "previewCardParent");
             preview.SetActive(false);
@@ -67,7 +66,6 @@ namespace Host
         {
             CardInfoViewController controller = View<CardInfoViewController>(navigation, "CardInfoView");
             SetField(controller, "scrollStickStrength", ScrollStickStrength);
-            OwnChildren(controller, "cardsScrollViewContent", "cardsScrollViewport");
             Wire(controller);
             controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
             return controller;
@@ -78,7 +76,6 @@ namespace Host
         {
             CardCompareViewController controller = View<CardCompareViewController>(navigation, "CardCompareView");
             SetField(controller, "scrollStickStrength", ScrollStickStrength);
-            OwnChildren(controller, "cardRoot", "cardsScrollViewContent");
             foreach (string name in new[] { "cardStats", "compareStats" })
             {
                 CardStatsPresenter stats = Add<CardStatsPresenter>(controller.gameObject, name);
@@ -94,45 +91,12 @@ namespace Host
 
         /// <summary>
         /// Gives each trait icon list among the root's prefabs an icon for each trait, and for attack
-        /// and heal one for each set of directions.
+        /// and heal one for each set of directions (BattleScene.FillTraitIcons).
         /// </summary>
         public static void AddTraitIcons(GameObject root)
         {
             foreach (TraitIconList list in root.transform.Find("Prefabs").GetComponentsInChildren<TraitIconList>(true))
-            {
-                foreach (CardProperties.Trait trait in new[] { CardProperties.Trait.StrikeBack, CardProperties.Trait.Shield, CardProperties.Trait.Ambush,
-                    CardProperties.Trait.FastAttacker, CardProperties.Trait.Rampage, CardProperties.Trait.Revive, CardProperties.Trait.Energize,
-                    CardProperties.Trait.Drain, CardProperties.Trait.Stun, CardProperties.Trait.Poison })
-                {
-                    SetField(Add<TraitIconPresenter>(list.gameObject, trait.ToString()), "trait", trait);
-                }
-                // Bits 1, 2 and 4 are the left, middle and right directions.
-                for (int directions = 1; directions < 8; ++directions)
-                {
-                    AttackIconPresenter attack = Add<AttackIconPresenter>(list.gameObject, "Attack" + directions);
-                    SetField(attack, "trait", CardProperties.Trait.MultipleAttackDirections);
-                    SetField(attack, "left", (directions & 1) != 0);
-                    SetField(attack, "middle", (directions & 2) != 0);
-                    SetField(attack, "right", (directions & 4) != 0);
-                    if (directions < 4)
-                    {
-                        HealIconPresenter heal = Add<HealIconPresenter>(list.gameObject, "Heal" + directions);
-                        SetField(heal, "trait", CardProperties.Trait.Heal);
-                        SetField(heal, "left", (directions & 1) != 0);
-                        SetField(heal, "right", (directions & 2) != 0);
-                    }
-                }
-                SetField(list, "traitPresenters", new System.Collections.Generic.List<TraitIconPresenter>(list.GetComponentsInChildren<TraitIconPresenter>(true)));
-            }
-        }
-
-        /// <summary>Sets the transform fields named to children of their own: wiring would give them the owner's.</summary>
-        private static void OwnChildren(Component owner, params string[] fields)
-        {
-            foreach (string field in fields)
-            {
-                SetField(owner, field, Child(owner.gameObject, field).transform);
-            }
+                BattleScene.FillTraitIcons(list);
         }
 
         /// <summary>A view under the navigation, inactive until the navigation shows it, with the open transition it plays then.</summary>

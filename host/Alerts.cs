@@ -2,9 +2,14 @@ using System.Collections.Generic;
 using IXBERO.AlertSystem;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
+using MELROREN.UI.Shop;
+using TMPro;
 using Tweening;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Scenes;
 
 namespace Host
 {
@@ -63,7 +68,56 @@ namespace Host
                 Prefab<OpenPackAlert>(), Prefab<PurchaseCardAlert>(), Prefab<RatingRequestAlert>(), Prefab<SettingsAlert>(),
                 TournamentRewardsAlertPrefab(), Prefab<TraitExplanationAlert>());
             root.gameObject.AddComponent<DontDestroyOnLoad>();
+            Buttons(root);
             return root;
+        }
+
+        /// <summary>Joins each alert's buttons, input fields and event triggers to their handlers, as the alert prefabs hold them.</summary>
+        private static void Buttons(AlertController root)
+        {
+            CheckpointAlert checkpoint = root.GetComponentInChildren<CheckpointAlert>(true);
+            Join(checkpoint, checkpoint.OnBattleClicked);
+            Join(GetField<Button>(checkpoint, "previousButton").gameObject, checkpoint.FirePreviousClickedEvent);
+            Join(GetField<Button>(checkpoint, "nextButton").gameObject, checkpoint.FireNextClickedEvent);
+            Join(GetField<GameObject>(checkpoint, "bossReward"), checkpoint.OnRewardedCardClicked);
+            OpenPackAlert openPack = root.GetComponentInChildren<OpenPackAlert>(true);
+            Join(GetField<GameObject>(openPack, "startUnlockingButton"), openPack.OnStartUnlockingClicked);
+            Join(GetField<GameObject>(openPack, "speedUpButton"), openPack.OnSpeedUpClicked);
+            Join(GetField<GameObject>(openPack, "freeSpeedUpButton"), openPack.OnFreeSpeedUpClicked);
+            CardRequestAlert request = root.GetComponentInChildren<CardRequestAlert>(true);
+            Join(GetField<Button>(request, "okButton").gameObject, request.OnOkClicked);
+            CardInfoAlert cardInfo = root.GetComponentInChildren<CardInfoAlert>(true);
+            Join(cardInfo, cardInfo.OnCloseClicked);
+            JoinTournamentAlert join = root.GetComponentInChildren<JoinTournamentAlert>(true);
+            Join(join, join.OnCloseButtonClicked);
+            Join(GetField<GameObject>(join, "enoughCoinsButton"), join.OnActionButtonClicked);
+            Join(GetField<GameObject>(join, "insufficientCoinsButton"), join.OnActionButtonClicked);
+            ALDEFENLoginAlert login = root.GetComponentInChildren<ALDEFENLoginAlert>(true);
+            JoinField(GetField<GameObject>(login, "displayNameRoot").transform, login.OnDisplayNameChanged);
+            JoinField(login, login.OnUserNameChanged);
+            JoinField(login, login.OnPasswordChanged);
+            Join(login, login.OnLoginClicked);
+            Join(login, login.OnRegisterClicked);
+            ALDEFENNewsletterRegisterAlert newsletter = root.GetComponentInChildren<ALDEFENNewsletterRegisterAlert>(true);
+            JoinField(newsletter, newsletter.OnEmailChanged);
+            Join(newsletter, newsletter.OnRegisterClicked);
+            BuyMoreCoinsAlert buyCoins = root.GetComponentInChildren<BuyMoreCoinsAlert>(true);
+            Join(GetField<GameObject>(buyCoins, "buyButton"), GetField<CoinShopItemPresenter>(buyCoins, "coinShopItem").OnBuyClicked);
+            Join(GetField<GameObject>(buyCoins, "notEnoughFundsButton"), buyCoins.OnNotEnoughFundsClicked);
+            RatingRequestAlert rating = root.GetComponentInChildren<RatingRequestAlert>(true);
+            Join(rating, rating.OnRateClicked);
+            Join(rating, rating.OnLaterClicked);
+            Join(rating, rating.OnNeverClicked);
+            TournamentRewardsAlert tournamentRewards = root.GetComponentInChildren<TournamentRewardsAlert>(true);
+            Join(tournamentRewards, tournamentRewards.OnContinueClicked);
+            LeaderboardTransitionGiftAlert gift = root.GetComponentInChildren<LeaderboardTransitionGiftAlert>(true);
+            EventTrigger.Entry click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+            UnityEventTools.AddPersistentListener(click.callback, gift.OnExplanationClicked);
+            GetField<TextMeshProUGUI>(gift, "explanationText").gameObject.AddComponent<EventTrigger>().triggers.Add(click);
+            BattlePauseAlert pause = root.GetComponentInChildren<BattlePauseAlert>(true);
+            Join(GetField<GameObject>(pause, "restartButton"), pause.OnRestartButtonClick);
+            Join(pause, pause.OnGiveUpButtonClick);
+            Join(pause, pause.OnCloseButtonClick);
         }
 
         /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>

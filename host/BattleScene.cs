@@ -65,6 +65,11 @@ namespace Host
             TPresenter presenter = EndScreens<TPresenter, VictoryScreenPresenter, DefeatScreenPresenter>(root, out victory, out defeat);
             SetField(victory, "coinsText", TextChild(victory.gameObject, "Coins"));
             SetField(victory, "rewardText", TextChild(victory.gameObject, "Reward"));
+            Join(victory, victory.OnSkipClicked);
+            Join(victory, victory.OnContinueButtonClicked);
+            Join(defeat, defeat.OnRetryButtonClicked);
+            Join(defeat, defeat.OnSkipClicked);
+            Join(defeat, defeat.OnContinueButtonClicked);
             return presenter;
         }
 
@@ -135,9 +140,10 @@ namespace Host
             SetField(startTimer, "moveIn", AnimationCurve.EaseInOut(0f, 0f, 0.5f, 1f));
             SetField(startTimer, "moveOut", AnimationCurve.EaseInOut(0f, 1f, 0.5f, 0f));
             links.pauseButton = Child(links.uiRoot, "PauseButton");
-            links.pauseButton.AddComponent<PauseButton>();
+            Join(links.pauseButton, links.pauseButton.AddComponent<PauseButton>().OnClicked);
             links.speedButton = Child(links.uiRoot, "SpeedButton");
             SpeedButton speed = links.speedButton.AddComponent<SpeedButton>();
+            Join(links.speedButton, speed.OnClicked);
             SetField(speed, "slowImage", Child(links.speedButton, "Slow"));
             SetField(speed, "fastImage", Child(links.speedButton, "Fast"));
             links.background = Child(root, "Background").AddComponent<Image>();
@@ -170,6 +176,10 @@ namespace Host
             EndOfBattlePresenter presenter = EndScreens<PvpEndOfBattlePresenter, PvpVictoryScreenPresenter, PvpDefeatScreenPresenter>(root, out victory, out defeat);
             OnlineEndScreens(victory, defeat);
             defeat.gameObject.AddComponent<EndScreenClip>().clipEvent = defeat.StartDissolving;
+            Join(victory, victory.OnSkipClicked);
+            Join(victory, victory.OnContinueButtonClicked);
+            Join(defeat, defeat.OnSkipClicked);
+            Join(defeat, defeat.OnContinueButtonClicked);
             return presenter;
         }
 
@@ -205,12 +215,21 @@ namespace Host
                 if (defeatAnimator.GetBool("DidDecreaseLeague"))
                     defeat.OnLeagueDecreased();
             };
+            // Battle starts another match; continue, shown when no other battle can be had, and stop leave.
             foreach (MonoBehaviour screen in new MonoBehaviour[] { victory, defeat })
             {
                 SetField(screen, "battleButtonRoot", Child(screen.gameObject, "BattleButton"));
                 SetField(screen, "continueButtonRoot", Child(screen.gameObject, "ContinueButton"));
                 SetField(screen, "stopButtonRoot", Child(screen.gameObject, "StopButton"));
             }
+            Join(victory, victory.OnSkipClicked);
+            Join(victory.transform.Find("BattleButton").gameObject, victory.OnContinueButtonClicked);
+            Join(victory.transform.Find("ContinueButton").gameObject, victory.OnStopButtonClicked);
+            Join(victory.transform.Find("StopButton").gameObject, victory.OnStopButtonClicked);
+            Join(defeat, defeat.OnSkipClicked);
+            Join(defeat.transform.Find("BattleButton").gameObject, defeat.OnContinueButtonClicked);
+            Join(defeat.transform.Find("ContinueButton").gameObject, defeat.OnStopButtonClicked);
+            Join(defeat.transform.Find("StopButton").gameObject, defeat.OnStopButtonClicked);
             SetField(victory, "backgroundParticles", Child(victory.gameObject, "BackgroundParticles"));
             SetField(victory, "trophyParticles", Child(victory.gameObject, "TrophyParticles"));
             SetField(victory, "overlayFader", Child(victory.gameObject, "Overlay").AddComponent<CanvasGroupFader>());
@@ -459,7 +478,7 @@ namespace Host
             go.transform.SetParent(list.transform);
             T icon = go.AddComponent<T>();
             SetField(icon, "trait", trait);
-            SetField(icon, "buttonComponent", go.AddComponent<Button>());
+            SetField(icon, "buttonComponent", Join(go, icon.OnClick));
             ImageGlowAnimation glow = go.AddComponent<ImageGlowAnimation>();
             SetField(glow, "glowImage", Child(go, "Glow").AddComponent<Image>());
             SetField(icon, "glowAnimation", glow);

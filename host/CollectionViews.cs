@@ -6,6 +6,7 @@ using MELROREN.Battle;
 using MELROREN.Effects;
 using MELROREN.Properties;
 using MELROREN.UI;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Scenes;
@@ -45,8 +46,10 @@ namespace Host
             preview.SetActive(false);
             preview.AddComponent<Animator>();
             preview.AddComponent<SwitchAnimation>();
-            SetField(preview.AddComponent<PreviewCard>(), "collectionView", controller);
+            PreviewCard previewCard = preview.AddComponent<PreviewCard>();
+            SetField(previewCard, "collectionView", controller);
             SetField(controller, "previewCardParent", preview);
+            Join(previewCard, previewCard.OnCancelClicked);
 
             // The card presenter wiggles only while a deck slot is to be tapped; its new-card clip lasts a second.
             CollectionCardPresenter card = Child(Prefabs(controller), "cardPrefab").AddComponent<CollectionCardPresenter>();
@@ -57,7 +60,22 @@ namespace Host
             newCard.clip = new AnimationClip { name = "NewCard", length = 1.0f };
             SetField(card, "newCardAnimation", newCard);
             SetField(controller, "cardPrefab", Wire(card));
+            Join(card.CardClickHandler.gameObject, card.OnCardClicked);
+            Join(GetField<GameObject>(card, "useButton"), card.OnUseClicked);
+            Join(GetField<GameObject>(card, "infoButton"), card.OnInfoClicked);
+            Join(GetField<GameObject>(card, "upgradeButton"), card.OnUpgradeClicked);
             Wire(controller);
+            Join(controller, controller.OnShowNewCardsClicked);
+            DeckSelectionController decks = controller.GetComponentInChildren<DeckSelectionController>(true);
+            Join(GetField<Button>(decks, "DeckAButton").gameObject, decks.OnButtonAClicked);
+            Join(GetField<Button>(decks, "DeckBButton").gameObject, decks.OnButtonBClicked);
+            Join(GetField<Button>(decks, "DeckCButton").gameObject, decks.OnButtonCClicked);
+            SortOrderController sorting = controller.SortOrderController;
+            foreach (string field in new[] { "energyCostButton", "deployTimeButton", "healthButton", "attackTimeButton", "damageButton", "damagePerSecondButton" })
+            {
+                Button button = GetField<Button>(sorting, field);
+                UnityEventTools.AddObjectPersistentListener<Button>(button.onClick, sorting.OnButtonClicked, button);
+            }
             return controller;
         }
 
@@ -68,6 +86,17 @@ namespace Host
             SetField(controller, "scrollStickStrength", ScrollStickStrength);
             Wire(controller);
             controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
+            Join(GetField<Button>(controller, "useButton").gameObject, controller.OnUseClicked);
+            Join(GetField<Button>(controller, "upgradeButton").gameObject, controller.OnUpgradeClicked);
+            Join(controller, controller.OnCompareClicked);
+            Join(controller, controller.OnCloseClicked);
+            // A card's stats explain themselves when tapped, and so do its trait icons.
+            CardAtLevelPresenter card = GetField<CardAtLevelPresenter>(controller, "cardAtLevelPrefab");
+            Join(card, card.ExplainDamage);
+            Join(card, card.ExplainDamagePerSecond);
+            Join(card, card.ExplainEnergy);
+            Join(card, card.ExplainHealth);
+            SetField(card.GetComponentInChildren<TraitIconController>(true), "isClickable", true);
             return controller;
         }
 
@@ -86,6 +115,10 @@ namespace Host
             }
             Wire(controller);
             controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
+            Join(GetField<Button>(controller, "swapButton").gameObject, controller.OnSwitchClicked);
+            Join(controller, controller.OnCloseClicked);
+            Join(controller, controller.ScrollLeft);
+            Join(controller, controller.ScrollRight);
             return controller;
         }
 

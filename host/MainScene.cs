@@ -3,7 +3,9 @@
 using MELROREN;
 using MELROREN.Battle;
 using MELROREN.SceneLoading;
+using MELROREN.Swiping;
 using MELROREN.UI;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Scenes;
@@ -25,6 +27,7 @@ namespace Host
                 CollectionViews.CardCollectionView(navigation), CollectionViews.CardInfoView(navigation), CollectionViews.CardCompareView(navigation),
             };
             CollectionViews.AddTraitIcons(navigation);
+            Buttons((CampaignViewController)views[0], (PvpViewController)views[3], (ALDEFENViewController)views[4]);
 
             TournamentTab.Compose((PvpViewController)views[3]);
 
@@ -55,6 +58,7 @@ namespace Host
             SetField(navigationController, "tabBar", tabBarController);
             SetField(navigationController, "viewControllers", views);
             Wire(navigationController);
+            Swipes(navigation);
 
             // The friends feed: a list holding its line template, and the notice for a player not logged in.
             GameObject feed = new GameObject("FeedView");
@@ -76,6 +80,38 @@ namespace Host
             SetField(entryPoint, "defaultView", "CampaignView");
             SetField(entryPoint, "friendsFeed", feedView);
             SetField(entryPoint, "cardPackController", cardPacks);
+        }
+
+        /// <summary>The buttons of the campaign, tournament and community views, each joined to its handler.</summary>
+        private static void Buttons(CampaignViewController campaign, PvpViewController pvp, ALDEFENViewController community)
+        {
+            Join(campaign, campaign.OnBattleClicked);
+            Join(campaign, campaign.OnSettingsButtonClicked);
+            Join(campaign, campaign.OnClaimFreeTimedPack);
+            Join(campaign, campaign.OnClaimFreeVictoryPack);
+            Join(GetField<GameObject>(pvp, "loginButton"), pvp.OnLoginClicked);
+            Join(GetField<GameObject>(pvp, "enterButton"), pvp.OnEnterClicked);
+            Join(GetField<GameObject>(pvp, "battleButton"), pvp.OnBattleClicked);
+            Join(Child(GetField<GameObject>(pvp, "disabledRoot"), "RetryButton"), pvp.OnRetryButtonClicked);
+            Join(community, community.OpenGameFacebook);
+            Join(community, community.OpenGameInstagram);
+            Join(community, community.OpenGameTwitter);
+            Join(community, community.OpenGameYoutube);
+            Join(community, community.OpenNewsletterSubscription);
+            Join(community, community.OpenObneVexFacebook);
+            Join(community, community.OpenObneVexForum);
+            Join(community, community.OpenObneVexWebsite);
+        }
+
+        /// <summary>A drag across the tab views moves between them: the swipe trigger hands its drags to the swipe handler.</summary>
+        private static void Swipes(GameObject navigation)
+        {
+            SwipeTrigger trigger = Wire(navigation.AddComponent<SwipeTrigger>());
+            ViewSwipeHandler handler = navigation.AddComponent<ViewSwipeHandler>();
+            UnityEventTools.AddPersistentListener(GetField<SwipeTrigger.SwipeTriggerEvent>(trigger, "swipeTriggerEvent"), handler.OnSwipe);
+            UnityEventTools.AddPersistentListener(GetField<SwipeTrigger.BeginDragTriggerEvent>(trigger, "beginDragTriggerEvent"), handler.OnBeginDrag);
+            UnityEventTools.AddPersistentListener(GetField<SwipeTrigger.DragTriggerEvent>(trigger, "dragTriggerEvent"), handler.OnDrag);
+            UnityEventTools.AddPersistentListener(GetField<SwipeTrigger.EndDragTriggerEvent>(trigger, "endDragTriggerEvent"), handler.OnEndDrag);
         }
 
         /// <summary>A tab button whose tap the tab bar handles.</summary>
@@ -100,6 +136,8 @@ namespace Host
             SetField(view, "territoryBackgrounds", backgrounds);
             PackSummaryPresenter summary = view.GetComponentInChildren<PackSummaryPresenter>(true);
             SetField(summary, "cardSummaryCardPrefab", Prefab<PackCardSummaryPresenter>(summary, "SummaryCard"));
+            Join(view, view.OnPackClicked);
+            Join(summary, view.OnContinueClicked);
             return view;
         }
     }

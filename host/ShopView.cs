@@ -1,6 +1,7 @@
 // What the Main scene's shop tab holds besides what Scenes.Wire gives it: its sections, each the
 // list its items are shown in.
 using MELROREN.UI;
+using MELROREN.UI.Shop;
 using UnityEngine;
 using static Host.Scenes;
 
@@ -18,8 +19,10 @@ namespace Host
             SetField(shop, "cardList", Section(shop, "Cards"));
             SetField(shop, "diamondSection", Section(shop, "Diamonds"));
             SetField(shop, "diamondList", shop.transform.Find("Diamonds"));
-            // A card tile is a button as a whole.
+            // A card tile is a button as a whole; another tile's buy button is its own.
             shop.transform.root.Find("Prefabs/cardPrefab").gameObject.AddComponent<UnityEngine.UI.Button>();
+            ShopItemPresenter item = GetField<ShopItemPresenter>(shop, "itemPrefab");
+            Join(item, item.OnBuyClicked);
         }
 
         private static RectTransform Section(ShopViewController shop, string name)

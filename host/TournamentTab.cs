@@ -23,7 +23,11 @@ namespace Host
             icons.sprites = new[] { Resources.Load<Sprite>("League1"), Resources.Load<Sprite>("League2"), Resources.Load<Sprite>("League3"), Resources.Load<Sprite>("League4") };
             SetField(league, "leagueIcons", icons);
             SetField(leagues, "leaguePrefab", league);
-            GameObject profileBar = Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>()).gameObject;
+            ProfileBarPresenter bar = Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>());
+            Join(bar, bar.OnHelpButtonClicked);
+            Join(bar, bar.OnCoinsPlusButtonClicked);
+            Join(bar, bar.OnDiamondsPlusButtonClicked);
+            GameObject profileBar = bar.gameObject;
             foreach (NumberChangeAnimator counter in profileBar.GetComponentsInChildren<NumberChangeAnimator>(true))
             {
                 counter.CountDownField.AddComponent<Text>();

@@ -1,6 +1,10 @@
-// Stand-in for the Unity engine: UnityEvent and UnityAction (listeners added at run time, really called by Invoke).
+// Stand-in for the Unity engine: UnityEvent and UnityAction (listeners added at run time, and the persistent
+// listeners an asset holds, which Instantiate copies onto the clone's objects; both really called by Invoke), and
+// the editor's UnityEventTools that records a persistent listener in the asset.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
@@ -14,6 +18,23 @@ namespace UnityEngine.Events
     {
         // Run-time listeners are not serialized, so Instantiate does not copy them (readonly: the copier skips it).
         [NonSerialized] private readonly List<Delegate> m_Calls = new List<Delegate>();
+
+        // Persistent listeners are serialized: a clone calls the method on its own copy of the target.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        // The argument, if given, is an object the asset passes to the method on every call.
+        internal void AddPersistentCall(Delegate call, Object argument = null)
+        {
+            Object target = call.Target as Object;
+            if (target == null)
+                throw new ArgumentException("A persistent listener's target must be a UnityEngine.Object: " + call.Method.Name);
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name, m_Argument = argument });
+        }
+
+        private static UnityAction Bind<T>(UnityAction<T> call, T argument)
+        {
+            return () => call(argument);
+        }
 
         protected void AddCall(Delegate call)
         {
@@ -33,10 +54,27 @@ namespace UnityEngine.Events
             m_Calls.Clear();
         }
 
-        // A listener added or removed during Invoke takes effect on the next Invoke.
-        protected Delegate[] Calls()
+        // The persistent listeners whose target is not destroyed, then those added at run time; a listener
+        // added or removed during Invoke takes effect on the next Invoke.
+        protected Delegate[] Calls(Type delegateType)
         {
-            return m_Calls.ToArray();
+            List<Delegate> calls = new List<Delegate>();
+            foreach (PersistentCall call in m_PersistentCalls)
+            {
+                if (call.m_Target == null)
+                    continue;
+                if ((object)call.m_Argument == null)
+                {
+                    calls.Add(Delegate.CreateDelegate(delegateType, call.m_Target, call.m_MethodName));
+                    continue;
+                }
+                Type argumentType = call.m_Argument.GetType();
+                Delegate method = Delegate.CreateDelegate(typeof(UnityAction<>).MakeGenericType(argumentType), call.m_Target, call.m_MethodName);
+                MethodInfo bind = typeof(UnityEventBase).GetMethod("Bind", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(argumentType);
+                calls.Add((Delegate)bind.Invoke(null, new object[] { method, call.m_Argument }));
+            }
+            calls.AddRange(m_Calls);
+            return calls.ToArray();
         }
     }
 
@@ -48,7 +86,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (Delegate d in Calls())
+            foreach (Delegate d in Calls(typeof(UnityAction)))
                 ((UnityAction)d)();
         }
     }
@@ -61,7 +99,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate d in Calls())
+            foreach (Delegate d in Calls(typeof(UnityAction<T0>)))
                 ((UnityAction<T0>)d)(arg0);
         }
     }
@@ -74,8 +112,38 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (Delegate d in Calls())
+            foreach (Delegate d in Calls(typeof(UnityAction<T0, T1>)))
                 ((UnityAction<T0, T1>)d)(arg0, arg1);
+        }
+    }
+
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+        public Object m_Argument;
+    }
+}
+
+namespace UnityEditor.Events
+{
+    // What the editor does when a listener is set in the inspector: the asset keeps it.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistentCall(call);
+        }
+
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.AddPersistentCall(call);
+        }
+
+        public static void AddObjectPersistentListener<T>(UnityEvent unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
+        {
+            unityEvent.AddPersistentCall(call, argument);
         }
     }
 }

@@ -75,6 +75,9 @@ namespace Host
         /// <summary>Joins each alert's buttons, input fields and event triggers to their handlers, as the alert prefabs hold them.</summary>
         private static void Buttons(AlertController root)
         {
+            // A card shown in an alert is a button as a whole.
+            foreach (UICardPresenter card in root.GetComponentsInChildren<UICardPresenter>(true))
+                Join(card.gameObject, card.OnCardClicked);
             CheckpointAlert checkpoint = root.GetComponentInChildren<CheckpointAlert>(true);
             Join(checkpoint, checkpoint.OnBattleClicked);
             Join(GetField<Button>(checkpoint, "previousButton").gameObject, checkpoint.FirePreviousClickedEvent);

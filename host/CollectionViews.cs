@@ -88,8 +88,11 @@ namespace Host
             controller.GetComponentInChildren<ScrollRect>(true).onValueChanged.AddListener(controller.OnScrollChanged);
             Join(GetField<Button>(controller, "useButton").gameObject, controller.OnUseClicked);
             Join(GetField<Button>(controller, "upgradeButton").gameObject, controller.OnUpgradeClicked);
+            Join(GetField<GameObject>(controller, "redUpgradeButton"), controller.OnUpgradeClicked);
             Join(controller, controller.OnCompareClicked);
             Join(controller, controller.OnCloseClicked);
+            Join(controller, controller.ScrollLeft);
+            Join(controller, controller.ScrollRight);
             // A card's stats explain themselves when tapped, and so do its trait icons.
             CardAtLevelPresenter card = GetField<CardAtLevelPresenter>(controller, "cardAtLevelPrefab");
             Join(card, card.ExplainDamage);

@@ -65,7 +65,7 @@ namespace Game.Tests
         /// <summary>Main's battle button, until the world map is up.</summary>
         private static MapPresenter OpenWorldMap()
         {
-            UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnBattleClicked();
+            TestGame.Press(UnityEngine.Object.FindObjectOfType<CampaignViewController>(), "OnBattleClicked");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_WORLDMAP).isLoaded && SceneManager.sceneCount == 1, 10));
             return UnityEngine.Object.FindObjectOfType<MapPresenter>();
         }
@@ -81,7 +81,7 @@ namespace Game.Tests
         /// <summary>From the alert's battle button until the countdown has started the battle.</summary>
         private static BattleControllerCheckpoint StartBattle(CheckpointAlert alert)
         {
-            alert.OnBattleClicked();
+            TestGame.Press(alert, "OnBattleClicked");
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>() != null, 10));
             var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
             Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));
@@ -94,16 +94,16 @@ namespace Game.Tests
         /// </summary>
         private static bool ConfirmFromPauseAlert(BattleControllerBase battle, bool restart)
         {
-            battle.GetComponent<BattleSceneLinks>().pauseButton.GetComponent<PauseButton>().OnClicked();
+            TestGame.Press(battle, "PauseButton");
             EngineLoop.RunSeconds(0.5f);
             var pause = AlertController.Instance.GetAlert<BattlePauseAlert>();
             Assert.Equal(AlertStatus.Shown, pause.Status);
             Assert.True(battle.IsPaused);
             bool restartOffered = pause.transform.Find("restartButton").gameObject.activeSelf;
             if (restart)
-                pause.OnRestartButtonClick();
+                TestGame.Press(pause, "restartButton");
             else
-                pause.OnGiveUpButtonClick();
+                TestGame.Press(pause, "OnGiveUpButtonClick");
             EngineLoop.RunSeconds(0.5f);
             CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "yes");
             return restartOffered;
@@ -134,10 +134,10 @@ namespace Game.Tests
             alert.Hide();
             alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
             Assert.True(next.interactable);
-            alert.FireNextClickedEvent();
+            TestGame.Press(alert, "nextButton");
             Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_2");
             Assert.False(next.interactable);
-            alert.FirePreviousClickedEvent();
+            TestGame.Press(alert, "previousButton");
             Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_1");
 
             var battle = StartBattle(alert);
@@ -161,10 +161,10 @@ namespace Game.Tests
             var info = AlertController.Instance.GetAlert<CardInfoAlert>();
             Assert.Equal(AlertStatus.Shown, info.Status);
             Assert.Same(battle.Player.Hand[1].Properties, info.Card.Card);
-            info.OnCloseClicked();
+            TestGame.Press(info, "OnCloseClicked");
 
             // The speed button halves the battle clock.
-            links.speedButton.GetComponent<SpeedButton>().OnClicked();
+            TestGame.Press(battle, "SpeedButton");
             float elapsed = battle.SecondsElapsedInBattle;
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
@@ -175,7 +175,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
             Assert.Equal(1, RootController.Instance.Player.BattlesLost);
             Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
-            Shown<DefeatScreenPresenter>(battle).OnContinueButtonClicked();
+            TestGame.Press(Shown<DefeatScreenPresenter>(battle), "OnContinueButtonClicked");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("WorldMap").isLoaded && SceneManager.sceneCount == 1, 10));
             var entryPoint = UnityEngine.Object.FindObjectOfType<WorldMapSceneEntryPoint>();
             Assert.True(entryPoint.NavigatedFromLostBattle);
@@ -202,7 +202,7 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.5f);
             Assert.True(battle.IsPaused);
             Assert.False(wakeLock.IsLockEnabled);
-            AlertController.Instance.GetAlert<BattlePauseAlert>().OnCloseButtonClick();
+            TestGame.Press(AlertController.Instance.GetAlert<BattlePauseAlert>(), "OnCloseButtonClick");
             EngineLoop.RunSeconds(0.5f);
             Assert.False(battle.IsPaused);
 
@@ -233,7 +233,7 @@ namespace Game.Tests
             Assert.Equal(1, Campaign.GetTerritory(0).CurrentCheckpoint);
             Assert.Single(RootController.Instance.CardPackController.GetOccupiedSlots());
 
-            victory.OnContinueButtonClicked();
+            TestGame.Press(victory, "OnContinueButtonClicked");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -285,7 +285,7 @@ namespace Game.Tests
             Assert.Equal(((int)battle.Player.CurrentHealth).ToString(), links.playerHealth.GetComponentInChildren<Text>(true).text);
             Assert.True(defeat.transform.Find("StopButton").gameObject.activeSelf);
             Assert.True(tournaments.CurrentTournament.Trophies < trophies);
-            defeat.OnStopButtonClicked();
+            TestGame.Press(defeat, "StopButton");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
             EngineLoop.RunSeconds(1);
             Assert.Equal("PvpView", NavigationController.Instance.CurrentView.ViewName);
@@ -298,7 +298,7 @@ namespace Game.Tests
             Assert.False(ConfirmFromPauseAlert(battle, false));
             Assert.True(EngineLoop.RunUntil(() => Shown<PvpDefeatScreenPresenter>(battle) != null, 5));
             Assert.Equal(1, RootController.Instance.Player.PvpBattlesLost);
-            Shown<PvpDefeatScreenPresenter>(battle).OnContinueButtonClicked();
+            TestGame.Press(Shown<PvpDefeatScreenPresenter>(battle), "OnContinueButtonClicked");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_PVP).isLoaded && SceneManager.sceneCount == 1, 10));
             Assert.Empty(EngineLoop.Exceptions);
             GameServer.Reset();

@@ -85,7 +85,7 @@ namespace Game.Tests
             Assert.True(CampaignEvents.Battles[1].Won);
             int asked = NotificationPermission.RequestCount;
             Assert.True(EngineLoop.RunUntil(() => battle.GetComponentInChildren<VictoryScreenPresenter>() != null, 5.0f));
-            battle.GetComponentInChildren<VictoryScreenPresenter>().OnContinueButtonClicked();
+            TestGame.Press(battle.GetComponentInChildren<VictoryScreenPresenter>(), "OnContinueButtonClicked");
             Assert.Equal(asked + 1, NotificationPermission.RequestCount);
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 30.0f));
             Assert.Empty(EngineLoop.Exceptions);

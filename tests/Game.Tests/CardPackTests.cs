@@ -51,14 +51,14 @@ namespace Game.Tests
                 // The first card shows by itself once the pack is in; each tap shows the next, then the summary.
                 for (int tap = 0; tap < pack.Effects.Count(); tap++)
                 {
-                    view.OnPackClicked();
+                    TestGame.Press(view, "OnPackClicked");
                     EngineLoop.RunSeconds(1.0f);
                 }
                 // Cards come first, then coins and diamonds.
                 Assert.Equal(pack.Effects.OrderBy(effect => effect.Type == EffectTypes.Card ? 0 : 1), shown);
                 Assert.Equal(pack.Effects.Count(), view.GetComponentsInChildren<PackCardSummaryPresenter>().Length);
 
-                view.OnContinueClicked();
+                TestGame.Press(view, "OnContinueClicked");
                 EngineLoop.RunSeconds(3.0f);
                 Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
             }
@@ -171,27 +171,6 @@ namespace Game.Tests
             Assert.True(Player.Coins > coins || Player.FoundCardCollection.Count > 0);
         }
 
-        private static GameObject AddChild(Component parent, string name, params Type[] components)
-        {
-            GameObject go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
-        private static OpenPackAlert MakeOpenPackAlertPrefab()
-        {
-            OpenPackAlert alert = Host.Alerts.MakeAlertPrefab<OpenPackAlert>("OpenPackAlert");
-            foreach (string text in new[] { "packNameText", "timeText", "speedUpCostText" })
-            {
-                Host.Scenes.SetField(alert, text, AddChild(alert, text, typeof(Text)).GetComponent<Text>());
-            }
-            foreach (string button in new[] { "startUnlockingButton", "speedUpButton", "freeSpeedUpButton" })
-            {
-                Host.Scenes.SetField(alert, button, AddChild(alert, button));
-            }
-            return alert;
-        }
-
         private static OpenPackAlert ShowOpenPackAlert(AlertController alerts, int slot)
         {
             alerts.Show<OpenPackAlert>(alert => alert.SetData(Packs.GetPromise(slot)));
@@ -208,7 +187,7 @@ namespace Game.Tests
         [Fact]
         public void TheOpenPackAlertStartsUnlockingASlotAndSendsThePlayerShortOfDiamondsToTheShop()
         {
-            AlertController alerts = Host.Alerts.MakeController(MakeOpenPackAlertPrefab(), Host.Alerts.MakeGenericAlertPrefab());
+            AlertController alerts = Host.Alerts.Root();
             Packs.AddCardPackPromise(CardPackType.Bronze, 1);
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
 
@@ -217,7 +196,7 @@ namespace Game.Tests
             Assert.Equal("6", alert.transform.Find("speedUpCostText").GetComponent<Text>().text);
             Assert.True(ButtonShown(alert, "startUnlockingButton"));
             Assert.False(ButtonShown(alert, "freeSpeedUpButton"));
-            alert.OnStartUnlockingClicked();
+            TestGame.Press(alert, "startUnlockingButton");
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 3f));
             Assert.Equal(0, Packs.CurrentlyUnlockingSlot.OccupiedSlotIndex);
 
@@ -225,7 +204,7 @@ namespace Game.Tests
             alert = ShowOpenPackAlert(alerts, 1);
             Assert.False(ButtonShown(alert, "startUnlockingButton"));
             Player.SpendDiamonds((int)Player.Diamonds - 17);
-            alert.OnSpeedUpClicked();
+            TestGame.Press(alert, "speedUpButton");
             GenericAlert shop = alerts.GetAlert<GenericAlert>();
             Assert.True(EngineLoop.RunUntil(() => shop.Status == AlertStatus.Shown, 3f));
             Assert.Equal("get_more_diamonds_in_the_store", shop.transform.Find("Message").GetComponent<Text>().text);

@@ -80,27 +80,20 @@ namespace Game.Tests
         /// <summary>Opens the card's menu, then taps the menu's use button and the deck slot given.</summary>
         private static void PutInDeck(CardCollectionViewController view, CollectionCardPresenter card, int slot)
         {
-            card.OnCardClicked();
+            TestGame.Press(card, "cardButton");
             Assert.True(card.transform.Find("useButton").gameObject.activeSelf);
-            card.OnUseClicked();
+            TestGame.Press(card, "useButton");
             EngineLoop.RunSeconds(1.0f);
-            Deck(view)[slot].OnCardClicked();
+            TestGame.Press(Deck(view)[slot], "cardButton");
             EngineLoop.RunSeconds(1.0f);
         }
 
         /// <summary>Taps the card, then the button of its menu given (upgrade or info); both open the card's info.</summary>
         private static CardInfoViewController OpenInfo(CollectionCardPresenter card, string button)
         {
-            card.OnCardClicked();
+            TestGame.Press(card, "cardButton");
             Assert.True(card.transform.Find(button).gameObject.activeSelf);
-            if (button == "upgradeButton")
-            {
-                card.OnUpgradeClicked();
-            }
-            else
-            {
-                card.OnInfoClicked();
-            }
+            TestGame.Press(card, button);
             EngineLoop.RunSeconds(1.0f);
             return (CardInfoViewController)NavigationController.Instance.CurrentView;
         }
@@ -139,16 +132,16 @@ namespace Game.Tests
             foreach (var order in orders.Reverse())
             {
                 Button button = view.transform.Find("sortOrderController/" + order.Key).GetComponent<Button>();
-                view.SortOrderController.OnButtonClicked(button);
+                TestGame.Press(view.SortOrderController, order.Key);
                 List<float> values = Deck(view).Select(card => order.Value(card.Card)).ToList();
                 Assert.Equal(values.OrderBy(value => value), values);
-                view.SortOrderController.OnButtonClicked(button);
+                TestGame.Press(view.SortOrderController, order.Key);
                 values = Deck(view).Select(card => order.Value(card.Card)).ToList();
                 Assert.Equal(values.OrderByDescending(value => value), values);
             }
 
             // Deck B takes the sorceress in the slot tapped; deck A keeps its cards.
-            view.DeckSelectionController.OnButtonBClicked();
+            TestGame.Press(view.DeckSelectionController, "DeckBButton");
             CollectionCardPresenter sorceress = Cards(view, "collectionSection/cardsParent")[0];
             string swapped = Deck(view)[2].Card.Name;
             PutInDeck(view, sorceress, 2);
@@ -157,7 +150,7 @@ namespace Game.Tests
             Assert.Equal(swapped, Names(Cards(view, "collectionSection/cardsParent")));
             Assert.Contains(Player.ActiveBattleDeck, card => card.Name == "sorceress");
             Assert.False(view.transform.Find("previewCardParent").gameObject.activeSelf);
-            view.DeckSelectionController.OnButtonAClicked();
+            TestGame.Press(view.DeckSelectionController, "DeckAButton");
             Assert.DoesNotContain(Deck(view), card => card.Card.Name == "sorceress");
             Assert.Equal("sorceress", Names(Cards(view, "collectionSection/cardsParent")));
             Assert.Empty(EngineLoop.Exceptions);
@@ -177,16 +170,16 @@ namespace Game.Tests
             Assert.Equal("5", Text(info, "upgradeValueLabel"));
             Button upgrade = info.transform.Find("upgradeButton").GetComponent<Button>();
             Assert.True(upgrade.interactable);
-            info.ScrollLeft();
+            TestGame.Press(info, "ScrollLeft");
             EngineLoop.RunSeconds(1.0f);
             Assert.Equal("7.3", Text(info, "damagePerSecondElement/valueField"));
             Assert.False(upgrade.interactable);
-            info.ScrollRight();
+            TestGame.Press(info, "ScrollRight");
             EngineLoop.RunSeconds(1.0f);
 
             // The upgrade costs 5 coins and gives 5 XP, reaching level 2 of the player: 70 more health.
             long coins = Player.Coins;
-            info.OnUpgradeClicked();
+            TestGame.Press(info, "upgradeButton");
             Assert.Equal(2, info.Card.Level);
             Assert.Equal(coins - 5, Player.Coins);
             Assert.Equal(21, Player.Experience);
@@ -209,7 +202,7 @@ namespace Game.Tests
             // One copy is short of the two level 2 takes: nothing is spent.
             long coins = Player.Coins;
             Assert.False(info.transform.Find("upgradeButton").GetComponent<Button>().interactable);
-            info.OnUpgradeClicked();
+            TestGame.Press(info, "upgradeButton");
             Assert.Equal(1, info.Card.Level);
             Assert.Equal(coins, Player.Coins);
 
@@ -217,7 +210,7 @@ namespace Game.Tests
             Player.AddCard("archer", CardFoundSource.Shop);
             Player.SpendCoins((int)coins - 2);
             Assert.True(info.transform.Find("redUpgradeButton").gameObject.activeSelf);
-            info.OnUpgradeClicked();
+            TestGame.Press(info, "redUpgradeButton");
             EngineLoop.RunSeconds(1.0f);
             Assert.Equal(1, info.Card.Level);
             Assert.Equal(2, Player.Coins);
@@ -233,7 +226,7 @@ namespace Game.Tests
             StartInMain();
             Player.AddCard("sorceress", CardFoundSource.Shop);
             CardCollectionViewController view = OpenCardsTab();
-            OpenInfo(Cards(view, "collectionSection/cardsParent")[0], "infoButton").OnCompareClicked();
+            TestGame.Press(OpenInfo(Cards(view, "collectionSection/cardsParent")[0], "infoButton"), "OnCompareClicked");
             EngineLoop.RunSeconds(1.0f);
             var compare = (CardCompareViewController)NavigationController.Instance.CurrentView;
 
@@ -246,12 +239,12 @@ namespace Game.Tests
                 stats.Select(stat => compare.transform.Find("compareStats/" + stat).GetComponent<Text>().color));
 
             // Chosen: back in its info, used, and put in the knight's slot.
-            compare.OnCloseClicked();
+            TestGame.Press(compare, "OnCloseClicked");
             EngineLoop.RunSeconds(1.0f);
-            ((CardInfoViewController)NavigationController.Instance.CurrentView).OnUseClicked();
+            TestGame.Press(NavigationController.Instance.CurrentView, "useButton");
             EngineLoop.RunSeconds(1.0f);
             Assert.Same(view, NavigationController.Instance.CurrentView);
-            Deck(view)[7].OnCardClicked();
+            TestGame.Press(Deck(view)[7], "cardButton");
             EngineLoop.RunSeconds(1.0f);
             Assert.Equal("sorceress", Deck(view)[7].Card.Name);
             Assert.DoesNotContain(Player.ActiveBattleDeck, card => card.Name == "knight");
@@ -281,7 +274,7 @@ namespace Game.Tests
             Assert.True(shown.Find("buyButton").gameObject.activeSelf);
             Assert.False(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
 
-            shown.Find("coinShopItem").GetComponent<CoinShopItemPresenter>().OnBuyClicked();
+            TestGame.Press(shown, "buyButton");
             EngineLoop.RunSeconds(0.5f);
             Assert.Equal(50, Player.Diamonds);
             Assert.Equal(coins + 5500, Player.Coins);

@@ -79,8 +79,9 @@ namespace Game.Tests
             feed.transform.Find("Request").GetComponent<Button>().onClick.Invoke();
             CardRequestAlert requestAlert = AlertController.Instance.GetAlert<CardRequestAlert>();
             Assert.Equal(AlertStatus.Shown, requestAlert.Status);
-            requestAlert.GetComponentsInChildren<RequestCardPresenter>().Single(card => card.Card.Name == "sorceress").OnCardClicked();
-            requestAlert.OnOkClicked();
+            RequestCardPresenter sorceress = requestAlert.GetComponentsInChildren<RequestCardPresenter>().Single(card => card.Card.Name == "sorceress");
+            TestGame.Press(sorceress, sorceress.name);
+            TestGame.Press(requestAlert, "okButton");
             EngineLoop.RunSeconds(0.5f);
             Assert.Equal(new[] { "Cards asked for: Sorceress, 0 of 1 given." }, Lines(feed));
             Assert.False(DonateButton(feed).gameObject.activeSelf);

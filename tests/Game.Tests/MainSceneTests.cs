@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
 using MELROREN;
@@ -8,11 +9,14 @@ using MELROREN.Controller;
 using MELROREN.GameSparks;
 using MELROREN.Model;
 using MELROREN.SceneLoading;
+using MELROREN.Swiping;
 using MELROREN.UI;
 using MELROREN.Webservice;
 using Services.Web;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -55,8 +59,8 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => view.ViewStatus == ViewStatus.Shown, 10.0f));
             Assert.True(EngineLoop.RunUntil(() =>
             {
-                view.OnPackClicked();
-                view.OnContinueClicked();
+                TestGame.Press(view, "OnPackClicked");
+                TestGame.Press(view, "OnContinueClicked");
                 return view.ViewStatus == ViewStatus.Hidden;
             }, 30.0f));
             EngineLoop.RunSeconds(1.0f);
@@ -86,7 +90,7 @@ namespace Game.Tests
             OpenAPackAfterTokens("t1");
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.False(rate.HasTokensToConsume());
-            alert.OnRateClicked();
+            TestGame.Press(alert, "OnRateClicked");
             Assert.True(rate.HasGivenRating);
             Assert.Equal(Constants.AppStoreURL, Application.lastOpenedURL);
             EngineLoop.RunSeconds(1.0f);
@@ -116,6 +120,40 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.0f);
             Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void APlayerSwipesToTheTournamentTabRegistersThereAndEntersTheTournamentByItsButtons()
+        {
+            // A fast drag to the left moves from the campaign to the next tab, the tournament's.
+            PointerEventData drag = new PointerEventData(null) { pointerId = 0, pressPosition = new Vector2(600f, 300f), position = new Vector2(600f, 300f) };
+            SwipeTrigger swipe = UnityEngine.Object.FindObjectOfType<SwipeTrigger>();
+            swipe.OnBeginDrag(drag);
+            drag.position = new Vector2(100f, 300f);
+            drag.delta = new Vector2(-500f, 0f);
+            swipe.OnDrag(drag);
+            swipe.OnEndDrag(drag);
+            EngineLoop.RunSeconds(1.0f);
+            PvpViewController pvp = Assert.IsType<PvpViewController>(NavigationController.Instance.CurrentView);
+
+            TestGame.Press(pvp, "loginButton");
+            EngineLoop.RunSeconds(0.5f);
+            ALDEFENLoginAlert login = AlertController.Instance.GetAlert<ALDEFENLoginAlert>();
+            login.GetComponentsInChildren<InputField>().Single(field => field.name == "OnUserNameChanged").text = "ann";
+            login.GetComponentsInChildren<InputField>().Single(field => field.name == "OnPasswordChanged").text = "secret";
+            TestGame.Press(login, "OnRegisterClicked");
+            Assert.True(EngineLoop.RunUntil(() => login.Status == AlertStatus.Hidden, 5.0f));
+            Assert.True(RootController.Instance.GameSparksControllerForever.Authenticator.IsLoggedIn);
+
+            Assert.True(EngineLoop.RunUntil(() => pvp.transform.Find("enterButton").gameObject.activeSelf, 5.0f));
+            TestGame.Press(pvp, "enterButton");
+            EngineLoop.RunSeconds(0.5f);
+            TestGame.Press(AlertController.Instance.GetAlert<JoinTournamentAlert>(), "enoughCoinsButton");
+            TournamentController tournaments = RootController.Instance.GameSparksControllerGame.TournamentController;
+            Assert.True(EngineLoop.RunUntil(() => tournaments.CurrentTournament.Entered, 5.0f));
+            Assert.Equal(100, RootController.Instance.Player.Coins);
+            Assert.True(EngineLoop.RunUntil(() => pvp.transform.Find("battleButton").gameObject.activeSelf, 5.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -156,7 +194,7 @@ namespace Game.Tests
             TournamentRewardsAlert alert = AlertController.Instance.GetAlert<TournamentRewardsAlert>();
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 20.0f));
             long coins = player.Coins;
-            alert.OnContinueClicked();
+            TestGame.Press(alert, "OnContinueClicked");
             TapThroughPack();
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 20.0f));
             Assert.True(player.Coins >= coins + 500);

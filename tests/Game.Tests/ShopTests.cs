@@ -176,11 +176,11 @@ namespace Game.Tests
             // 1000 coins cost 60 diamonds: refused with 20, bought with 120.
             ShopItemPresenter coins = Item(shop, "Coins", "1000 coins");
             Assert.Equal("60 diamonds", Label(coins, "priceText"));
-            coins.OnBuyClicked();
+            TestGame.Press(coins, "OnBuyClicked");
             Answer("you_need_more_diamonds", "ok");
             Assert.Equal(20, Player.Diamonds);
             Player.AddDiamonds(100);
-            coins.OnBuyClicked();
+            TestGame.Press(coins, "OnBuyClicked");
             Answer("Buy for 60 diamonds?", "yes");
             Assert.Equal(1100, Player.Coins);
             Assert.Equal(60, Player.Diamonds);
@@ -190,7 +190,7 @@ namespace Game.Tests
             EngineLoop.Frame();
             ShopItemPresenter gold = Item(shop, "CardPacks", "cardpack.gold");
             Assert.Equal("30 diamonds", Label(gold, "priceText"));
-            gold.OnBuyClicked();
+            TestGame.Press(gold, "OnBuyClicked");
             Answer("Buy for 30 diamonds?", "yes");
             // The pack may hold diamonds of its own.
             Assert.Equal(90, RootController.Instance.GameStats.DiamondsSpent);
@@ -209,13 +209,13 @@ namespace Game.Tests
             ShopItemPresenter diamonds = Item(shop, "Diamonds", "100 diamonds");
             Assert.StartsWith("0.99", Label(diamonds, "priceText"));
 
-            diamonds.OnBuyClicked();
+            TestGame.Press(diamonds, "OnBuyClicked");
             Answer("purchase.failed_title", "ok");
             Assert.Equal(20, Player.Diamonds);
             Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
 
             BillingStore.SucceedNextPurchaseForTest(DiamondsProduct);
-            diamonds.OnBuyClicked();
+            TestGame.Press(diamonds, "OnBuyClicked");
             Answer("You bought " + DiamondsProduct + ".", "ok");
             Assert.Equal(120, Player.Diamonds);
             IAPPurchaseDatabase.Entry order = Assert.Single(IAPPurchaseDatabase.GetAllEntries());
@@ -223,7 +223,7 @@ namespace Game.Tests
             Assert.True(order.Consumed);
 
             // The paid answer was for that one purchase only.
-            diamonds.OnBuyClicked();
+            TestGame.Press(diamonds, "OnBuyClicked");
             Answer("purchase.failed_title", "ok");
             TestGame.StartMain();
             Assert.Equal(120, Player.Diamonds);

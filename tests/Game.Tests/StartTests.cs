@@ -166,7 +166,7 @@ namespace Game.Tests
         public void SoundTurnedOffInTheSettingsSilencesTheNextSplash()
         {
             StartUntil(Constants.SCENE_MAIN);
-            UnityEngine.Object.FindObjectOfType<CampaignViewController>().OnSettingsButtonClicked();
+            TestGame.Press(UnityEngine.Object.FindObjectOfType<CampaignViewController>(), "OnSettingsButtonClicked");
             EngineLoop.RunSeconds(0.5f);
             Toggle sound = UnityEngine.Object.FindObjectOfType<SettingsAlert>().transform.Find("soundfxToggle").GetComponent<Toggle>();
             Assert.True(sound.isOn);

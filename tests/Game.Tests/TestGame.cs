@@ -7,7 +7,9 @@ using MELROREN.Controller;
 using MELROREN.Track;
 using MELROREN.Tutorial;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -60,6 +62,14 @@ namespace Game.Tests
             RootController.Delete();
             Host.Scenes.Start();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+        }
+
+        /// <summary>A player's tap on the button of that name under the object: a hidden or disabled one does nothing, and a handler is reached only if joined.</summary>
+        public static void Press(Component under, string name)
+        {
+            Button button = Array.Find(under.GetComponentsInChildren<Button>(true), candidate => candidate.name == name);
+            Assert.True(button != null, "No button " + name);
+            button.OnPointerClick(new PointerEventData(null));
         }
 
         public void Dispose()

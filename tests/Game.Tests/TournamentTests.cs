@@ -58,12 +58,12 @@ namespace Game.Tests
                 for (int tap = 0; tap < 20 && !chest.WasOpened; tap++)
                 {
                     EngineLoop.RunSeconds(0.5f);
-                    rewards.OnScreenClicked();
+                    TestGame.Press(rewards, "OnScreenClicked");
                     CardPackView packView = UnityEngine.Object.FindObjectOfType<CardPackView>();
                     if (packView != null)
                     {
-                        packView.OnPackClicked();
-                        packView.OnContinueClicked();
+                        TestGame.Press(packView, "OnPackClicked");
+                        TestGame.Press(packView, "OnContinueClicked");
                     }
                 }
                 Assert.True(chest.WasOpened);
@@ -72,7 +72,7 @@ namespace Game.Tests
                 EngineLoop.RunSeconds(2.0f);
             }
 
-            rewards.OnDoneClicked();
+            TestGame.Press(rewards, "doneButton");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_PVP).isLoaded && SceneManager.sceneCount == 1, 20.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }

@@ -284,13 +284,13 @@ namespace Game.Tests
             EngineLoop.RunSeconds(2.0f);
             Assert.True(TutorialPresenter.Instance.transform.Find("pointer").gameObject.activeSelf);
             CollectionCardPresenter footman = view.GetComponentsInChildren<CollectionCardPresenter>().First(card => card.Card != null && card.Card.Name == "footman");
-            footman.OnCardClicked();
-            footman.OnUpgradeClicked();
+            TestGame.Press(footman, "cardButton");
+            TestGame.Press(footman, "upgradeButton");
             EngineLoop.RunSeconds(1.0f);
             var info = (CardInfoViewController)NavigationController.Instance.CurrentView;
-            info.OnUpgradeClicked();
+            TestGame.Press(info, "upgradeButton");
             Assert.Equal(2, info.Card.Level);
-            info.OnCloseClicked();
+            TestGame.Press(info, "OnCloseClicked");
             EngineLoop.RunSeconds(1.0f);
             for (int text = 0; text < 3; text++)
             {
@@ -301,8 +301,8 @@ namespace Game.Tests
 
             // The first card shown with a trait: its trait explained at its icons.
             CollectionCardPresenter shieldbearer = view.GetComponentsInChildren<CollectionCardPresenter>().First(card => card.Card != null && card.Card.Name == "shieldbearer");
-            shieldbearer.OnCardClicked();
-            shieldbearer.OnInfoClicked();
+            TestGame.Press(shieldbearer, "cardButton");
+            TestGame.Press(shieldbearer, "infoButton");
             ReadAndTap<TraitIconTutorial>(TutorialController.TraitIconTutorialKey);
 
             StartUntil(Constants.SCENE_MAIN);

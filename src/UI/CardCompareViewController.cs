@@ -242,8 +242,10 @@ namespace MELROREN.UI
 
 		public void OnSwitchClicked()
 		{
-			// Makes the compared card the main card, which rebuilds the carousel without it.
+			// Makes the compared card the main card, which rebuilds the carousel without it, and compares
+			// the card now in its place, as OnScrollChanged does not while a snap runs.
 			Init(_cards[_showingCardIndex], false);
+			ShowStatsForCard(_showingCardIndex);
 		}
 
 		public void OnCloseClicked()

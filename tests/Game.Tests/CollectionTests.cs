@@ -259,6 +259,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASwapWhileTheCarouselStillSnapsComparesTheNewCardWithTheCardNowInItsPlace()
+        {
+            StartInMain();
+            Player.AddCard("sorceress", CardFoundSource.Shop);
+            OpenInfo(Cards(OpenCardsTab(), "collectionSection/cardsParent")[0], "infoButton").OnCompareClicked();
+            EngineLoop.RunSeconds(1.0f);
+            var compare = (CardCompareViewController)NavigationController.Instance.CurrentView;
+
+            // From the knight to the mystic, swapped before the snap ends: the mystic beside the knight.
+            compare.ScrollRight();
+            compare.OnSwitchClicked();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal("Mystic", Text(compare, "title"));
+            string[] stats = { "energyCostText", "damageText", "healthText", "deployTimeText", "hitSpeedText", "dpsText" };
+            Assert.Equal(new[] { "5", "35", "220", "2.0", "3.0", "11.7" }, stats.Select(stat => Text(compare, "compareStats/" + stat)));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void BuyMoreCoinsOffersThePackageCoveringTheShortfallAndBuysItOnceDiamondsSuffice()
         {
             StartInMain();

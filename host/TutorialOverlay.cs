@@ -5,7 +5,6 @@ using System.Reflection;
 using MELROREN;
 using MELROREN.Tutorial;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Host.Scenes;
 
@@ -79,17 +78,6 @@ namespace Host
             SetField(presenter, "positions", positions);
             SetField(presenter, "textPositions", textPositions);
             return presenter;
-        }
-
-        /// <summary>
-        /// A tap where the tutorial waits for one: the click overlay over the screen while it is up,
-        /// else the text.
-        /// </summary>
-        public static void Tap()
-        {
-            Transform root = TutorialPresenter.Instance.transform;
-            Transform target = root.Find("ClickOverlay").gameObject.activeInHierarchy ? root.Find("ClickOverlay") : root.Find("Text");
-            target.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
         }
 
         private static object Field(object target, string name)

@@ -12,6 +12,7 @@ using MELROREN.SceneLoading;
 using MELROREN.Tutorial;
 using MELROREN.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -80,13 +81,24 @@ namespace Game.Tests
             return new BattleSceneData(BattlePlayer.CreatePlayerBattlePlayer(RootController.Instance.Player), BattlePlayer.CreateOpponentForCheckpoint(checkpoint), checkpoint);
         }
 
+        /// <summary>
+        /// A tap where the tutorial waits for one: the click overlay over the screen while it is up,
+        /// else the text.
+        /// </summary>
+        private static void Tap()
+        {
+            Transform root = TutorialPresenter.Instance.transform;
+            Transform target = root.Find("ClickOverlay").gameObject.activeInHierarchy ? root.Find("ClickOverlay") : root.Find("Text");
+            target.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
+        }
+
         /// <summary>The tutorial of the type starts with its text up; a tap ends it as finished.</summary>
         private static void ReadAndTap<T>(string key) where T : TutorialBase
         {
             Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is T, 5.0f));
             EngineLoop.RunSeconds(0.2f);
             Assert.True(TutorialPresenter.Instance.GetComponentInChildren<TutorialTextPresenter>(true).IsShowing);
-            TutorialOverlay.Tap();
+            Tap();
             Assert.True(Tutorials.HasFinishedTutorial(key));
             Assert.False(Tutorials.CurrentTutorial is T);
         }
@@ -104,7 +116,7 @@ namespace Game.Tests
                 if (done() || Time.time < nextMove)
                     return done();
                 nextMove = Time.time + 0.25f;
-                TutorialOverlay.Tap();
+                Tap();
                 GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
                 if (alert != null && alert.Status == AlertStatus.Shown)
                     CloudSaveTests.Answer(alert, "continue_message_simple");
@@ -179,8 +191,8 @@ namespace Game.Tests
             LoadUntil(Constants.SCENE_WORLDMAP);
             Assert.IsType<WorldMapTutorial>(Tutorials.CurrentTutorial);
             EngineLoop.RunSeconds(0.2f);
-            TutorialOverlay.Tap();
-            TutorialOverlay.Tap();
+            Tap();
+            Tap();
             Assert.False(TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf);
             UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(0);
             EngineLoop.RunSeconds(1.0f);
@@ -236,7 +248,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is AbilitiesTutorial, 120.0f));
             Assert.True(battle.IsPaused);
             EngineLoop.RunSeconds(0.2f);
-            TutorialOverlay.Tap();
+            Tap();
             Assert.False(battle.IsPaused);
             Assert.Null(Tutorials.CurrentTutorial);
 
@@ -280,7 +292,7 @@ namespace Game.Tests
             CardCollectionViewController view = OpenCardsTab();
             Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is UpgradeCardsTutorial, 2.0f));
             EngineLoop.RunSeconds(0.2f);
-            TutorialOverlay.Tap();
+            Tap();
             EngineLoop.RunSeconds(2.0f);
             Assert.True(TutorialPresenter.Instance.transform.Find("pointer").gameObject.activeSelf);
             CollectionCardPresenter footman = view.GetComponentsInChildren<CollectionCardPresenter>().First(card => card.Card != null && card.Card.Name == "footman");
@@ -295,7 +307,7 @@ namespace Game.Tests
             for (int text = 0; text < 3; text++)
             {
                 Assert.IsType<UpgradeCardsTutorial>(Tutorials.CurrentTutorial);
-                TutorialOverlay.Tap();
+                Tap();
             }
             Assert.True(Tutorials.HasFinishedTutorial(TutorialController.UpgradeCardsTutorialKey));
 

@@ -5,7 +5,8 @@ using UnityEngine.Advertisements;
 namespace MELROREN.Controller
 {
     /// <summary>
-    /// Plays rewarded videos from the ad network and counts the ones watched to the end.
+    /// Tells whether the ad network has a video ready, and keeps the count of videos watched that
+    /// GameStats reports, loaded and saved with the game.
     /// </summary>
     public class VideoAdController : IController
     {

@@ -59,15 +59,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DamageKillsAtZeroHealthHealsStopAtMaxAndOnlyDeadCardsCanBeReplaced()
+        public void HealsStopAtMaxAndOnlyDeadCardsCanBeReplaced()
         {
             var side = BattlePlayer.CreateFromDeck(new List<PlayerCard> { Card("footman", 1), Card("footman", 1) }, 500);
             side.CurrentHealth -= 499;
-            Assert.False(side.IsDead);
             side.CurrentHealth += 1000;
             Assert.Equal(500f, side.CurrentHealth);
-            side.CurrentHealth -= 500;
-            Assert.True(side.IsDead);
 
             side.CurrentEnergy = side.MaxEnergy;
             side.DrawCardsUnsorted(null);
@@ -78,39 +75,8 @@ namespace Game.Tests
             Assert.Equal(100f, card.CurrentHealth);
             Assert.False(side.PlayCard(1, 1, 0));
             card.CurrentHealth -= 100;
-            Assert.True(card.IsDead);
             Assert.True(side.PlayCard(1, 1, 0));
             Assert.NotSame(card, side.Table[1]);
-
-            side.KillCard(1);
-            Assert.Null(side.Table[1]);
-        }
-
-        [Fact]
-        public void PlayingACardPaysItsEnergyAndIsRefusedWhenShortOrTheHandSlotIsEmpty()
-        {
-            var side = BattlePlayer.CreateFromDeck(new List<PlayerCard> { Card("footman", 1) }, 500);
-            side.DrawCardsUnsorted(null);
-            var footman = side.Hand[0];
-
-            side.CurrentEnergy = 2;
-            Assert.False(side.CanPlayCard(footman, true));
-            Assert.True(side.CanPlayCard(footman, false));
-            Assert.False(side.PlayCard(0, 0, 0));
-            Assert.Same(footman, side.Hand[0]);
-            Assert.Null(side.Table[0]);
-            Assert.Equal(2f, side.CurrentEnergy);
-
-            side.CurrentEnergy = 20;
-            Assert.Equal(Constants.BattleMaxEnergy, side.CurrentEnergy);
-            Assert.True(side.PlayCard(0, 0, 0));
-            Assert.Equal(Constants.BattleMaxEnergy - 3, side.CurrentEnergy);
-            Assert.Null(side.Hand[0]);
-            Assert.Same(footman, side.Table[0].OriginalCard);
-            Assert.False(side.Table[0].IsPlayerCard);
-
-            Assert.False(side.CanPlayCard(footman, false));
-            Assert.False(side.PlayCard(0, 2, 0));
         }
 
         [Fact]

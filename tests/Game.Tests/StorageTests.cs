@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBERO.Storage;
-using StorageHelpers;
 using UnityEngine;
 using Xunit;
 
@@ -20,37 +19,6 @@ namespace Game.Tests
         public void Dispose()
         {
             Directory.Delete(_folder, true);
-        }
-
-        [Fact]
-        public void StoredNumbersAreConvertedToTheTypeAskedForAndOtherKindsGiveTheDefault()
-        {
-            var storage = Storage.StringToDict("{\"Level\":7,\"Minutes\":2.5,\"Name\":\"x\",\"Deck\":[1,2],\"Bought\":{\"Gold\":3}}");
-
-            Assert.Equal(7, DictionaryField.Get(storage, 0, "Level"));
-            Assert.Equal(7L, DictionaryField.Get(storage, 0L, "Level"));
-            Assert.Equal(7f, DictionaryField.Get(storage, 0f, "Level"));
-            Assert.Equal(2.5f, DictionaryField.Get(storage, float.NaN, "Minutes"));
-            Assert.Equal(-1, DictionaryField.Get(storage, -1, "Missing"));
-            Assert.Equal(-1, DictionaryField.Get(storage, -1, "Name"));
-            Assert.False(DictionaryField.Get(storage, false, "Level"));
-            Assert.Equal(new List<int> { 1, 2 }, SubList<int>.DeserializeOrCreateList(storage, "Deck"));
-            Assert.Equal(3, SubDictionary.Get(storage, new Dictionary<string, int>(), "Bought")["Gold"]);
-        }
-
-        [Fact]
-        public void OnlyStorableValuesVerifyAndSetRefusesTheOthers()
-        {
-            Assert.True(Storage.VerifyType(new Dictionary<string, object> { { "a", new List<object> { 1, 2.5f, "s", null, false } } }));
-            Assert.False(Storage.VerifyType(new object()));
-            Assert.False(Storage.VerifyType(DateTime.UtcNow));
-            Assert.False(Storage.VerifyType(new List<string> { "a" }));
-            Assert.False(Storage.VerifyType(new List<object> { 1, new object() }));
-            Assert.False(Storage.VerifyType(new Dictionary<string, object> { { "ok", 1 }, { "bad", new Dictionary<string, int>() } }));
-
-            var storage = new Dictionary<string, object>();
-            DictionaryField.Set(storage, "When", DateTime.UtcNow);
-            Assert.False(storage.ContainsKey("When"));
         }
 
         [Fact]

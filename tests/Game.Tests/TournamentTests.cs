@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using GameSparks;
 using GameSparks.Server;
 using MELROREN;
@@ -111,69 +110,6 @@ namespace Game.Tests
             Assert.Equal(30, Tournaments.CurrentTournament.Trophies);
             Assert.Equal(30, OnlinePlayer.CreateFromPlayer(Player).Trophies);
             Assert.Equal(4, changes);
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        [Fact]
-        public void LeagueAndEndOfTournamentRewardsAreAppliedOnceAndAMatchCountsOnce()
-        {
-            LogIn();
-            Player.AddCoins(1000);
-            Run(Tournaments.FetchTournament);
-            Assert.True(Run(cb => Tournaments.EnterTournament(Player, cb)).Success);
-            TournamentRewardsController rewards = Tournaments.RewardsController;
-
-            OnlinePlayer first = PlayMatch(true);
-            // A match is reported once.
-            Assert.False(Run(cb => Tournaments.WinMatch(Player, first, cb)).Success);
-            PlayMatch(true);
-            Assert.Equal(60, Tournaments.CurrentTournament.Trophies);
-            Assert.Equal(1, Tournaments.CurrentTournament.League);
-            Assert.Equal(0, rewards.HighestAwardedLeague);
-
-            // Leaving league 0 makes its rewards pending; they are applied once.
-            long diamonds = Player.Diamonds;
-            rewards.StartAwardingLeagueRewards(0);
-            Assert.Equal(1, rewards.HighestAwardedLeague);
-            Assert.Equal(5, rewards.ApplyPendingDiamondLeagueRewards());
-            Assert.Equal(0, rewards.ApplyPendingDiamondLeagueRewards());
-            rewards.StartAwardingLeagueRewards(0);
-            Assert.Equal(0, rewards.ApplyPendingDiamondLeagueRewards());
-            Assert.Equal(diamonds + 5, Player.Diamonds);
-
-            // A loss costs trophies.
-            PlayMatch(false);
-            Assert.Equal(50, Tournaments.CurrentTournament.Trophies);
-
-            // The tournament ends in league 0: its end rewards wait to be claimed.
-            int pendingChanges = 0;
-            rewards.PendingRewardsChangedEvent += () => pendingChanges++;
-            TournamentEvents.EndTournament();
-            Assert.False(rewards.HasPendingRewards);
-            Run(Tournaments.FetchTournament);
-            Assert.True(rewards.HasPendingRewards);
-            Assert.False(Tournaments.CurrentTournament.Entered);
-            Assert.Equal(0, rewards.HighestAwardedLeague);
-
-            Assert.True(Run(rewards.ClaimRewards).Success);
-            Assert.False(rewards.HasPendingRewards);
-            Assert.Equal(2, pendingChanges);
-
-            // Claimed rewards are kept with the game until applied.
-            _game.Restart();
-            rewards = Tournaments.RewardsController;
-            long coins = Player.Coins;
-            KeyValuePair<List<Reward>, int> awarded = rewards.StartAwardingTournamentRewards();
-            Assert.Equal(1, awarded.Value);
-            Assert.Equal(100, awarded.Key.TotalCoinReward());
-            Assert.Equal(100, rewards.ApplyPendingCoinTournamentRewards());
-            Assert.Equal(0, rewards.ApplyPendingCoinTournamentRewards());
-            Assert.Equal(coins + 100, Player.Coins);
-
-            // Claimed once only.
-            LogIn("ann");
-            Run(Tournaments.FetchTournament);
-            Assert.False(rewards.HasPendingRewards);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -124,7 +124,7 @@ namespace MELROREN.GameSparks
         /// </summary>
         /// <returns>The reward list.</returns>
         /// <param name="rewardData">Reward data.</param>
-        private static List<Reward> GSDataToRewards(GSData rewardData)
+        internal static List<Reward> GSDataToRewards(GSData rewardData)
         {
             var rewardList = new List<Reward>();
             // Each reward kind is optional. An absent key adds nothing to the list.

@@ -5,7 +5,6 @@ using GameSparks.Api.Requests;
 using GameSparks.Core;
 using MELROREN.CardPacks;
 using MELROREN.Model;
-using MELROREN.Properties;
 using MELROREN.Utilities;
 using StorageHelpers;
 
@@ -26,10 +25,6 @@ namespace MELROREN.GameSparks
 
         private const string RewardsJsonKey = "Rewards";
         private const string VictoryPointsJsonKey = "VictoryPoints";
-        private const string DiamondsJsonKey = "Diamonds";
-        private const string CoinsJsonKey = "Coins";
-        private const string PackJsonKey = "Pack";
-        private const string CardsJsonKey = "Cards";
 
         private readonly GameSparksAuthenticator _authenticator;
         private readonly TournamentController _tournamentController;
@@ -109,7 +104,7 @@ namespace MELROREN.GameSparks
                             GSData rewards = scriptData.GetGSData(RewardsJsonKey);
                             if (rewards != null)
                             {
-                                _pendingTournamentRewards.AddRange(GSDataToRewards(rewards));
+                                _pendingTournamentRewards.AddRange(League.GSDataToRewards(rewards));
                             }
                             _pendingVictoryPoints += scriptData.GetInt(VictoryPointsJsonKey) ?? 0;
                             if (_unclaimedChallengeInstanceId == challengeInstanceId)
@@ -261,44 +256,6 @@ namespace MELROREN.GameSparks
                 total += amount((T)reward);
             }
             return total;
-        }
-
-        /// <summary>
-        /// Same payload as a league's rewards: {Diamonds, Coins, Pack, Cards {cardName: amount}}.
-        /// </summary>
-        private static List<Reward> GSDataToRewards(GSData data)
-        {
-            var rewards = new List<Reward>();
-            int? diamonds = data.GetInt(DiamondsJsonKey);
-            int? coins = data.GetInt(CoinsJsonKey);
-            string pack = data.GetString(PackJsonKey);
-            GSData cards = data.GetGSData(CardsJsonKey);
-            if (diamonds.HasValue && diamonds.Value > 0)
-            {
-                rewards.Add(new DiamondReward(diamonds.Value));
-            }
-            if (coins.HasValue && coins.Value > 0)
-            {
-                rewards.Add(new CoinReward(coins.Value));
-            }
-            CardPackType packType;
-            if (!string.IsNullOrEmpty(pack) && Parser.EnumParse(pack, out packType))
-            {
-                rewards.Add(new CardPackReward(packType, CardFoundSource.Tournament));
-            }
-            if (cards != null)
-            {
-                List<string> cardNames = CardProperties.AllCardNames;
-                foreach (string cardName in cards.BaseData.Keys)
-                {
-                    int? amount = cards.GetInt(cardName);
-                    if (amount.HasValue && amount.Value > 0 && cardNames.Contains(cardName))
-                    {
-                        rewards.Add(new CardReward(cardName, CardFoundSource.Tournament, amount.Value));
-                    }
-                }
-            }
-            return rewards;
         }
     }
 }

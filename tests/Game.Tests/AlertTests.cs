@@ -76,10 +76,10 @@ namespace Game.Tests
             new GameObject("StorageChecker").AddComponent<StorageChecker>();
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 3.0f));
 
-            Assert.Equal("disk_full_msg", MessageOf(alert));
+            Assert.Equal("The game can't save: your device's storage is full. Free some space and start the game again.", MessageOf(alert));
             List<Button> buttons = ButtonsOf(alert);
             Assert.Single(buttons);
-            Assert.Equal("confirm_exit.title", LabelOf(buttons[0]));
+            Assert.Equal("Exit", LabelOf(buttons[0]));
             Assert.True(controller.Overlay.activeSelf);
             Assert.False(EngineLoop.QuitRequested);
 
@@ -224,7 +224,7 @@ namespace Game.Tests
             controller.Show<GenericAlert>(a => a.LookLikeYesNoAlert(Localization.Literal("again?"), () => answers.Add("yes"), () => answers.Add("no")));
             Assert.True(alert.Cancellable);
             List<Button> buttons = ButtonsOf(alert);
-            Assert.Equal(new[] { "yes", "no" }, buttons.ConvertAll(LabelOf));
+            Assert.Equal(new[] { "Yes", "No" }, buttons.ConvertAll(LabelOf));
             Press(buttons[0]);
             Assert.Equal(AlertStatus.Hidden, alert.Status);
             Assert.Equal(new[] { "no", "yes" }, answers);

@@ -105,7 +105,7 @@ namespace Game.Tests
             else
                 pause.OnGiveUpButtonClick();
             EngineLoop.RunSeconds(0.5f);
-            CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "yes");
+            CloudSaveTests.Answer(AlertController.Instance.GetAlert<GenericAlert>(), "Yes");
             return restartOffered;
         }
 
@@ -123,7 +123,7 @@ namespace Game.Tests
             var alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
             Assert.Equal(AlertStatus.Shown, alert.Status);
             var texts = alert.GetComponentsInChildren<Text>(true).Select(text => text.text).ToList();
-            Assert.Contains("battleground_1", texts);
+            Assert.Contains("Frozen Wastes", texts);
             Assert.Contains("+20", texts);
             Assert.Equal(8, alert.GetComponentsInChildren<UICardPresenter>().Length);
             // Next shows the next territory's current checkpoint once it is unlocked; previous
@@ -135,10 +135,10 @@ namespace Game.Tests
             alert = TapCheckpoint(map, Campaign.GetCheckpoint(0, 0));
             Assert.True(next.interactable);
             alert.FireNextClickedEvent();
-            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_2");
+            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "Battleground 2");
             Assert.False(next.interactable);
             alert.FirePreviousClickedEvent();
-            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "battleground_1");
+            Assert.Contains(alert.GetComponentsInChildren<Text>(true), text => text.text == "Frozen Wastes");
 
             var battle = StartBattle(alert);
             var links = battle.GetComponent<BattleSceneLinks>();

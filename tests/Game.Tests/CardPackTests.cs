@@ -213,7 +213,7 @@ namespace Game.Tests
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
 
             OpenPackAlert alert = ShowOpenPackAlert(alerts, 0);
-            Assert.Equal("cardpack.bronze", alert.transform.Find("packNameText").GetComponent<Text>().text);
+            Assert.Equal("Bronze pack", alert.transform.Find("packNameText").GetComponent<Text>().text);
             Assert.Equal("6", alert.transform.Find("speedUpCostText").GetComponent<Text>().text);
             Assert.True(ButtonShown(alert, "startUnlockingButton"));
             Assert.False(ButtonShown(alert, "freeSpeedUpButton"));
@@ -228,7 +228,7 @@ namespace Game.Tests
             alert.OnSpeedUpClicked();
             GenericAlert shop = alerts.GetAlert<GenericAlert>();
             Assert.True(EngineLoop.RunUntil(() => shop.Status == AlertStatus.Shown, 3f));
-            Assert.Equal("get_more_diamonds_in_the_store", shop.transform.Find("Message").GetComponent<Text>().text);
+            Assert.Equal("You need more diamonds. Get more in the store.", shop.transform.Find("Message").GetComponent<Text>().text);
             Assert.Equal(17, Player.Diamonds);
             Assert.NotNull(Packs.GetPromise(1));
         }

@@ -96,7 +96,7 @@ namespace Game.Tests
             return conflict.Value;
         }
 
-        /// <summary>The alert's answer button with that label ("yes" or "no").</summary>
+        /// <summary>The alert's answer button with that label ("Yes" or "No").</summary>
         internal static void Answer(GenericAlert alert, string label)
         {
             foreach (Transform child in alert.transform.Find("Buttons"))
@@ -134,7 +134,7 @@ namespace Game.Tests
             EngineLoop.ApplicationPause(false);
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 11.0f));
 
-            Answer(alert, "yes");
+            Answer(alert, "Yes");
             Assert.True(EngineLoop.RunUntil(() => RootController.Instance != first && RootController.Instance != null
                 && SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 30.0f));
             Assert.Equal(999, RootController.Instance.Player.Coins);
@@ -219,7 +219,7 @@ namespace Game.Tests
                 GenericAlert alert = Host.Alerts.MakeController(Host.Alerts.MakeGenericAlertPrefab()).GetAlert<GenericAlert>();
                 CloudSave.SynchronizeCloudSave();
                 Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 1.0f));
-                Answer(alert, "no");
+                Answer(alert, "No");
                 EngineLoop.RunSeconds(0.2f);
                 var indices = Pull().DeviceSyncIndices();
                 Assert.Equal(2, indices[DeviceInfo.UniqueID]);

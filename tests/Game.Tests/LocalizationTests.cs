@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.Reflection;
 using IXBERO.Localization;
+using MELROREN;
+using MELROREN.CardPacks;
+using MELROREN.Controller;
+using MELROREN.Properties;
 using MELROREN.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,6 +39,41 @@ namespace Game.Tests
                 Localization.Format(Localization.PluralKey("days", 1), Localization.Integer(1)),
                 Localization.Format(Localization.PluralKey("hours", 5), Localization.Integer(5)));
             Assert.Equal("Ends in 1 day 5 hours", timeLeft.Translate());
+        }
+
+        [Fact]
+        public void EveryTextBuiltFromPartsReadsInWords()
+        {
+            EngineLoop.Reset();
+            RootController.Create();
+            var texts = new List<Localization.RawString>();
+            foreach (CardProperties card in CardProperties.AllCardProperties)
+            {
+                texts.Add(CalrofenLocalizations.GetCardName(card));
+                texts.Add(CalrofenLocalizations.GetCardDescription(card));
+            }
+            foreach (CardProperties.CardRarity rarity in Enum.GetValues(typeof(CardProperties.CardRarity)))
+            {
+                texts.Add(CalrofenLocalizations.GetRarity(rarity));
+            }
+            foreach (CardPackType type in Enum.GetValues(typeof(CardPackType)))
+            {
+                texts.Add(CalrofenLocalizations.GetCardPackName(type));
+            }
+            foreach (CardProperties.Trait trait in Enum.GetValues(typeof(CardProperties.Trait)))
+            {
+                if (trait != CardProperties.Trait.None)
+                {
+                    texts.Add(CalrofenLocalizations.GetTraitExplanation(trait));
+                }
+            }
+            for (int territory = 1; territory <= new CampaignProperties().TerritoryCount; territory++)
+            {
+                texts.Add(CalrofenLocalizations.GetBattlegroundName(territory));
+            }
+
+            // A key reads as itself: lower case words joined by '_' or '.', without a space.
+            Assert.All(texts, text => Assert.DoesNotMatch("^[a-z0-9_.]+$", text.Translate()));
         }
 
         [Fact]

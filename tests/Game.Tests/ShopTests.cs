@@ -108,7 +108,7 @@ namespace Game.Tests
             Press(alert.transform.Find(name).GetComponent<Button>());
         }
 
-        /// <summary>Checks the generic alert's question and presses its button of that label ("yes", "no", "ok").</summary>
+        /// <summary>Checks the generic alert's question and presses its button of that label ("Yes", "No", "OK").</summary>
         private static void Answer(string message, string label)
         {
             GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
@@ -130,7 +130,7 @@ namespace Game.Tests
         private static void BuyWithYes(ShopItem item, string question)
         {
             Shop.TryPurchaseShopItem(item);
-            Answer(question, "yes");
+            Answer(question, "Yes");
         }
 
         private static CardShopItem CardOnSale(CardProperties.CardRarity rarity)
@@ -156,7 +156,7 @@ namespace Game.Tests
             long copies = common.Progress;
             Press(CardTile(shop, CardProperties.CardRarity.Common).GetComponent<Button>());
             PressCardAlertButton("buyFiveButton");
-            Answer("Buy for 100 coins?", "yes");
+            Answer("Buy for 100 coins?", "Yes");
             Assert.Equal(100, Player.Coins);
             Assert.Equal(copies + 5, common.Progress);
             PurchaseCardAlert cardAlert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
@@ -167,7 +167,7 @@ namespace Game.Tests
             long rareCopies = rare.Progress;
             Press(CardTile(shop, CardProperties.CardRarity.Rare).GetComponent<Button>());
             PressCardAlertButton("buyFiveButton");
-            Answer("you_need_more_coins", "ok");
+            Answer("You need more coins.", "OK");
             Assert.Equal(100, Player.Coins);
             Assert.Equal(rareCopies, rare.Progress);
             cardAlert.Hide();
@@ -177,21 +177,21 @@ namespace Game.Tests
             ShopItemPresenter coins = Item(shop, "Coins", "1000 coins");
             Assert.Equal("60 diamonds", Label(coins, "priceText"));
             coins.OnBuyClicked();
-            Answer("you_need_more_diamonds", "ok");
+            Answer("You need more diamonds.", "OK");
             Assert.Equal(20, Player.Diamonds);
             Player.AddDiamonds(100);
             coins.OnBuyClicked();
-            Answer("Buy for 60 diamonds?", "yes");
+            Answer("Buy for 60 diamonds?", "Yes");
             Assert.Equal(1100, Player.Coins);
             Assert.Equal(60, Player.Diamonds);
 
             // A discount halves the gold pack's price in the list; the pack bought opens in the pack view.
             RootController.Instance.CardPackDiscountController.EnableTimedDiscounts(2f);
             EngineLoop.Frame();
-            ShopItemPresenter gold = Item(shop, "CardPacks", "cardpack.gold");
+            ShopItemPresenter gold = Item(shop, "CardPacks", "Gold pack");
             Assert.Equal("30 diamonds", Label(gold, "priceText"));
             gold.OnBuyClicked();
-            Answer("Buy for 30 diamonds?", "yes");
+            Answer("Buy for 30 diamonds?", "Yes");
             // The pack may hold diamonds of its own.
             Assert.Equal(90, RootController.Instance.GameStats.DiamondsSpent);
             EngineLoop.RunSeconds(1.0f);
@@ -210,13 +210,13 @@ namespace Game.Tests
             Assert.StartsWith("0.99", Label(diamonds, "priceText"));
 
             diamonds.OnBuyClicked();
-            Answer("purchase.failed_title", "ok");
+            Answer("Purchase failed", "OK");
             Assert.Equal(20, Player.Diamonds);
             Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
 
             BillingStore.SucceedNextPurchaseForTest(DiamondsProduct);
             diamonds.OnBuyClicked();
-            Answer("You bought " + DiamondsProduct + ".", "ok");
+            Answer("You bought " + DiamondsProduct + ".", "OK");
             Assert.Equal(120, Player.Diamonds);
             IAPPurchaseDatabase.Entry order = Assert.Single(IAPPurchaseDatabase.GetAllEntries());
             Assert.Equal(DiamondsProduct, order.ProductId);
@@ -224,7 +224,7 @@ namespace Game.Tests
 
             // The paid answer was for that one purchase only.
             diamonds.OnBuyClicked();
-            Answer("purchase.failed_title", "ok");
+            Answer("Purchase failed", "OK");
             TestGame.StartMain();
             Assert.Equal(120, Player.Diamonds);
             Assert.True(Assert.Single(IAPPurchaseDatabase.GetAllEntries()).Consumed);

@@ -86,7 +86,7 @@ namespace Game.Tests
 
             StartWithLockDate("01/01/2020 0:00");
             StartUntil(Constants.SCENE_LOCKED_GAME);
-            Assert.Equal("This version of CALROFEN can no longer be played. Thank you for playing!", UnityEngine.Object.FindObjectOfType<LockedGameViewController>().GetComponent<Text>().text);
+            Assert.Equal("This version of Calrofen can no longer be played. Thank you for playing!", UnityEngine.Object.FindObjectOfType<LockedGameViewController>().GetComponent<Text>().text);
 
             // Once locked, the install stays locked while the data still lists its version.
             StartWithLockDate("01/01/2100 0:00");

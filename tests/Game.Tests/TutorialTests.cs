@@ -107,7 +107,7 @@ namespace Game.Tests
                 TutorialOverlay.Tap();
                 GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
                 if (alert != null && alert.Status == AlertStatus.Shown)
-                    CloudSaveTests.Answer(alert, "continue_message_simple");
+                    CloudSaveTests.Answer(alert, "Continue");
                 var battle = UnityEngine.Object.FindObjectOfType<BattleControllerBase>();
                 if (battle == null || !battle.IsStarted || battle.IsEnded || TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf)
                     return false;

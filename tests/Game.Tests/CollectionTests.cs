@@ -256,13 +256,13 @@ namespace Game.Tests
         {
             StartInMain();
             Player.AddCard("sorceress", CardFoundSource.Shop);
-            OpenInfo(Cards(OpenCardsTab(), "collectionSection/cardsParent")[0], "infoButton").OnCompareClicked();
+            TestGame.Press(OpenInfo(Cards(OpenCardsTab(), "collectionSection/cardsParent")[0], "infoButton"), "OnCompareClicked");
             EngineLoop.RunSeconds(1.0f);
             var compare = (CardCompareViewController)NavigationController.Instance.CurrentView;
 
             // From the knight to the mystic, swapped before the snap ends: the mystic beside the knight.
-            compare.ScrollRight();
-            compare.OnSwitchClicked();
+            TestGame.Press(compare, "ScrollRight");
+            TestGame.Press(compare, "swapButton");
             EngineLoop.RunSeconds(1.0f);
             Assert.Equal("Mystic", Text(compare, "title"));
             string[] stats = { "energyCostText", "damageText", "healthText", "deployTimeText", "hitSpeedText", "dpsText" };

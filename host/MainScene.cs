@@ -1,5 +1,6 @@
 // What the Main scene holds, in place of its scene asset: the navigation with its tab views, the
-// tab bar, the friends feed and the scene's entry point.
+// tab bar, the friends feed, the scene's entry point, the starting states of the tabs and pack
+// slots, and the leaderboards of the community view (Leaderboards).
 using MELROREN;
 using MELROREN.Battle;
 using MELROREN.SceneLoading;
@@ -76,6 +77,22 @@ namespace Host
             SetField(entryPoint, "defaultView", "CampaignView");
             SetField(entryPoint, "friendsFeed", feedView);
             SetField(entryPoint, "cardPackController", cardPacks);
+
+            StartingStates(tabBarController, cardPacks);
+            Leaderboards.Compose((ALDEFENViewController)views[4]);
+        }
+
+        /// <summary>
+        /// The states the code switches on start inactive: a tab's lit graphics and badges until the
+        /// tab bar shows them, a pack slot's state objects until the slot shows one.
+        /// </summary>
+        private static void StartingStates(TabBarController tabBar, CardPackController cardPacks)
+        {
+            foreach (TabBarButton tab in tabBar.GetComponentsInChildren<TabBarButton>(true))
+                StartInactive(tab, "activeGraphics", "badgeRoot", "exclamationBadgeRoot", "specialExclamationBadgeRoot");
+            foreach (CardPackSlotPresenter slot in cardPacks.GetComponentsInChildren<CardPackSlotPresenter>(true))
+                StartInactive(slot, "EmptyActivator", "FilledActivator", "UnlockingActivator", "UnlockImmediatelyActivator", "ReadyToOpenActivator",
+                    "OutroAnimationActivator");
         }
 
         /// <summary>A tab button whose tap the tab bar handles.</summary>

@@ -1,6 +1,8 @@
 // What the tournament tab of the Main scene holds beyond the references Wire gives it: the league
 // list in its scroll view, the league prefab with an icon for each league of the tournament, and
-// the profile bar that the rewards count into, with the texts of its counters.
+// the profile bar that the rewards count into, with the texts of its counters and the elements its
+// variants show.
+using System.Collections.Generic;
 using MELROREN;
 using MELROREN.UI;
 using UnityEngine;
@@ -23,12 +25,36 @@ namespace Host
             icons.sprites = new[] { Resources.Load<Sprite>("League1"), Resources.Load<Sprite>("League2"), Resources.Load<Sprite>("League3"), Resources.Load<Sprite>("League4") };
             SetField(league, "leagueIcons", icons);
             SetField(leagues, "leaguePrefab", league);
-            GameObject profileBar = Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>()).gameObject;
-            foreach (NumberChangeAnimator counter in profileBar.GetComponentsInChildren<NumberChangeAnimator>(true))
+            ProfileBarPresenter profileBar = Wire(new GameObject("ProfileBar", typeof(RectTransform)).AddComponent<ProfileBarPresenter>());
+            CounterTexts(profileBar.gameObject);
+            ProfileBarElements(profileBar);
+        }
+
+        /// <summary>Gives each counter under the root a text for its count-down and one for its count-up value.</summary>
+        public static void CounterTexts(GameObject root)
+        {
+            foreach (NumberChangeAnimator counter in root.GetComponentsInChildren<NumberChangeAnimator>(true))
             {
                 counter.CountDownField.AddComponent<Text>();
                 counter.CountUpField.AddComponent<Text>();
             }
+        }
+
+        /// <summary>The profile bar's elements, which its variants show and hide: each the object of its field.</summary>
+        private static void ProfileBarElements(ProfileBarPresenter profileBar)
+        {
+            object elements = GetField(profileBar, "elements");
+            SetField(elements, "keys", new List<ProfileBarPresenter.Element>
+            {
+                ProfileBarPresenter.Element.Level, ProfileBarPresenter.Element.Coins, ProfileBarPresenter.Element.Diamonds,
+                ProfileBarPresenter.Element.OnlineName, ProfileBarPresenter.Element.Trophies
+            });
+            SetField(elements, "values", new List<GameObject>
+            {
+                ((Component)GetField(profileBar, "levelField")).gameObject, ((Component)GetField(profileBar, "coinsAnimator")).gameObject,
+                ((Component)GetField(profileBar, "diamondsAnimator")).gameObject, ((Component)GetField(profileBar, "onlineName")).gameObject,
+                ((Component)GetField(profileBar, "trophiesAnimator")).gameObject
+            });
         }
     }
 }

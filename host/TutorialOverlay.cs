@@ -1,8 +1,13 @@
-// The intro scene's GameStart with the prefab of the tutorials' overlay (TutorialPresenter) it
-// makes, in place of their assets: the text with its animation, the pointer, the badge template,
-// the drag animations, the highlight mask, the click overlay and the positions the tutorials name.
+// The intro scene's GameStart with the prefabs it makes, in place of their assets: the audio player
+// with its sources and clips, and the tutorials' overlay (TutorialPresenter) with its text and the
+// text's animation, the pointer, the badge template, the drag animations, the highlight mask, the
+// click overlay and the positions the tutorials name.
+using System;
+using System.Collections;
 using System.Reflection;
 using MELROREN;
+using MELROREN.Audio;
+using MELROREN.Settings;
 using MELROREN.Tutorial;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,8 +41,47 @@ namespace Host
             GameObject prefabs = Child(start, "Prefabs");
             prefabs.SetActive(false);
             SetField(gameStart, "tutorialPresenterPrefab", Presenter(prefabs));
+            SetField(gameStart, "audioPlayerPrefab", AudioPlayerPrefab(prefabs));
             start.SetActive(true);
             return gameStart;
+        }
+
+        /// <summary>
+        /// The audio player as its prefab holds it: a source for the sounds and one for the music,
+        /// each turned on and off by its setting, and a blank clip for each clip the player names.
+        /// </summary>
+        private static AudioPlayer AudioPlayerPrefab(GameObject parent)
+        {
+            GameObject root = Child(parent, "AudioPlayer");
+            AudioPlayer player = root.AddComponent<AudioPlayer>();
+            SetField(player, "soundSource", Source(root, "SoundSource", "SoundFX"));
+            SetField(player, "musicSource", Source(root, "MusicSource", "Music"));
+            BlankClips(player, "clips", typeof(AudioPlayer.Clip));
+            BlankClips(player, "backgroundClips", typeof(AudioPlayer.BackgroundClip));
+            return player;
+        }
+
+        /// <summary>An audio source with the listener that enables it while its setting is on.</summary>
+        private static AudioSource Source(GameObject parent, string name, string setting)
+        {
+            GameObject source = Child(parent, name);
+            AudioSettingListener listener = source.AddComponent<AudioSettingListener>();
+            SetField(listener, "clip", source.AddComponent<AudioSource>());
+            SetField(listener, "setting", Enum.Parse(typeof(AudioSettingListener).GetNestedType("AudioSetting", BindingFlags.NonPublic), setting));
+            return listener.Clip;
+        }
+
+        /// <summary>Assigns a blank clip to each value of the clip enum, in the player's list of assignments.</summary>
+        private static void BlankClips(AudioPlayer player, string list, Type clips)
+        {
+            IList assignments = (IList)GetField(player, list);
+            foreach (object clip in Enum.GetValues(clips))
+            {
+                object assignment = Activator.CreateInstance(assignments.GetType().GetGenericArguments()[0], true);
+                SetField(assignment, "clip", clip);
+                SetField(assignment, "audioClip", Resources.Load<AudioClip>(clip.ToString()));
+                assignments.Add(assignment);
+            }
         }
 
         /// <summary>The overlay as its prefab holds it; its click overlay and its text raise the screen click.</summary>
@@ -66,9 +110,8 @@ namespace Host
             click.gameObject.SetActive(false);
             SetField(presenter, "clickOverlay", click.gameObject);
             Wire(presenter);
-            foreach (string hidden in new[] { "pointer", "badge", "dragAnimationToSlot1", "dragAnimationToSlot2" })
-                ((GameObject)Field(presenter, hidden)).SetActive(false);
-            ((Component)Field(presenter, "mask")).gameObject.SetActive(false);
+            StartInactive(presenter, "pointer", "badge", "dragAnimationToSlot1", "dragAnimationToSlot2");
+            ((Component)GetField(presenter, "mask")).gameObject.SetActive(false);
 
             TutorialPresenter.Position[] positions = new TutorialPresenter.Position[PositionKeys.Length];
             for (int i = 0; i < positions.Length; ++i)
@@ -90,11 +133,6 @@ namespace Host
             Transform root = TutorialPresenter.Instance.transform;
             Transform target = root.Find("ClickOverlay").gameObject.activeInHierarchy ? root.Find("ClickOverlay") : root.Find("Text");
             target.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
-        }
-
-        private static object Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         /// <summary>The button's click, as the prefab's persistent listener: the overlay's screen click.</summary>

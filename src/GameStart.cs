@@ -22,6 +22,13 @@ namespace MELROREN
         [SerializeField]
         private TutorialPresenter tutorialPresenterPrefab;
 
+        /// <summary>
+        /// The player of sounds and music, with its two sources and its clips, made once and kept as
+        /// long as the app.
+        /// </summary>
+        [SerializeField]
+        private AudioPlayer audioPlayerPrefab;
+
         private void Awake()
         {
             gameObject.AddComponent<DontDestroyOnLoad>();
@@ -34,7 +41,7 @@ namespace MELROREN
             CreatePersistentObject<StorageController>();
             CreatePersistentObject<StorageChecker>();
             CreatePersistentObject<Tracking>();
-            CreatePersistentObject<AudioPlayer>();
+            Instantiate(audioPlayerPrefab).gameObject.AddComponent<DontDestroyOnLoad>();
             CreatePersistentObject<CardPackTimedHandler>();
             CreatePersistentObject<CloudSaveRoutineController>();
             CreatePersistentObject<WebClient>();

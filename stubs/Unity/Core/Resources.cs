@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: Resources (text assets read from the game's src/Resources, copied
-// beside the program; other assets are blank placeholders), TextAsset and ScriptableObject.
+// beside the program; other assets are blank placeholders, a data asset the same one each load),
+// TextAsset and ScriptableObject.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -9,6 +11,8 @@ namespace UnityEngine
     {
         /// <summary>The folder that holds the game's Resources files.</summary>
         public static string RootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        private static readonly Dictionary<string, Object> DataAssets = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object
         {
@@ -22,8 +26,15 @@ namespace UnityEngine
                 string file = FindFile(path);
                 return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
             }
+            // A data asset (ScriptableObject) is loaded once, as Unity keeps a loaded asset: what its
+            // first loader (the host) sets in it, every later load sees.
+            Object asset;
+            if (DataAssets.TryGetValue(path, out asset) && asset.GetType() == systemTypeInstance)
+                return asset;
             Object placeholder = (Object)Activator.CreateInstance(systemTypeInstance, true);
             placeholder.name = Path.GetFileName(path);
+            if (placeholder is ScriptableObject)
+                DataAssets[path] = placeholder;
             return placeholder;
         }
 

@@ -238,6 +238,24 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void TheBossCheckpointShowsItsFirstVictoryCardAndItsBattleStartsAfterTheBossTutorial()
+        {
+            Campaign.GetCheckpoint(0, 0).BattleEnded(true);
+            Campaign.GetCheckpoint(0, 1).BattleEnded(true);
+            var boss = Campaign.GetCheckpoint(0, 2);
+            var alert = TapCheckpoint(OpenWorldMap(), boss);
+            Assert.Equal(AlertStatus.Shown, alert.Status);
+            Assert.Equal(boss.Properties.FirstVictoryRewardCard, alert.GetComponentInChildren<WorldmapCardPresenter>().Card.BaseKey);
+
+            alert.OnBattleClicked();
+            TutorialTests.ReadAndTap<BossBattleTutorial>(TutorialController.BossBattleTutorialKey);
+            var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
+            Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));
+            Assert.Same(boss, battle.CheckPoint);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         /// <summary>
         /// Until the PvP loader's battle has started: its match-found and versus screens are timed
         /// by the wall clock.

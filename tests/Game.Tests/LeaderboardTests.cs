@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GameSparks;
 using GameSparks.Server;
+using IXBERO.AlertSystem;
 using MELROREN.Controller;
 using MELROREN.GameSparks;
 using MELROREN.Model;
@@ -97,6 +98,37 @@ namespace Game.Tests
             Assert.Same(Player.ActiveBattleDeck, rows[1].Deck);
             // Ann's row is the last of two, so the list scrolls to the bottom.
             Assert.Equal(0f, scrollRect.verticalNormalizedPosition);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheCommunityViewsBoardsAskAGuestToLogInAndRankThePlayersOnceLoggedIn()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
+            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
+            EnterAndWin("Bob", 2);
+            Forever.Authenticator.Logout();
+
+            // A guest's board around the player asks to log in; its button opens the log-in alert.
+            TabBarController.Instance.ShowView("SocialView");
+            EngineLoop.RunSeconds(1.0f);
+            Transform boards = NavigationController.Instance.GetViewOfType<ALDEFENViewController>().transform.Find("Leaderboards");
+            boards.Find("Tabs/AroundMeTab").GetComponent<Button>().onClick.Invoke();
+            GameObject prompt = boards.Find("AroundMe/pleaseLogInText").gameObject;
+            Assert.True(prompt.activeInHierarchy);
+            prompt.GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(AlertStatus.Shown, AlertController.Instance.GetAlert<ALDEFENLoginAlert>().Status);
+
+            // Logged in, the top board ranks the players.
+            EnterAndWin("Ann", 1);
+            Assert.False(prompt.activeInHierarchy);
+            boards.Find("Tabs/TopTab").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(0.5f);
+            LeaderboardEntryPresenter[] rows = boards.Find("Top").GetComponentsInChildren<LeaderboardEntryPresenter>();
+            Assert.Equal(new[] { "Bob", "Ann" }, rows.Select(r => r.PlayerName));
+            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
 using MELROREN;
+using MELROREN.Audio;
 using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.GameSparks;
@@ -12,7 +14,9 @@ using MELROREN.UI;
 using MELROREN.Webservice;
 using Services.Web;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -98,6 +102,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnlyTheShownTabIsLitWithNoBadgeUnsetAndEachPackSlotShowsOneState()
+        {
+            RootController.Instance.CardPackController.AddCardPackPromise(CardPackType.Silver, 1);
+            EngineLoop.RunSeconds(1.0f);
+            TabBarButton[] tabs = TabBarController.Instance.GetComponentsInChildren<TabBarButton>();
+            Assert.Equal(new[] { "CampaignButton" }, tabs.Where(tab => tab.transform.Find("activeGraphics").gameObject.activeSelf).Select(tab => tab.name));
+            Assert.DoesNotContain(tabs, tab => tab.transform.Find("badgeRoot").gameObject.activeSelf || tab.transform.Find("exclamationBadgeRoot").gameObject.activeSelf);
+            string[] states = { "EmptyActivator", "FilledActivator", "UnlockingActivator", "UnlockImmediatelyActivator", "ReadyToOpenActivator", "OutroAnimationActivator" };
+            Assert.Equal(new[] { "FilledActivator", "EmptyActivator", "EmptyActivator", "EmptyActivator" },
+                UnityEngine.Object.FindObjectsOfType<CardPackSlotPresenter>().Select(slot => states.Single(state => slot.transform.Find(state).gameObject.activeSelf)));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TurningSoundOrMusicOffInTheSettingsDisablesItsSourceAndOnEnablesItAgain()
+        {
+            NavigationController.Instance.GetViewOfType<CampaignViewController>().OnSettingsButtonClicked();
+            SettingsAlert settings = AlertController.Instance.GetAlert<SettingsAlert>();
+            Assert.True(EngineLoop.RunUntil(() => settings.Status == AlertStatus.Shown, 5.0f));
+            AudioSource sound = AudioPlayer.Instance.transform.Find("SoundSource").GetComponent<AudioSource>();
+            AudioSource music = AudioPlayer.Instance.transform.Find("MusicSource").GetComponent<AudioSource>();
+            Assert.True(sound.enabled);
+            Assert.True(music.isPlaying);
+            foreach (bool on in new[] { false, true })
+            {
+                settings.transform.Find("soundfxToggle").GetComponent<Toggle>().OnPointerClick(new PointerEventData(null));
+                settings.transform.Find("musicToggle").GetComponent<Toggle>().OnPointerClick(new PointerEventData(null));
+                EngineLoop.RunSeconds(0.1f);
+                Assert.Equal(on, sound.enabled);
+                Assert.Equal(on, music.enabled && music.isPlaying);
+            }
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void TheGiftIsOfferedOnTheCommunityTabAndItsPackLeavesThePlayerThere()
         {
             // The save the game started from records no version: the gift is due and offered at the start.
@@ -155,6 +194,8 @@ namespace Game.Tests
             TabBarController.Instance.ShowView("PvpView");
             TournamentRewardsAlert alert = AlertController.Instance.GetAlert<TournamentRewardsAlert>();
             Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Shown, 20.0f));
+            Assert.Equal(new[] { "500", "10", "3" }, new[] { "coinsField", "diamondsField", "victoryPointsField" }
+                .Select(field => alert.transform.Find(field + "/countUpField").GetComponent<Text>().text));
             long coins = player.Coins;
             alert.OnContinueClicked();
             TapThroughPack();
@@ -164,6 +205,9 @@ namespace Game.Tests
             Assert.IsType<PvpViewController>(NavigationController.Instance.CurrentView);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
             Assert.True(TabBarController.Instance.CanvasGroup.blocksRaycasts);
+            // The profile bar shows the tournament's elements in place of the level.
+            Assert.True(ProfileBarPresenter.Instance.transform.Find("trophiesAnimator").gameObject.activeSelf);
+            Assert.False(ProfileBarPresenter.Instance.transform.Find("levelField").gameObject.activeSelf);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

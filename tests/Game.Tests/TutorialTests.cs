@@ -81,7 +81,7 @@ namespace Game.Tests
         }
 
         /// <summary>The tutorial of the type starts with its text up; a tap ends it as finished.</summary>
-        private static void ReadAndTap<T>(string key) where T : TutorialBase
+        internal static void ReadAndTap<T>(string key) where T : TutorialBase
         {
             Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is T, 5.0f));
             EngineLoop.RunSeconds(0.2f);

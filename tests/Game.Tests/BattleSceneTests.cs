@@ -248,7 +248,7 @@ namespace Game.Tests
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal(boss.Properties.FirstVictoryRewardCard, alert.GetComponentInChildren<WorldmapCardPresenter>().Card.BaseKey);
 
-            alert.OnBattleClicked();
+            TestGame.Press(alert, "OnBattleClicked");
             TutorialTests.ReadAndTap<BossBattleTutorial>(TutorialController.BossBattleTutorialKey);
             var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
             Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));

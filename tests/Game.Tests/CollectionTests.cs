@@ -4,6 +4,7 @@ using System.Linq;
 using IXBERO.AlertSystem;
 using IXBERO.Storage;
 using MELROREN;
+using MELROREN.Battle;
 using MELROREN.Controller;
 using MELROREN.Model;
 using MELROREN.Tutorial;
@@ -189,6 +190,24 @@ namespace Game.Tests
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal("Level 2 reached!", Text(alert, "levelReachedText"));
             Assert.Equal("1070", Text(alert, "healthAnimator/countUpField"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void CardInfoExplainsAStatAndATraitWhenTapped()
+        {
+            StartInMain();
+            CardCollectionViewController view = OpenCardsTab();
+            CardInfoViewController info = OpenInfo(Deck(view).Single(card => card.Card.Name == "shieldbearer"), "infoButton");
+            TraitExplanationAlert explanation = AlertController.Instance.GetAlert<TraitExplanationAlert>();
+            TestGame.Press(info.CurrentPresenter, "ExplainDamage");
+            Assert.True(EngineLoop.RunUntil(() => explanation.Status == AlertStatus.Shown, 2.0f));
+            explanation.Hide();
+            Assert.True(EngineLoop.RunUntil(() => explanation.Status == AlertStatus.Hidden, 2.0f));
+
+            TraitIconPresenter icon = info.CurrentPresenter.GetComponentsInChildren<TraitIconPresenter>().First();
+            TestGame.Press(icon, icon.name);
+            Assert.True(EngineLoop.RunUntil(() => explanation.Status == AlertStatus.Shown, 2.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -100,12 +100,11 @@ namespace Host
             SetField(textPresenter, "animator", text.AddComponent<Animator>());
             Wire(textPresenter);
             text.AddComponent<TextAnimation>().text = textPresenter;
-            text.AddComponent<Button>();
-            text.AddComponent<ScreenClick>().presenter = presenter;
+            Join(text, presenter.OnScreenClicked);
             SetField(presenter, "text", textPresenter);
 
             Button click = Alerts.MakeButton("ClickOverlay", root.transform);
-            click.gameObject.AddComponent<ScreenClick>().presenter = presenter;
+            Join(click.gameObject, presenter.OnScreenClicked);
             click.gameObject.SetActive(false);
             SetField(presenter, "clickOverlay", click.gameObject);
             Wire(presenter);
@@ -121,17 +120,6 @@ namespace Host
             SetField(presenter, "positions", positions);
             SetField(presenter, "textPositions", textPositions);
             return presenter;
-        }
-
-        /// <summary>The button's click, as the prefab's persistent listener: the overlay's screen click.</summary>
-        private class ScreenClick : MonoBehaviour
-        {
-            public TutorialPresenter presenter;
-
-            private void Awake()
-            {
-                GetComponent<Button>().onClick.AddListener(presenter.OnScreenClicked);
-            }
         }
 
         /// <summary>

@@ -4,16 +4,15 @@ using System.Collections.Generic;
 using System.Text;
 using MELROREN.Controller;
 using MELROREN.Properties;
-using Services.Web;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace MELROREN.Webservice
 {
     /// <summary>
     /// Talks to the game's web service for this device's user, known by UserKey: uploads the
     /// player's stats and downloads the user properties, which it keeps in
-    /// WebController.LastUserPropsResponse. The service's address is the property webservice.url;
-    /// each request answers a frame later, on the main loop.
+    /// WebController.LastUserPropsResponse. The service's address is the property webservice.url.
     /// </summary>
     public class WebClient : MonoBehaviourSingleton<WebClient>
     {
@@ -25,8 +24,8 @@ namespace MELROREN.Webservice
         private const string UserPropsPathFormat = "players/{0}/props";
 
         /// <summary>
-        /// The answer to a request: Success only for an HTTP 200; Response is the body, or what
-        /// went wrong.
+        /// The answer to a request: Success unless it found no server or an HTTP error; Response is
+        /// the body, or what went wrong.
         /// </summary>
         public class Result
         {
@@ -65,7 +64,7 @@ namespace MELROREN.Webservice
         /// </summary>
         public void SendPlayerData(Dictionary<string, string> data, Action<Result> callback)
         {
-            StartCoroutine(Request("POST", string.Format(PlayerDataPathFormat, Uri.EscapeDataString(UserKey)), data, callback));
+            StartCoroutine(Request(string.Format(PlayerDataPathFormat, Uri.EscapeDataString(UserKey)), data, callback));
         }
 
         /// <summary>
@@ -75,7 +74,7 @@ namespace MELROREN.Webservice
         /// </summary>
         public void DownloadUserProps(Action<Result, Dictionary<string, string>> callback)
         {
-            StartCoroutine(Request("GET", string.Format(UserPropsPathFormat, Uri.EscapeDataString(UserKey)), null, result =>
+            StartCoroutine(Request(string.Format(UserPropsPathFormat, Uri.EscapeDataString(UserKey)), null, result =>
             {
                 Dictionary<string, string> props = null;
                 if (result.Success)
@@ -94,30 +93,25 @@ namespace MELROREN.Webservice
             }));
         }
 
-        private IEnumerator Request(string method, string path, Dictionary<string, string> form, Action<Result> callback)
+        /// <summary>Posts the form to the path, or gets the path when there is no form.</summary>
+        private IEnumerator Request(string path, Dictionary<string, string> form, Action<Result> callback)
         {
-            // Answers never come back within the frame that asked, as with a real connection.
-            yield return null;
+            string url = new BaseProperties("webservice").GetProperty<string>("url", string.Empty).TrimEnd('/') + "/" + path;
+            UnityWebRequest request = form == null ? UnityWebRequest.Get(url) : UnityWebRequest.Post(url, form);
+            yield return request.SendWebRequest();
 
             Result result;
-            string baseUrl = new BaseProperties("webservice").GetProperty<string>("url", null);
-            int status;
-            string body;
-            if (string.IsNullOrEmpty(baseUrl))
+            if (request.isNetworkError)
             {
-                result = new Result(false, "No web service address (webservice.url)");
+                result = new Result(false, request.error);
             }
-            else if (!WebServer.Send(method, baseUrl.TrimEnd('/') + "/" + path, form, out status, out body))
+            else if (request.isHttpError)
             {
-                result = new Result(false, "Cannot connect to " + baseUrl);
-            }
-            else if (status != WebServer.StatusOk)
-            {
-                result = new Result(false, string.Format("HTTP {0}: {1}", status, body));
+                result = new Result(false, string.Format("HTTP {0}: {1}", request.responseCode, request.downloadHandler.text));
             }
             else
             {
-                result = new Result(true, body);
+                result = new Result(true, request.downloadHandler.text);
             }
 
             if (callback != null)

@@ -1,10 +1,10 @@
 // Stand-in for the game's web service (the HTTP server of per-user data that
-// MELROREN.Webservice.WebClient calls) and for the network path to it: the server runs in-process
-// as "this machine" (127.0.0.1 or localhost), its state in memory. A request to any other host
-// finds no server.
+// MELROREN.Webservice.WebClient calls): the server runs in-process and listens on "this machine"
+// (127.0.0.1 or localhost, any port) for the engine's web requests, its state in memory.
 using System;
 using System.Collections.Generic;
 using System.Text;
+using UnityEngine.Networking;
 
 namespace Services.Web
 {
@@ -15,11 +15,11 @@ namespace Services.Web
     /// </summary>
     public static class WebServer
     {
-        public const int StatusOk = 200;
+        private const int StatusOk = 200;
 
-        public const int StatusBadRequest = 400;
+        private const int StatusBadRequest = 400;
 
-        public const int StatusNotFound = 404;
+        private const int StatusNotFound = 404;
 
         private static readonly Dictionary<string, Dictionary<string, string>> PlayerDataByUser =
             new Dictionary<string, Dictionary<string, string>>();
@@ -29,6 +29,13 @@ namespace Services.Web
 
         /// <summary>While false the server cannot be reached: no request is answered.</summary>
         public static bool Online { get; set; } = true;
+
+        /// <summary>The server answers the engine's web requests to this machine from now on.</summary>
+        public static void Listen()
+        {
+            UnityWebRequest.Listen("127.0.0.1", Answer);
+            UnityWebRequest.Listen("localhost", Answer);
+        }
 
         /// <summary>A fresh server: no player data or user properties, and online.</summary>
         public static void Reset()
@@ -53,16 +60,12 @@ namespace Services.Web
                 : new Dictionary<string, string>();
         }
 
-        /// <summary>
-        /// Sends one request. False when no server answers (offline, or the host is not this
-        /// machine); otherwise the HTTP status and body of the answer.
-        /// </summary>
-        public static bool Send(string method, string url, Dictionary<string, string> form, out int status, out string body)
+        /// <summary>Answers one request, a form's fields URL-encoded in its body; false while offline.</summary>
+        private static bool Answer(string method, Uri uri, string form, out long status, out string body)
         {
             status = 0;
             body = null;
-            Uri uri;
-            if (!Online || !Uri.TryCreate(url, UriKind.Absolute, out uri) || !IsThisMachine(uri))
+            if (!Online)
                 return false;
 
             string[] path = uri.AbsolutePath.Trim('/').Split('/');
@@ -76,15 +79,18 @@ namespace Services.Web
             string userKey = Uri.UnescapeDataString(path[1]);
             if (method == "POST" && path[2] == "data")
             {
-                if (form == null || form.Count == 0)
+                if (string.IsNullOrEmpty(form))
                 {
                     status = StatusBadRequest;
                     body = "No player data";
                     return true;
                 }
                 Dictionary<string, string> data = GetOrCreate(PlayerDataByUser, userKey);
-                foreach (KeyValuePair<string, string> field in form)
-                    data[field.Key] = field.Value;
+                foreach (string field in form.Split('&'))
+                {
+                    string[] pair = field.Split('=');
+                    data[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1]);
+                }
                 status = StatusOk;
                 body = "OK";
                 return true;
@@ -101,11 +107,6 @@ namespace Services.Web
             status = StatusNotFound;
             body = "No such resource: " + method + " " + uri.AbsolutePath;
             return true;
-        }
-
-        private static bool IsThisMachine(Uri uri)
-        {
-            return uri.Scheme == "http" && (uri.Host == "127.0.0.1" || uri.Host == "localhost");
         }
 
         private static Dictionary<string, string> GetOrCreate(Dictionary<string, Dictionary<string, string>> byUser, string userKey)

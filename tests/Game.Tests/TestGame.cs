@@ -6,6 +6,7 @@ using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Track;
 using MELROREN.Tutorial;
+using Services.Web;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -36,6 +37,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
             new GameObject("Tracking").AddComponent<Tracking>();
+            WebServer.Listen();
             RootController.Create();
         }
 

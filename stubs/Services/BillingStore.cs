@@ -1,15 +1,15 @@
 // Stand-in for the app store's billing service (the device store's in-app purchase plugin): there is
-// no store here. It lists the products it is asked about, with no price, and answers every purchase
-// unpaid, unless a test's own call has set the next purchase of a product to succeed.
+// no store here. It lists the products it is asked about, in US dollars but with no price, and answers
+// every purchase unpaid, unless a test's own call has set the next purchase of a product to succeed.
 using System;
 using System.Collections.Generic;
 
 namespace Billing
 {
-    /// <summary>A product as the store lists it; Price 0 and an empty CurrencyCode mean no price.</summary>
+    /// <summary>A product as the store lists it; Price 0 means no price.</summary>
     public sealed class BillingProduct
     {
-        public BillingProduct(string productId, string title, decimal price, string currencyCode)
+        internal BillingProduct(string productId, string title, decimal price, string currencyCode)
         {
             ProductId = productId;
             Title = title;
@@ -29,14 +29,11 @@ namespace Billing
     /// <summary>The store's answer to a purchase; OrderId is null when it was not paid.</summary>
     public sealed class BillingPurchase
     {
-        public BillingPurchase(string productId, bool paid, string orderId)
+        internal BillingPurchase(bool paid, string orderId)
         {
-            ProductId = productId;
             Paid = paid;
             OrderId = orderId;
         }
-
-        public string ProductId { get; private set; }
 
         public bool Paid { get; private set; }
 
@@ -47,13 +44,13 @@ namespace Billing
     {
         private static readonly List<string> PaidNextPurchases = new List<string>();
 
-        /// <summary>Answers at once with one product for each id asked about, titled by its id and without a price.</summary>
+        /// <summary>Answers at once with one product for each id asked about, titled by its id, in US dollars and without a price.</summary>
         public static void QueryProducts(IEnumerable<string> productIds, Action<BillingProduct[]> callback)
         {
             var products = new List<BillingProduct>();
             foreach (string productId in productIds)
             {
-                products.Add(new BillingProduct(productId, productId, 0m, string.Empty));
+                products.Add(new BillingProduct(productId, productId, 0m, "USD"));
             }
             callback(products.ToArray());
         }
@@ -63,11 +60,11 @@ namespace Billing
         {
             if (PaidNextPurchases.Remove(productId))
             {
-                callback(new BillingPurchase(productId, true, "STANDIN." + Guid.NewGuid().ToString("N")));
+                callback(new BillingPurchase(true, "STANDIN." + Guid.NewGuid().ToString("N")));
             }
             else
             {
-                callback(new BillingPurchase(productId, false, null));
+                callback(new BillingPurchase(false, null));
             }
         }
 

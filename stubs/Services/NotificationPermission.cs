@@ -1,5 +1,5 @@
 // Stand-in for the device's local-notification permission: there is no system prompt here, so a
-// request is only counted and answered as granted.
+// request is only counted.
 namespace Services.Notifications
 {
     public static class NotificationPermission
@@ -7,12 +7,9 @@ namespace Services.Notifications
         /// <summary>How many times the permission was asked for since the program began.</summary>
         public static int RequestCount { get; private set; }
 
-        public static bool Granted { get; private set; }
-
         public static void Request()
         {
             RequestCount++;
-            Granted = true;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace GameSparks.Api.Responses
 
     public class AuthenticationResponse : GSTypedResponse
     {
-        public AuthenticationResponse(GSData data) : base(data)
+        internal AuthenticationResponse(GSData data) : base(data)
         {
         }
 
@@ -37,7 +37,7 @@ namespace GameSparks.Api.Responses
 
     public class RegistrationResponse : GSTypedResponse
     {
-        public RegistrationResponse(GSData data) : base(data)
+        internal RegistrationResponse(GSData data) : base(data)
         {
         }
 
@@ -55,7 +55,7 @@ namespace GameSparks.Api.Responses
     /// <summary>A page of a leaderboard: its rows in rank order.</summary>
     public class LeaderboardDataResponse : GSTypedResponse
     {
-        public LeaderboardDataResponse(GSData data) : base(data)
+        internal LeaderboardDataResponse(GSData data) : base(data)
         {
         }
 
@@ -65,7 +65,7 @@ namespace GameSparks.Api.Responses
         /// </summary>
         public class _LeaderboardData : GSData
         {
-            public _LeaderboardData(IDictionary<string, object> data) : base(data)
+            internal _LeaderboardData(IDictionary<string, object> data) : base(data)
             {
             }
 
@@ -90,11 +90,6 @@ namespace GameSparks.Api.Responses
             }
         }
 
-        public string LeaderboardShortCode
-        {
-            get { return response.GetString("leaderboardShortCode"); }
-        }
-
         public IEnumerable<_LeaderboardData> Data
         {
             get { return Rows(response); }
@@ -116,13 +111,8 @@ namespace GameSparks.Api.Responses
     /// <summary>The page around the player's row, in rank order.</summary>
     public class AroundMeLeaderboardResponse : GSTypedResponse
     {
-        public AroundMeLeaderboardResponse(GSData data) : base(data)
+        internal AroundMeLeaderboardResponse(GSData data) : base(data)
         {
-        }
-
-        public string LeaderboardShortCode
-        {
-            get { return response.GetString("leaderboardShortCode"); }
         }
 
         public IEnumerable<LeaderboardDataResponse._LeaderboardData> Data

@@ -219,7 +219,7 @@ namespace GameSparks.Core
             return this;
         }
 
-        public GSRequestData AddBoolean(string key, bool value)
+        internal GSRequestData AddBoolean(string key, bool value)
         {
             BaseData[key] = value;
             return this;

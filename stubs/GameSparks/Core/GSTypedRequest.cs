@@ -55,9 +55,9 @@ namespace GameSparks.Core
     /// <summary>The server's answer: "error" holds what went wrong, "scriptData" what the server's script sent back.</summary>
     public class GSTypedResponse
     {
-        protected readonly GSData response;
+        internal readonly GSData response;
 
-        public GSTypedResponse(GSData response)
+        internal GSTypedResponse(GSData response)
         {
             this.response = response;
         }

@@ -42,7 +42,6 @@ namespace GameSparks.Server
                 return;
             ReportedBattles.Add(new CampaignBattle
             {
-                UserId = e.Player.UserId,
                 Territory = territory,
                 Checkpoint = checkpoint,
                 Won = won,
@@ -54,7 +53,6 @@ namespace GameSparks.Server
     /// <summary>One reported campaign battle; the deck maps card names to levels.</summary>
     public class CampaignBattle
     {
-        public string UserId;
         public long Territory;
         public long Checkpoint;
         public bool Won;

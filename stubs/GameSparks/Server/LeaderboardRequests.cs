@@ -85,7 +85,6 @@ namespace GameSparks.Server
             for (int i = start; i < rows.Count && i - start < entryCount; i++)
                 data.Add(rows[i].ToData());
             GSData response = new GSData();
-            response.BaseData["leaderboardShortCode"] = request.GetString("leaderboardShortCode");
             response.BaseData["data"] = data;
             return response;
         }

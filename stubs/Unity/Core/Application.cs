@@ -72,15 +72,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine.Assertions
-{
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition)
-                Debug.LogError("Assertion failed: " + message);
-        }
-    }
-}

@@ -158,13 +158,11 @@ namespace UnityEngine
     {
         private bool _allowSceneActivation = true;
 
-        public event Action<AsyncOperation> completed;
+        internal event Action<AsyncOperation> completed;
 
         public bool isDone { get; private set; }
 
         public float progress { get; internal set; }
-
-        public int priority { get; set; }
 
         public bool allowSceneActivation
         {

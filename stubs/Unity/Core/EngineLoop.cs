@@ -51,8 +51,6 @@ namespace UnityEngine
                     Send(b, "Update");
             }
             foreach (MonoBehaviour b in behaviours)
-                RunInvokes(b);
-            foreach (MonoBehaviour b in behaviours)
             {
                 foreach (Coroutine c in b.coroutines.ToArray())
                 {
@@ -162,14 +160,6 @@ namespace UnityEngine
             }
         }
 
-        internal static object Call(object target, string methodName)
-        {
-            MethodInfo method = Find(target.GetType(), methodName);
-            if (method == null)
-                throw new MissingMethodException(target.GetType().Name, methodName);
-            return method.Invoke(target, new object[0]);
-        }
-
         private static MethodInfo Find(Type type, string name)
         {
             KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
@@ -188,26 +178,6 @@ namespace UnityEngine
             }
             Methods[key] = method;
             return method;
-        }
-
-        private static void RunInvokes(MonoBehaviour b)
-        {
-            if (b.destroyed || !b.gameObject.activeInHierarchy)
-                return;
-            foreach (KeyValuePair<float, string> invoke in b.invokes.ToArray())
-            {
-                if (invoke.Key > Time.time)
-                    continue;
-                b.invokes.Remove(invoke);
-                try
-                {
-                    Call(b, invoke.Value);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Report(e.InnerException);
-                }
-            }
         }
     }
 }

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public string tag { get; set; } = "Untagged";
-
         public bool activeSelf
         {
             get { return _activeSelf; }
@@ -65,16 +63,6 @@ namespace UnityEngine
                 Transform parent = _transform.parent;
                 return parent == null || parent.gameObject.activeInHierarchy;
             }
-        }
-
-        public Scene scene
-        {
-            get { return new Scene(SceneManager.SceneOf(_transform.root.gameObject)); }
-        }
-
-        public bool CompareTag(string value)
-        {
-            return tag == value;
         }
 
         public void SetActive(bool value)
@@ -103,11 +91,8 @@ namespace UnityEngine
 
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                {
-                    if (required != null && GetComponent(required) == null)
-                        AddComponent(required);
-                }
+                if (GetComponent(require.required) == null)
+                    AddComponent(require.required);
             }
 
             Component component = (Component)Activator.CreateInstance(componentType, true);
@@ -138,7 +123,7 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
             CollectComponents(result, false, true);
@@ -158,7 +143,7 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public T GetComponentInParent<T>()
+        internal T GetComponentInParent<T>()
         {
             for (Transform t = _transform; t != null; t = t.parent)
             {
@@ -231,7 +216,6 @@ namespace UnityEngine
             GameObject clone = new GameObject(name, true);
             clone._activeSelf = _activeSelf;
             clone.layer = layer;
-            clone.tag = tag;
             map[this] = clone;
             if (_transform is RectTransform)
                 clone.ReplaceTransform(new RectTransform());

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: MonoBehaviour (messages by name, coroutines, Invoke), run by EngineLoop.
+// Stand-in for the Unity engine: MonoBehaviour (messages by name, coroutines), run by EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,8 +10,6 @@ namespace UnityEngine
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        internal readonly List<KeyValuePair<float, string>> invokes = new List<KeyValuePair<float, string>>();
-
         internal bool awoken;
 
         internal bool started;
@@ -19,13 +17,6 @@ namespace UnityEngine
         private bool _onEnableSent;
 
         private bool _destroySent;
-
-        public bool useGUILayout { get; set; }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -40,11 +31,6 @@ namespace UnityEngine
             coroutines.Add(coroutine);
             coroutine.Step();
             return coroutine;
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine((IEnumerator)EngineLoop.Call(this, methodName));
         }
 
         public void StopCoroutine(IEnumerator routine)
@@ -68,26 +54,6 @@ namespace UnityEngine
                 c.Stop();
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            invokes.Add(new KeyValuePair<float, string>(Time.time + time, methodName));
-        }
-
-        public void CancelInvoke()
-        {
-            invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invokes.RemoveAll(i => i.Value == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invokes.Exists(i => i.Value == methodName);
-        }
-
         /// <summary>Awake once, then OnEnable when enabled; called when the object becomes active.</summary>
         internal void Activate()
         {
@@ -108,10 +74,7 @@ namespace UnityEngine
         internal void Deactivate()
         {
             if (!gameObject.activeInHierarchy || destroyed)
-            {
                 StopAllCoroutines();
-                invokes.Clear();
-            }
             if (_onEnableSent)
             {
                 _onEnableSent = false;
@@ -122,7 +85,6 @@ namespace UnityEngine
         internal void SendDestroy()
         {
             StopAllCoroutines();
-            invokes.Clear();
             if (awoken && !_destroySent)
             {
                 _destroySent = true;

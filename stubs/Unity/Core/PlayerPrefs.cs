@@ -31,18 +31,6 @@ namespace UnityEngine
             Set(key, value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static float GetFloat(string key, float defaultValue = 0.0f)
-        {
-            float value;
-            string text;
-            return Values().TryGetValue(key, out text) && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             string text;
@@ -58,12 +46,6 @@ namespace UnityEngine
         {
             if (Values().Remove(key))
                 Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values().Clear();
-            Save();
         }
 
         public static void Save()

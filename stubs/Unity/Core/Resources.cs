@@ -67,11 +67,7 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() : this(string.Empty)
-        {
-        }
-
-        public TextAsset(string text)
+        internal TextAsset(string text)
         {
             this.text = text;
         }

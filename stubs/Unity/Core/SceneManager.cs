@@ -39,11 +39,6 @@ namespace UnityEngine.SceneManagement
             get { return _data != null && _data.isLoaded; }
         }
 
-        public int rootCount
-        {
-            get { return _data != null ? _data.roots.Count : 0; }
-        }
-
         public bool IsValid()
         {
             return _data != null;
@@ -54,26 +49,6 @@ namespace UnityEngine.SceneManagement
             if (!isLoaded)
                 throw new ArgumentException("The scene is not loaded.");
             return _data.roots.ToArray();
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Scene && ((Scene)other)._data == _data;
-        }
-
-        public override int GetHashCode()
-        {
-            return _data != null ? _data.GetHashCode() : 0;
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs._data == rhs._data;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs._data != rhs._data;
         }
     }
 
@@ -112,20 +87,6 @@ namespace UnityEngine.SceneManagement
         public static void RegisterScene(string sceneName, Action build)
         {
             Builders[sceneName] = build;
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(ActiveScene());
-        }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            Scene found = GetSceneByName(scene.name);
-            if (!found.isLoaded)
-                return false;
-            _active = Loaded.Find(s => s.name == scene.name);
-            return true;
         }
 
         public static Scene GetSceneAt(int index)

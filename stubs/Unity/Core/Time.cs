@@ -23,12 +23,7 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1.0f;
 
-        public static int frameCount { get; private set; }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)_unscaledTime; }
-        }
+        internal static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {

@@ -45,12 +45,6 @@ namespace UnityEngine
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value.x, value.y, value.z); }
-        }
-
         public Vector3 localEulerAngles
         {
             get { return localRotation.eulerAngles; }
@@ -72,7 +66,7 @@ namespace UnityEngine
             return InverseTransformVector(point - position);
         }
 
-        public Vector3 TransformVector(Vector3 vector)
+        internal Vector3 TransformVector(Vector3 vector)
         {
             Vector3 v = localRotation * Vector3.Scale(localScale, vector);
             return _parent == null ? v : _parent.TransformVector(v);
@@ -147,16 +141,6 @@ namespace UnityEngine
         public void SetAsLastSibling()
         {
             SetSiblingIndex(int.MaxValue);
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-            {
-                if (t == other)
-                    return true;
-            }
-            return false;
         }
 
         /// <summary>A name, or a path of names separated by '/', below this transform.</summary>

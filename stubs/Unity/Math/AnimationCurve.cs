@@ -6,15 +6,15 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        Keyframe[] m_Keys;
+        private Keyframe[] _keys = new Keyframe[0];
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public AnimationCurve() { m_Keys = new Keyframe[0]; }
+        private AnimationCurve() { }
+        private AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         // Copies in both directions, like Unity; keys are kept sorted by time.
         public Keyframe[] keys
         {
-            get { return (Keyframe[])m_Keys.Clone(); }
+            get { return (Keyframe[])_keys.Clone(); }
             set
             {
                 Keyframe[] copy = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
@@ -26,27 +26,27 @@ namespace UnityEngine
                     while (j >= 0 && copy[j].time > k.time) { copy[j + 1] = copy[j]; j--; }
                     copy[j + 1] = k;
                 }
-                m_Keys = copy;
+                _keys = copy;
             }
         }
 
-        public int length { get { return m_Keys.Length; } }
+        public int length { get { return _keys.Length; } }
 
         // Outside the keys' time range the curve holds the first/last value (Unity's default clamp).
         public float Evaluate(float time)
         {
-            int n = m_Keys.Length;
+            int n = _keys.Length;
             if (n == 0) return 0f;
-            if (n == 1 || time <= m_Keys[0].time) return m_Keys[0].value;
-            if (time >= m_Keys[n - 1].time) return m_Keys[n - 1].value;
+            if (n == 1 || time <= _keys[0].time) return _keys[0].value;
+            if (time >= _keys[n - 1].time) return _keys[n - 1].value;
 
             int lo = 0, hi = n - 1;
             while (hi - lo > 1)
             {
                 int mid = (lo + hi) / 2;
-                if (m_Keys[mid].time <= time) lo = mid; else hi = mid;
+                if (_keys[mid].time <= time) lo = mid; else hi = mid;
             }
-            Keyframe k0 = m_Keys[lo], k1 = m_Keys[hi];
+            Keyframe k0 = _keys[lo], k1 = _keys[hi];
 
             float dt = k1.time - k0.time;
             if (dt <= 0f) return k1.value;

@@ -6,24 +6,22 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        Vector3 m_Center;
-        Vector3 m_Extents;
+        private readonly Vector3 _center;
+        private readonly Vector3 _extents;
 
-        public Bounds(Vector3 center, Vector3 size)
+        internal Bounds(Vector3 center, Vector3 size)
         {
-            m_Center = center;
-            m_Extents = size * 0.5f;
+            _center = center;
+            _extents = size * 0.5f;
         }
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-        public Vector3 min { get { return m_Center - m_Extents; } }
-        public Vector3 max { get { return m_Center + m_Extents; } }
+        public Vector3 size { get { return _extents * 2f; } }
+        public Vector3 min { get { return _center - _extents; } }
+        public Vector3 max { get { return _center + _extents; } }
 
         public override string ToString()
         {
-            return "Center: " + m_Center + ", Extents: " + m_Extents;
+            return "Center: " + _center + ", Extents: " + _extents;
         }
     }
 }

@@ -6,23 +6,23 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        float m_Time;
-        float m_Value;
-        float m_InTangent;
-        float m_OutTangent;
+        private float _time;
+        private float _value;
+        private float _inTangent;
+        private float _outTangent;
 
-        public Keyframe(float time, float value)
+        internal Keyframe(float time, float value)
         {
-            m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f;
+            _time = time; _value = value; _inTangent = 0f; _outTangent = 0f;
         }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
+        internal Keyframe(float time, float value, float inTangent, float outTangent)
         {
-            m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
+            _time = time; _value = value; _inTangent = inTangent; _outTangent = outTangent;
         }
 
-        public float time { get { return m_Time; } set { m_Time = value; } }
-        public float value { get { return m_Value; } set { m_Value = value; } }
-        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+        public float time { get { return _time; } set { _time = value; } }
+        public float value { get { return _value; } set { _value = value; } }
+        internal float inTangent { get { return _inTangent; } set { _inTangent = value; } }
+        internal float outTangent { get { return _outTangent; } set { _outTangent = value; } }
     }
 }

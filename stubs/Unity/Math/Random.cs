@@ -12,7 +12,7 @@ namespace UnityEngine
         }
 
         // A float in [0, 1], both ends inclusive.
-        public static float value
+        private static float value
         {
             get { lock (s_Lock) { return s_Rng.Next(0, 16777217) / 16777216f; } }
         }

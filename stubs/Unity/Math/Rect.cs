@@ -7,18 +7,18 @@ namespace UnityEngine
     [Serializable]
     public struct Rect : IEquatable<Rect>
     {
-        float m_XMin;
-        float m_YMin;
-        float m_Width;
-        float m_Height;
+        private float _x;
+        private float _y;
+        private float _width;
+        private float _height;
 
         public Rect(float x, float y, float width, float height)
         {
-            m_XMin = x; m_YMin = y; m_Width = width; m_Height = height;
+            _x = x; _y = y; _width = width; _height = height;
         }
         public Rect(Vector2 position, Vector2 size)
         {
-            m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y;
+            _x = position.x; _y = position.y; _width = size.x; _height = size.y;
         }
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
@@ -26,47 +26,47 @@ namespace UnityEngine
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         }
 
-        public float x { get { return m_XMin; } set { m_XMin = value; } }
-        public float y { get { return m_YMin; } set { m_YMin = value; } }
-        public float width { get { return m_Width; } set { m_Width = value; } }
-        public float height { get { return m_Height; } set { m_Height = value; } }
+        public float x { get { return _x; } set { _x = value; } }
+        public float y { get { return _y; } set { _y = value; } }
+        public float width { get { return _width; } set { _width = value; } }
+        public float height { get { return _height; } set { _height = value; } }
 
         public Vector2 position
         {
-            get { return new Vector2(m_XMin, m_YMin); }
-            set { m_XMin = value.x; m_YMin = value.y; }
+            get { return new Vector2(_x, _y); }
+            set { _x = value.x; _y = value.y; }
         }
         public Vector2 size
         {
-            get { return new Vector2(m_Width, m_Height); }
-            set { m_Width = value.x; m_Height = value.y; }
+            get { return new Vector2(_width, _height); }
+            set { _width = value.x; _height = value.y; }
         }
         public Vector2 center
         {
-            get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+            get { return new Vector2(_x + _width / 2f, _y + _height / 2f); }
+            set { _x = value.x - _width / 2f; _y = value.y - _height / 2f; }
         }
 
         // Setting a min/max edge moves that edge only; the opposite edge stays put.
         public float xMin
         {
-            get { return m_XMin; }
-            set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
+            get { return _x; }
+            set { float oldXMax = xMax; _x = value; _width = oldXMax - _x; }
         }
         public float yMin
         {
-            get { return m_YMin; }
-            set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; }
+            get { return _y; }
+            set { float oldYMax = yMax; _y = value; _height = oldYMax - _y; }
         }
         public float xMax
         {
-            get { return m_Width + m_XMin; }
-            set { m_Width = value - m_XMin; }
+            get { return _width + _x; }
+            set { _width = value - _x; }
         }
         public float yMax
         {
-            get { return m_Height + m_YMin; }
-            set { m_Height = value - m_YMin; }
+            get { return _height + _y; }
+            set { _height = value - _y; }
         }
         public Vector2 min
         {
@@ -79,14 +79,9 @@ namespace UnityEngine
             set { xMax = value.x; yMax = value.y; }
         }
 
-        // Min edges inclusive, max edges exclusive, as in Unity.
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
         public static bool operator ==(Rect lhs, Rect rhs)
         {
-            return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;
+            return lhs._x == rhs._x && lhs._y == rhs._y && lhs._width == rhs._width && lhs._height == rhs._height;
         }
         public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
 
@@ -94,7 +89,7 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Rect && this == (Rect)other; }
         public override int GetHashCode()
         {
-            return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1);
+            return _x.GetHashCode() ^ (_width.GetHashCode() << 2) ^ (_y.GetHashCode() >> 2) ^ (_height.GetHashCode() >> 1);
         }
 
         public override string ToString()

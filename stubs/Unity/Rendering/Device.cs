@@ -1,28 +1,18 @@
 // Stand-in for the Unity engine: Screen, Input and SystemInfo with the fixed values of a headless phone (no sensors, no touches).
-using System;
-
 namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width { get; private set; } = 1080;
-        public static int height { get; private set; } = 1920;
+        public static int width { get { return 1080; } }
+        internal static int height { get { return 1920; } }
         public static float dpi { get { return 326; } }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
     }
 
     public sealed class Gyroscope
     {
         internal Gyroscope() { }
 
-        public bool enabled { get; set; }
         public Vector3 rotationRate { get { return Vector3.zero; } }
-        public Quaternion attitude { get { return Quaternion.identity; } }
     }
 
     public static class Input
@@ -35,10 +25,6 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        private static readonly string s_DeviceUniqueIdentifier = Guid.NewGuid().ToString("N");
-
         public static string deviceModel { get { return "Headless"; } }
-        public static string deviceUniqueIdentifier { get { return s_DeviceUniqueIdentifier; } }
-        public static string operatingSystem { get { return "Headless"; } }
     }
 }

@@ -14,28 +14,11 @@ namespace UnityEngine
         public static void BeginGroup(Rect position) { }
         public static void EndGroup() { }
         public static void Box(Rect position, string text) { }
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-    }
-
-    public sealed class GUIStyleState
-    {
-        public Color textColor { get; set; } = Color.black;
     }
 
     public sealed class GUIStyle
     {
-        public GUIStyle() { }
-
-        public GUIStyle(GUIStyle other)
-        {
-            fontSize = other.fontSize;
-            alignment = other.alignment;
-            normal = new GUIStyleState { textColor = other.normal.textColor };
-        }
-
         public int fontSize { get; set; }
-        public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Renderer, MeshRenderer, SpriteRenderer and TrailRenderer (hold materials and settings; draw nothing).
+// Stand-in for the Unity engine: Renderer, MeshRenderer and TrailRenderer (hold materials and settings; draw nothing).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,8 +10,6 @@ namespace UnityEngine
         private readonly HashSet<Material> m_Owned = new HashSet<Material>();
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         public Material sharedMaterial
         {
@@ -63,19 +61,9 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public sealed class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
-
     public sealed class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5;
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
-
-        // No trail points are kept, so there is nothing to clear.
-        public void Clear() { }
     }
 }

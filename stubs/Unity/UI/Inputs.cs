@@ -12,20 +12,20 @@ namespace UnityEngine.UI
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
-        [SerializeField] private string m_Text = string.Empty;
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] private string _text = string.Empty;
+        [SerializeField] private OnChangeEvent _onValueChanged = new OnChangeEvent();
 
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } }
+        public OnChangeEvent onValueChanged { get { return _onValueChanged; } }
 
         public string text
         {
-            get { return m_Text; }
+            get { return _text; }
             set
             {
-                if (m_Text == (value ?? string.Empty))
+                if (_text == (value ?? string.Empty))
                     return;
-                m_Text = value ?? string.Empty;
-                m_OnValueChanged.Invoke(m_Text);
+                _text = value ?? string.Empty;
+                _onValueChanged.Invoke(_text);
             }
         }
     }
@@ -47,13 +47,13 @@ namespace UnityEngine.EventSystems
             public TriggerEvent callback = new TriggerEvent();
         }
 
-        [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
+        [SerializeField] private List<Entry> _triggers = new List<Entry>();
 
-        public List<Entry> triggers { get { return m_Delegates; } }
+        public List<Entry> triggers { get { return _triggers; } }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            foreach (Entry entry in m_Delegates)
+            foreach (Entry entry in _triggers)
             {
                 if (entry.eventID == EventTriggerType.PointerClick)
                     entry.callback.Invoke(eventData);

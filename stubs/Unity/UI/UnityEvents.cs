@@ -10,25 +10,40 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
     {
         // Run-time listeners are not serialized, so Instantiate does not copy them (readonly: the copier skips it).
-        [NonSerialized] private readonly List<Delegate> m_Calls = new List<Delegate>();
+        [NonSerialized] private readonly List<Delegate> _listeners = new List<Delegate>();
 
         // Persistent listeners are serialized: a clone calls the method on its own copy of the target.
-        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+        [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
+
+        public void RemoveAllListeners()
+        {
+            _listeners.Clear();
+        }
+
+        internal void Add(Delegate call)
+        {
+            if (call != null)
+                _listeners.Add(call);
+        }
+
+        // Removes every registration of the same target and method.
+        internal void Remove(Delegate call)
+        {
+            _listeners.RemoveAll(c => c.Equals(call));
+        }
 
         // The argument, if given, is an object the asset passes to the method on every call.
-        internal void AddPersistentCall(Delegate call, Object argument = null)
+        internal void AddPersistent(Delegate call, Object argument = null)
         {
             Object target = call.Target as Object;
             if (target == null)
                 throw new ArgumentException("A persistent listener's target must be a UnityEngine.Object: " + call.Method.Name);
-            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name, m_Argument = argument });
+            _persistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, argument = argument });
         }
 
         private static UnityAction Bind<T>(UnityAction<T> call, T argument)
@@ -36,44 +51,26 @@ namespace UnityEngine.Events
             return () => call(argument);
         }
 
-        protected void AddCall(Delegate call)
-        {
-            if (call != null)
-                m_Calls.Add(call);
-        }
-
-        // Like Unity, removes every registration of the same target and method.
-        protected void RemoveCall(Delegate call)
-        {
-            if (call != null)
-                m_Calls.RemoveAll(c => c.Equals(call));
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
-        }
-
         // The persistent listeners whose target is not destroyed, then those added at run time; a listener
         // added or removed during Invoke takes effect on the next Invoke.
-        protected Delegate[] Calls(Type delegateType)
+        internal Delegate[] Listeners(Type delegateType)
         {
             List<Delegate> calls = new List<Delegate>();
-            foreach (PersistentCall call in m_PersistentCalls)
+            foreach (PersistentCall call in _persistentCalls)
             {
-                if (call.m_Target == null)
+                if (call.target == null)
                     continue;
-                if ((object)call.m_Argument == null)
+                if ((object)call.argument == null)
                 {
-                    calls.Add(Delegate.CreateDelegate(delegateType, call.m_Target, call.m_MethodName));
+                    calls.Add(Delegate.CreateDelegate(delegateType, call.target, call.methodName));
                     continue;
                 }
-                Type argumentType = call.m_Argument.GetType();
-                Delegate method = Delegate.CreateDelegate(typeof(UnityAction<>).MakeGenericType(argumentType), call.m_Target, call.m_MethodName);
+                Type argumentType = call.argument.GetType();
+                Delegate method = Delegate.CreateDelegate(typeof(UnityAction<>).MakeGenericType(argumentType), call.target, call.methodName);
                 MethodInfo bind = typeof(UnityEventBase).GetMethod("Bind", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(argumentType);
-                calls.Add((Delegate)bind.Invoke(null, new object[] { method, call.m_Argument }));
+                calls.Add((Delegate)bind.Invoke(null, new object[] { method, call.argument }));
             }
-            calls.AddRange(m_Calls);
+            calls.AddRange(_listeners);
             return calls.ToArray();
         }
     }
@@ -81,48 +78,34 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
+        public void AddListener(UnityAction call) { Add(call); }
 
         public void Invoke()
         {
-            foreach (Delegate d in Calls(typeof(UnityAction)))
-                ((UnityAction)d)();
+            foreach (UnityAction call in Listeners(typeof(UnityAction)))
+                call();
         }
     }
 
     [Serializable]
     public abstract class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
+        public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate d in Calls(typeof(UnityAction<T0>)))
-                ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in Calls(typeof(UnityAction<T0, T1>)))
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
+            foreach (UnityAction<T0> call in Listeners(typeof(UnityAction<T0>)))
+                call(arg0);
         }
     }
 
     [Serializable]
     internal class PersistentCall
     {
-        public Object m_Target;
-        public string m_MethodName;
-        public Object m_Argument;
+        public Object target;
+        public string methodName;
+        public Object argument;
     }
 }
 
@@ -133,17 +116,17 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
         {
-            unityEvent.AddPersistentCall(call);
+            unityEvent.AddPersistent(call);
         }
 
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
         {
-            unityEvent.AddPersistentCall(call);
+            unityEvent.AddPersistent(call);
         }
 
         public static void AddObjectPersistentListener<T>(UnityEvent unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
         {
-            unityEvent.AddPersistentCall(call, argument);
+            unityEvent.AddPersistent(call, argument);
         }
     }
 }

@@ -1,4 +1,4 @@
-using Services.Notifications;
+using UnityEngine.iOS;
 
 namespace MELROREN
 {
@@ -9,7 +9,7 @@ namespace MELROREN
     {
         public void AskForPermissions()
         {
-            NotificationPermission.Request();
+            NotificationServices.RegisterForNotifications(NotificationType.Alert | NotificationType.Badge | NotificationType.Sound);
         }
     }
 }

@@ -7,7 +7,7 @@ using MELROREN.Controller;
 using MELROREN.EndOfBattle;
 using MELROREN.Model;
 using MELROREN.Tutorial;
-using Services.Notifications;
+using UnityEngine.iOS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -83,10 +83,10 @@ namespace Game.Tests
             Assert.True(TutorialTests.PlayUntil(() => battle.IsEnded, 400.0f));
             Assert.True(EngineLoop.RunUntil(() => CampaignEvents.Battles.Count == 2, 1.0f));
             Assert.True(CampaignEvents.Battles[1].Won);
-            int asked = NotificationPermission.RequestCount;
             Assert.True(EngineLoop.RunUntil(() => battle.GetComponentInChildren<VictoryScreenPresenter>() != null, 5.0f));
+            Assert.Equal(NotificationType.None, NotificationServices.enabledNotificationTypes);
             TestGame.Press(battle.GetComponentInChildren<VictoryScreenPresenter>(), "OnContinueButtonClicked");
-            Assert.Equal(asked + 1, NotificationPermission.RequestCount);
+            Assert.Equal(NotificationType.Alert | NotificationType.Badge | NotificationType.Sound, NotificationServices.enabledNotificationTypes);
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 30.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }

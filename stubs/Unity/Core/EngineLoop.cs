@@ -114,6 +114,7 @@ namespace UnityEngine
             Exceptions.Clear();
             QuitRequested = false;
             Time.Reset();
+            iOS.NotificationServices.Reset();
         }
 
         internal static void Register(MonoBehaviour behaviour)

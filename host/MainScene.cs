@@ -154,7 +154,7 @@ namespace Host
             PackSummaryPresenter summary = view.GetComponentInChildren<PackSummaryPresenter>(true);
             SetField(summary, "cardSummaryCardPrefab", Prefab<PackCardSummaryPresenter>(summary, "SummaryCard"));
             Join(view, view.OnPackClicked);
-            Join(summary, view.OnContinueClicked);
+            Join(GetField<Button>(summary, "continueButton").gameObject, view.OnContinueClicked);
             return view;
         }
     }

@@ -58,7 +58,9 @@ namespace Game.Tests
                 Assert.Equal(pack.Effects.OrderBy(effect => effect.Type == EffectTypes.Card ? 0 : 1), shown);
                 Assert.Equal(pack.Effects.Count(), view.GetComponentsInChildren<PackCardSummaryPresenter>().Length);
 
-                TestGame.Press(view, "OnContinueClicked");
+                // Continue is locked for a moment after the summary shows.
+                EngineLoop.RunSeconds(1.0f);
+                TestGame.Press(view, "continueButton");
                 EngineLoop.RunSeconds(3.0f);
                 Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
             }

@@ -61,7 +61,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() =>
             {
                 TestGame.Press(view, "OnPackClicked");
-                TestGame.Press(view, "OnContinueClicked");
+                TestGame.Press(view, "continueButton");
                 return view.ViewStatus == ViewStatus.Hidden;
             }, 30.0f));
             EngineLoop.RunSeconds(1.0f);

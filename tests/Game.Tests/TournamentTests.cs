@@ -62,7 +62,7 @@ namespace Game.Tests
                     if (packView != null)
                     {
                         TestGame.Press(packView, "OnPackClicked");
-                        TestGame.Press(packView, "OnContinueClicked");
+                        TestGame.Press(packView, "continueButton");
                     }
                 }
                 Assert.True(chest.WasOpened);

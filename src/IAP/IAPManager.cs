@@ -2,23 +2,32 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Billing;
 using MELROREN.SceneLoading;
 using UnityEngine;
+using UnityEngine.Purchasing;
 
 namespace MELROREN.IAP
 {
     /// <summary>
-    /// The game's link to the app store's billing. The store is asked about the products named by
-    /// the default pricepoints, and a product the store gives no price keeps its default one. A
+    /// The game's link to the app store's billing, through Unity's in-app purchasing. The store is
+    /// set up, on the first list asked for, with the products named by the default pricepoints, and
+    /// a product the store gives no price keeps its default one. A
     /// paid purchase is recorded in IAPPurchaseDatabase before it is reported, so it is given even
     /// if the app stops before the shop gives it.
     /// </summary>
-    public class IAPManager : MonoBehaviourSingleton<IAPManager>
+    public class IAPManager : MonoBehaviourSingleton<IAPManager>, IStoreListener
     {
         private static readonly Regex PriceNumber = new Regex(@"\d+(?:[.,]\d+)?");
 
         private Dictionary<string, string> _defaultPricepoints = new Dictionary<string, string>();
+
+        private IStoreController _store;
+
+        /// <summary>Lists asked for while the store is being set up.</summary>
+        private readonly List<Action<StoreProduct[]>> _listsWaiting = new List<Action<StoreProduct[]>>();
+
+        /// <summary>Product id to the answer of its purchase in progress, given the order id or null.</summary>
+        private readonly Dictionary<string, Action<string>> _purchases = new Dictionary<string, Action<string>>();
 
         /// <summary>
         /// The instance, made on first use and kept across scene loads. RootController's
@@ -59,42 +68,122 @@ namespace MELROREN.IAP
                 return;
             }
 
-            BillingStore.QueryProducts(_defaultPricepoints.Keys, products =>
+            if (_store != null)
             {
-                var storeProducts = new List<StoreProduct>();
-                foreach (BillingProduct product in products)
-                {
-                    storeProducts.Add(ToStoreProduct(product));
-                }
-                callback(storeProducts.ToArray());
-            });
+                callback(ListProducts());
+                return;
+            }
+
+            _listsWaiting.Add(callback);
+            if (_listsWaiting.Count > 1)
+                return; // The store is being set up already.
+
+            ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+            foreach (string productId in _defaultPricepoints.Keys)
+            {
+                builder.AddProduct(productId, ProductType.Consumable);
+            }
+            UnityPurchasing.Initialize(this, builder);
         }
 
         public void PurchaseProduct(StoreProduct product, Action<PurchaseResult> callback)
         {
-            BillingStore.Purchase(product.Identifier, purchase =>
+            Action<string> answer = orderId =>
             {
-                if (!purchase.Paid || string.IsNullOrEmpty(purchase.OrderId))
+                if (string.IsNullOrEmpty(orderId))
                 {
                     Debug.LogWarningFormat("[IAPManager] The store did not sell {0}.", product.Identifier);
                     callback(new PurchaseResult(false, null, product));
                     return;
                 }
+                callback(new PurchaseResult(true, orderId, product));
+            };
 
-                IAPPurchaseDatabase.AddPurchase(purchase.OrderId, product.Identifier);
-                callback(new PurchaseResult(true, purchase.OrderId, product));
-            });
+            Product storeProduct = _store == null ? null : _store.products.WithID(product.Identifier);
+            if (storeProduct == null)
+            {
+                answer(null);
+                return;
+            }
+            _purchases[product.Identifier] = answer;
+            _store.InitiatePurchase(storeProduct);
         }
 
-        private StoreProduct ToStoreProduct(BillingProduct product)
+        void IStoreListener.OnInitialized(IStoreController controller, IExtensionProvider extensions)
         {
-            decimal price = product.Price;
+            _store = controller;
+            AnswerListsWaiting(ListProducts());
+        }
+
+        void IStoreListener.OnInitializeFailed(InitializationFailureReason error)
+        {
+            Debug.LogWarningFormat("[IAPManager] The store could not be set up: {0}.", error);
+            AnswerListsWaiting(new StoreProduct[0]);
+        }
+
+        PurchaseProcessingResult IStoreListener.ProcessPurchase(PurchaseEventArgs e)
+        {
+            Product product = e.purchasedProduct;
+            if (!string.IsNullOrEmpty(product.transactionID))
+            {
+                IAPPurchaseDatabase.AddPurchase(product.transactionID, product.definition.id);
+            }
+            AnswerPurchase(product, product.transactionID);
+            return PurchaseProcessingResult.Complete;
+        }
+
+        void IStoreListener.OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+        {
+            Debug.LogWarningFormat("[IAPManager] The purchase of {0} failed: {1}.", product.definition.id, reason);
+            AnswerPurchase(product, null);
+        }
+
+        private void AnswerListsWaiting(StoreProduct[] products)
+        {
+            Action<StoreProduct[]>[] callbacks = _listsWaiting.ToArray();
+            _listsWaiting.Clear();
+            foreach (Action<StoreProduct[]> callback in callbacks)
+            {
+                callback(products);
+            }
+        }
+
+        private void AnswerPurchase(Product product, string orderId)
+        {
+            Action<string> answer;
+            if (_purchases.TryGetValue(product.definition.id, out answer))
+            {
+                _purchases.Remove(product.definition.id);
+                answer(orderId);
+            }
+        }
+
+        /// <summary>
+        /// The store's products, one for each pricepoint product it was set up with.
+        /// </summary>
+        private StoreProduct[] ListProducts()
+        {
+            var storeProducts = new List<StoreProduct>();
+            foreach (string productId in _defaultPricepoints.Keys)
+            {
+                Product product = _store.products.WithID(productId);
+                if (product != null)
+                {
+                    storeProducts.Add(ToStoreProduct(product));
+                }
+            }
+            return storeProducts.ToArray();
+        }
+
+        private StoreProduct ToStoreProduct(Product product)
+        {
+            decimal price = product.metadata.localizedPrice;
             string defaultPrice;
-            if (price <= 0 && _defaultPricepoints.TryGetValue(product.ProductId, out defaultPrice))
+            if (price <= 0 && _defaultPricepoints.TryGetValue(product.definition.id, out defaultPrice))
             {
                 price = ReadPrice(defaultPrice);
             }
-            return new StoreProduct(product.ProductId, product.Title, price, product.CurrencyCode);
+            return new StoreProduct(product.definition.id, product.metadata.localizedTitle, price, product.metadata.isoCurrencyCode);
         }
 
         /// <summary>

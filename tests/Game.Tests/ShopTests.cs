@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Billing;
 using IXBERO.AlertSystem;
 using MELROREN;
 using MELROREN.CardPacks;
@@ -14,6 +13,7 @@ using MELROREN.UI;
 using MELROREN.UI.Shop;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -214,7 +214,7 @@ namespace Game.Tests
             Assert.Equal(20, Player.Diamonds);
             Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
 
-            BillingStore.SucceedNextPurchaseForTest(DiamondsProduct);
+            UnityPurchasing.SucceedNextPurchaseForTest(DiamondsProduct);
             TestGame.Press(diamonds, "OnBuyClicked");
             Answer("You bought " + DiamondsProduct + ".", "OK");
             Assert.Equal(120, Player.Diamonds);

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using MELROREN;
 using MELROREN.UI;
 using MELROREN.UI.TabSystem;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Scenes;
@@ -31,7 +32,7 @@ namespace Host
             {
                 Button button = Alerts.MakeButton(board.name + "Tab", tabs.transform);
                 TabButtonView tab = Wire(button.gameObject.AddComponent<TabButtonView>());
-                button.onClick.AddListener(() => tabView.OnTabButtonClicked(tab));
+                UnityEventTools.AddObjectPersistentListener<TabButtonView>(button.onClick, tabView.OnTabButtonClicked, tab);
                 buttons.Add(tab);
             }
             SetField(tabView, "defaultTab", buttons[0]);
@@ -54,7 +55,7 @@ namespace Host
             Wire(board);
             LogInLeaderboardView logIn = board as LogInLeaderboardView;
             if (logIn != null)
-                Alerts.MakeButton("LogInButton", ((GameObject)GetField(logIn, "pleaseLogInText")).transform).onClick.AddListener(logIn.OnLoginClicked);
+                Join(Alerts.MakeButton("LogInButton", GetField<GameObject>(logIn, "pleaseLogInText").transform).gameObject, logIn.OnLoginClicked);
             return board;
         }
 

@@ -75,7 +75,7 @@ namespace Host
             SetField(feedView, "loggedOutNotice", loggedOut);
             // A line's donate button, and the button that asks for cards.
             Alerts.MakeButton("Donate", template.transform);
-            Alerts.MakeButton("Request", feed.transform).onClick.AddListener(feedView.OnRequestClicked);
+            Join(Alerts.MakeButton("Request", feed.transform).gameObject, feedView.OnRequestClicked);
 
             MainSceneEntryPoint entryPoint = new GameObject("MainSceneEntryPoint").AddComponent<MainSceneEntryPoint>();
             SetField(entryPoint, "defaultView", "CampaignView");
@@ -135,7 +135,7 @@ namespace Host
         private static TabBarButton Tab(GameObject parent, string name, TabBarController tabBar)
         {
             TabBarButton tab = Add<TabBarButton>(parent, name);
-            tab.GetComponentInChildren<Button>().onClick.AddListener(() => tabBar.OnButtonClicked(tab));
+            UnityEventTools.AddObjectPersistentListener<TabBarButton>(tab.GetComponentInChildren<Button>().onClick, tabBar.OnButtonClicked, tab);
             return tab;
         }
 

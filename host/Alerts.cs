@@ -124,7 +124,6 @@ namespace Host
             Join(pause, pause.OnCloseButtonClick);
         }
 
-
         /// <summary>
         /// What the root's alert prefabs hold beyond what wiring gives them: the boss checkpoint's
         /// first-victory card with its name, the texts of the tournament rewards' counters and the
@@ -132,11 +131,11 @@ namespace Host
         /// </summary>
         private static void AddParts(AlertController root)
         {
-            GameObject bossReward = (GameObject)Scenes.GetField(root.GetComponentInChildren<CheckpointAlert>(true), "bossReward");
-            Scenes.Child(bossReward, "CardName").AddComponent<Text>();
-            Scenes.Add<WorldmapCardPresenter>(bossReward, "Card");
+            GameObject bossReward = GetField<GameObject>(root.GetComponentInChildren<CheckpointAlert>(true), "bossReward");
+            Child(bossReward, "CardName").AddComponent<Text>();
+            Add<WorldmapCardPresenter>(bossReward, "Card");
             TournamentTab.CounterTexts(root.GetComponentInChildren<TournamentRewardsAlert>(true).gameObject);
-            Scenes.SetField(root.GetComponentInChildren<LeaderboardTransitionGiftAlert>(true), "urlLinkColor", new Color(0.3f, 0.6f, 1f));
+            SetField(root.GetComponentInChildren<LeaderboardTransitionGiftAlert>(true), "urlLinkColor", new Color(0.3f, 0.6f, 1f));
         }
 
         /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>

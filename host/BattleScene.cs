@@ -16,6 +16,7 @@ using MELROREN.UI;
 using Assets.Scripts.MELROREN.Battle;
 using Tweening;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Host.Scenes;
@@ -215,21 +216,8 @@ namespace Host
                 if (defeatAnimator.GetBool("DidDecreaseLeague"))
                     defeat.OnLeagueDecreased();
             };
-            // Battle starts another match; continue, shown when no other battle can be had, and stop leave.
-            foreach (MonoBehaviour screen in new MonoBehaviour[] { victory, defeat })
-            {
-                SetField(screen, "battleButtonRoot", Child(screen.gameObject, "BattleButton"));
-                SetField(screen, "continueButtonRoot", Child(screen.gameObject, "ContinueButton"));
-                SetField(screen, "stopButtonRoot", Child(screen.gameObject, "StopButton"));
-            }
-            Join(victory, victory.OnSkipClicked);
-            Join(victory.transform.Find("BattleButton").gameObject, victory.OnContinueButtonClicked);
-            Join(victory.transform.Find("ContinueButton").gameObject, victory.OnStopButtonClicked);
-            Join(victory.transform.Find("StopButton").gameObject, victory.OnStopButtonClicked);
-            Join(defeat, defeat.OnSkipClicked);
-            Join(defeat.transform.Find("BattleButton").gameObject, defeat.OnContinueButtonClicked);
-            Join(defeat.transform.Find("ContinueButton").gameObject, defeat.OnStopButtonClicked);
-            Join(defeat.transform.Find("StopButton").gameObject, defeat.OnStopButtonClicked);
+            TournamentButtons(victory, victory.OnSkipClicked, victory.OnContinueButtonClicked, victory.OnStopButtonClicked);
+            TournamentButtons(defeat, defeat.OnSkipClicked, defeat.OnContinueButtonClicked, defeat.OnStopButtonClicked);
             SetField(victory, "backgroundParticles", Child(victory.gameObject, "BackgroundParticles"));
             SetField(victory, "trophyParticles", Child(victory.gameObject, "TrophyParticles"));
             SetField(victory, "overlayFader", Child(victory.gameObject, "Overlay").AddComponent<CanvasGroupFader>());
@@ -249,6 +237,18 @@ namespace Host
                 cards[i] = RewardCard(victory.gameObject, "RewardCard" + i);
             SetField(victory, "cardPresenters", cards);
             return presenter;
+        }
+
+        /// <summary>
+        /// A tournament end screen's buttons: skip; battle starts another match; continue, shown when no
+        /// other battle can be had, and stop leave.
+        /// </summary>
+        private static void TournamentButtons(MonoBehaviour screen, UnityAction skip, UnityAction battle, UnityAction leave)
+        {
+            Join(screen, skip);
+            SetField(screen, "battleButtonRoot", Join(Child(screen.gameObject, "BattleButton"), battle).gameObject);
+            SetField(screen, "continueButtonRoot", Join(Child(screen.gameObject, "ContinueButton"), leave).gameObject);
+            SetField(screen, "stopButtonRoot", Join(Child(screen.gameObject, "StopButton"), leave).gameObject);
         }
 
         /// <summary>An inactive end screen with its animator.</summary>

@@ -46,7 +46,7 @@ namespace Host
         /// <summary>The profile bar's elements, which its variants show and hide: each the object of its field.</summary>
         private static void ProfileBarElements(ProfileBarPresenter profileBar)
         {
-            object elements = GetField(profileBar, "elements");
+            object elements = GetField<object>(profileBar, "elements");
             SetField(elements, "keys", new List<ProfileBarPresenter.Element>
             {
                 ProfileBarPresenter.Element.Level, ProfileBarPresenter.Element.Coins, ProfileBarPresenter.Element.Diamonds,
@@ -54,9 +54,9 @@ namespace Host
             });
             SetField(elements, "values", new List<GameObject>
             {
-                ((Component)GetField(profileBar, "levelField")).gameObject, ((Component)GetField(profileBar, "coinsAnimator")).gameObject,
-                ((Component)GetField(profileBar, "diamondsAnimator")).gameObject, ((Component)GetField(profileBar, "onlineName")).gameObject,
-                ((Component)GetField(profileBar, "trophiesAnimator")).gameObject
+                GetField<Component>(profileBar, "levelField").gameObject, GetField<Component>(profileBar, "coinsAnimator").gameObject,
+                GetField<Component>(profileBar, "diamondsAnimator").gameObject, GetField<Component>(profileBar, "onlineName").gameObject,
+                GetField<Component>(profileBar, "trophiesAnimator").gameObject
             });
         }
     }

@@ -73,7 +73,7 @@ namespace Host
         /// <summary>Assigns a blank clip to each value of the clip enum, in the player's list of assignments.</summary>
         private static void BlankClips(AudioPlayer player, string list, Type clips)
         {
-            IList assignments = (IList)GetField(player, list);
+            IList assignments = GetField<IList>(player, list);
             foreach (object clip in Enum.GetValues(clips))
             {
                 object assignment = Activator.CreateInstance(assignments.GetType().GetGenericArguments()[0], true);
@@ -109,7 +109,7 @@ namespace Host
             SetField(presenter, "clickOverlay", click.gameObject);
             Wire(presenter);
             StartInactive(presenter, "pointer", "badge", "dragAnimationToSlot1", "dragAnimationToSlot2");
-            ((Component)GetField(presenter, "mask")).gameObject.SetActive(false);
+            GetField<Component>(presenter, "mask").gameObject.SetActive(false);
 
             TutorialPresenter.Position[] positions = new TutorialPresenter.Position[PositionKeys.Length];
             for (int i = 0; i < positions.Length; ++i)

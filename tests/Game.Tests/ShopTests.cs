@@ -12,7 +12,6 @@ using MELROREN.Properties;
 using MELROREN.UI;
 using MELROREN.UI.Shop;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -95,17 +94,12 @@ namespace Game.Tests
             return shop.transform.Find("Cards").GetComponentsInChildren<ShopCardPresenter>().First(tile => tile.Card.Rarity == rarity);
         }
 
-        private static void Press(Button button)
-        {
-            button.OnPointerClick(new PointerEventData(null));
-        }
-
         /// <summary>Presses a buy button of the card alert that is up.</summary>
         private static void PressCardAlertButton(string name)
         {
             PurchaseCardAlert alert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
             Assert.Equal(AlertStatus.Shown, alert.Status);
-            Press(alert.transform.Find(name).GetComponent<Button>());
+            TestGame.Press(alert, name);
         }
 
         /// <summary>Checks the generic alert's question and presses its button of that label ("Yes", "No", "OK").</summary>
@@ -114,16 +108,8 @@ namespace Game.Tests
             GenericAlert alert = AlertController.Instance.GetAlert<GenericAlert>();
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal(message, alert.transform.Find("Message").GetComponent<Text>().text);
-            foreach (Transform child in alert.transform.Find("Buttons"))
-            {
-                if (child.gameObject.activeSelf && child.GetComponentInChildren<Text>().text == label)
-                {
-                    Press(child.GetComponent<Button>());
-                    EngineLoop.Frame();
-                    return;
-                }
-            }
-            throw new InvalidOperationException("No button labelled " + label);
+            CloudSaveTests.Answer(alert, label);
+            EngineLoop.Frame();
         }
 
         /// <summary>Buys an item paid in diamonds or coins, answering yes to the shop's question.</summary>
@@ -154,7 +140,8 @@ namespace Game.Tests
             // Five copies of the common on sale cost 10 + 15 + 20 + 25 + 30 coins.
             PlayerCard common = CardTile(shop, CardProperties.CardRarity.Common).Card;
             long copies = common.Progress;
-            Press(CardTile(shop, CardProperties.CardRarity.Common).GetComponent<Button>());
+            ShopCardPresenter commonTile = CardTile(shop, CardProperties.CardRarity.Common);
+            TestGame.Press(commonTile, commonTile.name);
             PressCardAlertButton("buyFiveButton");
             Answer("Buy for 100 coins?", "Yes");
             Assert.Equal(100, Player.Coins);
@@ -165,7 +152,8 @@ namespace Game.Tests
             // Five rares would cost 1000 coins: refused, and the card alert stays up until closed.
             PlayerCard rare = CardTile(shop, CardProperties.CardRarity.Rare).Card;
             long rareCopies = rare.Progress;
-            Press(CardTile(shop, CardProperties.CardRarity.Rare).GetComponent<Button>());
+            ShopCardPresenter rareTile = CardTile(shop, CardProperties.CardRarity.Rare);
+            TestGame.Press(rareTile, rareTile.name);
             PressCardAlertButton("buyFiveButton");
             Answer("You need more coins.", "OK");
             Assert.Equal(100, Player.Coins);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
+using MELROREN;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
 using MELROREN.UI.Shop;
@@ -108,6 +109,9 @@ namespace Host
             BuyMoreCoinsAlert buyCoins = root.GetComponentInChildren<BuyMoreCoinsAlert>(true);
             Join(GetField<GameObject>(buyCoins, "buyButton"), GetField<CoinShopItemPresenter>(buyCoins, "coinShopItem").OnBuyClicked);
             Join(GetField<GameObject>(buyCoins, "notEnoughFundsButton"), buyCoins.OnNotEnoughFundsClicked);
+            Join(Child(buyCoins.gameObject, "CloseButton"), buyCoins.Hide);
+            LevelupAlert levelup = root.GetComponentInChildren<LevelupAlert>(true);
+            Join(Child(levelup.gameObject, "ContinueButton"), levelup.Hide);
             RatingRequestAlert rating = root.GetComponentInChildren<RatingRequestAlert>(true);
             Join(rating, rating.OnRateClicked);
             Join(rating, rating.OnLaterClicked);
@@ -126,16 +130,24 @@ namespace Host
 
         /// <summary>
         /// What the root's alert prefabs hold beyond what wiring gives them: the boss checkpoint's
-        /// first-victory card with its name, the texts of the tournament rewards' counters and the
-        /// colour of the gift alert's forum link.
+        /// first-victory card with its name, each reward amount in its own block, the texts of the
+        /// tournament rewards' counters, the colour of the gift alert's forum link and the card
+        /// purchase's price colours.
         /// </summary>
         private static void AddParts(AlertController root)
         {
-            GameObject bossReward = GetField<GameObject>(root.GetComponentInChildren<CheckpointAlert>(true), "bossReward");
+            CheckpointAlert checkpoint = root.GetComponentInChildren<CheckpointAlert>(true);
+            GameObject bossReward = GetField<GameObject>(checkpoint, "bossReward");
             Child(bossReward, "CardName").AddComponent<Text>();
             Add<WorldmapCardPresenter>(bossReward, "Card");
+            GetField<Text>(checkpoint, "regularRewardAmount").transform.SetParent(GetField<GameObject>(checkpoint, "regularReward").transform);
+            GetField<Text>(checkpoint, "bossRewardAmout").transform.SetParent(bossReward.transform);
+            GetField<Text>(checkpoint, "bossReplayRewardAmount").transform.SetParent(GetField<GameObject>(checkpoint, "bossReplayReward").transform);
             TournamentTab.CounterTexts(root.GetComponentInChildren<TournamentRewardsAlert>(true).gameObject);
             SetField(root.GetComponentInChildren<LeaderboardTransitionGiftAlert>(true), "urlLinkColor", new Color(0.3f, 0.6f, 1f));
+            PriceColors prices = GetField<PriceColors>(root.GetComponentInChildren<PurchaseCardAlert>(true), "priceColors");
+            prices.normalPriceColor = Color.white;
+            prices.insufficientFundsPriceColor = Color.red;
         }
 
         /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>

@@ -236,6 +236,7 @@ namespace Host
             for (int i = 0; i < cards.Length; i++)
                 cards[i] = RewardCard(victory.gameObject, "RewardCard" + i);
             SetField(victory, "cardPresenters", cards);
+            Colours(root);
             return presenter;
         }
 

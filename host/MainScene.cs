@@ -32,13 +32,15 @@ namespace Host
 
             TournamentTab.Compose((PvpViewController)views[3]);
 
-            // The campaign's four card-pack slots.
+            // The campaign's four card-pack slots, each a button.
             CardPackController cardPacks = ((CampaignViewController)views[0]).CardPackController;
             SetField(cardPacks, "slots", new[]
             {
                 Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot1"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot2"),
                 Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot3"), Add<CardPackSlotPresenter>(cardPacks.gameObject, "Slot4"),
             });
+            foreach (CardPackSlotPresenter slot in GetField<CardPackSlotPresenter[]>(cardPacks, "slots"))
+                Join(slot.gameObject, slot.OnSlotClicked);
 
             ShopView.Compose((ShopViewController)views[1]);
 
@@ -83,6 +85,7 @@ namespace Host
             SetField(entryPoint, "cardPackController", cardPacks);
 
             StartingStates(tabBarController, cardPacks);
+            Colours(navigation);
             Leaderboards.Compose((ALDEFENViewController)views[4]);
         }
 

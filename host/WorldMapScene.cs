@@ -1,5 +1,5 @@
 // What the WorldMap scene holds, in place of its scene asset: the map with its camera, drag target
-// and prefabs, the view director and the scene's entry point.
+// and prefabs, the view director with its back button and the scene's entry point.
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
 using MELROREN.UI.WorldMap;
@@ -40,6 +40,7 @@ namespace Host
             SetField(map, "pinchPullBackCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
             SetField(map, "pinchPullBackDuration", 0.25f);
             Wire(map);
+            Join(Child(root, "BackButton"), director.OnBackClicked);
         }
     }
 }

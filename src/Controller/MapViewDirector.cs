@@ -1,4 +1,5 @@
 using System;
+using MELROREN.SceneLoading;
 using MELROREN.UI.WorldMap;
 using UnityEngine;
 
@@ -54,8 +55,23 @@ namespace MELROREN.Controller
         }
 
         /// <summary>
-        /// Leaves the selected territory for the overview of all territories (the map's back
-        /// button).
+        /// The map's back button: from a selected territory to the overview, and from the overview
+        /// back to Main.
+        /// </summary>
+        public void OnBackClicked()
+        {
+            if (CurrentTerritoryIndex == OverviewIndex)
+            {
+                RegularLoader.LoadScene(Constants.SCENE_MAIN);
+            }
+            else
+            {
+                ShowOverview();
+            }
+        }
+
+        /// <summary>
+        /// Leaves the selected territory for the overview of all territories.
         /// </summary>
         public void ShowOverview()
         {

@@ -1,3 +1,4 @@
+using IXBERO.Localization;
 using MELROREN.Audio;
 using MELROREN.Battle;
 using UnityEngine;
@@ -28,7 +29,7 @@ namespace MELROREN.EndOfBattle {
             // A tutorial battle has no checkpoint and pays no coins.
             int coins = result.GoodyCoins + (result.Checkpoint != null ? result.Checkpoint.Properties.CoinRewardAmount : 0);
             coinsText.text = coins.ToString();
-            rewardText.text = result.RewardType.ToString();
+            TextLocalizer.SetOriginalText(rewardText, CalrofenLocalizations.GetCardPackName(result.RewardType));
 
             gameObject.SetActive(true);
             AudioPlayer.PlayIfAvailable(AudioPlayer.Clip.Victory);

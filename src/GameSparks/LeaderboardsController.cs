@@ -81,13 +81,14 @@ namespace MELROREN.GameSparks
         /// <summary>
         /// Fetches count rows of the global score leaderboard. From the top they start at offset
         /// (0 is the first); around the player the page is centred on the player's own row and
-        /// offset does not apply, and a player without a row gets NoLeaderboardEntry. Only a
-        /// logged-in player can ask (NotLoggedIn otherwise), and only while connected
+        /// offset does not apply, and a player without a row gets NoLeaderboardEntry. A guest can
+        /// ask for the top of all players only (NotLoggedIn otherwise), and only while connected
         /// (NoConnection).
         /// </summary>
         public void GetLeaderboardData(int count, int offset, bool aroundMe, bool friendsOnly, Action<LeaderboardResult> callback)
         {
-            if (!_authenticator.IsLoggedIn)
+            bool guestBoard = !aroundMe && !friendsOnly;
+            if (!_authenticator.IsLoggedIn && !guestBoard)
             {
                 EventTools.Fire(callback, new LeaderboardResult(GSError.NotLoggedIn, null));
                 return;
@@ -97,7 +98,7 @@ namespace MELROREN.GameSparks
                 EventTools.Fire(callback, new LeaderboardResult(GSError.NoConnection, null));
                 return;
             }
-            _authenticator.TryAuthenticated(() =>
+            Action send = () =>
             {
                 if (aroundMe)
                 {
@@ -120,7 +121,15 @@ namespace MELROREN.GameSparks
                         .SetMaxQueueTimeInSeconds(RequestTimeoutSeconds)
                         .Send(response => OnResponse(response, response.Data, callback));
                 }
-            });
+            };
+            if (_authenticator.IsLoggedIn)
+            {
+                _authenticator.TryAuthenticated(send);
+            }
+            else
+            {
+                send();
+            }
         }
 
         private void OnResponse(GSTypedResponse response, IEnumerable<LeaderboardDataResponse._LeaderboardData> data,

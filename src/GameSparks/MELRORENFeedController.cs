@@ -81,7 +81,7 @@ namespace MELROREN.GameSparks
         {
             if (!Authenticator.IsLoggedIn)
             {
-                Debug.LogWarning("Shouldn't call NotifyCardUpgraded when not logged in.");
+                Debug.LogWarning("Shouldn't call NotifyCardRequested when not logged in.");
                 return;
             }
 

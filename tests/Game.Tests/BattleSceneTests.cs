@@ -37,10 +37,7 @@ namespace Game.Tests
             // start with the countdown and the map shows no tutorial.
             TestGame.SaveBattleTutorialsFinished(TutorialController.FirstOfficialBattleTutorialKey, TutorialController.AbilitiesTutorialKey,
                 TutorialController.WorldViewTutorialKey);
-            // Saved by this version: no gift is owed from before the leaderboards.
-            var save = Storage.Load(StorageLifecycle.Game);
-            save["VersionUpdate"] = new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } };
-            Storage.Save(StorageLifecycle.Game, save);
+            TestGame.SaveCurrentVersion();
             EngineLoop.Reset();
             RootController.Delete();
             Host.Scenes.Start();
@@ -232,6 +229,7 @@ namespace Game.Tests
             Assert.Equal(1, checkpoint.TimesWon);
             Assert.Equal(1, Campaign.GetTerritory(0).CurrentCheckpoint);
             Assert.Single(RootController.Instance.CardPackController.GetOccupiedSlots());
+            Assert.Equal("Starting pack", victory.transform.Find("Reward").GetComponent<Text>().text);
 
             TestGame.Press(victory, "OnContinueButtonClicked");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
@@ -247,6 +245,7 @@ namespace Game.Tests
             var alert = TapCheckpoint(OpenWorldMap(), boss);
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal(boss.Properties.FirstVictoryRewardCard, alert.GetComponentInChildren<WorldmapCardPresenter>().Card.BaseKey);
+            Assert.Contains(alert.transform.Find("bossReward").GetComponentsInChildren<Text>(), text => text.text == "x1");
 
             TestGame.Press(alert, "OnBattleClicked");
             TutorialTests.ReadAndTap<BossBattleTutorial>(TutorialController.BossBattleTutorialKey);

@@ -4,6 +4,7 @@ using System.Linq;
 using MELROREN.CardPacks;
 using MELROREN.Controller;
 using MELROREN.Model;
+using MELROREN.Tutorial;
 using MELROREN.UI;
 using IXBERO.AlertSystem;
 using UnityEngine;
@@ -108,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SlotsRefuseAFifthPackOneSlotUnlocksAtATimeAndASpeedUpShortOfDiamondsIsRefused()
+        public void SlotsRefuseAFifthPackOneSlotUnlocksAtATimeAndAnOpenedSlotIsTheNextFilled()
         {
             for (int i = 0; i < MELROREN.Constants.CardPackSlots; i++)
             {
@@ -122,19 +123,11 @@ namespace Game.Tests
             Packs.StartOpeningSlot(3);
             Assert.Equal(2, Packs.CurrentlyUnlockingSlot.OccupiedSlotIndex);
             Assert.False(Packs.GetPromise(3).IsUnlocking);
-
-            // A pack not yet unlocking costs the full maximum; a short balance spends nothing.
+            // A pack not yet unlocking costs the full maximum to speed up.
             Assert.Equal(18, Packs.GetPromise(3).UpSpeedCostDiamonds);
-            Player.SpendDiamonds((int)Player.Diamonds - 17);
-            Assert.False(Packs.SpeedUpPack(3));
-            Assert.Equal(17, Player.Diamonds);
-            Assert.NotNull(Packs.GetPromise(3));
 
-            Player.AddDiamonds(1);
-            Assert.True(Packs.SpeedUpPack(3));
-            Assert.Equal(0, Player.Diamonds);
+            Packs.OpenPack(3);
             Assert.False(Packs.AllSlotsFull);
-            // The freed slot is the next one filled.
             Assert.True(Packs.AddCardPackPromise(CardPackType.Bronze, 1));
             Assert.Equal(CardPackType.Bronze, Packs.GetPromise(3).Type);
         }
@@ -173,10 +166,11 @@ namespace Game.Tests
             Assert.True(Player.Coins > coins || Player.FoundCardCollection.Count > 0);
         }
 
-        private static OpenPackAlert ShowOpenPackAlert(AlertController alerts, int slot)
+        /// <summary>A tap on the campaign's slot of that name, until the alert it opens is shown.</summary>
+        private static OpenPackAlert TapSlot(string slot)
         {
-            alerts.Show<OpenPackAlert>(alert => alert.SetData(Packs.GetPromise(slot)));
-            OpenPackAlert shown = alerts.GetAlert<OpenPackAlert>();
+            TestGame.Press(NavigationController.Instance.GetViewOfType<CampaignViewController>(), slot);
+            OpenPackAlert shown = AlertController.Instance.GetAlert<OpenPackAlert>();
             Assert.True(EngineLoop.RunUntil(() => shown.Status == AlertStatus.Shown, 3f));
             return shown;
         }
@@ -187,13 +181,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheOpenPackAlertStartsUnlockingASlotAndSendsThePlayerShortOfDiamondsToTheShop()
+        public void ATappedSlotsAlertStartsUnlockingItAndSendsThePlayerShortOfDiamondsToTheShop()
         {
-            AlertController alerts = Host.Alerts.Root();
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished(TutorialController.CardPacksTutorialKey);
+            TestGame.SaveCurrentVersion();
+            TestGame.StartMain();
             Packs.AddCardPackPromise(CardPackType.Bronze, 1);
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
 
-            OpenPackAlert alert = ShowOpenPackAlert(alerts, 0);
+            OpenPackAlert alert = TapSlot("Slot1");
             Assert.Equal("Bronze pack", alert.transform.Find("packNameText").GetComponent<Text>().text);
             Assert.Equal("6", alert.transform.Find("speedUpCostText").GetComponent<Text>().text);
             Assert.True(ButtonShown(alert, "startUnlockingButton"));
@@ -203,11 +200,11 @@ namespace Game.Tests
             Assert.Equal(0, Packs.CurrentlyUnlockingSlot.OccupiedSlotIndex);
 
             // While slot 0 unlocks, slot 1 can only be sped up, and not with too few diamonds.
-            alert = ShowOpenPackAlert(alerts, 1);
+            alert = TapSlot("Slot2");
             Assert.False(ButtonShown(alert, "startUnlockingButton"));
             Player.SpendDiamonds((int)Player.Diamonds - 17);
             TestGame.Press(alert, "speedUpButton");
-            GenericAlert shop = alerts.GetAlert<GenericAlert>();
+            GenericAlert shop = AlertController.Instance.GetAlert<GenericAlert>();
             Assert.True(EngineLoop.RunUntil(() => shop.Status == AlertStatus.Shown, 3f));
             Assert.Equal("You need more diamonds. Get more in the store.", shop.transform.Find("Message").GetComponent<Text>().text);
             Assert.Equal(17, Player.Diamonds);

@@ -236,6 +236,9 @@ namespace Game.Tests
             BuyMoreCoinsAlert alert = AlertController.Instance.GetAlert<BuyMoreCoinsAlert>();
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal("1000", Text(alert, "coinShopItem/coinsAmountText"));
+            // Declined, it closes.
+            TestGame.Press(alert, "CloseButton");
+            Assert.True(EngineLoop.RunUntil(() => alert.Status == AlertStatus.Hidden, 2.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -102,7 +102,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCommunityViewsBoardsAskAGuestToLogInAndRankThePlayersOnceLoggedIn()
+        public void TheCommunityViewsTopBoardShowsAGuestThePlayersAndTheOthersAskToLogIn()
         {
             TestGame.SaveBattleTutorialsFinished();
             TestGame.StartMain();
@@ -110,10 +110,12 @@ namespace Game.Tests
             EnterAndWin("Bob", 2);
             Forever.Authenticator.Logout();
 
-            // A guest's board around the player asks to log in; its button opens the log-in alert.
+            // A guest sees the top players; the board around the player asks to log in, and its
+            // button opens the log-in alert.
             TabBarController.Instance.ShowView("SocialView");
             EngineLoop.RunSeconds(1.0f);
             Transform boards = NavigationController.Instance.GetViewOfType<ALDEFENViewController>().transform.Find("Leaderboards");
+            Assert.Equal(new[] { "Bob" }, boards.Find("Top").GetComponentsInChildren<LeaderboardEntryPresenter>().Select(r => r.PlayerName));
             boards.Find("Tabs/AroundMeTab").GetComponent<Button>().onClick.Invoke();
             GameObject prompt = boards.Find("AroundMe/pleaseLogInText").gameObject;
             Assert.True(prompt.activeInHierarchy);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
 using MELROREN;
@@ -14,6 +15,7 @@ using MELROREN.Swiping;
 using MELROREN.UI;
 using MELROREN.Webservice;
 using Services.Web;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -65,6 +67,24 @@ namespace Game.Tests
                 return view.ViewStatus == ViewStatus.Hidden;
             }, 30.0f));
             EngineLoop.RunSeconds(1.0f);
+        }
+
+        [Fact]
+        public void ATapOnTheGiftTextsForumLinkOpensTheForumAndATapBesideItNothing()
+        {
+            LeaderboardTransitionGiftAlert gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
+            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
+            TextMeshProUGUI text = gift.GetComponentInChildren<TextMeshProUGUI>();
+            RectTransform rectTransform = (RectTransform)text.transform;
+            // The stand-in lays the characters, tags left out, side by side across the rect.
+            string shown = Regex.Replace(text.text, "<[^>]*>", "");
+            foreach (string word in new[] { "celebrate", "forum" })
+            {
+                Assert.NotEqual("https://www.gamestudio.example/calrofen_update", Application.lastOpenedURL);
+                float x = rectTransform.rect.xMin + (shown.IndexOf(word) + 0.5f) * rectTransform.rect.width / shown.Length;
+                text.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(null) { pressPosition = rectTransform.TransformPoint(new Vector3(x, 0f, 0f)) });
+            }
+            Assert.Equal("https://www.gamestudio.example/calrofen_update", Application.lastOpenedURL);
         }
 
         /// <summary>The server lists the tokens (if any) and the game fetches them; then a pack is opened and tapped through.</summary>

@@ -154,6 +154,7 @@ namespace Game.Tests
             long rareCopies = rare.Progress;
             ShopCardPresenter rareTile = CardTile(shop, CardProperties.CardRarity.Rare);
             TestGame.Press(rareTile, rareTile.name);
+            Assert.Equal(Color.red, cardAlert.transform.Find("buyFiveButtoncostText").GetComponent<Text>().color);
             PressCardAlertButton("buyFiveButton");
             Answer("You need more coins.", "OK");
             Assert.Equal(100, Player.Coins);

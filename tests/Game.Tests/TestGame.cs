@@ -57,6 +57,14 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Records in the saved game that this version ran last, so no gift from before the leaderboards is owed.</summary>
+        public static void SaveCurrentVersion()
+        {
+            var save = Storage.Load(StorageLifecycle.Game);
+            save["VersionUpdate"] = new Dictionary<string, object> { { "LastRunVersion", VersionUpdateController.CurrentVersion } };
+            Storage.Save(StorageLifecycle.Game, save);
+        }
+
         /// <summary>Quits what runs and starts the app as the host does, until Main is up.</summary>
         public static void StartMain()
         {

@@ -351,7 +351,7 @@ namespace Game.Tests
             AlertController.Instance.Show<LevelupAlert>(alert => alert.Init(1, player.Level));
             EngineLoop.RunSeconds(1.0f);
             ReadAndTap<PlayerLevelUpTutorial>(TutorialController.PlayerLevelUpTutorialKey);
-            AlertController.Instance.GetAlert<LevelupAlert>().Hide();
+            TestGame.Press(AlertController.Instance.GetAlert<LevelupAlert>(), "ContinueButton");
             Assert.True(EngineLoop.RunUntil(() => Tutorials.CurrentTutorial is CardPackDiscountTutorial, 5.0f));
             Assert.True(RootController.Instance.CardPackDiscountController.DiscountsAreAvailable);
             Assert.True(Tutorials.ShouldShowStoreBadge);

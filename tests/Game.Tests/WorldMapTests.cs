@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using MELROREN.Controller;
 using MELROREN.MultiTouch;
+using MELROREN.Tutorial;
+using MELROREN.UI;
 using MELROREN.UI.WorldMap;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -89,6 +91,26 @@ namespace Game.Tests
             map.OnEndPinch(close);
             EngineLoop.RunSeconds(0.5f);
             Assert.Equal(400f, camera.orthographicSize, 2);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheBackButtonLeavesTheTerritoryForTheOverviewAndThenTheMapForMain()
+        {
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished(TutorialController.WorldViewTutorialKey);
+            TestGame.SaveCurrentVersion();
+            TestGame.StartMain();
+            TestGame.Press(Object.FindObjectOfType<CampaignViewController>(), "OnBattleClicked");
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(MELROREN.Constants.SCENE_WORLDMAP).isLoaded && SceneManager.sceneCount == 1, 10));
+            MapPresenter map = Object.FindObjectOfType<MapPresenter>();
+            MapViewDirector director = Object.FindObjectOfType<MapViewDirector>();
+            director.SelectTerritory(0);
+            TestGame.Press(map, "BackButton");
+            Assert.Equal(MapViewDirector.OverviewIndex, director.CurrentTerritoryIndex);
+            Assert.True(SceneManager.GetSceneByName(MELROREN.Constants.SCENE_WORLDMAP).isLoaded);
+            TestGame.Press(map, "BackButton");
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(MELROREN.Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

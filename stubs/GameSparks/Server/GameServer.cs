@@ -70,7 +70,10 @@ namespace GameSparks.Server
             return true;
         }
 
-        /// <summary>False when offline (no answer); otherwise the answer, with an "error" object when the request failed.</summary>
+        /// <summary>
+        /// False when offline (no answer); otherwise the answer, with an "error" object when the request failed.
+        /// Without a session only registration, authentication and the top of the whole leaderboard are answered.
+        /// </summary>
         internal static bool Handle(string requestJson, string authToken, out string answer)
         {
             answer = null;
@@ -87,7 +90,8 @@ namespace GameSparks.Server
             {
                 response = Error("@class", "UNRECOGNISED");
             }
-            else if (player == null && type != ".RegistrationRequest" && type != ".AuthenticationRequest")
+            else if (player == null && type != ".RegistrationRequest" && type != ".AuthenticationRequest"
+                && !(type == ".LeaderboardDataRequest" && request.GetBoolean("social") != true))
             {
                 response = Error("authentication", "NOTAUTHORIZED");
             }

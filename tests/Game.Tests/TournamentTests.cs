@@ -79,7 +79,7 @@ namespace Game.Tests
         [Fact]
         public void AnEnteredPlayerWinsAMatchAndEarnsTrophies()
         {
-            LogIn();
+            Register();
             int changes = 0;
             Tournaments.TournamentChangedEvent += () => changes++;
 
@@ -103,7 +103,7 @@ namespace Game.Tests
             // JoinTournamentAlert spends the coins after the entry succeeded; the controller does not.
             Assert.Equal(100, Player.Coins);
 
-            OnlinePlayer opponent = PlayMatch(true);
+            OnlinePlayer opponent = WinMatch();
             Assert.Equal("Brom", opponent.Name);
             Assert.Equal(30, opponent.TrophiesDeltaWin);
             Assert.NotNull(opponent.RewardProperties);
@@ -113,42 +113,24 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        /// <summary>Retrieves a match, starts it and reports it; returns its opponent.</summary>
-        private static OnlinePlayer PlayMatch(bool won)
+        /// <summary>Retrieves a match, starts it and reports it won; returns its opponent.</summary>
+        private static OnlinePlayer WinMatch()
         {
             Assert.True(Run(cb => Tournaments.RetrieveMatch(Player, cb)).Success);
             Assert.True(Tournaments.HasMatchAvailable);
             OnlinePlayer opponent = Tournaments.StartMatch();
             Assert.False(Tournaments.HasMatchAvailable);
-            if (won)
-            {
-                Assert.True(Run(cb => Tournaments.WinMatch(Player, opponent, cb)).Success);
-            }
-            else
-            {
-                Assert.True(Run(cb => Tournaments.LoseMatch(Player, opponent, cb)).Success);
-            }
+            Assert.True(Run(cb => Tournaments.WinMatch(Player, opponent, cb)).Success);
             return opponent;
         }
 
-        /// <summary>Registers the player the first time, logs in as it afterwards.</summary>
-        private static void LogIn(string existing = null)
+        /// <summary>Registers the player.</summary>
+        private static void Register()
         {
             GameSparksControllerForever forever = RootController.Instance.GameSparksControllerForever;
             Assert.True(EngineLoop.RunUntil(() => forever.HasInitializedConnection, 1.0f));
             GSError error = GSError.Other;
-            if (existing == null)
-            {
-                forever.Authenticator.Register("Ann", "ann", "secret", r => error = r.Error);
-            }
-            else if (!forever.Authenticator.IsLoggedIn)
-            {
-                forever.Authenticator.Login(existing, "secret", r => error = r.Error);
-            }
-            else
-            {
-                error = GSError.None;
-            }
+            forever.Authenticator.Register("Ann", "ann", "secret", r => error = r.Error);
             EngineLoop.RunSeconds(0.1f);
             Assert.Equal(GSError.None, error);
         }

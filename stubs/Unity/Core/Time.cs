@@ -21,15 +21,13 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float timeScale { get; set; } = 1.0f;
-
         internal static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {
             frameCount++;
             unscaledDeltaTime = step;
-            deltaTime = step * timeScale;
+            deltaTime = step;
             _unscaledTime += step;
             _time += deltaTime;
         }
@@ -40,7 +38,6 @@ namespace UnityEngine
             _unscaledTime = 0.0;
             deltaTime = 0.0f;
             unscaledDeltaTime = 0.0f;
-            timeScale = 1.0f;
             frameCount = 0;
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Model;
 using MELROREN.Properties;
@@ -28,34 +27,6 @@ namespace Game.Tests
             var card = new PlayerCard(name);
             card.SetLevel(level);
             return card;
-        }
-
-        [Fact]
-        public void CheckpointBattleSidesComeFromTheActiveDeckAndTheCheckpointData()
-        {
-            Player.EnsureDeckSizes();
-            Player.AddXP(20);
-            var checkpoint = new CheckpointData(0, 2, 2);
-
-            // As BattleControllerCheckpoint.PlayerRestarts builds both sides.
-            var player = BattlePlayer.CreatePlayerBattlePlayer(Player);
-            var opponent = BattlePlayer.CreateOpponentForCheckpoint(checkpoint);
-
-            Assert.True(player.IsPlayer);
-            Assert.True(new HashSet<PlayerCard>(Player.ActiveBattleDeck).SetEquals(player.Stack));
-            Assert.Equal(8, player.Stack.Count());
-            Assert.Equal(1070f, player.MaxHealth);
-            Assert.Equal(1070f, player.CurrentHealth);
-            Assert.Equal(Constants.PlayerHandSize, player.Hand.Length);
-
-            // campaign_1_3: the listed cards at their listed levels, health of XP level 3.
-            Assert.False(opponent.IsPlayer);
-            Assert.Equal(
-                new[] { "acolyte:2", "archer:2", "footman:2", "knight:1", "mystic:1", "scout:2", "shieldbearer:2", "wolf:2" },
-                opponent.Stack.Select(card => card.ToString()).OrderBy(text => text));
-            Assert.Equal(1140f, opponent.MaxHealth);
-            Assert.Equal(Constants.AiHandSize, opponent.Hand.Length);
-            Assert.Equal(Constants.TableDeckSize, opponent.Table.Length);
         }
 
         [Fact]

@@ -239,7 +239,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBossCheckpointShowsItsFirstVictoryCardAndItsBattleStartsAfterTheBossTutorial()
+        public void TheBossCheckpointShowsItsFirstVictoryCardItsBattleStartsAfterTheBossTutorialAndItsWinUnlocksTheNextTerritory()
         {
             Campaign.GetCheckpoint(0, 0).BattleEnded(true);
             Campaign.GetCheckpoint(0, 1).BattleEnded(true);
@@ -253,7 +253,30 @@ namespace Game.Tests
             var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
             Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));
             Assert.Same(boss, battle.CheckPoint);
+            // The player's side holds the active deck at the health of the player's level; the boss's
+            // the cards campaign_1_3 lists at their levels, at the health of its XP level 3.
+            Assert.True(new HashSet<PlayerCard>(RootController.Instance.Player.ActiveBattleDeck).SetEquals(Cards(battle.Player)));
+            Assert.Equal(RootController.Instance.Player.MaxHealth, battle.Player.MaxHealth);
+            Assert.Equal(
+                new[] { "acolyte:2", "archer:2", "footman:2", "knight:1", "mystic:1", "scout:2", "shieldbearer:2", "wolf:2" },
+                Cards(battle.Opponent).Select(card => card.ToString()).OrderBy(text => text));
+            Assert.Equal(1140f, battle.Opponent.MaxHealth);
+
+            // Won, the boss unlocks the next territory, sends this one back to its first checkpoint
+            // and leaves a goody on a later one; the next start finds them so.
+            BattleTests.WinAgainstAnOpponentOneHitFromDefeat(battle);
+            Assert.True(EngineLoop.RunUntil(() => Shown<VictoryScreenPresenter>(battle) != null, 5));
+            TestGame.StartMain();
+            Assert.True(Campaign.GetTerritory(1).IsUnlocked);
+            Assert.Equal(0, Campaign.GetTerritory(0).CurrentCheckpoint);
+            Assert.NotEqual(0, Assert.Single(Campaign.GetTerritory(0).Checkpoints, c => c.HasGoody).CheckpointIndex);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>The cards of a side not yet played: its stack and its hand.</summary>
+        private static IEnumerable<PlayerCard> Cards(BattlePlayer side)
+        {
+            return side.Stack.Concat(side.Hand).Where(card => card != null);
         }
 
         /// <summary>

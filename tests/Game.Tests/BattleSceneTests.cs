@@ -163,16 +163,22 @@ namespace Game.Tests
             Assert.Same(battle.Player.Hand[1].Properties, info.Card.Card);
             TestGame.Press(info, "OnCloseClicked");
 
-            // The speed button halves the battle clock.
+            // The speed button halves the battle clock, and the energy gained with it.
             TestGame.Press(battle, "SpeedButton");
             float elapsed = battle.SecondsElapsedInBattle;
+            energy = battle.Player.CurrentEnergy;
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
+            Assert.Equal(energy + 0.2f, battle.Player.CurrentEnergy, 1);
 
             // The pause button stops the battle behind its alert; giving up there, confirmed, shows
             // the defeat screen, then the map with the lost battle.
             Assert.True(ConfirmFromPauseAlert(battle, false));
             Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
+            // The battle clock stays where the battle ended.
+            elapsed = battle.SecondsElapsedInBattle;
+            EngineLoop.RunSeconds(1);
+            Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
             Assert.Equal(1, RootController.Instance.Player.BattlesLost);
             Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
             TestGame.Press(Shown<DefeatScreenPresenter>(battle), "OnContinueButtonClicked");

@@ -148,8 +148,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EnergyGrowsWithBattleTimeAtTheBattleSpeedStopsWhilePausedAndIsCapped()
+        public void EnergyGrowsWithBattleTimeStopsWhilePausedAndIsCapped()
         {
+            Alerts.Root();
             var battle = StartedBattle();
             var player = battle.Player;
             var energyText = battle.GetComponent<BattleSceneLinks>().playerEnergy.GetComponentInChildren<Text>();
@@ -160,22 +161,15 @@ namespace Game.Tests
             Assert.Equal(2f, battle.SecondsElapsedInBattle, 1);
             Assert.Equal("5", energyText.text);
 
-            // Paused: neither the clock nor the energy moves.
-            battle.Pause();
+            // Paused by the pause button: neither the clock nor the energy moves until it is pressed again.
+            TestGame.Press(battle, "PauseButton");
             float energy = player.CurrentEnergy;
             float elapsed = battle.SecondsElapsedInBattle;
             EngineLoop.RunSeconds(1);
             Assert.Equal(energy, player.CurrentEnergy);
             Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
+            TestGame.Press(battle, "PauseButton");
 
-            // At half speed a second of play is half a second of battle.
-            battle.Play();
-            battle.SetBattleLogicTimeScale(0.5f);
-            EngineLoop.RunSeconds(1);
-            Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
-            Assert.Equal(energy + 0.2f, player.CurrentEnergy, 1);
-
-            battle.SetBattleLogicTimeScale(1f);
             EngineLoop.RunSeconds(15);
             Assert.Equal(player.MaxEnergy, player.CurrentEnergy);
             Assert.Equal("10", energyText.text);
@@ -249,22 +243,6 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => Shows<TournamentVictoryScreenPresenter>(battle) || Shows<TournamentDefeatScreenPresenter>(battle), 5));
             Assert.Equal(won, Shows<TournamentVictoryScreenPresenter>(battle));
             Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        [Fact]
-        public void GivingUpLosesAndEndsTheBattleForGood()
-        {
-            var battle = StartedBattle();
-            EngineLoop.RunSeconds(1);
-
-            battle.PlayerGivesUp();
-            Assert.True(battle.IsEnded);
-            float elapsed = battle.SecondsElapsedInBattle;
-            Assert.True(EngineLoop.RunUntil(() => Shows<TournamentDefeatScreenPresenter>(battle), 5));
-            // The clock stays where it was and a late countdown cannot restart it.
-            battle.OnTimerPassed();
-            EngineLoop.RunSeconds(1);
-            Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GameSparks;
 using GameSparks.Server;
@@ -46,10 +45,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheAroundMeBoardRanksPlayersByTrophiesAndShowsTheOwnDeck()
+        public void TheCommunityViewsBoardsAskAGuestToLogInAndRankThePlayersAroundThePlayerOnceLoggedIn()
         {
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
             Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
-            // Bob enters with a one-card deck, the others with the deck the game starts with.
+            // Bob enters with a one-card deck, Cid with the deck the game starts with.
             BattleDeck startDeck = new BattleDeck(Player.ActiveBattleDeck);
             string bobsCard = CardProperties.AllCardNames.First(n => startDeck.All(c => c.Name != n));
             Player.AddCard(bobsCard, CardFoundSource.Shop, 1);
@@ -59,55 +60,6 @@ namespace Game.Tests
             Player.ActiveBattleDeck.Clear();
             Player.ActiveBattleDeck.AddRange(startDeck);
             EnterAndWin("Cid", 0);
-            EnterAndWin("Ann", 1);
-
-            GameObject prefab = new GameObject("EntryPrefab");
-            prefab.SetActive(false);
-            LeaderboardEntryPresenter presenter = prefab.AddComponent<LeaderboardEntryPresenter>();
-            Host.Scenes.SetField(presenter, "selectedUnderlay", new GameObject("Selected"));
-            Host.Scenes.SetField(presenter, "logInHint", new GameObject("LogIn"));
-            Host.Scenes.SetField(presenter, "rankLabel", new GameObject("Rank").AddComponent<TMPro.TextMeshProUGUI>());
-            Host.Scenes.SetField(presenter, "playerNameLabel", new GameObject("Name").AddComponent<TMPro.TextMeshProUGUI>());
-            Host.Scenes.SetField(presenter, "scoreLabel", new GameObject("Score").AddComponent<TMPro.TextMeshProUGUI>());
-
-            GameObject viewObject = new GameObject("Leaderboard");
-            viewObject.SetActive(false);
-            TopLeaderboardView view = viewObject.AddComponent<TopLeaderboardView>();
-            GameObject content = new GameObject("Content");
-            content.transform.SetParent(viewObject.transform);
-            ScrollRect scrollRect = viewObject.AddComponent<ScrollRect>();
-            Host.Scenes.SetField(view, "aroundMe", true);
-            Host.Scenes.SetField(view, "entryCount", 2);
-            Host.Scenes.SetField(view, "entryPresenterPrefab", prefab);
-            Host.Scenes.SetField(view, "scrollRect", scrollRect);
-            Host.Scenes.SetField(view, "content", content.transform);
-
-            view.ShowContent(true);
-            EngineLoop.RunSeconds(0.2f);
-
-            // Two rows around Ann, second of three: Bob above her, Cid left out.
-            List<LeaderboardEntryPresenter> rows = content.GetComponentsInChildren<LeaderboardEntryPresenter>()
-                .Where(r => r.gameObject.activeSelf).ToList();
-            Assert.Equal(2, rows.Count);
-            Assert.Equal(new[] { "Bob", "Ann" }, rows.Select(r => r.PlayerName));
-            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank));
-            Assert.Equal(new[] { 60, 30 }, rows.Select(r => r.PrimaryScore));
-            Assert.Equal(new[] { false, true }, rows.Select(r => r.Selected));
-            // Bob's deck comes from the server; Ann's own row shows her local active deck.
-            Assert.Equal(new[] { bobsCard }, rows[0].Deck.Select(c => c.Name));
-            Assert.Same(Player.ActiveBattleDeck, rows[1].Deck);
-            // Ann's row is the last of two, so the list scrolls to the bottom.
-            Assert.Equal(0f, scrollRect.verticalNormalizedPosition);
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        [Fact]
-        public void TheCommunityViewsBoardsAskAGuestToLogInAndRankThePlayersOnceLoggedIn()
-        {
-            TestGame.SaveBattleTutorialsFinished();
-            TestGame.StartMain();
-            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
-            EnterAndWin("Bob", 2);
             Forever.Authenticator.Logout();
 
             // A guest's board around the player asks to log in; its button opens the log-in alert.
@@ -127,8 +79,20 @@ namespace Game.Tests
             boards.Find("Tabs/TopTab").GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(0.5f);
             LeaderboardEntryPresenter[] rows = boards.Find("Top").GetComponentsInChildren<LeaderboardEntryPresenter>();
-            Assert.Equal(new[] { "Bob", "Ann" }, rows.Select(r => r.PlayerName));
-            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank));
+            Assert.Equal(new[] { "Bob", "Ann", "Cid" }, rows.Select(r => r.PlayerName));
+            Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.Rank));
+
+            // The board around the player ranks by trophies, selects the player's row and scrolls to
+            // it; Bob's deck comes from the server, Ann's own row shows her local active deck.
+            boards.Find("Tabs/AroundMeTab").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(0.5f);
+            rows = boards.Find("AroundMe").GetComponentsInChildren<LeaderboardEntryPresenter>();
+            Assert.Equal(new[] { "Bob", "Ann", "Cid" }, rows.Select(r => r.PlayerName));
+            Assert.Equal(new[] { 60, 30, 0 }, rows.Select(r => r.PrimaryScore));
+            Assert.Equal(new[] { false, true, false }, rows.Select(r => r.Selected));
+            Assert.Equal(new[] { bobsCard }, rows[0].Deck.Select(c => c.Name));
+            Assert.Same(Player.ActiveBattleDeck, rows[1].Deck);
+            Assert.Equal(0.5f, boards.Find("AroundMe").GetComponentInChildren<ScrollRect>().verticalNormalizedPosition);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -30,24 +30,8 @@ namespace Game.Tests
         public void RegularLoaderUnloadsOldScenesFadesAndHandsDataToRootEntryPoints()
         {
             EngineLoop.Reset();
-            CanvasGroup uiGroup = null;
-            ProgressBar progressBar = null;
             RecordingEntryPoint rootEntry = null, childEntry = null;
-            SceneManager.RegisterScene("LoadingScreen", () =>
-            {
-                GameObject loader = new GameObject("Loader");
-                uiGroup = loader.AddComponent<CanvasGroup>();
-                GameObject bar = new GameObject("Bar", typeof(RectTransform));
-                bar.transform.SetParent(loader.transform);
-                progressBar = bar.AddComponent<ProgressBar>();
-                GameObject fill = new GameObject("Fill", typeof(RectTransform));
-                fill.transform.SetParent(bar.transform);
-                Host.Scenes.SetField(progressBar, "fill", fill.transform);
-                Host.Scenes.SetField(progressBar, "padding", new ProgressBar.Padding());
-                RegularLoader regularLoader = loader.AddComponent<RegularLoader>();
-                Host.Scenes.SetField(regularLoader, "uiGroup", uiGroup);
-                Host.Scenes.SetField(regularLoader, "progressbar", progressBar);
-            });
+            Host.Scenes.Register();
             SceneManager.RegisterScene("Target", () =>
             {
                 rootEntry = new GameObject("Entry").AddComponent<RecordingEntryPoint>();
@@ -74,10 +58,17 @@ namespace Game.Tests
                 RegularLoader.LoadScene("Other");
 
                 float maxAlpha = 0.0f;
+                CanvasGroup uiGroup = null;
+                ProgressBar progressBar = null;
                 Assert.True(EngineLoop.RunUntil(() =>
                 {
-                    if (uiGroup != null)
+                    RegularLoader loader = Object.FindObjectOfType<RegularLoader>();
+                    if (loader != null)
+                    {
+                        uiGroup = loader.GetComponent<CanvasGroup>();
+                        progressBar = loader.GetComponentInChildren<ProgressBar>();
                         maxAlpha = Mathf.Max(maxAlpha, uiGroup.alpha);
+                    }
                     return events.Contains("loaded Target");
                 }, 10.0f));
 

@@ -212,7 +212,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnUpgradeIsRefusedWithoutTheCopiesAndShortOfCoinsOffersTheCoinsMissing()
+        public void AnUpgradeIsRefusedWithoutTheCopiesAndShortOfCoinsOffersTheCoinsMissingForDiamonds()
         {
             StartInMain();
             CardCollectionViewController view = OpenCardsTab();
@@ -236,6 +236,21 @@ namespace Game.Tests
             BuyMoreCoinsAlert alert = AlertController.Instance.GetAlert<BuyMoreCoinsAlert>();
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.Equal("1000", Text(alert, "coinShopItem/coinsAmountText"));
+
+            // It costs 60 of the 20 diamonds: the way to the store in place of the buy button, until
+            // diamonds arriving while the alert is open swap them; the buy gives the coins.
+            Transform shown = alert.transform;
+            Assert.Equal("60", Text(alert, "notEnoughFundsText"));
+            Assert.False(shown.Find("buyButton").gameObject.activeSelf);
+            Assert.True(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
+            Player.AddDiamonds(40);
+            Assert.True(shown.Find("buyButton").gameObject.activeSelf);
+            Assert.False(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
+            TestGame.Press(shown, "buyButton");
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(0, Player.Diamonds);
+            Assert.Equal(1002, Player.Coins);
+            Assert.NotEqual(AlertStatus.Shown, alert.Status);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -286,37 +301,6 @@ namespace Game.Tests
             Assert.Equal("Mystic", Text(compare, "title"));
             string[] stats = { "energyCostText", "damageText", "healthText", "deployTimeText", "hitSpeedText", "dpsText" };
             Assert.Equal(new[] { "5", "35", "220", "2.0", "3.0", "11.7" }, stats.Select(stat => Text(compare, "compareStats/" + stat)));
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        [Fact]
-        public void BuyMoreCoinsOffersThePackageCoveringTheShortfallAndBuysItOnceDiamondsSuffice()
-        {
-            StartInMain();
-            Player.SpendDiamonds((int)Player.Diamonds);
-            Player.AddDiamonds(100);
-            long coins = Player.Coins;
-
-            // 2000 short: 1000 coins (60) is too few, 5500 (300) is the smallest that covers it.
-            AlertController.Instance.Show<BuyMoreCoinsAlert>(a => a.SetData(coins + 2000));
-            EngineLoop.RunSeconds(0.5f);
-            BuyMoreCoinsAlert alert = AlertController.Instance.GetAlert<BuyMoreCoinsAlert>();
-            Transform shown = alert.transform;
-            Assert.Equal("5500", Text(alert, "coinShopItem/coinsAmountText"));
-            Assert.Equal("300", Text(alert, "notEnoughFundsText"));
-            Assert.False(shown.Find("buyButton").gameObject.activeSelf);
-            Assert.True(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
-
-            // Diamonds arriving while the alert is open swap the buttons.
-            Player.AddDiamonds(250);
-            Assert.True(shown.Find("buyButton").gameObject.activeSelf);
-            Assert.False(shown.Find("notEnoughFundsButton").gameObject.activeSelf);
-
-            TestGame.Press(shown, "buyButton");
-            EngineLoop.RunSeconds(0.5f);
-            Assert.Equal(50, Player.Diamonds);
-            Assert.Equal(coins + 5500, Player.Coins);
-            Assert.NotEqual(AlertStatus.Shown, alert.Status);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

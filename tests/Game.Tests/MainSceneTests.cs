@@ -67,28 +67,34 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.0f);
         }
 
-        /// <summary>The server lists the tokens (if any) and the game fetches them; then a pack is opened and tapped through.</summary>
+        /// <summary>The server lists the tokens and the game fetches them; then a pack is opened and tapped through.</summary>
         private static void OpenAPackAfterTokens(string tokens)
         {
-            if (tokens != null)
-            {
-                WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", tokens);
-                RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
-                EngineLoop.RunSeconds(0.2f);
-            }
+            FetchTokens(tokens);
             RootController.Instance.CardPackController.OpenPackImmediately(CardPackType.Bronze, CardFoundSource.Campaign);
             TapThroughPack();
         }
 
+        /// <summary>The server lists the tokens and the game fetches them.</summary>
+        private static void FetchTokens(string tokens)
+        {
+            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_tokens", tokens);
+            RootController.Instance.MultiplayerController.RetrievePlayersFromServer(ok => { });
+            EngineLoop.RunSeconds(0.2f);
+        }
+
         [Fact]
-        public void TheRatingPromptComesAfterAPackOnceTheServerGaveTokensAndNotAgainAfterRate()
+        public void TheRatingPromptComesAfterAPackOnceTheServerGaveUnregisteredTokensAndNotAgainAfterRateOrForTokensSeen()
         {
             RateGameController rate = RootController.Instance.RateGameController;
             RatingRequestAlert alert = AlertController.Instance.GetAlert<RatingRequestAlert>();
-            OpenAPackAfterTokens(null);
+            // The token the server registered does not count; the request sent the player's stats.
+            WebServer.SetUserProp(WebClient.Instance.UserKey, "adjust_registered_token", "r");
+            OpenAPackAfterTokens("r");
             Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.Equal(RootController.Instance.GameStats.ToStringStringDictionary()["BattleDeck"], WebServer.GetPlayerData(WebClient.Instance.UserKey)["BattleDeck"]);
 
-            OpenAPackAfterTokens("t1");
+            OpenAPackAfterTokens("r,t1");
             Assert.Equal(AlertStatus.Shown, alert.Status);
             Assert.False(rate.HasTokensToConsume());
             TestGame.Press(alert, "OnRateClicked");
@@ -99,6 +105,12 @@ namespace Game.Tests
             OpenAPackAfterTokens("t1,t2");
             Assert.Equal(AlertStatus.Hidden, alert.Status);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.GetViewOfType<CampaignViewController>().ViewStatus);
+
+            // The tokens seen stay seen in the saved game.
+            EngineLoop.ApplicationPause(true);
+            TestGame.StartMain();
+            FetchTokens("t1");
+            Assert.False(RootController.Instance.RateGameController.HasTokensToConsume());
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -117,9 +129,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TurningSoundOrMusicOffInTheSettingsDisablesItsSourceAndOnEnablesItAgain()
+        public void TurningSoundOrMusicOffInTheSettingsDisablesItsSourceAndOnEnablesItAgainAndSoundOffSilencesTheNextSplash()
         {
-            NavigationController.Instance.GetViewOfType<CampaignViewController>().OnSettingsButtonClicked();
+            TestGame.Press(NavigationController.Instance.GetViewOfType<CampaignViewController>(), "OnSettingsButtonClicked");
             SettingsAlert settings = AlertController.Instance.GetAlert<SettingsAlert>();
             Assert.True(EngineLoop.RunUntil(() => settings.Status == AlertStatus.Shown, 5.0f));
             AudioSource sound = AudioPlayer.Instance.transform.Find("SoundSource").GetComponent<AudioSource>();
@@ -134,6 +146,14 @@ namespace Game.Tests
                 Assert.Equal(on, sound.enabled);
                 Assert.Equal(on, music.enabled && music.isPlaying);
             }
+
+            // Sound off silences the next start's splash.
+            settings.transform.Find("soundfxToggle").GetComponent<Toggle>().OnPointerClick(new PointerEventData(null));
+            EngineLoop.Reset();
+            RootController.Delete();
+            Host.Scenes.Start();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(UnityEngine.Object.FindObjectOfType<SplashSparkling>().GetComponent<AudioSource>().enabled);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -156,6 +176,10 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.0f);
             Assert.IsType<ALDEFENViewController>(NavigationController.Instance.CurrentView);
             Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
+            // Nor is it offered at the next start.
+            TestGame.StartMain();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.False(AlertController.Instance.IsAlertShowing());
             Assert.Empty(EngineLoop.Exceptions);
         }
 

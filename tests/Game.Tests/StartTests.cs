@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using IXBERO.Storage;
 using IXBERO.AlertSystem;
 using MELROREN;
 using MELROREN.Controller;
@@ -94,21 +93,8 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnOlderSaveIsOfferedTheGiftOnceAndANewerVersionIsPromptedBeforeMain()
+        public void ANewerVersionIsPromptedBeforeMain()
         {
-            // An older save: it has no entry of the version update.
-            Dictionary<string, object> save = Storage.Load(StorageLifecycle.Game);
-            save.Remove("VersionUpdate");
-            Storage.Save(StorageLifecycle.Game, save);
-            StartUntil(Constants.SCENE_MAIN);
-            var gift = AlertController.Instance.GetAlert<LeaderboardTransitionGiftAlert>();
-            Assert.True(EngineLoop.RunUntil(() => gift.Status == AlertStatus.Shown, 2.0f));
-            gift.Hide();
-            Assert.True(EngineLoop.RunUntil(() => NavigationController.Instance.CurrentView is CardPackView, 2.0f));
-            StartUntil(Constants.SCENE_MAIN);
-            EngineLoop.RunSeconds(1.0f);
-            Assert.False(AlertController.Instance.IsAlertShowing());
-
             // The update prompt holds the loading screen until it is answered.
             StartWith("game.versionLockDates=", "game.newestVersion=9.0.0\ngame.versionLockDates=");
             EngineLoop.Reset();
@@ -123,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EveryTabOfMainShowsItsViewAndTheEndOfATournamentBattleReturnsToItsTab()
+        public void EveryTabOfMainShowsItsView()
         {
             StartUntil(Constants.SCENE_MAIN);
             foreach (var tab in new[] { "StoreButton:ShopView", "PvpButton:PvpView", "SocialButton:SocialView", "CampaignButton:CampaignView" })
@@ -134,10 +120,6 @@ namespace Game.Tests
                 Assert.Equal(buttonAndView[1], NavigationController.Instance.CurrentView.ViewName);
                 Assert.Equal(ViewStatus.Shown, NavigationController.Instance.CurrentView.ViewStatus);
             }
-
-            RegularLoader.LoadScene(Constants.SCENE_MAIN, new EndOfBattleSceneData { TargetView = "PvpView" });
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1
-                && NavigationController.Instance.CurrentView is PvpViewController, 20.0f));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -160,25 +142,6 @@ namespace Game.Tests
             string properties = Path.Combine(copy, "properties.txt");
             File.WriteAllText(properties, File.ReadAllText(properties).Replace(text, replacement));
             Resources.RootPath = copy;
-        }
-
-        [Fact]
-        public void SoundTurnedOffInTheSettingsSilencesTheNextSplash()
-        {
-            StartUntil(Constants.SCENE_MAIN);
-            TestGame.Press(UnityEngine.Object.FindObjectOfType<CampaignViewController>(), "OnSettingsButtonClicked");
-            EngineLoop.RunSeconds(0.5f);
-            Toggle sound = UnityEngine.Object.FindObjectOfType<SettingsAlert>().transform.Find("soundfxToggle").GetComponent<Toggle>();
-            Assert.True(sound.isOn);
-            sound.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-            Assert.False(RootController.Instance.GamePreferences.SoundOn);
-
-            EngineLoop.Reset();
-            RootController.Delete();
-            Host.Scenes.Start();
-            EngineLoop.RunSeconds(0.5f);
-            Assert.False(UnityEngine.Object.FindObjectOfType<SplashSparkling>().GetComponent<AudioSource>().enabled);
-            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

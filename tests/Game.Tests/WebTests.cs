@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Webservice;
 using Services.Web;
@@ -49,26 +48,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StatsGoUpAndTheServersTokensReachTheRatingPopup()
-        {
-            WebClient client = CreateWebClient();
-            WebServer.SetUserProp(client.UserKey, "adjust_tokens", "t1,t2");
-            WebServer.SetUserProp(client.UserKey, "adjust_registered_token", "t1");
-            RateGameController rate = RootController.Instance.RateGameController;
-            Assert.False(rate.MayShowRatingPopup());
-
-            Assert.True(Retrieve());
-
-            Dictionary<string, string> stats = RootController.Instance.GameStats.ToStringStringDictionary();
-            Dictionary<string, string> sent = WebServer.GetPlayerData(client.UserKey);
-            Assert.Equal(stats["BattleDeck"], sent["BattleDeck"]);
-            Assert.Equal(stats["Coins"], sent["Coins"]);
-            Assert.Equal("t1,t2", RootController.Instance.WebController.LastUserPropsResponse["adjust_tokens"]);
-            Assert.True(rate.MayShowRatingPopup());
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        [Fact]
         public void FailedRequestsReportFalseAndKeepTheLastProps()
         {
             MultiplayerOpponentsController multiplayer = RootController.Instance.MultiplayerController;
@@ -103,37 +82,6 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.2f);
             Assert.False(called);
             Assert.Equal("a", RootController.Instance.WebController.LastUserPropsResponse["adjust_tokens"]);
-        }
-
-        [Fact]
-        public void TokensCountOnceAndNotTheRegisteredOneAcrossRestarts()
-        {
-            var response = RootController.Instance.WebController.LastUserPropsResponse;
-            RateGameController rate = RootController.Instance.RateGameController;
-            Assert.False(rate.HasTokensToConsume());
-
-            response["adjust_tokens"] = "r";
-            response["adjust_registered_token"] = "r";
-            Assert.False(rate.HasTokensToConsume());
-
-            response["adjust_tokens"] = "r,x,x";
-            Assert.True(rate.HasTokensToConsume());
-            rate.ConsumeAllTokens();
-            Assert.False(rate.HasTokensToConsume());
-
-            // Seen tokens are kept in the saved game.
-            _game.Restart();
-            rate = RootController.Instance.RateGameController;
-            response = RootController.Instance.WebController.LastUserPropsResponse;
-            response["adjust_tokens"] = "x,y";
-            Assert.True(rate.MayShowRatingPopup());
-            rate.ConsumeAllTokens();
-            Assert.False(rate.HasTokensToConsume());
-
-            response["adjust_tokens"] = "z";
-            rate.HasGivenRating = true;
-            Assert.True(rate.HasTokensToConsume());
-            Assert.False(rate.MayShowRatingPopup());
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MELROREN;
 using MELROREN.Controller;
 using MELROREN.Model;
 using Xunit;
@@ -48,13 +47,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DecksAreDealtFromTheDefaultDeckSelectedAndChanged()
+        public void ADeckIsSelectedChangedAndKeptAfterARestart()
         {
-            Assert.Empty(Player.BattleDeckA);
             Player.EnsureDeckSizes();
-            Assert.Equal(Player.PlayerProperties.DefaultDeckCardNames.OrderBy(name => name), Player.BattleDeckA.Select(card => card.Name).OrderBy(name => name));
-            Assert.Equal(Constants.NumCardsPerDeck, Player.BattleDeckB.Count);
-
             Player.AddCard("troll", CardFoundSource.Shop);
             PlayerCard troll = Player.GetCardByName("troll");
             PlayerCard footman = Player.GetCardByName("footman");

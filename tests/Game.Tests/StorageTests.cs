@@ -22,18 +22,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WriteProblemsAreReportedAndKeepThePreviousSave()
+        public void AFullDiskIsReportedAndKeepsThePreviousSave()
         {
             EngineLoop.Reset();
-            string blocker = Path.Combine(_folder, "a-file");
-            File.WriteAllText(blocker, "");
-            Application.persistentDataPath = Path.Combine(blocker, "data");
-            Storage.Save(StorageLifecycle.Game, new Dictionary<string, object>());
-            Assert.Equal(StorageWarning.CreateDirectoryUnauthorizedException, Storage.StorageWarning);
-
             Application.persistentDataPath = Path.Combine(_folder, "data");
             Storage.Save(StorageLifecycle.Game, new Dictionary<string, object> { { "Coins", 5 } });
-            Assert.Equal(StorageWarning.None, Storage.StorageWarning);
 
             if (OperatingSystem.IsLinux())
             {

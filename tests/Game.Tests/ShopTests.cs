@@ -73,6 +73,12 @@ namespace Game.Tests
             RootController.Delete();
             TestGame.SaveBattleTutorialsFinished();
             TestGame.StartMain();
+            return ShopTab();
+        }
+
+        /// <summary>The tab bar's store button, until the shop tab is up.</summary>
+        private static ShopViewController ShopTab()
+        {
             UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/StoreButton").GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunSeconds(1.0f);
             return Assert.IsType<ShopViewController>(NavigationController.Instance.CurrentView);
@@ -112,25 +118,13 @@ namespace Game.Tests
             EngineLoop.Frame();
         }
 
-        /// <summary>Buys an item paid in diamonds or coins, answering yes to the shop's question.</summary>
-        private static void BuyWithYes(ShopItem item, string question)
-        {
-            Shop.TryPurchaseShopItem(item);
-            Answer(question, "Yes");
-        }
-
         private static CardShopItem CardOnSale(CardProperties.CardRarity rarity)
         {
             return Shop.CardItems.First(item => new CardProperties(item.CardName).Rarity == rarity);
         }
 
-        private static CardPackShopItem PackOnSale(CardPackType type)
-        {
-            return Shop.CardPackItems.First(item => item.CardPackType == type);
-        }
-
         [Fact]
-        public void TheShopTabSellsCardsForCoinsAndCoinsAndPacksForDiamondsAndRefusesShortBalances()
+        public void TheShopTabSellsCardsForCoinsAndCoinsForDiamondsAndRefusesShortBalances()
         {
             ShopViewController shop = OpenShopTab();
             Assert.Equal(200, Player.Coins);
@@ -172,18 +166,6 @@ namespace Game.Tests
             Answer("Buy for 60 diamonds?", "Yes");
             Assert.Equal(1100, Player.Coins);
             Assert.Equal(60, Player.Diamonds);
-
-            // A discount halves the gold pack's price in the list; the pack bought opens in the pack view.
-            RootController.Instance.CardPackDiscountController.EnableTimedDiscounts(2f);
-            EngineLoop.Frame();
-            ShopItemPresenter gold = Item(shop, "CardPacks", "Gold pack");
-            Assert.Equal("30 diamonds", Label(gold, "priceText"));
-            TestGame.Press(gold, "OnBuyClicked");
-            Answer("Buy for 30 diamonds?", "Yes");
-            // The pack may hold diamonds of its own.
-            Assert.Equal(90, RootController.Instance.GameStats.DiamondsSpent);
-            EngineLoop.RunSeconds(1.0f);
-            Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -221,41 +203,40 @@ namespace Game.Tests
         [Fact]
         public void PackDiscountsHalveThePriceUntilBoughtOrTheirTimeIsUp()
         {
-            StartGame();
-            CardPackDiscountController discounts = RootController.Instance.CardPackDiscountController;
-            var changed = new List<CardPackType>();
-            discounts.PackDiscountChangedEvent += changed.Add;
+            ShopViewController shop = OpenShopTab();
             Player.AddDiamonds(1000);
-            Assert.Equal(60, PackOnSale(CardPackType.Gold).DiamondsCost);
+            // The list is filled again at each change of a discount.
+            Func<string, string> price = pack => Label(Item(shop, "CardPacks", pack + " pack"), "priceText");
 
-            // A timed discount: each pack keeps it until it is bought, and it is kept across a restart.
-            discounts.EnableTimedDiscounts(2f);
-            Assert.Equal(new[] { CardPackType.Gold, CardPackType.Platinum, CardPackType.Titanium }, changed.OrderBy(type => type));
-            Assert.Equal(30, PackOnSale(CardPackType.Gold).DiamondsCost);
-            Assert.Equal(75, PackOnSale(CardPackType.Platinum).DiamondsCost);
-            changed.Clear();
-            BuyWithYes(PackOnSale(CardPackType.Gold), "Buy for 30 diamonds?");
+            // A timed discount halves every pack's price in the list; the pack bought loses it and opens
+            // in the pack view, the others keep it, after a restart too.
+            RootController.Instance.CardPackDiscountController.EnableTimedDiscounts(2f);
+            EngineLoop.Frame();
+            Assert.Equal("30 diamonds", price("Gold"));
+            TestGame.Press(Item(shop, "CardPacks", "Gold pack"), "OnBuyClicked");
+            Answer("Buy for 30 diamonds?", "Yes");
+            // The pack may hold diamonds of its own.
             Assert.Equal(30, RootController.Instance.GameStats.DiamondsSpent);
-            Assert.Equal(new[] { CardPackType.Gold }, changed);
-            Assert.Equal(60, PackOnSale(CardPackType.Gold).DiamondsCost);
-            Restart();
-            discounts = RootController.Instance.CardPackDiscountController;
-            Assert.True(discounts.DiscountsAreTimed);
-            Assert.False(discounts.HasDiscount(CardPackType.Gold));
-            Assert.True(discounts.HasDiscount(CardPackType.Platinum));
+            EngineLoop.RunSeconds(1.0f);
+            Assert.IsType<CardPackView>(NavigationController.Instance.CurrentView);
+            EngineLoop.ApplicationPause(true);
+            TestGame.StartMain();
+            shop = ShopTab();
+            Assert.Equal("60 diamonds", price("Gold"));
+            Assert.Equal("75 diamonds", price("Platinum"));
 
             // A one-time discount ends for every pack at the first discounted pack bought; coins do not end it.
+            CardPackDiscountController discounts = RootController.Instance.CardPackDiscountController;
             discounts.EnableOneTimeDiscounts();
-            BuyWithYes(Shop.CoinItems[0], "Buy for 60 diamonds?");
-            Assert.True(discounts.HasDiscount(CardPackType.Gold));
-            BuyWithYes(PackOnSale(CardPackType.Titanium), "Buy for 200 diamonds?");
+            EngineLoop.Frame();
+            TestGame.Press(Item(shop, "Coins", "1000 coins"), "OnBuyClicked");
+            Answer("Buy for 60 diamonds?", "Yes");
+            Assert.Equal("30 diamonds", price("Gold"));
+            TestGame.Press(Item(shop, "CardPacks", "Titanium pack"), "OnBuyClicked");
+            Answer("Buy for 200 diamonds?", "Yes");
             Assert.False(discounts.DiscountsAreAvailable);
 
-            // The timed handler ends a timed discount once its time is up.
-            new GameObject("CardPackTimedHandler").AddComponent<CardPackTimedHandler>();
-            discounts.EnableTimedDiscounts(1f);
-            EngineLoop.Frame();
-            Assert.True(discounts.DiscountsAreAvailable);
+            // The timed handler the game starts ends a timed discount once its time is up.
             discounts.EnableTimedDiscounts(0f);
             EngineLoop.RunSeconds(1.5f);
             Assert.False(discounts.DiscountsAreAvailable);

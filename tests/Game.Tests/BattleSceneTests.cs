@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
-using IXBERO.Storage;
 using MELROREN;
 using MELROREN.Battle;
 using MELROREN.Controller;
@@ -160,16 +159,22 @@ namespace Game.Tests
             Assert.Same(battle.Player.Hand[1].Properties, info.Card.Card);
             TestGame.Press(info, "OnCloseClicked");
 
-            // The speed button halves the battle clock.
+            // The speed button halves the battle clock, and the energy gained with it.
             TestGame.Press(battle, "SpeedButton");
             float elapsed = battle.SecondsElapsedInBattle;
+            energy = battle.Player.CurrentEnergy;
             EngineLoop.RunSeconds(1);
             Assert.Equal(elapsed + 0.5f, battle.SecondsElapsedInBattle, 1);
+            Assert.Equal(energy + 0.2f, battle.Player.CurrentEnergy, 1);
 
             // The pause button stops the battle behind its alert; giving up there, confirmed, shows
             // the defeat screen, then the map with the lost battle.
             Assert.True(ConfirmFromPauseAlert(battle, false));
             Assert.True(EngineLoop.RunUntil(() => Shown<DefeatScreenPresenter>(battle) != null, 5));
+            // The battle clock stays where the battle ended.
+            elapsed = battle.SecondsElapsedInBattle;
+            EngineLoop.RunSeconds(1);
+            Assert.Equal(elapsed, battle.SecondsElapsedInBattle);
             Assert.Equal(1, RootController.Instance.Player.BattlesLost);
             Assert.Equal(1, Campaign.GetCheckpoint(0, 0).TimesLost);
             TestGame.Press(Shown<DefeatScreenPresenter>(battle), "OnContinueButtonClicked");
@@ -237,7 +242,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBossCheckpointShowsItsFirstVictoryCardAndItsBattleStartsAfterTheBossTutorial()
+        public void TheBossCheckpointShowsItsFirstVictoryCardItsBattleStartsAfterTheBossTutorialAndItsWinUnlocksTheNextTerritory()
         {
             Campaign.GetCheckpoint(0, 0).BattleEnded(true);
             Campaign.GetCheckpoint(0, 1).BattleEnded(true);
@@ -252,7 +257,30 @@ namespace Game.Tests
             var battle = (BattleControllerCheckpoint)UnityEngine.Object.FindObjectOfType<BattleSceneEntryPoint>().CurrentBattleController;
             Assert.True(EngineLoop.RunUntil(() => battle.IsStarted, 15));
             Assert.Same(boss, battle.CheckPoint);
+            // The player's side holds the active deck at the health of the player's level; the boss's
+            // the cards campaign_1_3 lists at their levels, at the health of its XP level 3.
+            Assert.True(new HashSet<PlayerCard>(RootController.Instance.Player.ActiveBattleDeck).SetEquals(Cards(battle.Player)));
+            Assert.Equal(RootController.Instance.Player.MaxHealth, battle.Player.MaxHealth);
+            Assert.Equal(
+                new[] { "acolyte:2", "archer:2", "footman:2", "knight:1", "mystic:1", "scout:2", "shieldbearer:2", "wolf:2" },
+                Cards(battle.Opponent).Select(card => card.ToString()).OrderBy(text => text));
+            Assert.Equal(1140f, battle.Opponent.MaxHealth);
+
+            // Won, the boss unlocks the next territory, sends this one back to its first checkpoint
+            // and leaves a goody on a later one; the next start finds them so.
+            BattleTests.WinAgainstAnOpponentOneHitFromDefeat(battle);
+            Assert.True(EngineLoop.RunUntil(() => Shown<VictoryScreenPresenter>(battle) != null, 5));
+            TestGame.StartMain();
+            Assert.True(Campaign.GetTerritory(1).IsUnlocked);
+            Assert.Equal(0, Campaign.GetTerritory(0).CurrentCheckpoint);
+            Assert.NotEqual(0, Assert.Single(Campaign.GetTerritory(0).Checkpoints, c => c.HasGoody).CheckpointIndex);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>The cards of a side not yet played: its stack and its hand.</summary>
+        private static IEnumerable<PlayerCard> Cards(BattlePlayer side)
+        {
+            return side.Stack.Concat(side.Hand).Where(card => card != null);
         }
 
         /// <summary>

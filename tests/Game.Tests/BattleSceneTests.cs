@@ -37,10 +37,7 @@ namespace Game.Tests
             TestGame.SaveBattleTutorialsFinished(TutorialController.FirstOfficialBattleTutorialKey, TutorialController.AbilitiesTutorialKey,
                 TutorialController.WorldViewTutorialKey);
             TestGame.SaveCurrentVersion();
-            EngineLoop.Reset();
-            RootController.Delete();
-            Host.Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            TestGame.StartMain();
         }
 
         public void Dispose()

@@ -39,8 +39,7 @@ namespace Game.Tests
             GameServer.Reset();
             Application.persistentDataPath = _folder;
             TestGame.SaveBattleTutorialsFinished();
-            Host.Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 20.0f));
+            TestGame.StartMain();
         }
 
         public void Dispose()

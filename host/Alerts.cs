@@ -148,6 +148,9 @@ namespace Host
             PriceColors prices = GetField<PriceColors>(root.GetComponentInChildren<PurchaseCardAlert>(true), "priceColors");
             prices.normalPriceColor = Color.white;
             prices.insufficientFundsPriceColor = Color.red;
+            PurchaseCardAlert purchase = root.GetComponentInChildren<PurchaseCardAlert>(true);
+            foreach (string part in new[] { "buyXButton", "buyXButtonCostText", "buyXButtonAmountText" })
+                GetField<Component>(purchase, part).transform.SetParent(GetField<GameObject>(purchase, "neededForUpgradeRoot").transform);
         }
 
         /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>

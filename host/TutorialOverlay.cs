@@ -107,6 +107,8 @@ namespace Host
             Join(click.gameObject, presenter.OnScreenClicked);
             click.gameObject.SetActive(false);
             SetField(presenter, "clickOverlay", click.gameObject);
+            // The positions the overlay works out are in its own space, where its pointer and mask lie.
+            SetField(presenter, "uiRoot", root.transform);
             Wire(presenter);
             StartInactive(presenter, "pointer", "badge", "dragAnimationToSlot1", "dragAnimationToSlot2");
             GetField<Component>(presenter, "mask").gameObject.SetActive(false);

@@ -1,5 +1,5 @@
-// What the WorldMap scene holds, in place of its scene asset: the map with its camera, drag target
-// and prefabs, the view director with its back button and the scene's entry point.
+// What the WorldMap scene holds, in place of its scene asset: the map with its camera, drag target,
+// prefabs and territories, the view director with its back button and the scene's entry point.
 using MELROREN.Controller;
 using MELROREN.SceneLoading;
 using MELROREN.UI.WorldMap;
@@ -24,6 +24,8 @@ namespace Host
             GameObject dragTarget = Child(root, "DragTarget");
             Camera camera = Child(dragTarget, "Camera").AddComponent<Camera>();
             camera.aspect = 1.5f;
+            // The whole clamp rect, 1400 by 800, in view when the map first opens.
+            camera.orthographicSize = 400f;
 
             MapViewDirector director = Child(root, "Director").AddComponent<MapViewDirector>();
             MapPresenter map = root.AddComponent<MapPresenter>();
@@ -40,6 +42,8 @@ namespace Host
             SetField(map, "pinchPullBackCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
             SetField(map, "pinchPullBackDuration", 0.25f);
             Wire(map);
+            // The scene holds the territories the map builds from its data, in place before it awakes.
+            map.LoadMapVisuals();
             Join(Child(root, "BackButton"), director.OnBackClicked);
         }
     }

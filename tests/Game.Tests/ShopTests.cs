@@ -136,12 +136,21 @@ namespace Game.Tests
             long copies = common.Progress;
             ShopCardPresenter commonTile = CardTile(shop, CardProperties.CardRarity.Common);
             TestGame.Press(commonTile, commonTile.name);
+            // One copy short of the next level, the alert offers to buy the copies needed.
+            PurchaseCardAlert cardAlert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
+            Button buyX = cardAlert.GetComponentsInChildren<Button>(true).Single(button => button.name == "buyXButton");
+            Assert.True(buyX.gameObject.activeInHierarchy);
             PressCardAlertButton("buyFiveButton");
             Answer("Buy for 100 coins?", "Yes");
             Assert.Equal(100, Player.Coins);
             Assert.Equal(copies + 5, common.Progress);
-            PurchaseCardAlert cardAlert = AlertController.Instance.GetAlert<PurchaseCardAlert>();
             Assert.Equal(AlertStatus.Hidden, cardAlert.Status);
+            // With its copies complete, it offers none.
+            commonTile = CardTile(shop, CardProperties.CardRarity.Common);
+            TestGame.Press(commonTile, commonTile.name);
+            Assert.False(buyX.gameObject.activeInHierarchy);
+            cardAlert.Hide();
+            EngineLoop.RunSeconds(1.0f);
 
             // Five rares would cost 1000 coins: refused, and the card alert stays up until closed.
             PlayerCard rare = CardTile(shop, CardProperties.CardRarity.Rare).Card;

@@ -194,6 +194,11 @@ namespace Game.Tests
             Tap();
             Tap();
             Assert.False(TutorialPresenter.Instance.transform.Find("ClickOverlay").gameObject.activeSelf);
+            // The pointer at the Frozen Wastes is on screen.
+            RectTransform overlay = (RectTransform)TutorialPresenter.Instance.transform;
+            Vector3 pointer = overlay.Find("pointer").localPosition;
+            Assert.InRange(pointer.x, overlay.rect.xMin, overlay.rect.xMax);
+            Assert.InRange(pointer.y, overlay.rect.yMin, overlay.rect.yMax);
             UnityEngine.Object.FindObjectOfType<MapViewDirector>().SelectTerritory(0);
             EngineLoop.RunSeconds(1.0f);
             Assert.True(TutorialPresenter.Instance.transform.Find("pointer").gameObject.activeSelf);

@@ -105,9 +105,13 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(MELROREN.Constants.SCENE_WORLDMAP).isLoaded && SceneManager.sceneCount == 1, 10));
             MapPresenter map = Object.FindObjectOfType<MapPresenter>();
             MapViewDirector director = Object.FindObjectOfType<MapViewDirector>();
+            Assert.Equal(400f, map.MapCamera.orthographicSize);
             director.SelectTerritory(0);
             TestGame.Press(map, "BackButton");
             Assert.Equal(MapViewDirector.OverviewIndex, director.CurrentTerritoryIndex);
+            // The overview fits the largest territory (size 200), kept above 1.1 times the mean.
+            EngineLoop.RunSeconds(1.0f);
+            Assert.Equal(220f, map.MapCamera.orthographicSize, 1);
             Assert.True(SceneManager.GetSceneByName(MELROREN.Constants.SCENE_WORLDMAP).isLoaded);
             TestGame.Press(map, "BackButton");
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(MELROREN.Constants.SCENE_MAIN).isLoaded && SceneManager.sceneCount == 1, 10));

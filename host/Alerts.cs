@@ -145,10 +145,10 @@ namespace Host
             GetField<Text>(checkpoint, "bossReplayRewardAmount").transform.SetParent(GetField<GameObject>(checkpoint, "bossReplayReward").transform);
             TournamentTab.CounterTexts(root.GetComponentInChildren<TournamentRewardsAlert>(true).gameObject);
             SetField(root.GetComponentInChildren<LeaderboardTransitionGiftAlert>(true), "urlLinkColor", new Color(0.3f, 0.6f, 1f));
-            PriceColors prices = GetField<PriceColors>(root.GetComponentInChildren<PurchaseCardAlert>(true), "priceColors");
+            PurchaseCardAlert purchase = root.GetComponentInChildren<PurchaseCardAlert>(true);
+            PriceColors prices = GetField<PriceColors>(purchase, "priceColors");
             prices.normalPriceColor = Color.white;
             prices.insufficientFundsPriceColor = Color.red;
-            PurchaseCardAlert purchase = root.GetComponentInChildren<PurchaseCardAlert>(true);
             foreach (string part in new[] { "buyXButton", "buyXButtonCostText", "buyXButtonAmountText" })
                 GetField<Component>(purchase, part).transform.SetParent(GetField<GameObject>(purchase, "neededForUpgradeRoot").transform);
         }

@@ -149,8 +149,9 @@ namespace Host
             PriceColors prices = GetField<PriceColors>(purchase, "priceColors");
             prices.normalPriceColor = Color.white;
             prices.insufficientFundsPriceColor = Color.red;
+            Transform upgradeRoot = GetField<GameObject>(purchase, "neededForUpgradeRoot").transform;
             foreach (string part in new[] { "buyXButton", "buyXButtonCostText", "buyXButtonAmountText" })
-                GetField<Component>(purchase, part).transform.SetParent(GetField<GameObject>(purchase, "neededForUpgradeRoot").transform);
+                GetField<Component>(purchase, part).transform.SetParent(upgradeRoot);
         }
 
         /// <summary>The card request alert: its cards are request cards, with the icons of their traits.</summary>

@@ -107,6 +107,7 @@ namespace MELROREN
                                 if (_animationCompletionHandler != null)
                                 {
                                     _animationCompletionHandler.Invoke();
+                                    _animationCompletionHandler = null;
                                     _waitingForObject = false;
                                 }
                             }

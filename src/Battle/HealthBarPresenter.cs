@@ -196,12 +196,12 @@ namespace MELROREN.Battle
             {
                 time += Time.deltaTime;
                 // The fill grows linearly to the health ratio. For example, at 70% health and 1
-                // second in, the bar is at 0.35 and the text at 35% of current health.
+                // second in, the bar is at 0.35 and the text at 35% of max health.
                 var percentage = Mathf.Clamp01(time / InitializeAnimationDuration * healthPercentage);
                 scale.x = percentage;
                 this.barFill.localScale = scale;
                 this.barDrain.localScale = scale;
-                this.UpdateHealth(this._player.CurrentHealth * percentage);
+                this.UpdateHealth(this._player.MaxHealth * percentage);
                 yield return null;
             }
             scale.x = healthPercentage;

@@ -247,9 +247,9 @@ namespace MELROREN.Battle
         /// </summary>
         private void SetSpecialHealSprites(HealIconPresenter traitToSet, Transform[] parents, Sprite[] sprites)
         {
-            var leftIcon = _traitIcons.GetHealIcon(true, false, false);
+            var leftIcon = _traitIcons.GetHealIcon(true, false, _isOpponent);
             SetSpecialSprite(leftIcon, parents[0], sprites[0]);
-            var rightIcon = _traitIcons.GetHealIcon(false, true, false);
+            var rightIcon = _traitIcons.GetHealIcon(false, true, _isOpponent);
             SetSpecialSprite(rightIcon, parents[1], sprites[1]);
 
             // A two-sided heal is shown as separate left and right icons, so the combined icon is

@@ -121,8 +121,12 @@ namespace MELROREN.Battle
             //then play use animation
             animator.SetTrigger(UseTriggerHash);
 
-            // The object is hidden once the animator reaches the use state.
+            // The object is hidden once the animator has played the use state out.
             while (!animator.IsInState(UseStateHash))
+            {
+                yield return null;
+            }
+            while (animator.IsInState(UseStateHash))
             {
                 yield return null;
             }

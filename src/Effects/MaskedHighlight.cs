@@ -55,6 +55,11 @@ namespace MELROREN.Effects {
             SetMaterialProperties();
         }
 
+        protected override void OnDestroy() {
+            base.OnDestroy();
+            Destroy(_material);
+        }
+
         // Debug pin like in Unity's Light component, visually represents a position
         protected void OnDrawGizmosSelected() {
             Vector3 s = transform.parent != null ?

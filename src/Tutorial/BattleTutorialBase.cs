@@ -53,6 +53,8 @@ namespace MELROREN.Tutorial {
 		//==================================================
 		protected virtual void ResetTutorial() {
 			_nextStepWhenPlayerPlaysCard = false;
+			_nextStepWhenOpponentPlaysCard = false;
+			_pauseWhenOpponentPlaysCard = false;
 
 			_nextStepWhenCardAttacks = false;
 			_attackingCardPlayer = null;

@@ -11,6 +11,7 @@ using MELROREN.Controller;
 using MELROREN.EndOfBattle;
 using MELROREN.GameSparks;
 using MELROREN.Model;
+using MELROREN.Properties;
 using MELROREN.SceneLoading;
 using MELROREN.UI;
 using UnityEngine;
@@ -184,6 +185,26 @@ namespace Game.Tests
             var player = battle.Player;
             var opponent = battle.Opponent;
             EngineLoop.RunSeconds(0.5f);
+
+            // A drag cut short by a pause leaves no slot behind: a tap on the card then plays nothing.
+            var over = new PointerEventData(null) { pointerCurrentRaycast = new RaycastResult { worldPosition = links.playerTableCardSlots[1].transform.position } };
+            links.handCardSlots[0].Card.OnPointerDown(over);
+            links.handCardSlots[0].Card.OnDrag(over);
+            battle.BattlePresenter.SetInteractionEnabled(false);
+            battle.BattlePresenter.SetInteractionEnabled(true);
+            links.handCardSlots[0].Card.OnPointerDown(over);
+            links.handCardSlots[0].Card.OnPointerUp(over);
+            Assert.Null(player.Table[1]);
+
+            // A spent ability's icon plays its use animation out before it hides.
+            var icons = links.handCardSlots[0].Card.TraitIcons;
+            icons.Initialize(new PlayerCard("shieldbearer").Properties, 1, false);
+            var shield = icons.GetActiveIcon(CardProperties.Trait.Shield);
+            icons.UpdateTraitIcons(new List<CardProperties.Trait>());
+            EngineLoop.RunSeconds(0.8f);
+            Assert.True(shield.gameObject.activeSelf);
+            EngineLoop.RunSeconds(1f);
+            Assert.False(shield.gameObject.activeSelf);
 
             // Short of energy: refused, and the card goes back to the hand.
             player.CurrentEnergy = 0;

@@ -516,6 +516,7 @@ namespace MELROREN.Battle.Card
 		{
 			_takeDamageAnimationCoroutine = null;
 			damageTakenParent.gameObject.SetActive(false);
+			cardPresenter.SetColor(Color.white);
 		}
 
 		void EndOfReceiveHealRoutine()

@@ -44,7 +44,7 @@ namespace MELROREN.Battle.Card
 				// A copied material keeps the glow colour from being written to the shared
 				// material.
 				var mat = new Material(slotRenderer.sharedMaterial);
-				slotRenderer.materials[0] = mat;
+				slotRenderer.material = mat;
 				slotRenderer.materials[0].color = beginGlow;
 			}
 		}
@@ -88,9 +88,20 @@ namespace MELROREN.Battle.Card
 			SetHighlight(false);
 		}
 
+		/// <summary>
+		/// Deactivation stops the routine, so the next SetGlow or SetHighlight starts a new one.
+		/// </summary>
+		void OnDisable()
+		{
+			_glowRoutine = null;
+			if (slotRenderer != null)
+				slotRenderer.materials[0].color = beginGlow;
+		}
+
 		IEnumerator GlowRoutine()
 		{
-			slotRenderer.materials[0].color = beginGlow;
+			if (slotRenderer != null)
+				slotRenderer.materials[0].color = beginGlow;
 			var t = 0.0f;
 			// Waits one frame before the loop, so a flag cleared in the same frame still leaves
 			// the begin colour.
@@ -103,7 +114,8 @@ namespace MELROREN.Battle.Card
 				slotRenderer.materials[0].color = Color.Lerp(beginGlow, endGlow, glowCurve.Evaluate(t));
 				yield return null;
 			}
-			slotRenderer.materials[0].color = beginGlow;
+			if (slotRenderer != null)
+				slotRenderer.materials[0].color = beginGlow;
 			_glowRoutine = null;
 		}
 	}

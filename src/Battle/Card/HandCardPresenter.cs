@@ -237,6 +237,11 @@ namespace MELROREN.Battle.Card
             {
                 this.CoSnapBackAnimation(this.gameObject.transform.position, this.gameObject.transform.localScale);
                 this._isDragging = false;
+                if (this._hoveringSlot != null)
+                {
+                    this._hoveringSlot.SetGlow(false);
+                    this._hoveringSlot = null;
+                }
             }
         }
 

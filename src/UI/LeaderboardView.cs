@@ -92,6 +92,8 @@ namespace MELROREN.UI
 
         protected virtual void OnDisable()
         {
+            // Disabling stops a fetch coroutine still waiting for GameSparks; OnEnable starts one again.
+            _isFetchingCurrentLeaderboard = false;
             RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent -= OnTournamentEnded;
         }
 
@@ -114,8 +116,8 @@ namespace MELROREN.UI
 
         protected void PresentCurrentLeaderboard()
         {
-            // The flag stays set until the fetch callback runs. Calls made while it is set are
-            // dropped, not queued.
+            // The flag stays set until the fetch callback runs or the view is disabled. Calls made
+            // while it is set are dropped, not queued.
             if (!_isFetchingCurrentLeaderboard)
             {
                 _isFetchingCurrentLeaderboard = true;

@@ -387,6 +387,8 @@ namespace MELROREN.UI
 			// Shown.
 			_pagerPosition = endPosition;
 			OnPagerPositionChanged(oldPosition);
+			// The open transitions cancelled above no longer finish hiding the views they replaced.
+			FinishHidingOtherViews(_targetView);
 
 			_scrollRoutine = null;
 		}

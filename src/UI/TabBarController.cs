@@ -45,10 +45,11 @@ namespace MELROREN.UI
 
         /// <summary>
         /// Set true at the start of SlideIn, whereas _barIsFullyShown turns true only after the
-        /// delay. SlideOut clears both at once.
+        /// delay. SlideOut clears both at once and stops a delay still running.
         /// </summary>
         private bool _barIsShowingOrSlidingIn = true;
         private bool _barIsFullyShown = true;
+        private Coroutine _shownEventRoutine;
         
         public event Action OnWillHideEvent;
         public event Action OnDidShowEvent;
@@ -158,6 +159,10 @@ namespace MELROREN.UI
             {
                 _barIsShowingOrSlidingIn = false;
                 _barIsFullyShown = false;
+                if (_shownEventRoutine != null)
+                {
+                    StopCoroutine(_shownEventRoutine);
+                }
                 // Tab buttons stop responding as soon as the slide starts.
                 ToggleNavigationButtons(false);
                 animator.SetTrigger("SlideOut");
@@ -173,7 +178,7 @@ namespace MELROREN.UI
                 ToggleNavigationButtons(true);
                 animator.SetTrigger("SlideIn");
                 // IsFullyShown stays false until the delay has passed.
-                StartCoroutine(CoFireShownEventAfterDelay(ShowAnimationDuration));
+                _shownEventRoutine = StartCoroutine(CoFireShownEventAfterDelay(ShowAnimationDuration));
             }
         }
 

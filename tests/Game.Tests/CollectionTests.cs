@@ -260,6 +260,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATabTappedWhileTheCardsTabStillOpensFromCardInfoLeavesCardInfoHidden()
+        {
+            StartInMain();
+            CardInfoViewController info = OpenInfo(Deck(OpenCardsTab())[0], "infoButton");
+            TestGame.Press(info, "OnCloseClicked");
+            UnityEngine.Object.FindObjectOfType<TabBarController>().transform.Find("Buttons/CampaignButton").GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(1.0f);
+            Assert.IsType<CampaignViewController>(NavigationController.Instance.CurrentView);
+            Assert.Equal(ViewStatus.Hidden, info.ViewStatus);
+            Assert.False(info.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void CardInfoOpenedAgainWhileTheTabBarSlidesBackInLeavesTheBarHidden()
+        {
+            StartInMain();
+            CardCollectionViewController view = OpenCardsTab();
+            TestGame.Press(OpenInfo(Deck(view)[0], "infoButton"), "OnCloseClicked");
+            EngineLoop.RunSeconds(0.1f);
+            OpenInfo(Deck(view)[0], "infoButton");
+            Assert.IsType<CardInfoViewController>(NavigationController.Instance.CurrentView);
+            Assert.False(TabBarController.Instance.IsFullyShown);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void ACollectionCardIsComparedStatByStatWithADeckCardAndChosenTakesItsPlaceInTheDeck()
         {
             StartInMain();

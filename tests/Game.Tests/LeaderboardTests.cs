@@ -98,6 +98,29 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void ABoardLeftWhileTheServerIsUnreachableFetchesWhenShownAgainOnceItIsBack()
+        {
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
+            Assert.True(EngineLoop.RunUntil(() => Forever.HasInitializedConnection, 1.0f));
+            EnterAndWin("Bob", 0);
+            // The connection drops: the top board waits for it, and the player goes to another board.
+            GameServer.Online = false;
+            Run(Tournaments.FetchTournament);
+            TabBarController.Instance.ShowView("SocialView");
+            EngineLoop.RunSeconds(1.0f);
+            Transform boards = NavigationController.Instance.GetViewOfType<ALDEFENViewController>().transform.Find("Leaderboards");
+            boards.Find("Tabs/AroundMeTab").GetComponent<Button>().onClick.Invoke();
+            GameServer.Online = true;
+            EngineLoop.RunSeconds(6.0f);
+
+            boards.Find("Tabs/TopTab").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(new[] { "Bob" }, boards.Find("Top").GetComponentsInChildren<LeaderboardEntryPresenter>().Select(r => r.PlayerName));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         /// <summary>Registers a new player, enters the tournament with it and wins matches.</summary>
         private static void EnterAndWin(string name, int wins)
         {

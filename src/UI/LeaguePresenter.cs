@@ -327,7 +327,7 @@ namespace MELROREN.UI
 			// Remove excess card pack reward presenters
 			for (int i = _cardPackPresenters.Count - 1; i >= cardPackRewardsCount; i--)
 			{
-				Destroy(_cardPackPresenters[i]);
+				Destroy(_cardPackPresenters[i].gameObject);
 				_cardPackPresenters.RemoveAt(i);
 			}
 

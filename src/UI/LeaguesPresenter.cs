@@ -108,7 +108,7 @@ namespace MELROREN.UI
 			// Remove excess league presenters
 			for (int i = _leaguePresenters.Count - 1; i > leaguesCount; i--)
 			{
-				Destroy(_leaguePresenters[i]);
+				Destroy(_leaguePresenters[i].gameObject);
 				_leaguePresenters.RemoveAt(i);
 			}
 

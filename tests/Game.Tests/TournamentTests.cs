@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameSparks;
 using GameSparks.Server;
 using MELROREN;
@@ -110,6 +111,29 @@ namespace Game.Tests
             Assert.Equal(30, Tournaments.CurrentTournament.Trophies);
             Assert.Equal(30, OnlinePlayer.CreateFromPlayer(Player).Trophies);
             Assert.Equal(4, changes);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheTabListsOnlyTheLeaguesAndPacksOfALaterTournamentWithFewerLeagues()
+        {
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished();
+            TestGame.StartMain();
+            Register();
+            Transform list = Host.Scenes.GetField<Transform>(UnityEngine.Object.FindObjectOfType<LeaguesPresenter>(), "leagueList");
+            foreach (int leagues in new[] { 4, 3 })
+            {
+                TournamentEvents.LeagueCount = leagues;
+                TournamentEvents.EndTournament();
+                TabBarController.Instance.ShowView("PvpView");
+                EngineLoop.RunSeconds(1.0f);
+                // Each league but the lowest gives a pack.
+                Assert.Equal(leagues, list.childCount);
+                Assert.Equal(leagues - 1, list.Cast<Transform>().Sum(league => league.Find("cardPackList").childCount));
+                TabBarController.Instance.ShowView("CampaignView");
+                EngineLoop.RunSeconds(1.0f);
+            }
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -36,10 +36,14 @@ namespace GameSparks.Server
             handlers["LogChallengeEventRequest_TournamentClaimRewards"] = ClaimRewards;
         }
 
+        /// <summary>Stand-in setting for tests only: the tournaments have only this many of the lowest leagues (all when 0).</summary>
+        public static int LeagueCount { get; set; }
+
         internal static void Reset()
         {
             _current = null;
             Unclaimed.Clear();
+            LeagueCount = 0;
         }
 
         /// <summary>
@@ -307,6 +311,8 @@ namespace GameSparks.Server
         {
             List<GSData> leagues = Config.GetGSDataList("Leagues");
             leagues.Sort((a, b) => (a.GetLong("MinTrophies") ?? 0).CompareTo(b.GetLong("MinTrophies") ?? 0));
+            if (LeagueCount > 0)
+                leagues.RemoveRange(LeagueCount, leagues.Count - LeagueCount);
             return leagues;
         }
 

@@ -6,7 +6,7 @@ namespace MELROREN.Swiping
 {
     /// <summary>
     /// Turns the ScrollRect off while the swipe handler decides the drag direction, and back on
-    /// when the drag matches the scroll axis or the decision is cancelled.
+    /// when the drag matches the scroll axis, the decision is cancelled or the drag ends.
     /// </summary>
     [RequireComponent(typeof(ScrollRect))]
     public class ScrollDuringDragDisabler : UIBehaviour
@@ -53,9 +53,10 @@ namespace MELROREN.Swiping
         public void OnDragDirectionChangedHandler(ViewSwipeHandler.DragDirection direction)
         {
             // A direction that does not match the scroll axis leaves scrolling disabled for the
-            // rest of the drag.
+            // rest of the drag; the return to Undecided when the drag ends turns it back on.
             if ((_scrollRect.vertical && direction == ViewSwipeHandler.DragDirection.Vertical)
-                || _scrollRect.horizontal && direction == ViewSwipeHandler.DragDirection.Horizontal)
+                || _scrollRect.horizontal && direction == ViewSwipeHandler.DragDirection.Horizontal
+                || direction == ViewSwipeHandler.DragDirection.Undecided)
             {
                 _scrollRect.enabled = true;
             }

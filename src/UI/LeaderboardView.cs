@@ -161,9 +161,10 @@ namespace MELROREN.UI
                     // Deferred one frame so the layout reflects the rows activated in SetEntries.
                     StartCoroutine(ActionRoutine.InvokeActionNextFrame(() =>
                     {
-                        // childCount includes hidden pooled rows. Absent or first player scrolls
-                        // to the top (1). Index 25 with 101 children gives 1 - 25/100 = 0.75.
-                        var normalizedPos = _lastPlayerIndex <= 0 ? 1 : 1f - _lastPlayerIndex / (content.transform.childCount - 1f);
+                        // Only the shown rows count, as the layout ignores hidden pooled rows.
+                        // Absent or first player scrolls to the top (1). Index 25 of 101 rows
+                        // gives 1 - 25/100 = 0.75.
+                        var normalizedPos = _lastPlayerIndex <= 0 ? 1 : 1f - _lastPlayerIndex / (content.GetComponentsInChildren<LeaderboardEntryPresenter>().Length - 1f);
                         scrollRect.verticalNormalizedPosition = normalizedPos;
                     }));
                 }

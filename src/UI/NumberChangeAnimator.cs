@@ -115,11 +115,11 @@ namespace MELROREN.UI
 
 		public GameObject CountDownField { get { return countDownField; } }
 
-		private float _delta = -3f;
+		private float _delta;
 
 		private int _floatDecimals = 2;
 
-		private float _countDownStartValue = -3f;
+		private float _countDownStartValue;
 
 		private float _countUpStartValue;
 

@@ -514,9 +514,7 @@ namespace MELROREN.UI {
                 firstKey = MinutesKey;
                 firstKeyValue = minutes;
                 secondKey = SecondsKey;
-                // Takes seconds from the unrounded span, so it can differ by one from the rounded
-                // remainder.
-                secondKeyValue = timeSpan.Seconds;
+                secondKeyValue = rest;
             }
 
             TextLocalizer.SetOriginalText(timeLeft,

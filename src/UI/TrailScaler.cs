@@ -24,9 +24,13 @@ namespace MELROREN.UI
 
         private void OnEnable()
         {
-            // Base widths are read when the object is enabled, so any width changes made before
-            // then count as the unscaled size.
+            // Base widths are read when the object is first enabled, so any width changes made
+            // before then count as the unscaled size; later enables find the widths scaled.
             var length = trailRenderers.Length;
+            if (_baseWidths.Length == length)
+            {
+                return;
+            }
             _baseWidths = new Vector2[length];
             for (var i = 0; i < length; i++)
             {

@@ -92,6 +92,8 @@ namespace MELROREN.UI
 
         protected virtual void OnDisable()
         {
+            // Disabling stops a fetch coroutine still waiting for GameSparks; OnEnable starts one again.
+            _isFetchingCurrentLeaderboard = false;
             RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent -= OnTournamentEnded;
         }
 
@@ -114,8 +116,8 @@ namespace MELROREN.UI
 
         protected void PresentCurrentLeaderboard()
         {
-            // The flag stays set until the fetch callback runs. Calls made while it is set are
-            // dropped, not queued.
+            // The flag stays set until the fetch callback runs or the view is disabled. Calls made
+            // while it is set are dropped, not queued.
             if (!_isFetchingCurrentLeaderboard)
             {
                 _isFetchingCurrentLeaderboard = true;
@@ -159,9 +161,10 @@ namespace MELROREN.UI
                     // Deferred one frame so the layout reflects the rows activated in SetEntries.
                     StartCoroutine(ActionRoutine.InvokeActionNextFrame(() =>
                     {
-                        // childCount includes hidden pooled rows. Absent or first player scrolls
-                        // to the top (1). Index 25 with 101 children gives 1 - 25/100 = 0.75.
-                        var normalizedPos = _lastPlayerIndex <= 0 ? 1 : 1f - _lastPlayerIndex / (content.transform.childCount - 1f);
+                        // Only the shown rows count, as the layout ignores hidden pooled rows.
+                        // Absent or first player scrolls to the top (1). Index 25 of 101 rows
+                        // gives 1 - 25/100 = 0.75.
+                        var normalizedPos = _lastPlayerIndex <= 0 ? 1 : 1f - _lastPlayerIndex / (content.GetComponentsInChildren<LeaderboardEntryPresenter>().Length - 1f);
                         scrollRect.verticalNormalizedPosition = normalizedPos;
                     }));
                 }

@@ -692,8 +692,11 @@ namespace MELROREN.Model
             int f = 0;
             for (; a < allCardNames.Count; a++)
             {
-                // Found names absent from the catalogue are never matched, so the index f stops
-                // there and every later catalogue name is treated as not found.
+                // Found names absent from the catalogue are passed over so the walk goes on.
+                while (f < foundCardCollection.Count && foundCardCollection[f].Name.CompareTo(allCardNames[a]) < 0)
+                {
+                    f++;
+                }
                 if (f < foundCardCollection.Count && allCardNames[a] == foundCardCollection[f].Name)
                 {
                     f++;

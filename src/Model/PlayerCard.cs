@@ -407,9 +407,7 @@ namespace MELROREN.Model
             var required = RequiredProgressForNextLevel;
             if (Progress >= required)
             {
-                // Subtracts required - 1, not required, so one copy stays as progress after each
-                // level up. This differs from the projection in CanLevelUpTo.
-                Progress -= required - 1;
+                Progress -= required;
                 Level++;
                 MonoBehaviourSingleton<Tracking>.Instance.TrackEvent(EventIDs.CardLevelup, Name, Level);
                 AudioPlayer.PlayIfAvailable(AudioPlayer.Clip.CardUpgraded, 0f);

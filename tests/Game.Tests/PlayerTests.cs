@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MELROREN.Controller;
 using MELROREN.Model;
+using MELROREN.Properties;
 using Xunit;
 
 namespace Game.Tests
@@ -84,11 +86,24 @@ namespace Game.Tests
             Player.SpendCoins((int)Player.Coins - 4);
             Assert.DoesNotContain(archer, Player.GetUpgradableCards());
 
-            // The level takes the copies it needs but one, which stays as the card itself.
+            // The level takes the copies it needs, as the projection of the level it can reach counts them.
+            Assert.Equal(2, archer.CanLevelUpTo());
             archer.LevelUp();
             Assert.Equal(2, archer.Level);
-            Assert.Equal(2, archer.Progress);
+            Assert.Equal(1, archer.Progress);
             Assert.Equal(13, archer.Attack);
+        }
+
+        [Fact]
+        public void ASavedCardNoLongerInTheCatalogueLeavesTheCardsAfterItFound()
+        {
+            Player.AddCard("troll", CardFoundSource.Shop);
+            var save = Player.Serialize();
+            ((List<object>)save["FoundCollection"]).Add(new Dictionary<string, object> { { "Name", "apprentice" } });
+
+            var loaded = new Player(save);
+            Assert.DoesNotContain(loaded.NotFoundCardCollection, card => card.Name == "troll");
+            Assert.Equal(CardProperties.AllCardNames.Count + 1, loaded.FoundCardCollection.Count + loaded.NotFoundCardCollection.Count);
         }
     }
 }

@@ -111,10 +111,7 @@ namespace MELROREN.GameSparks
             // for typical trophy counts but would overflow for values near the int limits.
             sortedLeagues.Sort((League lhs, League rhs) => lhs.MinimumTrophies - rhs.MinimumTrophies);
 
-            // This loop is bounded by the count of the raw list, which includes null entries that
-            // MapIf filtered out. If any entry was null, sortedLeagues is shorter and the indexing
-            // fails.
-            for (int i = 0, n = leaguesGSDataList.Count; i < n; ++i) {
+            for (int i = 0, n = sortedLeagues.Count; i < n; ++i) {
                 sortedLeagues[i].SetIndex(i);
             }
 

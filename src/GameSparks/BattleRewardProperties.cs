@@ -149,6 +149,7 @@ namespace MELROREN.GameSparks
 
             if(winAmount <= 0) {
                 UnityEngine.Debug.LogErrorFormat("Sum of card rarity win probabilities is {0}. Raw probabilities are: {1}",winAmount,Chances.ToFormattedString());
+                return new List<CardProperties>();
             }
 
             List<CardProperties> cardResults = new List<CardProperties>();
@@ -174,7 +175,11 @@ namespace MELROREN.GameSparks
                     availableRarities.Remove(selectedRarity);
                     // Downgrade our rarity
                     selectedRarity--;
+                    // A lower rarity with no unlocked cards has no pool: it is passed as empty
+                    if(!availableCardTypesPerRarity.TryGetValue(selectedRarity, out selectedCards)) selectedCards = new List<CardProperties>();
                 }
+                // No lower rarity has cards left, so fewer cards are returned
+                if(selectedCards.Count == 0) break;
             }
 
             return cardResults;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using GameSparks;
+using GameSparks.Core;
 using GameSparks.Server;
 using MELROREN;
 using MELROREN.Controller;
@@ -111,6 +114,19 @@ namespace Game.Tests
             Assert.Equal(30, OnlinePlayer.CreateFromPlayer(Player).Trophies);
             Assert.Equal(4, changes);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void CardRewardsGoDownARarityAtATimeAndAreFewerWhenTheUnlockedCardsRunOut()
+        {
+            var chances = new Dictionary<string, object> { { "Epic", 1 }, { "Rare", 0 } };
+            var rewards = new BattleRewardProperties(new GSData(new Dictionary<string, object>
+            {
+                { "MinimumCoinReward", 10 }, { "MaximumCoinReward", 30 }, { "Chances", chances }
+            }));
+            // The first territory unlocks one epic and two rare cards.
+            List<string> cards = rewards.GetRandomCardRewards(4).ConvertAll(card => card.BaseKey);
+            Assert.Equal(new[] { "knight", "mystic", "sorceress" }, cards.OrderBy(name => name));
         }
 
         /// <summary>Retrieves a match, starts it and reports it won; returns its opponent.</summary>

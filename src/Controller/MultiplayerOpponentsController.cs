@@ -9,7 +9,7 @@ using UnityEngine;
 namespace MELROREN.Controller
 {
     /// <summary>
-    /// Sends player stats, then downloads user props; callbacks are dropped once Delete has run.
+    /// Sends player stats, then downloads user props and takes the opponents they list; callbacks are dropped once Delete has run.
     /// </summary>
     public class MultiplayerOpponentsController : IController
     {
@@ -74,6 +74,10 @@ namespace MELROREN.Controller
                             {
                                 Debug.LogErrorFormat("Error downloading user props: {0}", result.Response);
                             }
+                            else
+                            {
+                                AddOpponentsFromProps(props);
+                            }
 
                             if (callback != null)
                             {
@@ -113,6 +117,45 @@ namespace MELROREN.Controller
         public void ClearOpponentCache()
         {
             _availableOpponents.Clear();
+        }
+
+        /// <summary>
+        /// Adds the "totalOpponents" opponents the props list as "opponent[i].name" and so on; one
+        /// with a missing or non-numeric field is skipped with an error.
+        /// </summary>
+        private void AddOpponentsFromProps(Dictionary<string, string> props)
+        {
+            int totalOpponents;
+            if (!TryGetInt(props, TotalOpponentsKey, out totalOpponents))
+            {
+                return;
+            }
+            for (int i = 0; i < totalOpponents; i++)
+            {
+                string opponentKey = string.Format(OpponentKeyFormat, i);
+                string name, deckProps;
+                int trophies, trophiesDeltaWin, trophiesDeltaLose, level;
+                List<PlayerCard> deck;
+                if (!props.TryGetValue(string.Format(NameKeyFormat, opponentKey), out name)
+                    || !TryGetInt(props, string.Format(TrophiesKeyFormat, opponentKey), out trophies)
+                    || !TryGetInt(props, string.Format(TrophiesDeltaWinKeyFormat, opponentKey), out trophiesDeltaWin)
+                    || !TryGetInt(props, string.Format(TrophiesDeltaLoseKeyFormat, opponentKey), out trophiesDeltaLose)
+                    || !TryGetInt(props, string.Format(LevelKeyFormat, opponentKey), out level)
+                    || !props.TryGetValue(string.Format(DeckKeyFormat, opponentKey), out deckProps)
+                    || !CreateDeckFromProps(deckProps, out deck))
+                {
+                    Debug.LogErrorFormat("Can't parse {0} from the user props", opponentKey);
+                    continue;
+                }
+                _availableOpponents.Add(OnlinePlayer.Create(deck, level, name, trophies, trophiesDeltaWin, trophiesDeltaLose, null));
+            }
+        }
+
+        private static bool TryGetInt(Dictionary<string, string> props, string key, out int value)
+        {
+            string text;
+            value = 0;
+            return props.TryGetValue(key, out text) && int.TryParse(text, out value);
         }
 
         /// <summary>

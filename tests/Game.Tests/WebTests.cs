@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MELROREN.Controller;
+using MELROREN.Model;
 using MELROREN.Webservice;
 using Services.Web;
 using UnityEngine;
@@ -82,6 +83,25 @@ namespace Game.Tests
             EngineLoop.RunSeconds(0.2f);
             Assert.False(called);
             Assert.Equal("a", RootController.Instance.WebController.LastUserPropsResponse["adjust_tokens"]);
+        }
+
+        [Fact]
+        public void TheOpponentsListedInTheDownloadedPropsCanBeBattled()
+        {
+            WebClient client = CreateWebClient();
+            WebServer.SetUserProp(client.UserKey, "totalOpponents", "1");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].name", "Brom");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].trophies", "40");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].trophiesDeltaWin", "12");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].trophiesDeltaLost", "8");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].xp_level", "3");
+            WebServer.SetUserProp(client.UserKey, "opponent[0].battle_deck", "footman:2,archer:1");
+            Assert.True(Retrieve());
+
+            OnlinePlayer opponent = RootController.Instance.MultiplayerController.BattleRandomPlayer();
+            Assert.Equal("Brom", opponent.Name);
+            Assert.Equal(new[] { 40, 12, 8, 3 }, new[] { opponent.Trophies, opponent.TrophiesDeltaWin, opponent.TrophiesDeltaLose, opponent.Level });
+            Assert.False(RootController.Instance.MultiplayerController.HasPlayersAvailable);
         }
     }
 }

@@ -132,13 +132,13 @@ namespace MELROREN.Properties {
         }
         
         /// <summary>
-        /// Takes a 1-based identifier such as "properties.campaign_1_1". The first 11 characters
-        /// are dropped, which leaves "1_1".
+        /// Takes a 1-based identifier such as "properties.campaign_1_1". The prefix
+        /// "properties.campaign_" is dropped, which leaves "1_1".
         /// </summary>
         public static CheckpointProperties CreateFromIdentifier(string identifier)
         {
             // identifier is "properties.campaign_1_1", so let's prune that.
-            identifier = identifier.Substring(11);
+            identifier = identifier.Substring("properties.campaign_".Length);
             // and get the first index of "_"
             int underscoreIndex = identifier.IndexOf("_", StringComparison.Ordinal);
             // With no underscore, IndexOf returns -1 and Substring throws.

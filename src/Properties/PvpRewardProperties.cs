@@ -66,7 +66,7 @@ namespace MELROREN.Properties
 
 		public float EpicCardChance
 		{
-			get { return this.GetProperty("epicCardChange", 0f); }
+			get { return this.GetProperty("epicCardChance", 0f); }
 		}
 
 		public float LegendaryCardChance

@@ -51,6 +51,7 @@ namespace Game.Tests
             Assert.Equal(3, boss.CheckpointNumber);
             Assert.True(boss.HasFirstVictoryReward);
             Assert.Equal(player.GetPlayerHealthAtLevel(3), boss.OpponentHealth);
+            Assert.Equal("campaign_1_3", CheckpointProperties.CreateFromIdentifier("properties.campaign_1_3").BaseKey);
             for (int territory = 0; territory < 2; territory++)
             {
                 for (int checkpoint = 0; checkpoint < 3; checkpoint++)
@@ -68,6 +69,7 @@ namespace Game.Tests
             Assert.Equal("$4.99", new PricepointsProperties().DefaultPricepoints["com.cardstudio.diamonds.550"]);
             Assert.Equal(20, new PvpProperties().VictoryTrophyCount);
             Assert.Equal(20, new PvpRewardProperties().GetChestOpenCost(1));
+            Assert.Equal(0.07f, new PvpRewardProperties().EpicCardChance);
             Assert.Empty(new GameProperties().VersionLockDates());
             Assert.True(new CardPackProperties(CardPackType.Gold).IsAvailable);
             Assert.Equal(TimeSpan.FromHours(8), new CardPackProperties(CardPackType.Gold).OpeningTime);

@@ -564,12 +564,12 @@ namespace MELROREN.IAP
                         var newTime = _cardShopState.StateValidUntilUtc;
                         var newValidUntil = newTime + diff;
                         // If even one step ahead is still in the past, the shop was away for more
-                        // than an interval. The cycle then restarts from local midnight (in UTC)
-                        // rather than stepping forward many times.
+                        // than an interval. The cycle then restarts from local midnight (in UTC),
+                        // at the first step after now, rather than stepping forward many times.
                         if (System.DateTime.UtcNow > newValidUntil)
                         {
                             newTime = System.DateTime.Today.ToUniversalTime();
-                            newValidUntil = newTime + diff;
+                            newValidUntil = newTime + System.TimeSpan.FromTicks(diff.Ticks * ((System.DateTime.UtcNow - newTime).Ticks / System.Math.Max(1L, diff.Ticks) + 1));
                         }
 
                         _cardShopState.StateValidUntilUtc = newValidUntil;

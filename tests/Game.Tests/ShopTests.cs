@@ -253,8 +253,8 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        /// <summary>Game data whose card shop has its legendary day on the given day.</summary>
-        private void UseLegendaryDay(DayOfWeek day)
+        /// <summary>Game data whose card shop has its legendary day on the given day and new cards every so many seconds.</summary>
+        private void UseLegendaryDay(DayOfWeek day, int newCardsEverySeconds = 86400)
         {
             string copy = Path.Combine(_copies, Guid.NewGuid().ToString("N"));
             foreach (string file in Directory.GetFiles(_resources, "*", SearchOption.AllDirectories))
@@ -266,7 +266,8 @@ namespace Game.Tests
             string properties = Path.Combine(copy, "properties.txt");
             // The data counts from Monday = 0.
             int index = ((int)day + 6) % 7;
-            File.WriteAllText(properties, File.ReadAllText(properties).Replace("cardShop.legendaryDay=5", "cardShop.legendaryDay=" + index));
+            File.WriteAllText(properties, File.ReadAllText(properties).Replace("cardShop.legendaryDay=5", "cardShop.legendaryDay=" + index)
+                .Replace("cardShop.newCardsEverySeconds=86400", "cardShop.newCardsEverySeconds=" + newCardsEverySeconds));
             Resources.RootPath = copy;
         }
 
@@ -305,6 +306,17 @@ namespace Game.Tests
             Assert.False(Shop.IsStateInLegendaryDay);
             Assert.DoesNotContain(Shop.CardItems, item => new CardProperties(item.CardName).Rarity == CardProperties.CardRarity.Legendary);
             Assert.False(Shop.LegendaryCardsSeenByPlayer);
+        }
+
+        [Fact]
+        public void AnIntervalShorterThanTheTimeSinceMidnightKeepsTheCardsUntilItsNextStep()
+        {
+            UseLegendaryDay(DateTime.Now.AddDays(1).DayOfWeek, 60);
+            StartGame();
+            Assert.InRange(Shop.CardsValidUntilUtc, DateTime.UtcNow, DateTime.UtcNow.AddSeconds(60));
+            List<string> selection = Shop.CardItems.Select(item => item.CardName).ToList();
+            Shop.UpdateCardsIfNecessary();
+            Assert.Equal(selection, Shop.CardItems.Select(item => item.CardName));
         }
     }
 }

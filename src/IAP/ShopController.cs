@@ -239,6 +239,8 @@ namespace MELROREN.IAP
             }
 
             _retryDelay = 1f;
+            // A list arriving again, after a second Init, replaces the items of the one before.
+            _diamondItems = new List<IAPShopItem>();
 
             for (var i = 0; i < iaps.Length; i++)
             {

@@ -146,6 +146,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHideWithoutACallbackStillTellsTheHiddenSubscribers()
+        {
+            EngineLoop.Reset();
+            AlertController controller = Host.Alerts.MakeController(Host.Alerts.MakeAlertPrefab<PlainAlert>("PlainAlert"));
+            PlainAlert alert = controller.GetAlert<PlainAlert>();
+            controller.Show<PlainAlert>();
+            bool hidden = false;
+            alert.AddOnHiddenEvent(a => hidden = true);
+            alert.PerformHideAnimations();
+            Assert.Equal(AlertStatus.Hidden, alert.Status);
+            Assert.True(hidden);
+        }
+
+        [Fact]
         public void AnimatedAlertsAreUpUntilTheirAnimationEndsAndAShowBetweenTwoHidesIsDropped()
         {
             EngineLoop.Reset();

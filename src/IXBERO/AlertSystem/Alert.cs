@@ -235,8 +235,8 @@ namespace IXBERO.AlertSystem {
                     gameObject.SetActive(false);
                     if(onHiddenCallback != null) {
                         onHiddenCallback(this);
-                        FireHiddenEvent();
                     }
+                    FireHiddenEvent();
                 };
                 longestAnimation.AnimationCompletedEvent += onCompletionHandler;
             }
@@ -245,8 +245,8 @@ namespace IXBERO.AlertSystem {
                 gameObject.SetActive(false);
                 if(onHiddenCallback != null) {
                     onHiddenCallback(this);
-                    FireHiddenEvent();
                 }
+                FireHiddenEvent();
             }
         }
 

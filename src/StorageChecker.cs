@@ -64,6 +64,8 @@ public class StorageChecker : MonoBehaviour
                                 Application.Quit();
                             };
                         });
+                    // One alert is enough: the app quits once it is hidden.
+                    yield break;
                 }
             }
         }

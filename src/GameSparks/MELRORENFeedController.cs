@@ -562,7 +562,7 @@ namespace MELROREN.GameSparks
                         bool parsedNeededData = !String.IsNullOrEmpty(userId) && amount.HasValue;
                         if (!parsedNeededData)
                         {
-                            throw new GameSparksControllerBase.InvalidJsonException(data.ToString(), string.Format("Can't parse the JSON to a class of type {0}.", GetType().Name));
+                            throw new GameSparksControllerBase.InvalidJsonException(dataPoint.JSON, string.Format("Can't parse the JSON to a class of type {0}.", GetType().Name));
                         }
 
                         DonatedData donated = new DonatedData(userId, amount.Value);

@@ -102,12 +102,16 @@ public class CardPackSlotStatePresenter : MonoBehaviour
         {
             introTweener.enabled = true;
             introTweener.StopIfNeeded();
-            outroTweener.StopIfNeeded();
+            if (outroTweener != null)
+            {
+                outroTweener.StopIfNeeded();
+            }
 
             introTweener.Reset(false);
             introTweener.Play(false);
 
-            // The wrapper removes itself on finish so each intro fires its callback once.
+            // The wrapper removes itself on finish and takes the callback before firing it, so a
+            // wrapper left from an earlier intro fires nothing more.
             _introCallback = doneCallback;
 
             if (_introCallback != null)
@@ -117,7 +121,9 @@ public class CardPackSlotStatePresenter : MonoBehaviour
                 callbackWrapper = (tweener) =>
                 {
                     introTweener.FinishedPlaying -= callbackWrapper;
-                    _introCallback.Fire();
+                    Action callback = _introCallback;
+                    _introCallback = null;
+                    callback.Fire();
                 };
 
                 introTweener.FinishedPlaying += callbackWrapper;
@@ -145,7 +151,10 @@ public class CardPackSlotStatePresenter : MonoBehaviour
         {
             outroTweener.enabled = true;
             outroTweener.StopIfNeeded();
-            introTweener.StopIfNeeded();
+            if (introTweener != null)
+            {
+                introTweener.StopIfNeeded();
+            }
 
             outroTweener.Reset(false);
             outroTweener.Play(false);
@@ -190,7 +199,9 @@ public class CardPackSlotStatePresenter : MonoBehaviour
                 callbackWrapper = (tweener) =>
                 {
                     outroTweener.FinishedPlaying -= callbackWrapper;
-                    _outroCallback.Fire();
+                    Action callback = _outroCallback;
+                    _outroCallback = null;
+                    callback.Fire();
                 };
 
                 outroTweener.FinishedPlaying += callbackWrapper;

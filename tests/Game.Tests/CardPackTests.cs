@@ -210,5 +210,76 @@ namespace Game.Tests
             Assert.Equal(17, Player.Diamonds);
             Assert.NotNull(Packs.GetPromise(1));
         }
+
+        /// <summary>Starts Main for a player past the card packs tutorial, with diamonds to speed packs up.</summary>
+        private static void StartInMain()
+        {
+            RootController.Delete();
+            TestGame.SaveBattleTutorialsFinished(TutorialController.CardPacksTutorialKey);
+            TestGame.SaveCurrentVersion();
+            TestGame.StartMain();
+            Player.AddDiamonds(40);
+        }
+
+        private static CardPackSlotPresenter Slot(int index)
+        {
+            return NavigationController.Instance.GetViewOfType<CampaignViewController>().CardPackController.GetSlotPresenter(index);
+        }
+
+        private static bool Shows(CardPackSlotPresenter slot, string state)
+        {
+            return slot.transform.Find(state).gameObject.activeSelf;
+        }
+
+        /// <summary>Taps through the pack view, as a player does, until the campaign is back.</summary>
+        private static void TapThroughPack()
+        {
+            CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                TestGame.Press(view, "OnPackClicked");
+                TestGame.Press(view, "continueButton");
+                return NavigationController.Instance.CurrentView is CampaignViewController;
+            }, 30.0f));
+            EngineLoop.RunSeconds(1.0f);
+        }
+
+        [Fact]
+        public void AnOpenedSlotKeepsTheNextPackWhileAnotherPackIsOpened()
+        {
+            StartInMain();
+            Packs.AddCardPackPromise(CardPackType.Bronze, 1);
+            EngineLoop.RunSeconds(1.0f);
+            Assert.True(Packs.SpeedUpPack(0));
+            TapThroughPack();
+            Assert.True(Shows(Slot(0), "EmptyActivator"));
+
+            // The silver pack in its place stays there while another pack is opened.
+            Packs.AddCardPackPromise(CardPackType.Silver, 1);
+            Packs.OpenPackImmediately(CardPackType.Free, CardFoundSource.FreeCardPack);
+            TapThroughPack();
+            Assert.True(Shows(Slot(0), "FilledActivator"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ASlotWithOnlyAnIntroOrOnlyAnOutroTweenShowsItsNewPackAndOpensIt()
+        {
+            StartInMain();
+            CardPackSlotStatePresenter noOutro = Slot(0).GetComponentInChildren<CardPackSlotStatePresenter>(true);
+            CardPackSlotStatePresenter noIntro = Slot(1).GetComponentInChildren<CardPackSlotStatePresenter>(true);
+            Host.Scenes.SetField(noOutro, "outroTweener", null);
+            Host.Scenes.SetField(noIntro, "introTweener", null);
+
+            Packs.AddCardPackPromise(CardPackType.Bronze, 1);
+            Packs.AddCardPackPromise(CardPackType.Silver, 1);
+            EngineLoop.RunSeconds(1.0f);
+            Assert.True(Shows(Slot(0), "FilledActivator"));
+            Assert.True(Shows(Slot(1), "FilledActivator"));
+            Assert.True(Packs.SpeedUpPack(1));
+            TapThroughPack();
+            Assert.True(Shows(Slot(1), "EmptyActivator"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

@@ -430,6 +430,9 @@ namespace MELROREN.UI
 			if (_showingNewCardsRoutine != null) {
 				StopCoroutine(_showingNewCardsRoutine);
 			}
+			if (_newCardAnimationRoutine != null) {
+				StopCoroutine(_newCardAnimationRoutine);
+			}
 			clickCatcher.SetActive(false);
 			ScrollToPosition.ScrollAnimationFinishedEvent -= _onScrollFinished;
 			_showingNewCardsRoutine = null;

@@ -48,7 +48,7 @@ namespace MELROREN.UI
 		private float cardIdleWidth = 0.25f;
 
 		[SerializeField]
-		private float scrollStickStrength = 0.1f;
+		private float scrollStickStrength = 10f;
 
 		[SerializeField]
 		private float scrollSensitivity = 1.0f;
@@ -160,10 +160,8 @@ namespace MELROREN.UI
 				// The target is taken from _showingCardIndex while the snap test above uses
 				// _stickToCardIndex. ShowStatsForCard keeps the two equal.
 				float realPosition = _showingCardIndex / (float)(_cardComparePresenters.Count - 1);
-				// Moves the offset from the snap target by a factor of
-				// scrollStickStrength^(-deltaTime) each frame. This scales the offset by more than
-				// one whenever the strength is below 1, so tuning this value changes the direction
-				// of the motion, not just its speed.
+				// Scales the offset from the snap target by scrollStickStrength^(-deltaTime) each
+				// frame, so the strength, above one, is what the offset shrinks by each second.
 				cardsScrollView.horizontalNormalizedPosition = ((horizontalNormalizedPosition - realPosition) * Mathf.Pow(scrollStickStrength, -Time.deltaTime)) + realPosition;
 			}
 			else
@@ -200,7 +198,7 @@ namespace MELROREN.UI
 			}
 
 			// Destroy exceeding presenter
-			for (var i = _cards.Count; i < _cardComparePresenters.Count; ++i)
+			for (var i = _cardComparePresenters.Count - 1; i >= _cards.Count; --i)
 			{
 				var presenter = _cardComparePresenters[i];
 				Destroy(presenter.gameObject);

@@ -88,7 +88,7 @@ namespace MELROREN.UI
 		private float cardIdleWidth = 0.25f;
 
 		[SerializeField]
-		private float scrollStickStrength = 0.1f;
+		private float scrollStickStrength = 10f;
 
 		[SerializeField]
 		private float scrollSensitivity = 1.0f;

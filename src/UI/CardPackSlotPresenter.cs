@@ -182,6 +182,7 @@ public class CardPackSlotPresenter : MonoBehaviour
                 }
                 else
                 {
+                    campaign.OnShownEvent -= OnViewShown_UpdateUI;
                     campaign.OnShownEvent += OnViewShown_UpdateUI;
                     SetCurrentState(EmptyActivator);
                 }

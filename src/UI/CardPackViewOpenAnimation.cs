@@ -30,6 +30,11 @@ namespace MELROREN.UI
             overlayFader.FadeInCompletedEvent += OnFadeInCompleted;
         }
 
+        protected void OnDisable()
+        {
+            overlayFader.FadeInCompletedEvent -= OnFadeInCompleted;
+        }
+
         private void OnFadeInCompleted(CanvasGroupFader fader)
         {
             StartCoroutine(CoFadeOutDelay());

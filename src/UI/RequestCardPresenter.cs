@@ -68,7 +68,7 @@ namespace MELROREN.UI
 			}
 			// The fill is clamped, so progress beyond the target still shows a full bar; for
 			// example 120 of 100 gives fill 1 while the label reads 120 and 100.
-			progressBarFill.fillAmount = Mathf.Clamp01((float)current / nextMax);
+			progressBarFill.fillAmount = nextMax > 0 ? Mathf.Clamp01((float)current / nextMax) : 1f;
 			progressBarLabel.SetOriginalText(Localization.Format(IXBERO.Localization.Localization.Key("progress"), Localization.Integer(current), Localization.Integer(nextMax)));
 		}
 	}

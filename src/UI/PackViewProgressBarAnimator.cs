@@ -150,7 +150,8 @@ namespace MELROREN.UI
 
 			progressBar.SetProgress(from, max);
 			
-			if (!_showMaxInText) SetProgressText();		// when showMaxInText is true, it will be set in Update().
+			// Update sets the text again each time the count changes.
+			SetProgressText();
 		}
 
 		private void SetProgressText()

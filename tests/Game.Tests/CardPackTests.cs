@@ -231,19 +231,6 @@ namespace Game.Tests
             return slot.transform.Find(state).gameObject.activeSelf;
         }
 
-        /// <summary>Taps through the pack view, as a player does, until the campaign is back.</summary>
-        private static void TapThroughPack()
-        {
-            CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
-            Assert.True(EngineLoop.RunUntil(() =>
-            {
-                TestGame.Press(view, "OnPackClicked");
-                TestGame.Press(view, "continueButton");
-                return NavigationController.Instance.CurrentView is CampaignViewController;
-            }, 30.0f));
-            EngineLoop.RunSeconds(1.0f);
-        }
-
         [Fact]
         public void AnOpenedSlotKeepsTheNextPackWhileAnotherPackIsOpened()
         {
@@ -251,13 +238,13 @@ namespace Game.Tests
             Packs.AddCardPackPromise(CardPackType.Bronze, 1);
             EngineLoop.RunSeconds(1.0f);
             Assert.True(Packs.SpeedUpPack(0));
-            TapThroughPack();
+            MainSceneTests.TapThroughPack();
             Assert.True(Shows(Slot(0), "EmptyActivator"));
 
             // The silver pack in its place stays there while another pack is opened.
             Packs.AddCardPackPromise(CardPackType.Silver, 1);
             Packs.OpenPackImmediately(CardPackType.Free, CardFoundSource.FreeCardPack);
-            TapThroughPack();
+            MainSceneTests.TapThroughPack();
             Assert.True(Shows(Slot(0), "FilledActivator"));
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -277,7 +264,7 @@ namespace Game.Tests
             Assert.True(Shows(Slot(0), "FilledActivator"));
             Assert.True(Shows(Slot(1), "FilledActivator"));
             Assert.True(Packs.SpeedUpPack(1));
-            TapThroughPack();
+            MainSceneTests.TapThroughPack();
             Assert.True(Shows(Slot(1), "EmptyActivator"));
             Assert.Empty(EngineLoop.Exceptions);
         }

@@ -55,7 +55,7 @@ namespace Game.Tests
         }
 
         /// <summary>Taps through the pack view that comes up, as a player does, until it has left.</summary>
-        private static void TapThroughPack()
+        internal static void TapThroughPack()
         {
             CardPackView view = NavigationController.Instance.GetViewOfType<CardPackView>();
             Assert.True(EngineLoop.RunUntil(() => view.ViewStatus == ViewStatus.Shown, 10.0f));

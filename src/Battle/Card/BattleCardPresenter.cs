@@ -468,9 +468,8 @@ namespace MELROREN.Battle.Card
 			}
 
 			// The end state is set exactly, since the last frame may stop short of the curve's
-			// end.
+			// end; EndOfTakeDamageRoutine resets the colour.
 			healthBarRed.transform.localScale = healthBarGreen.transform.localScale;
-			cardPresenter.SetColor(Color.white);
 			EndOfTakeDamageRoutine();
 		}
 

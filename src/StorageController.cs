@@ -55,8 +55,8 @@ namespace MELROREN
 
         void SaveGame()
         {
-            // Saving is skipped when the root controller is missing or is not a RootController.
-            RootController rootController = RootController.Instance as RootController;
+            // Saving is skipped when there is no root controller.
+            RootController rootController = RootController.Instance;
 
             if (rootController != null)
                 rootController.SaveAll();

@@ -12,14 +12,14 @@ namespace MELROREN.SceneLoading
         {
             DontCloneOnReload[] objects = FindObjectsOfType<DontCloneOnReload>();
 
-            foreach (var obj in objects)
+            foreach (var other in objects)
             {
-                if (obj == this)
+                if (other == this)
                     continue;
 
                 // Only the name is compared, so different objects with the same name also count as
                 // duplicates.
-                if (obj.gameObject.name == name)
+                if (other.gameObject.name == name)
                 {
                     DestroyImmediate(gameObject);
                     break;

@@ -109,7 +109,7 @@ namespace MELROREN.SceneLoading
             {
                 AlertController.Instance.Show<LeaderboardTransitionGiftAlert>(alert =>
                 {
-                    // Pack created with -1 as its second argument.
+                    // -1 as the highest battleground: the pack takes the highest territory unlocked.
                     var pussyPack = new CardPack(new FelineCardPackProperties(), -1);
                     alert.SetData(pussyPack);
                     alert.AddOnHiddenEvent(hiddenAlert =>

@@ -12,14 +12,14 @@ namespace MELROREN
         [SerializeField]
         private AudioSource audioSource;
 
-        AsyncOperation _loadingScreen;
+        AsyncOperation _introSceneLoad;
 
         protected virtual void Start()
         {
-            _loadingScreen = SceneManager.LoadSceneAsync("IntroVideo");
+            _introSceneLoad = SceneManager.LoadSceneAsync("IntroVideo");
             // Holding back activation stops the intro from replacing the splash before it
             // finishes.
-            _loadingScreen.allowSceneActivation = false;
+            _introSceneLoad.allowSceneActivation = false;
         }
 
         private static bool SoundOn
@@ -36,7 +36,7 @@ namespace MELROREN
 
         public void FinishedPlaying()
         {
-            _loadingScreen.allowSceneActivation = true;
+            _introSceneLoad.allowSceneActivation = true;
         }
 
         public void StartPlayingSound()

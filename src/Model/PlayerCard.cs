@@ -197,7 +197,7 @@ namespace MELROREN.Model
                 }
             };
 
-            for (var i = 0; i < 8; ++i)
+            for (var i = 0; i < Constants.NumCardsPerDeck; ++i)
             {
                 var foundCard = GetFirstMatchingRandomCard(cardSelectors);
 
@@ -279,7 +279,7 @@ namespace MELROREN.Model
             };
 
             // Starts from deck.Count so the seeded card counts toward the eight.
-            for (var i = deck.Count; i < 8; ++i)
+            for (var i = deck.Count; i < Constants.NumCardsPerDeck; ++i)
             {
                 var foundCard = GetFirstMatchingRandomCard(cardSelectors);
 

@@ -34,7 +34,7 @@ namespace MELROREN.Model
 		public static OnlinePlayer Create(List<PlayerCard> battleDeck, int level, string name, int trophies, int trophiesDeltaWin, int trophiesDeltaLose, BattleRewardProperties rewardProperties)
 		{
 			var playerProperties = new PlayerProperties();
-			var player = new OnlinePlayer
+			return new OnlinePlayer
 			{
 				BattlePlayer = BattlePlayer.CreateFromDeck(battleDeck, playerProperties.GetPlayerHealthAtLevel(level)),
 				Name = name,
@@ -44,7 +44,6 @@ namespace MELROREN.Model
 				Level = level,
 				RewardProperties = rewardProperties
 			};
-			return player;
 		}
 
 		/// <summary>
@@ -72,14 +71,13 @@ namespace MELROREN.Model
 				return null;
 			}
 			
-			var onlinePlayer = new OnlinePlayer
+			return new OnlinePlayer
 			{
 				BattlePlayer = BattlePlayer.CreatePlayerBattlePlayer(player),
 				Name = name,
 				Trophies = (int)tournamentController.CurrentTournament.Trophies,
 				Level = player.Level,
 			};
-			return onlinePlayer;
 		}
 
 		[Obsolete("Only use this for testing, debugging and prototyping")]
@@ -88,14 +86,13 @@ namespace MELROREN.Model
 			Player player = RootController.Instance.Player;
 			int trophies = (int)player.Trophies;
 			int level = player.Level;
-			var onlinePlayer = new OnlinePlayer
+			return new OnlinePlayer
 			{
 				BattlePlayer = BattlePlayer.CreateRandomOpponent(),
 				Name = "Fake opponent",
 				Trophies = UnityEngine.Random.Range(Math.Max(0, trophies - 10), trophies + 10),
 				Level = UnityEngine.Random.Range(Math.Max(0, level - 2), level + 2),
 			};
-			return onlinePlayer;
 		}
 	}
 }

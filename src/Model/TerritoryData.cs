@@ -190,8 +190,7 @@ namespace MELROREN.Model
                 checkpoints.Add(new CheckpointData(territoryIndex, i, territoryCheckpointOffset + i));
             }
 
-            TerritoryData territoryData = new TerritoryData(checkpoints);
-            return territoryData;
+            return new TerritoryData(checkpoints);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace MELROREN.Model
 		private DateTime _timeAtInitialization;
 
 		private Dictionary<string, int> CardPacksUpsped;
-		private Dictionary<string, int> DiamondsSpendOnCardPacksUpsped;
+		private Dictionary<string, int> DiamondsSpentOnCardPacksUpsped;
 		private Dictionary<string, int> CardPacksBought;
 		private Dictionary<string, int> TimesDiamondsConverted;
 
@@ -234,13 +234,13 @@ namespace MELROREN.Model
 		public void IncreaseDiamondsSpentOnCardPacksUpsped(CardPacks.CardPackType type, int diamonds)
 		{
 			string key = type.ToString ();
-			if( !DiamondsSpendOnCardPacksUpsped.ContainsKey(key) ) 
+			if( !DiamondsSpentOnCardPacksUpsped.ContainsKey(key) ) 
 			{
-				DiamondsSpendOnCardPacksUpsped.Add (key, diamonds);
+				DiamondsSpentOnCardPacksUpsped.Add (key, diamonds);
 				return;
 			}
 
-			DiamondsSpendOnCardPacksUpsped [key] += diamonds;
+			DiamondsSpentOnCardPacksUpsped [key] += diamonds;
 		}
 
 		public void IncreaseCardPacksBought(CardPacks.CardPackType type)
@@ -292,7 +292,7 @@ namespace MELROREN.Model
 			SplitTestStats					= new SplitTestStats(StorageHelpers.SubDictionary.GetOrCreate(storage, SplitTestStatsKey));
 
 			CardPacksUpsped					= StorageHelpers.SubDictionary.Get<int>(storage, new Dictionary<string, int>(), CardPacksUpspedKey);
-			DiamondsSpendOnCardPacksUpsped	= StorageHelpers.SubDictionary.Get<int>(storage, new Dictionary<string, int>(), DiamondsSpentOnCardPacksUpspedKey);
+			DiamondsSpentOnCardPacksUpsped	= StorageHelpers.SubDictionary.Get<int>(storage, new Dictionary<string, int>(), DiamondsSpentOnCardPacksUpspedKey);
 			CardPacksBought					= StorageHelpers.SubDictionary.Get<int>(storage, new Dictionary<string, int>(), CardPacksBoughtKey);
 			TimesDiamondsConverted			= StorageHelpers.SubDictionary.Get<int>(storage, new Dictionary<string, int>(), TimesDiamondsConvertedKey);
 		}
@@ -313,7 +313,7 @@ namespace MELROREN.Model
 			StorageHelpers.DictionaryField.Set<Dictionary<string, object>>(storage, SplitTestStatsKey, SplitTestStats.Serialize());
 
 			StorageHelpers.SubDictionary.Set<int>(storage, CardPacksUpspedKey, CardPacksUpsped);
-			StorageHelpers.SubDictionary.Set<int>(storage, DiamondsSpentOnCardPacksUpspedKey, DiamondsSpendOnCardPacksUpsped);
+			StorageHelpers.SubDictionary.Set<int>(storage, DiamondsSpentOnCardPacksUpspedKey, DiamondsSpentOnCardPacksUpsped);
 			StorageHelpers.SubDictionary.Set<int>(storage, CardPacksBoughtKey, CardPacksBought);
 			StorageHelpers.SubDictionary.Set<int>(storage, TimesDiamondsConvertedKey, TimesDiamondsConverted);
 
@@ -399,7 +399,7 @@ namespace MELROREN.Model
 				dictionary [key] = pair.Value.ToString ();
 			}
 
-			foreach (KeyValuePair<string, int> pair in DiamondsSpendOnCardPacksUpsped) {
+			foreach (KeyValuePair<string, int> pair in DiamondsSpentOnCardPacksUpsped) {
 				string key = string.Format ("{0}.{1}", DiamondsSpentOnCardPacksUpspedKey, pair.Key);
 				dictionary [key] = pair.Value.ToString ();
 			}

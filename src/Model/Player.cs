@@ -520,10 +520,10 @@ namespace MELROREN.Model
             FireCurrenciesChangedEvent();
         }
 
-        public void OnPvpBattleEnded(bool _playerWon)
+        public void OnPvpBattleEnded(bool playerWon)
         {
             PvpProperties props = new PvpProperties();
-            if (_playerWon)
+            if (playerWon)
             {
                 PvpBattlesWon++;
                 Trophies += props.VictoryTrophyCount;

@@ -711,7 +711,7 @@ namespace MELROREN.Controller
             foreach (CardProperties.Direction direction in Enum.GetValues(typeof(CardProperties.Direction)))
             {
                 var index = defendingTableIndex + (int)direction;
-                if (index < 0 || index >= 3)
+                if (index < 0 || index >= Constants.TableDeckSize)
                     continue;
 
                 var other = battlePlayer.Table[index];
@@ -836,7 +836,7 @@ namespace MELROREN.Controller
                     index + (int)direction :
                     index - (int)direction;
                 
-                if (otherIndex < 0 || otherIndex >= 3)
+                if (otherIndex < 0 || otherIndex >= Constants.TableDeckSize)
                     continue;
 
                 AddAttack(player, attackingCard, index, otherIndex);

@@ -269,8 +269,8 @@ namespace MELROREN.Controller
             if (!Player.PlayCard(handIndex, tableIndex, CurrentTime))
                 return false;
 
-            var karta = Player.Table[tableIndex];
-            bool canAttack = karta.CanAttackFromPosition(true, tableIndex);
+            var playedCard = Player.Table[tableIndex];
+            bool canAttack = playedCard.CanAttackFromPosition(true, tableIndex);
             battlePresenter.PlayPlayerCard(handIndex, tableIndex, Player.Table[tableIndex], canAttack);
             FireOnPlayerCardPlayedEvent(tableIndex);
             // Refills the emptied hand slot last, so the played card has already left the hand.
@@ -294,8 +294,8 @@ namespace MELROREN.Controller
             if (!Opponent.PlayCard(handIndex, tableIndex, CurrentTime))
                 return false;
             
-            var karta = Opponent.Table[tableIndex];
-            bool canAttack = karta.CanAttackFromPosition(false, tableIndex);
+            var playedCard = Opponent.Table[tableIndex];
+            bool canAttack = playedCard.CanAttackFromPosition(false, tableIndex);
             battlePresenter.PlayOpponentCard(handIndex, tableIndex, Opponent.Table[tableIndex], canAttack);
             FireOnOpponentCardPlayedEvent(tableIndex);
             Opponent.DrawCardIfPossibleUnsorted(handIndex, NotifyOpponentDrewCard);

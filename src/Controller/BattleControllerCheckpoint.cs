@@ -83,18 +83,18 @@ namespace MELROREN.Controller
                     {
                         // Weighted draw: each pack type is added RewardChance times. Example:
                         // weights of 3 and 1 give a 75%/25% split.
-                        var list = new List<CardPackType>();
+                        var weightedPackTypes = new List<CardPackType>();
                         var winnablePacks = (isBoss ? CardPack.WinnablePacksBoss : CardPack.WinnablePacksRegular);
                         foreach (var packType in winnablePacks)
                         {
                             var packPropertiesForChance = new CardPackProperties(packType);
                             for (int i = 0; i < packPropertiesForChance.RewardChance; i++)
                             {
-                                list.Add(packType);
+                                weightedPackTypes.Add(packType);
                             }
                         }
 
-                        _result.RewardType = list.PickRandom();
+                        _result.RewardType = weightedPackTypes.PickRandom();
                     }
                 }
 

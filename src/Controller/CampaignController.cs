@@ -121,9 +121,9 @@ namespace MELROREN.Controller
             // Assumes TerritoryCount is at least 1; with zero territories the unlock below throws.
             Territories.Clear();
             var campaignProperties = new CampaignProperties();
-            for (int territoryNumber = 0; territoryNumber < campaignProperties.TerritoryCount; territoryNumber++)
+            for (int territoryIndex = 0; territoryIndex < campaignProperties.TerritoryCount; territoryIndex++)
             {
-                var territory = TerritoryData.Create(campaignProperties, territoryNumber);
+                var territory = TerritoryData.Create(campaignProperties, territoryIndex);
                 Territories.Add(territory);
             }
 

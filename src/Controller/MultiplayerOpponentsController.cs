@@ -169,21 +169,21 @@ namespace MELROREN.Controller
             string[] cards = props.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < cards.Length; i++)
             {
-                string[] levelAndName = cards[i].Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                if (levelAndName.Length != 2)
+                string[] nameAndLevel = cards[i].Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                if (nameAndLevel.Length != 2)
                 {
                     Debug.LogErrorFormat("Can't parse the following props into a card: {0}", props);
                     continue;
                 }
 
                 int cardLevel;
-                if (!int.TryParse(levelAndName[1], out cardLevel))
+                if (!int.TryParse(nameAndLevel[1], out cardLevel))
                 {
                     Debug.LogErrorFormat("Can't parse the level of the following card props into an int: {0}", props);
                     continue;
                 }
 
-                var card = new PlayerCard(levelAndName[0]);
+                var card = new PlayerCard(nameAndLevel[0]);
                 card.SetLevel(cardLevel);
                 deck.Add(card);
             }

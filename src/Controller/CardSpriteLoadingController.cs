@@ -60,8 +60,7 @@ namespace MELROREN.Controller
                 Debug.LogErrorFormat("No sprite was found for {0}.", spriteIdentifier);
                 return null;
             }
-            var sprite = _cardSprites[spriteIdentifier];
-            return sprite.HeadSprite;
+            return _cardSprites[spriteIdentifier].HeadSprite;
         }
 
         public Sprite GetCardFullSprite(string spriteIdentifier)
@@ -71,8 +70,7 @@ namespace MELROREN.Controller
                 Debug.LogErrorFormat("No sprite was found for {0}.", spriteIdentifier);
                 return null;
             }
-            var sprite = _cardSprites[spriteIdentifier];
-            return sprite.FullSprite;
+            return _cardSprites[spriteIdentifier].FullSprite;
         }
 
         public void LoadSprites(string[] names)

@@ -183,9 +183,7 @@ namespace MELROREN.GameSparks
             // constructor leaves it for Tournament to set through SetIndex.
             Index = StorageHelpers.DictionaryField.Get(storage, 0, KeyIndex); 
             MinimumTrophies = StorageHelpers.DictionaryField.Get(storage, 0, KeyMinimumTrophies);
-            // This reads the key "Rewards", the same string as KeyRewards used in Serialize. The
-            // two must stay equal for a saved League to load its rewards.
-            Rewards = Reward.DeserializeRewardsList(storage, "Rewards");
+            Rewards = Reward.DeserializeRewardsList(storage, KeyRewards);
         }
 
         public Dictionary<string, object> Serialize()

@@ -100,8 +100,8 @@ namespace MELROREN.GameSparks
 
             // A missing end time becomes 0 milliseconds, which is Epoch itself, so Expired reports
             // true.
-            var timeSpan = endTime ?? 0L;
-            var trophySpan = trophies ?? 0L;
+            var endTimeMilliseconds = endTime ?? 0L;
+            var trophyCount = trophies ?? 0L;
             var leagueNum = currentLeague ?? 0;
             var sortedLeagues = leaguesGSDataList.MapIf(
                 (GSData data) => new League(data),                                      // selector
@@ -120,9 +120,9 @@ namespace MELROREN.GameSparks
             IsAvailable = (available != null) ? available.Value : false;
             Entered = (entered != null) ? entered.Value : false;
             // The end time arrives as milliseconds since GameSparksControllerBase.Epoch.
-            EndTime = GameSparksControllerBase.Epoch.AddMilliseconds(timeSpan);
+            EndTime = GameSparksControllerBase.Epoch.AddMilliseconds(endTimeMilliseconds);
             EntryCostCoins = (entryCostCoins != null) ? entryCostCoins.Value : 0;
-            Trophies = trophySpan;
+            Trophies = trophyCount;
             League = leagueNum;
             Leagues = sortedLeagues;
         }

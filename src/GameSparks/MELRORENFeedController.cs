@@ -132,11 +132,11 @@ namespace MELROREN.GameSparks
                     if (result.Success)
                     {
                         // Add the card request to the cache so we don't need to request it immediately.
-                        CardRequestEntry favData = new CardRequestEntry(response.ScriptData.GetGSData("data"));
+                        CardRequestEntry requestEntry = new CardRequestEntry(response.ScriptData.GetGSData("data"));
                         // The same entry instance goes into both caches, so a status change made
                         // through one is seen through the other.
-                        FriendsFeedCache.Add(favData);
-                        RequestCache.Add(favData);
+                        FriendsFeedCache.Add(requestEntry);
+                        RequestCache.Add(requestEntry);
                     }
 
                     // Fired on success and failure alike; callers can read PendingRequestResponse
@@ -270,16 +270,14 @@ namespace MELROREN.GameSparks
             CardRequestProperties requestProps = new CardRequestProperties();
             int maxDonate = requestProps.MaxDonateForRarity(card.Rarity);
             int amountDonatedByPlayer = data.AmountDonatedByPlayerId(Authenticator.UserId);
-            // Despite the name, true means the player may still donate: maxDonate 2 with 1 already
-            // donated gives true, and 2 donated gives false.
-            bool hasDonated = maxDonate > amountDonatedByPlayer;
+            // maxDonate 2 with 1 already donated gives true, and 2 donated gives false.
+            bool mayDonateMore = maxDonate > amountDonatedByPlayer;
             bool cardRequestFilled = data.AmountDonated >= data.AmountNeeded;
             // The player must keep one copy: Progress 1 cannot donate, Progress 2 can.
             bool playerHaveCardForDonation = card.Progress - 1 > 0;
             bool cardBelongsToMe = data.UserId == Authenticator.UserId;
             bool hasExpired = DateTime.UtcNow.Subtract(data.TimeCreatedUtc).TotalSeconds > requestProps.TimeToLive.TotalSeconds;
-            bool canDonate = !cardBelongsToMe && !hasExpired && !cardRequestFilled && hasDonated && playerHaveCardForDonation;
-            return canDonate;
+            return !cardBelongsToMe && !hasExpired && !cardRequestFilled && mayDonateMore && playerHaveCardForDonation;
         }
 
         public static string CardFoundSourceToString(CardFoundSource source)
@@ -293,8 +291,8 @@ namespace MELROREN.GameSparks
         /// </summary>
         public static CardFoundSource CardFoundSourceFromString(string str)
         {
-            int num;
-            if (false == int.TryParse(str, out num))
+            int sourceNumber;
+            if (false == int.TryParse(str, out sourceNumber))
             {
                 Debug.LogErrorFormat("Can't convert '{0}' to a valid CardFoundSource.", str);
                 return CardFoundSource.Undefined;
@@ -304,7 +302,7 @@ namespace MELROREN.GameSparks
             {
                 // Casting an int to an enum never throws, so any number, including one with no
                 // named member, is returned as is.
-                return (CardFoundSource)num;
+                return (CardFoundSource)sourceNumber;
             } catch (InvalidCastException)
             {
                 Debug.LogErrorFormat("Can't convert '{0}' to a valid CardFoundSource.", str);
@@ -321,11 +319,11 @@ namespace MELROREN.GameSparks
         protected override FeedController.Entry CreateEntryFromType(string entryType, GSData scriptData)
         {
             // Type names are matched case-sensitively after trimming surrounding whitespace.
-            string et = entryType.Trim();
+            string trimmedType = entryType.Trim();
 
             try
             {
-                switch (et)
+                switch (trimmedType)
                 {
                     case CardUpgradeType:
                         return new CardUpgradeEntry(scriptData);

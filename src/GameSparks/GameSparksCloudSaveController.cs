@@ -110,8 +110,7 @@ namespace GameSparks {
 		/// with Deserialize.
 		/// </summary>
 		public virtual Dictionary<string, object> Serialize() {
-			Dictionary<string, object> storage = new Dictionary<string, object>();
-			return storage;
+			return new Dictionary<string, object>();
 		}
 
 		protected virtual void Deserialize(Dictionary<string, object> storage) { }
@@ -130,21 +129,21 @@ namespace GameSparks {
 					.Set_DataID(id)
 					.SetMaxResponseTimeInSeconds(RequestTimeoutSeconds)
 					.SetDurable(false)
-					.Send((LogEventResponse _response) =>
+					.Send((LogEventResponse response) =>
 					{
 						if(Destroyed) {
 							return;
 						}
-						LogErrors(_response);
+						LogErrors(response);
 
-						if(_response.HasErrors) {
-							Result result = FormulateResult(_response);
+						if(response.HasErrors) {
+							Result result = FormulateResult(response);
 							// The error result gets empty data, not the response data, so a failed
 							// request never exposes partial fields.
 							UnityTools.Fire(callback, new CloudSaveMetaDataResult(result.Error, new GameSparks.Core.GSData()));
 							return;
 						}
-						CloudSaveMetaDataResult dataResult = new CloudSaveMetaDataResult(GSError.None, _response.ScriptData);
+						CloudSaveMetaDataResult dataResult = new CloudSaveMetaDataResult(GSError.None, response.ScriptData);
 						UnityTools.Fire(callback, dataResult);
 					});
 			} else {
@@ -164,19 +163,19 @@ namespace GameSparks {
 					.Set_DataID(id)
 					.SetMaxResponseTimeInSeconds(RequestTimeoutSeconds)
 					.SetDurable(false)
-					.Send((LogEventResponse _response) =>
+					.Send((LogEventResponse response) =>
 					{
 						if(Destroyed) {
 							return;
 						}
-						LogErrors(_response);
+						LogErrors(response);
 
-						if(_response.HasErrors) {
-							Result result = FormulateResult(_response);
+						if(response.HasErrors) {
+							Result result = FormulateResult(response);
 							UnityTools.Fire(callback, new CloudSaveDataResult(result.Error, new GameSparks.Core.GSData()));
 							return;
 						}
-						CloudSaveDataResult dataResult = new CloudSaveDataResult(GSError.None, _response.ScriptData);
+						CloudSaveDataResult dataResult = new CloudSaveDataResult(GSError.None, response.ScriptData);
 						UnityTools.Fire(callback, dataResult);
 					});
 			} else {
@@ -197,12 +196,12 @@ namespace GameSparks {
 					.Set_Data(data)
 					.SetMaxResponseTimeInSeconds(RequestTimeoutSeconds)
 					.SetDurable(false)
-					.Send((LogEventResponse _response) =>
+					.Send((LogEventResponse response) =>
 					{
 						if(Destroyed) {
 							return;
 						}
-						LogErrors(_response);
+						LogErrors(response);
 
 						UnityTools.Fire(callback);
 					});

@@ -124,20 +124,20 @@ namespace MELROREN.Properties
 		/// </summary>
 		public int GetNumberOfCards(int index)
 		{
-			int arrayLenght = NumberOfCards.Count;
+			int listLength = NumberOfCards.Count;
 
-			if (arrayLenght == 0)
+			if (listLength == 0)
 			{
 				Debug.LogError("The 'numberOfCards' list is empty.");
 				return 0;
 			}
 
-			index %= arrayLenght;
+			index %= listLength;
 			// C# remainder keeps the sign of the dividend, so -1 % 3 is -1 and needs shifting back
 			// into range.
 			if (index < 0)
 			{
-				index += arrayLenght;
+				index += listLength;
 			}
 
 			return NumberOfCards[index];
@@ -148,18 +148,18 @@ namespace MELROREN.Properties
 		/// </summary>
 		public int GetNumberOfPacks(int index)
 		{
-			int arrayLenght = NumberOfPacks.Count;
+			int listLength = NumberOfPacks.Count;
 
-			if (arrayLenght == 0)
+			if (listLength == 0)
 			{
 				Debug.LogError("The 'numberOfPacks' list is empty.");
 				return 0;
 			}
 
-			index %= arrayLenght;
+			index %= listLength;
 			if (index < 0)
 			{
-				index += arrayLenght;
+				index += listLength;
 			}
 
 			return NumberOfPacks[index];

@@ -310,7 +310,7 @@ namespace MELROREN.Properties
                 level = _attack.Count;
             }
             int attack = _attack[level - 1];
-            return ((float) attack)/AttackSpeedInSeconds;
+            return attack / AttackSpeedInSeconds;
         }
         
         public int GetHealthAtLevel(int level)

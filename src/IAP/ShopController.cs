@@ -503,7 +503,7 @@ namespace MELROREN.IAP
             // anything else.
             string amountString = item.AmountType == CardShopItem.PurchaseAmountType.One ? "1" :
                                     item.AmountType == CardShopItem.PurchaseAmountType.Five ? "5" : "level";
-            Tracking.Instance.TrackEvent(new EventBuilder(EventIDs.CardPurchase2)
+            Tracking.Instance.TrackEvent(new EventBuilder(EventIDs.CardPurchaseByRarity)
                     .FormatAction(cardProperties.Rarity.ToString().ToLower() + "_" + amountString)
                     .FormatLabel(item.CardName)
                     .WithValue(cost));

@@ -34,7 +34,7 @@ namespace MELROREN.Track
 		public static readonly EventID CoinsPurchase = new EventID("Shop", "CoinsPurchase", "{0}");
 		public static readonly EventID CardPurchase = new EventID("Shop", "CardPurchase", "{0}");
 		// Action: rarity and amount ("common_5"); label: card name.
-		public static readonly EventID CardPurchase2 = new EventID("Shop", "Card_{0}", "{0}");
+		public static readonly EventID CardPurchaseByRarity = new EventID("Shop", "Card_{0}", "{0}");
 		// Label: diamonds bought.
 		public static readonly EventID DiamondsIapPurchased = new EventID("Shop", "DiamondsIapPurchased", "{0}");
 

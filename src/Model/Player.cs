@@ -688,22 +688,22 @@ namespace MELROREN.Model
             foundCardCollection.Sort((x, y) => x.Name.CompareTo(y.Name));
             allCardNames.Sort();
 
-            int a = 0;
-            int f = 0;
-            for (; a < allCardNames.Count; a++)
+            int nameIndex = 0;
+            int foundIndex = 0;
+            for (; nameIndex < allCardNames.Count; nameIndex++)
             {
                 // Found names absent from the catalogue are passed over so the walk goes on.
-                while (f < foundCardCollection.Count && foundCardCollection[f].Name.CompareTo(allCardNames[a]) < 0)
+                while (foundIndex < foundCardCollection.Count && foundCardCollection[foundIndex].Name.CompareTo(allCardNames[nameIndex]) < 0)
                 {
-                    f++;
+                    foundIndex++;
                 }
-                if (f < foundCardCollection.Count && allCardNames[a] == foundCardCollection[f].Name)
+                if (foundIndex < foundCardCollection.Count && allCardNames[nameIndex] == foundCardCollection[foundIndex].Name)
                 {
-                    f++;
+                    foundIndex++;
                 }
                 else
                 {
-                    notFoundCardCollection.Add(new PlayerCard(allCardNames[a]));
+                    notFoundCardCollection.Add(new PlayerCard(allCardNames[nameIndex]));
                 }
             }
 

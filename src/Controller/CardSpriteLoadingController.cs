@@ -47,8 +47,7 @@ namespace MELROREN.Controller
 
         public CardSpriteLoadingController()
         {
-            var names = new List<string>(CardProperties.AllCardNames);
-            LoadSprites(names.ToArray());
+            LoadSprites(CardProperties.AllCardNames.ToArray());
         }
 
         public void Delete() { }

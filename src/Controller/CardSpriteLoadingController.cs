@@ -47,8 +47,7 @@ namespace MELROREN.Controller
 
         public CardSpriteLoadingController()
         {
-            var names = new List<string>(CardProperties.AllCardNames);
-            LoadSprites(names.ToArray());
+            LoadSprites(CardProperties.AllCardNames.ToArray());
         }
 
         public void Delete() { }
@@ -60,8 +59,7 @@ namespace MELROREN.Controller
                 Debug.LogErrorFormat("No sprite was found for {0}.", spriteIdentifier);
                 return null;
             }
-            var sprite = _cardSprites[spriteIdentifier];
-            return sprite.HeadSprite;
+            return _cardSprites[spriteIdentifier].HeadSprite;
         }
 
         public Sprite GetCardFullSprite(string spriteIdentifier)
@@ -71,8 +69,7 @@ namespace MELROREN.Controller
                 Debug.LogErrorFormat("No sprite was found for {0}.", spriteIdentifier);
                 return null;
             }
-            var sprite = _cardSprites[spriteIdentifier];
-            return sprite.FullSprite;
+            return _cardSprites[spriteIdentifier].FullSprite;
         }
 
         public void LoadSprites(string[] names)

@@ -475,7 +475,7 @@ namespace MELROREN.Battle.Card
 
 		IEnumerator KillCardAnimation()
 		{
-			yield return new WaitForSeconds(1.93f);
+			yield return new WaitForSeconds(Constants.BattleCardDeathAnimationTimeInSeconds);
 			EndOfKillCardRoutine();
 		}
 

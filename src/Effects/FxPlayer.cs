@@ -15,10 +15,9 @@ namespace MELROREN.Effects {
                 return null;
             }
 
-            var instance = detached
+            return detached
                 ? Instantiate(prefab, transform.position, transform.rotation)
                 : Instantiate(prefab, transform);
-            return instance;
         }
 
         /// <summary>

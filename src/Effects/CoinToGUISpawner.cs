@@ -38,7 +38,7 @@ namespace MELROREN.Effects {
         }
 
         private void Spawn() {
-            Transform parent = targetParent != null ? (Transform)targetParent : transform;
+            Transform parent = targetParent != null ? targetParent : transform;
             Tweener coin = Instantiate(coinPrefab, parent);
             coin.transform.position = transform.position;
             coin.gameObject.SetActive(true);

@@ -43,7 +43,7 @@ namespace MELROREN.Battle
         {
             // it can interrupt itself while still fading, so we need to remember previous opacity in case this happens
             var prevColor = vignetImage.color;
-            var interctuptedOpacity = _canvasGroup.alpha * prevColor.a;
+            var interruptedOpacity = _canvasGroup.alpha * prevColor.a;
             
             // alpha value in color governs how visible the overlay image will be
             var opacity = damage / (fiftyPercentAlphaDamage + damage);
@@ -61,7 +61,7 @@ namespace MELROREN.Battle
             // The curve's first key scales the new alpha, so starting at interrupted/new opacity
             // resumes from what is on screen; e.g. 0.3 still visible with a new 0.6 starts the
             // curve at 0.5.
-            keys[0].value = interctuptedOpacity / opacity;
+            keys[0].value = interruptedOpacity / opacity;
             fadeAnimation.Curve.keys = keys;
             fadeAnimation.FadeIn();
         }

@@ -21,7 +21,7 @@ namespace MELROREN.Tutorial {
         /// <summary>
         /// Degrees, used with FrozenWastesPointerOffset for the pointer at the first battleground.
         /// </summary>
-        private const float FozenWastesPointerRotation = 310.0f;
+        private const float FrozenWastesPointerRotation = 310.0f;
         private static readonly Vector2 FrozenWastesPointerOffset = new Vector2(-0.1f, 0.45f);
 
         private const int FrozenWastesIndex = 0;
@@ -153,7 +153,7 @@ namespace MELROREN.Tutorial {
         #endregion
 
         private void PointAtFrozenWastes() {
-            PointAtBattleground(FrozenWastesIndex, FrozenWastesPointerOffset, FozenWastesPointerRotation);
+            PointAtBattleground(FrozenWastesIndex, FrozenWastesPointerOffset, FrozenWastesPointerRotation);
         }
 
         private void PointAtBattleground(int battlegroundIndex, Vector2 pointerOffset, float pointerRotation) {

@@ -160,14 +160,14 @@ namespace MELROREN.Tutorial {
 			}
 		}
 
-		public void OnPlayerCardDrawn(int handIdex) {
+		public void OnPlayerCardDrawn(int handIndex) {
 			if(_nextStepWhenPlayerDrawsCard) {
 				_nextStepWhenPlayerDrawsCard = false;
 				GoToNextStep();
 			}
 		}
 
-		public void OnOpponentCardDrawn(int handIdex) {
+		public void OnOpponentCardDrawn(int handIndex) {
 			if(_nextStepWhenOpponentDrawsCard) {
 				_nextStepWhenOpponentDrawsCard = false;
 				GoToNextStep();
@@ -201,8 +201,8 @@ namespace MELROREN.Tutorial {
 			return CalrofenLocalizations.GetCardName(Player.Hand[handIndex].Properties);
 		}
 
-		protected Localization.RawString GetPlayerTableCardName(int handIndex) {
-			return CalrofenLocalizations.GetCardName(Player.Table[handIndex].Properties);
+		protected Localization.RawString GetPlayerTableCardName(int tableIndex) {
+			return CalrofenLocalizations.GetCardName(Player.Table[tableIndex].Properties);
 		}
 
 		/// <summary>

@@ -39,7 +39,7 @@ namespace MELROREN.Tutorial {
 		}
 	
 		private Step _step;
-		private Localization.RawString _opponentMiddleSlotCardKey;
+		private Localization.RawString _opponentMiddleSlotCardName;
 	
 		//==================================================
 		//Implementation
@@ -105,8 +105,8 @@ namespace MELROREN.Tutorial {
 					BattleCard opponentCard = Opponent.Table[1];
 					// The name is stored because the card is gone from the table by the time it is
 					// defeated.
-					_opponentMiddleSlotCardKey = CalrofenLocalizations.GetCardName(opponentCard.OriginalCard.Properties);
-					ShowTextInBattleCenter(Localization.Format(Localization.Key("tutorial_battle_we_better_counter"), _opponentMiddleSlotCardKey));
+					_opponentMiddleSlotCardName = CalrofenLocalizations.GetCardName(opponentCard.OriginalCard.Properties);
+					ShowTextInBattleCenter(Localization.Format(Localization.Key("tutorial_battle_we_better_counter"), _opponentMiddleSlotCardName));
 					RunOnClick(GoToNextStep);
 				break;
 
@@ -144,8 +144,8 @@ namespace MELROREN.Tutorial {
 
 				case Step.OpponentCardDefeated:
 					PauseBattle();
-					ShowTextInBattleCenter(Localization.Format(Localization.Key("tutorial_battle_your_creature_defeated"), _opponentMiddleSlotCardKey));
-					_opponentMiddleSlotCardKey = null;
+					ShowTextInBattleCenter(Localization.Format(Localization.Key("tutorial_battle_your_creature_defeated"), _opponentMiddleSlotCardName));
+					_opponentMiddleSlotCardName = null;
 					RunOnClick(GoToNextStep);
 				break;
 

@@ -117,7 +117,7 @@ namespace MELROREN.EndOfBattle {
 
             // Presenters beyond the reward count still get EnterAfterTime in AnimEvent_ShowCards,
             // using whatever data they already had.
-            for (int i = 0, l = cardPresenters.Length, l2 = rewardCount; i < l && i < l2; ++i) {
+            for (int i = 0, l = cardPresenters.Length; i < l && i < rewardCount; ++i) {
                 var cardPresenter = cardPresenters[i];
                 cardPresenter.SetData(result.TournamentPossibleRewards[i], OnCardClicked);
             }

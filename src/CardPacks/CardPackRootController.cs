@@ -463,9 +463,9 @@ namespace MELROREN.CardPacks
 		private void SetBattleWinAwards(long winAwards)
 		{
 			// Compares availability before and after so the event fires only on a change.
-			bool redSpedUpButtonAvailable = VictoriesPackAvailable;
+			bool victoriesPackWasAvailable = VictoriesPackAvailable;
 			BattleWinAwards = winAwards;
-			if (redSpedUpButtonAvailable != VictoriesPackAvailable)
+			if (victoriesPackWasAvailable != VictoriesPackAvailable)
 				EventTools.Fire( VictoryPackAvailableChangedEvent );
 		}
 

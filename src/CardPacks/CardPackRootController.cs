@@ -20,7 +20,7 @@ namespace MELROREN.CardPacks
     {
 		#region Delegates
 		public delegate void CardPackAddedEventHandler(int slot, CardPackPromise promiseAdded);
-		public delegate void CardPackStartedUnlockingEventHandler(int slot, CardPackPromise promiseAdded);
+		public delegate void CardPackStartedUnlockingEventHandler(int slot, CardPackPromise promiseUnlocking);
 		public delegate void CardPackSpedUpEventHandler(int slot, CardPackPromise promiseSpedUp);
 		public delegate void CardPackOpenedEventHandler(int slot, CardPack openedPack);
 		public delegate void CardPackBoughtEventHandler(CardPack boughtPack);
@@ -41,10 +41,10 @@ namespace MELROREN.CardPacks
 				CardPackAddedEvent( slot, promiseAdded );
 		}
 
-		private void FireCardPackStartedUnlockingEvent(int slot, CardPackPromise promiseAdded)
+		private void FireCardPackStartedUnlockingEvent(int slot, CardPackPromise promiseUnlocking)
 		{
 			if (CardPackStartedUnlockingEvent != null)
-				CardPackStartedUnlockingEvent( slot, promiseAdded );
+				CardPackStartedUnlockingEvent( slot, promiseUnlocking );
 		}
 
 		private void FireCardPackSpedUpEvent(int slot, CardPackPromise promiseSpedUp)

@@ -39,21 +39,21 @@ public class BuySlotPresenter : UIBehaviour
 
     #region Public methods
 
-    public void SetAsBuySlotCard(bool flag)
+    public void SetAsBuySlotCard(bool isBuySlotCard)
     {
         // Repeated calls with the same flag are ignored so the saved background sprite is never
         // overwritten with the buy-slot sprite.
-        if (flag == _isBuySlotCard)
+        if (isBuySlotCard == _isBuySlotCard)
         {
             return;
         }
 
-        _isBuySlotCard = flag;
+        _isBuySlotCard = isBuySlotCard;
 
-        statsPanel.SetActive(!flag);
-        frontImage.enabled = !flag;
+        statsPanel.SetActive(!isBuySlotCard);
+        frontImage.enabled = !isBuySlotCard;
 
-        if (flag)
+        if (isBuySlotCard)
         {
             // Remember the current back sprite so it can be restored when the flag is cleared.
             _backgroundSprite = backImage.sprite;

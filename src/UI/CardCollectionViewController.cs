@@ -334,8 +334,7 @@ namespace MELROREN.UI
 			}
 			var rect = GetCardPresenterRect(presenter);
 			// Returns the top left corner of the card in world space, with z at zero.
-			var pos  = new Vector3(rect.xMin, rect.yMax);
-			return pos;
+			return new Vector3(rect.xMin, rect.yMax);
 		}
 
 		public RectTransform GetCardSize(PlayerCard card)
@@ -624,7 +623,6 @@ namespace MELROREN.UI
 			bool upgradeAllowed = presenter.Card.CanLevelUp();
 			
 			bool infoShown = _infoButtonShownPredicate == null || _infoButtonShownPredicate(presenter.Card);
-			bool infoAllowed = infoShown;
 
 			bool useShown = _useButtonShownPredicate == null || _useButtonShownPredicate(presenter.Card);
 			// Use is offered only for owned cards that are not yet in the active deck.
@@ -632,7 +630,7 @@ namespace MELROREN.UI
 			
 			_selectedCardPresenter.OpenMenu(useAllowed, 
 				!upgradeAllowed && infoShown, 
-				upgradeAllowed && infoAllowed);
+				upgradeAllowed && infoShown);
 		}
 
 		private void CloseCardMenu()

@@ -176,7 +176,7 @@ namespace MELROREN.UI
 			_cards = new List<PlayerCard>(RootController.Instance.Player.FoundCardCollection);
 			// Sorts by energy cost before the current card is removed. The carousel indices and
 			// FindNearestIndexForEnergy both rely on this order.
-			_cards.Sort((rhs, lhs) => rhs.EnergyCost.CompareTo(lhs.EnergyCost));
+			_cards.Sort((lhs, rhs) => lhs.EnergyCost.CompareTo(rhs.EnergyCost));
 			_cards.Remove(_card);
 
 			// Create missing presenter
@@ -269,8 +269,8 @@ namespace MELROREN.UI
 			{
 				// While the player scrolls freely, the card nearest the centre becomes the
 				// compared card.
-				var level = Mathf.Clamp(Mathf.RoundToInt(scrollRectNormalized), 0, _cards.Count - 1);
-				ShowStatsForCard(level);
+				var index = Mathf.Clamp(Mathf.RoundToInt(scrollRectNormalized), 0, _cards.Count - 1);
+				ShowStatsForCard(index);
 			}
 		}
 

@@ -160,8 +160,8 @@ namespace MELROREN.UI
 				var presenterTransform = _cardAtLevelPresenters[0].transform as RectTransform;
 				if (presenterTransform != null)
 				{
-					var presentWidth = presenterTransform.rect.width;
-					cardsScrollViewport.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, presentWidth);
+					var presenterWidth = presenterTransform.rect.width;
+					cardsScrollViewport.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, presenterWidth);
 				}
 			}
 		}
@@ -182,7 +182,7 @@ namespace MELROREN.UI
 			TabBarController.Instance.SlideOut();
 			// Subscribed while shown so the upgrade button reflects coin changes; OnHiding removes
 			// the handler to match.
-			RootController.Instance.Player.CurrenciesChangedEvent += OnCurrenciesChanced;
+			RootController.Instance.Player.CurrenciesChangedEvent += OnCurrenciesChanged;
 		}
 
 		protected override void OnHiding()
@@ -196,7 +196,7 @@ namespace MELROREN.UI
 			// The flag is reset so the next normal hide shows the tab bar again.
 			_showTabBarOnHide = true;
 
-			RootController.Instance.Player.CurrenciesChangedEvent -= OnCurrenciesChanced;
+			RootController.Instance.Player.CurrenciesChangedEvent -= OnCurrenciesChanged;
 		}
 
 		protected virtual void Update()
@@ -307,14 +307,14 @@ namespace MELROREN.UI
 			// For example, level 3 of a maximum of 5 gives three previews, for levels 3, 4 and 5.
 			var scrolls = maxLevel - minLevel + 1;
 			_cardAtLevelPresenters = new CardAtLevelPresenter[scrolls];
-			for (int scrollIdx = minLevel; scrollIdx <= maxLevel; ++scrollIdx)
+			for (int level = minLevel; level <= maxLevel; ++level)
 			{
 				var presenter = Instantiate(cardAtLevelPrefab);
 				presenter.transform.SetParent(cardsScrollViewContent, false);
-				presenter.name = cardAtLevelPrefab.name + " lvl " + scrollIdx;
-				presenter.SetCard(cardProps, scrollIdx, cardsScrollViewport.rect.width);
-				presenter.SetColored(scrollIdx == minLevel);
-				_cardAtLevelPresenters[scrollIdx - minLevel] = presenter;
+				presenter.name = cardAtLevelPrefab.name + " lvl " + level;
+				presenter.SetCard(cardProps, level, cardsScrollViewport.rect.width);
+				presenter.SetColored(level == minLevel);
+				_cardAtLevelPresenters[level - minLevel] = presenter;
 			}
 
 			_showingLevel = minLevel;
@@ -377,7 +377,7 @@ namespace MELROREN.UI
 			presenter.Init(name, value);
 		}
 
-		private void OnCurrenciesChanced()
+		private void OnCurrenciesChanged()
 		{
 			UpdateUpgradeButton();
 		}
@@ -385,8 +385,8 @@ namespace MELROREN.UI
 		private void UpdateUpgradeButton()
 		{
 			// Upgrading is offered only while the actual level is shown.
-			var currentLevel = _showingLevel == _card.Level;
-			var cardMayLevelUp = currentLevel && _card.CanLevelUp();
+			var showingCurrentLevel = _showingLevel == _card.Level;
+			var cardMayLevelUp = showingCurrentLevel && _card.CanLevelUp();
 			var playerHasEnoughCoins = RootController.Instance.Player.Coins >= _card.UpgradeCostCoins;
 			// Interactable only if the card can level up and the player has enough coins. The red
 			// variant appears instead when coins are short, and clicking then opens the buy-coins

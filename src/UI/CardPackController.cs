@@ -111,7 +111,7 @@ namespace MELROREN.UI
         {
             // Loops over four indices rather than slots.Length, so slots must hold at least four
             // entries, and a presenter past the fourth is ignored.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Constants.CardPackSlots; i++)
             {
                 if (slots[i] == slot)
                 {
@@ -143,7 +143,7 @@ namespace MELROREN.UI
             slots[slot].Init(promiseAdded);
         }
 
-        private void OnCardPackStartedUnlocking(int slot, CardPackPromise promiseAdded)
+        private void OnCardPackStartedUnlocking(int slot, CardPackPromise promise)
         {
             slots[slot].StartUnlocking();
 
@@ -231,7 +231,7 @@ namespace MELROREN.UI
             CardPackRootController controller = RootController.Instance.CardPackController;
             // Also fixed at four slots. SetOtherIsUnlocking is called only while some slot
             // unlocks, so otherwise each slot keeps whatever state Init leaves.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Constants.CardPackSlots; i++)
             {
                 slots[i].Init(controller.GetPromise(i));
                 if (controller.IsUnlockingSomeSlot)

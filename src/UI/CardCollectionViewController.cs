@@ -709,7 +709,7 @@ namespace MELROREN.UI
 		{
 			if (_battleDeckPresenters.Count == 0) {
 				// Always 8 slots, the first 4 in the top row and the rest in the bottom row.
-				for (int i = 0; i < 8; i++) {
+				for (int i = 0; i < Constants.NumCardsPerDeck; i++) {
 					var go = Instantiate(cardPrefab.gameObject);
 					go.transform.SetParent(i < 4 ? topBattleDeckRow : bottomBattleDeckRow, false);
 					_battleDeckPresenters.Add(go.GetComponent<CollectionCardPresenter>());
@@ -875,7 +875,7 @@ namespace MELROREN.UI
 
 			battleDeck.Sort(OwnedCardComparer);
 			// Expects the deck to hold at least 8 cards.
-			for (int i = 0; i < 8; i++) {
+			for (int i = 0; i < Constants.NumCardsPerDeck; i++) {
 				var battleDeckCard = battleDeck[i];
 				var presenter = _battleDeckPresenters[i];
 				InitCard(battleDeckCard, presenter);

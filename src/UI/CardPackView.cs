@@ -200,7 +200,7 @@ namespace MELROREN.UI
 		{
 			for (int effectsCount = _effects.Count, i = 0; i < effectsCount; i++)
 			{
-				GameObject instance = Instantiate(cardPackCardPrefab) as GameObject;
+				GameObject instance = Instantiate(cardPackCardPrefab);
 				instance.transform.SetParent(cardPackCardParent, false);
 				// Spreads the cards along z between 0 and 1, exclusive. With 3 effects they sit at
 				// 0.25, 0.5 and 0.75.
@@ -286,7 +286,7 @@ namespace MELROREN.UI
 			StartCoroutine(_statsFadeInDelayRoutine);
 			RemoveCardFromPack();
 
-			GameObject instance = Instantiate(cardPrefab) as GameObject;
+			GameObject instance = Instantiate(cardPrefab);
 			var presenter = instance.GetComponent<PackCardPresenter>();
 			_currentCard = new CardReference
 			{
@@ -321,7 +321,7 @@ namespace MELROREN.UI
 		{
 			// Counts the effects after the current one. Before the first reveal (index -1) this is
 			// the full count, and it is clamped to 0 once the summary is reached.
-			int amount = (int)Mathf.Max(0, _effects.Count - _atEffectIndex - 1);
+			int amount = Mathf.Max(0, _effects.Count - _atEffectIndex - 1);
 			cardAmount.SetOriginalText(Localization.Integer(amount));
 		}
 
@@ -412,10 +412,9 @@ namespace MELROREN.UI
 		/// </summary>
 		private void SetOldCardProgress(CardEffect effect, bool animateToCurrentProgress)
 		{
-			CardEffect cardEffect = effect;
-			PlayerCard card = RootController.Instance.Player.GetCardByName(cardEffect.Name);
+			PlayerCard card = RootController.Instance.Player.GetCardByName(effect.Name);
 
-			int fromProgress = (int)(card.Progress - (uint)cardEffect.Amount);
+			int fromProgress = (int)(card.Progress - effect.Amount);
 			fromProgress = fromProgress < 0 ? 0 : fromProgress;
 			int toProgress = animateToCurrentProgress ? (int)card.Progress : fromProgress;
 			// At max level the bar uses the starting progress as its maximum, or at least 1, so it

@@ -41,9 +41,7 @@ namespace MELROREN.UI
             float halfDuration = duration * 0.5f;
             while (diff < halfDuration)
             {
-                float delta = diff / halfDuration;
-                float value = curve.Evaluate(delta);
-                canvasGroup.alpha = value;
+                canvasGroup.alpha = curve.Evaluate(diff / halfDuration);
                 yield return null;
                 diff = Time.time - startTime;
             }

@@ -29,18 +29,18 @@ namespace MELROREN.UI {
             _cardObjects.Clear();
 
             for(int i = 0; i < cards.Count; i++) {
-                GameObject obj = Instantiate(cardPrefab.gameObject);
-                _cardObjects.Add(obj);
-                obj.transform.SetParent(cardsParent, false);
+                GameObject cardObject = Instantiate(cardPrefab.gameObject);
+                _cardObjects.Add(cardObject);
+                cardObject.transform.SetParent(cardsParent, false);
 
                 // A prefab without RequestCardPresenter still adds an object, which keeps indices
                 // aligned with cards.
-                RequestCardPresenter p = _cardObjects[i].GetComponent<RequestCardPresenter>();
-                if(p == null) {
+                RequestCardPresenter presenter = _cardObjects[i].GetComponent<RequestCardPresenter>();
+                if(presenter == null) {
                     Debug.LogError("[CardsAlert] RequestCardPresenter component is missing on card prefab.");
                     continue;
                 }
-                p.SetCard(cards[i], this);
+                presenter.SetCard(cards[i], this);
             }
             scrollRect.verticalNormalizedPosition = 1.0f;
             SelectCard(null);

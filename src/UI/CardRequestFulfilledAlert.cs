@@ -15,8 +15,8 @@ namespace MELROREN.UI {
         public void SetData(MELRORENFeedController.CardRequestEntry entry) {
             // Find returns null when the player has not found the requested card; that null goes
             // straight to SetCard.
-            PlayerCard p = RootController.Instance.Player.FoundCardCollection.Find(x => x.Name == entry.CardName);
-            card.SetCard(p);
+            PlayerCard foundCard = RootController.Instance.Player.FoundCardCollection.Find(x => x.Name == entry.CardName);
+            card.SetCard(foundCard);
             TextLocalizer.SetOriginalText(cardAmount, Localization.Format(Localization.Key("amount"), Localization.Integer(entry.AmountDonated)));
         }
     }

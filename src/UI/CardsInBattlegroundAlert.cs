@@ -61,9 +61,9 @@ namespace MELROREN.UI
                 // Create a presenter only when none exists at this index.
                 if (i >= _cardPresenters.Count)
                 {
-                    GameObject cardPresenter = Instantiate(cardPrefab.gameObject);
-                    _cardPresenters.Add(cardPresenter.GetComponent<UICardPresenter>());
-                    cardPresenter.transform.SetParent(cardsParent, false);
+                    GameObject cardObject = Instantiate(cardPrefab.gameObject);
+                    _cardPresenters.Add(cardObject.GetComponent<UICardPresenter>());
+                    cardObject.transform.SetParent(cardsParent, false);
                 }
                 _cardPresenters[i].SetCard(new PlayerCard(unlockedCards[i]));
             }

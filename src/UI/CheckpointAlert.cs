@@ -172,9 +172,9 @@ namespace MELROREN.UI
             {
                 if (i >= _cardPresenters.Count)
                 {
-                    GameObject cardPresenter = Instantiate(cardPrefab.gameObject);
-                    _cardPresenters.Add(cardPresenter.GetComponent<UICardPresenter>());
-                    cardPresenter.transform.SetParent(cardsParent, false);
+                    GameObject cardObject = Instantiate(cardPrefab.gameObject);
+                    _cardPresenters.Add(cardObject.GetComponent<UICardPresenter>());
+                    cardObject.transform.SetParent(cardsParent, false);
                 }
                 _cardPresenters[i].SetCard(cards[i]);
             }

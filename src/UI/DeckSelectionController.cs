@@ -45,8 +45,8 @@ namespace MELROREN.UI
 		/// Indices 0, 1 and 2 map to decks A, B and C and match the values passed to
 		/// Player.SelectDeck.
 		/// </summary>
-		private Button[] _indexToButton = new Button[3];
-		private Image[] _indexToImage = new Image[3];
+		private Button[] _indexToButton = new Button[Constants.DeckCount];
+		private Image[] _indexToImage = new Image[Constants.DeckCount];
 
 		/// <summary>
 		/// Start at -1 so the first assignment in Awake always differs, applying the active deck
@@ -131,8 +131,8 @@ namespace MELROREN.UI
 
 		private void SetCheckedButton()
 		{
-			// The loop is fixed at three and must stay in step with the array sizes.
-			for(int i = 0; i < 3; i++)
+			// The loop and both arrays are sized by Constants.DeckCount.
+			for(int i = 0; i < Constants.DeckCount; i++)
 			{
 				Color newColor = i == CurrentlySelectedIndex ? checkedColor : uncheckedColor;
 				_indexToImage[i].color = newColor; // Set Image Color

@@ -65,13 +65,13 @@ namespace MELROREN.UI
 		protected void CalcAlongAxis(int axis, Orientation orientation)
         {
 			bool isVertical = orientation == Orientation.Vertical;
-            float combinedPadding = (axis == 0 ? padding.horizontal : padding.vertical);
+            float combinedPadding = (axis == XAxis ? padding.horizontal : padding.vertical);
 			float cumMinSize = combinedPadding;
-			float cumPreferedSize = combinedPadding;
+			float cumPreferredSize = combinedPadding;
             float totalFlexibleSize = 0;
             // True when this axis runs across the orientation: the Y axis for Horizontal, and the
             // X axis for Vertical.
-            bool alongOtherAxis = (isVertical ^ (axis == 1));
+            bool alongOtherAxis = (isVertical ^ (axis == YAxis));
             for (int i = 0; i < rectChildren.Count; i++)
             {
                 RectTransform child = rectChildren[i];
@@ -85,31 +85,31 @@ namespace MELROREN.UI
 					// Across the orientation, the group needs as much space as its largest child
 					// plus padding.
 					cumMinSize = Mathf.Max(minSize + combinedPadding, cumMinSize);
-					cumPreferedSize = Mathf.Max(preferredSize + combinedPadding, cumPreferedSize);
+					cumPreferredSize = Mathf.Max(preferredSize + combinedPadding, cumPreferredSize);
                     totalFlexibleSize = Mathf.Max(flexibleSize, totalFlexibleSize);
                 }
                 else
                 {
                     // Along the orientation, child sizes add up.
                     cumMinSize += minSize;
-					cumPreferedSize += preferredSize;
+					cumPreferredSize += preferredSize;
                     totalFlexibleSize += flexibleSize;
                 }
             }
 
 			// The preferred size is never smaller than the minimum size.
-			cumPreferedSize = Mathf.Max(cumMinSize, cumPreferedSize);
-			SetLayoutInputForAxis(cumMinSize, cumPreferedSize, totalFlexibleSize, axis);
+			cumPreferredSize = Mathf.Max(cumMinSize, cumPreferredSize);
+			SetLayoutInputForAxis(cumMinSize, cumPreferredSize, totalFlexibleSize, axis);
         }
 
 		protected void SetChildrenAlongAxis(int axis, Orientation orientation)
         {
             bool isVertical = orientation == Orientation.Vertical;
             float size = rectTransform.rect.size[axis];
-            bool alongOtherAxis = (isVertical ^ (axis == 1));
+            bool alongOtherAxis = (isVertical ^ (axis == YAxis));
             if (alongOtherAxis)
             {
-                float innerSize = size - (axis == 0 ? padding.horizontal : padding.vertical);
+                float innerSize = size - (axis == XAxis ? padding.horizontal : padding.vertical);
                 for (int i = 0; i < rectChildren.Count; i++)
                 {
                     RectTransform child = rectChildren[i];
@@ -126,18 +126,18 @@ namespace MELROREN.UI
             }
             else
             {
-				float pos = (axis == 0 ? padding.left : padding.top);
+				float pos = (axis == XAxis ? padding.left : padding.top);
 				// Free space is the rect size minus the total preferred size, which includes
 				// padding, and it can be negative.
 				float freeSpace = size - GetTotalPreferredSize(axis);
 				int totalWidthCount = rectChildren.Count;
-				int distributIndex = (freeSpace > 0f) ? totalWidthCount + 1 : totalWidthCount - 1;
+				int gapCount = (freeSpace > 0f) ? totalWidthCount + 1 : totalWidthCount - 1;
 
 				// With no spare room the overlap is shared over the count minus one gaps, so the
 				// children are packed closer, with the first child at the padding edge. For
 				// example, 3 children and -30 free space give -15 per gap. With one child the
 				// count minus one is 0 and the share is 0.
-				float distribution = distributIndex == 0 ? 0f : freeSpace / distributIndex;
+				float distribution = gapCount == 0 ? 0f : freeSpace / gapCount;
 
 				if (freeSpace > 0f)
 				{

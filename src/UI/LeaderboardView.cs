@@ -215,8 +215,7 @@ namespace MELROREN.UI
             var go = Instantiate(entryPresenterPrefab);
             // worldPositionStays false keeps the prefab's local layout values under content.
             go.transform.SetParent(content, false);
-            var view = go.GetComponent<LeaderboardEntryPresenter>();
-            return view;
+            return go.GetComponent<LeaderboardEntryPresenter>();
         }
 
         protected void ClearEntries()

@@ -58,10 +58,10 @@ namespace MELROREN.UI
 			// Both materials are separate copies, so toggling the GRAYSCALE keyword on one does
 			// not affect the shared asset or the other copy.
 			_checkedMaterial = new Material(grayscaleMaterial);
-			_checkedMaterial.EnableKeyword("GRAYSCALE");
+			_checkedMaterial.EnableKeyword(Constants.MatGrayscaleKeyword);
 
 			_uncheckedMaterial = new Material(grayscaleMaterial);
-			_uncheckedMaterial.DisableKeyword("GRAYSCALE");
+			_uncheckedMaterial.DisableKeyword(Constants.MatGrayscaleKeyword);
 		}
 
 		public void SetData(Tournament tournament)

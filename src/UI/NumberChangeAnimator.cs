@@ -277,8 +277,7 @@ namespace MELROREN.UI
 		{
 			if(field != null)
 			{
-				Localization.RawString rawString = FormatValue(key, value, removeOnZero);
-				TextLocalizer.SetOriginalText(field, rawString);
+				TextLocalizer.SetOriginalText(field, FormatValue(key, value, removeOnZero));
 			}
 		}
 

@@ -76,10 +76,10 @@ namespace MELROREN.UI
 			_progress += _speed*Time.deltaTime;
 			_progress = Mathf.Clamp01(_progress);
 
-			float from = _fromCurrent + _progress*(_toCurrent - _fromCurrent);
+			float exactCurrent = _fromCurrent + _progress*(_toCurrent - _fromCurrent);
 
 			// Truncating means a card is counted only once its whole step has been reached.
-			int newCurrent = (int) from;
+			int newCurrent = (int) exactCurrent;
 
 			if (newCurrent != _current)
 			{

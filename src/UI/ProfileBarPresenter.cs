@@ -237,15 +237,15 @@ namespace MELROREN.UI
 		/// Animates from the old value by the difference, e.g. from 100 to 250 runs a change of 150
 		/// starting at 100.
 		/// </summary>
-		public void AnimateCoins(long @from, long to, float duration)
+		public void AnimateCoins(long from, long to, float duration)
 		{
-			coinsAnimator.SetNumberChange(to - @from, @from);
+			coinsAnimator.SetNumberChange(to - from, from);
 			StartCoroutine(coinsAnimator.Animate(duration));
 		}
 
-		public void AnimateDiamonds(long @from, long to, float duration)
+		public void AnimateDiamonds(long from, long to, float duration)
 		{
-			diamondsAnimator.SetNumberChange(to - @from, @from);
+			diamondsAnimator.SetNumberChange(to - from, from);
 			StartCoroutine(diamondsAnimator.Animate(duration));
 		}
 

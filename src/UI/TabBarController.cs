@@ -212,8 +212,8 @@ namespace MELROREN.UI
                 for (int i = 0; i < size; i++)
                 {
                     Transform child = parent.GetChild(i);
-                    var rules = child.GetComponent<LayoutElement>();
-                    if (rules != null && rules.ignoreLayout)
+                    var layoutElement = child.GetComponent<LayoutElement>();
+                    if (layoutElement != null && layoutElement.ignoreLayout)
                     {
                         continue;
                     }

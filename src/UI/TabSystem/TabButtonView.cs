@@ -82,11 +82,11 @@ namespace MELROREN.UI.TabSystem
         private void SetSprite(Sprite sprite)
         {
             _target.sprite = sprite;
-            var le = _button.spriteState;
+            var spriteState = _button.spriteState;
             // The highlighted sprite is replaced too, so hovering shows the current state's sprite
             // instead of a fixed one.
-            le.highlightedSprite = sprite;
-            _button.spriteState = le;
+            spriteState.highlightedSprite = sprite;
+            _button.spriteState = spriteState;
         }
 
         private void Animate(Tweener animationToStart, Tweener animationToStop, bool instantly)

@@ -31,7 +31,7 @@ namespace MELROREN.UI
             // The opponent is made from the local player's own data.
             var opponent = OnlinePlayer.CreateFromPlayer(RootController.Instance.Player);
             // Requires CurrentTournament to be set, because its League is read here.
-            PvpLoader.LoadScene($"BattleView", opponent, true,
+            PvpLoader.LoadScene("BattleView", opponent, true,
                 _tournamentController.CurrentTournament.League);
         }
 

@@ -132,15 +132,15 @@ namespace MELROREN.UI
             container.DestroyChildren();
             foreach (CardPackReward cardPackReward in rewardedCardPacks)
             {
-                GameObject cardPackPresenter = Instantiate(cardPackPrefab.gameObject);
-                cardPackPresenter.transform.SetParent(container, false);
-                cardPackPresenter.GetComponent<CardPackPresenter>().SetData(cardPackReward.PackType);
+                GameObject cardPackObject = Instantiate(cardPackPrefab.gameObject);
+                cardPackObject.transform.SetParent(container, false);
+                cardPackObject.GetComponent<CardPackPresenter>().SetData(cardPackReward.PackType);
             }
             foreach (CardReward cardReward in rewardedCards)
             {
-                GameObject rewardCardPresenter = Instantiate(cardPrefab.gameObject);
-                rewardCardPresenter.transform.SetParent(container, false);
-                rewardCardPresenter.GetComponent<RewardCardPresenter>().SetCard(cardReward.Card);
+                GameObject cardObject = Instantiate(cardPrefab.gameObject);
+                cardObject.transform.SetParent(container, false);
+                cardObject.GetComponent<RewardCardPresenter>().SetCard(cardReward.Card);
             }
         }
 
@@ -273,7 +273,7 @@ namespace MELROREN.UI
             // Groups card rewards by name and sums their amounts. Example: two rewards for one
             // card with amounts 1 and 2 become one entry of 3. Each card name is then applied
             // once.
-            Dictionary<string, int> test =
+            Dictionary<string, int> amountsByCardName =
             _rewards.CardRewards().Fold(new Dictionary<string, int>(), (reward, dict) =>
             {
                 if (dict.ContainsKey(reward.Name))
@@ -286,7 +286,7 @@ namespace MELROREN.UI
                 }
                 return dict;
             });
-            foreach (string cardName in test.Keys)
+            foreach (string cardName in amountsByCardName.Keys)
             {
                 _controller.RewardsController.ApplyPendingCardTournamentReward(cardName);
             }

@@ -51,8 +51,8 @@ namespace MELROREN.UI
 		private void SetProperties() {
 			// Produces text such as "Level 5": the localized word with its first letter made
 			// uppercase, then the number.
-			var levelLabel = IXBERO.Localization.Localization.FirstCharToUpper(IXBERO.Localization.Localization.Key("level"));
-			LevelLabel.SetOriginalText(IXBERO.Localization.Localization.Format("{0} {1}", levelLabel, IXBERO.Localization.Localization.Integer(Card.Level)));
+			var levelWord = IXBERO.Localization.Localization.FirstCharToUpper(IXBERO.Localization.Localization.Key("level"));
+			LevelLabel.SetOriginalText(IXBERO.Localization.Localization.Format("{0} {1}", levelWord, IXBERO.Localization.Localization.Integer(Card.Level)));
 		}
 	}
 }

@@ -393,7 +393,7 @@ namespace MELROREN.UI.WorldMap {
 
           var checkpointPosX = properties.GetProperty<float> (string.Format (CheckpointPositionXString, territory, checkpoint), 0f);
           var checkpointPosY = properties.GetProperty<float> (string.Format (CheckpointPositionYString, territory, checkpoint), 0f);
-          var checkpointPresenter = (CheckpointPresenter)Instantiate (this.checkpointPrefab);
+          var checkpointPresenter = Instantiate (this.checkpointPrefab);
           checkpointPresenter.transform.SetParent (this.territoryPresenters[i].transform);
           checkpointPresenter.name = "Checkpoint" + territory + "_" + checkpoint;
           this.territoryPresenters[i].CheckpointPresenters[j] = checkpointPresenter;
@@ -630,7 +630,7 @@ namespace MELROREN.UI.WorldMap {
     private IEnumerator AnimateCameraInternal (float sizeTarget, Vector3 positionTarget) {
       float initialOrthographicSize = this.zoomCamera.orthographicSize;
       float finalOrthographicSize = sizeTarget;
-      Vector3 initialPostion = this.dragTarget.position;
+      Vector3 initialPosition = this.dragTarget.position;
       Vector3 finalPosition = positionTarget;
 
       float startTime = Time.time;
@@ -643,7 +643,7 @@ namespace MELROREN.UI.WorldMap {
         // key time sets the duration.
         float t = this.territorySwitchCurve.Evaluate (Mathf.Clamp (currentTime - startTime, 0f, duration));
         this.SetCameraSizeAndPositionInternal (Mathf.Lerp (initialOrthographicSize, finalOrthographicSize, t),
-                                               Vector3.Lerp (initialPostion, finalPosition, t));
+                                               Vector3.Lerp (initialPosition, finalPosition, t));
         yield return null;
 
         currentTime = Time.time;

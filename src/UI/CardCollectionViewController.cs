@@ -829,16 +829,16 @@ namespace MELROREN.UI
 			notFoundActiveDeckCards.Sort(OwnedCardComparer);
             FillList(notFoundActiveDeckCards.ConvertAll(x => x.Name), collectionSection);
 
-            var campaignInterface = new CampaignProperties();
+            var campaignProperties = new CampaignProperties();
             
 			var allCards = CardProperties.AllCardProperties;
 			var foundCardsByBattleground = new List<List<CardProperties>>();
 
-			if (campaignInterface.TerritoryCount != battlegroundSections.Length) {
-				Debug.LogErrorFormat("The number of territories ({0}) doesn't match the number of linked battleground parents ({1}).", campaignInterface.TerritoryCount, battlegroundSections.Length);
+			if (campaignProperties.TerritoryCount != battlegroundSections.Length) {
+				Debug.LogErrorFormat("The number of territories ({0}) doesn't match the number of linked battleground parents ({1}).", campaignProperties.TerritoryCount, battlegroundSections.Length);
 			}
 
-			for (int i = 0; i < campaignInterface.TerritoryCount; i++) {
+			for (int i = 0; i < campaignProperties.TerritoryCount; i++) {
 				foundCardsByBattleground.Add(new List<CardProperties>());
 			}
 
@@ -852,7 +852,7 @@ namespace MELROREN.UI
 					foundCardsByBattleground[cardProperties.UnlockTerritory - 1].Add(cardProperties);
 				}
 				else {
-					Debug.LogErrorFormat("'{0}' has an UnlockTerritory property of {1}, which is larged than the number of territories ({2}).", cardProperties.BaseKey, cardProperties.UnlockTerritory, campaignInterface.TerritoryCount);
+					Debug.LogErrorFormat("'{0}' has an UnlockTerritory property of {1}, which is larged than the number of territories ({2}).", cardProperties.BaseKey, cardProperties.UnlockTerritory, campaignProperties.TerritoryCount);
 				}
 			}
 

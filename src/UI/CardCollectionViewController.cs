@@ -144,7 +144,7 @@ namespace MELROREN.UI
 			_previewCardAnimator = previewCardParent.GetComponent<Animator>();
 			_originalPreviewCardPosition = (previewCardParent.transform as RectTransform).anchoredPosition;
 
-			_collectionPresenters = new IXBERO.Pool<CollectionCardPresenter>(onCreateCardPresenter);
+			_collectionPresenters = new IXBERO.Pool<CollectionCardPresenter>(CreateCardPresenter);
 		}
 
 		protected override void OnEnable()
@@ -948,7 +948,7 @@ namespace MELROREN.UI
 			return Player.ActiveBattleDeck.Contains(x => x.Name == card.Name);
 		}
 
-		private CollectionCardPresenter onCreateCardPresenter()
+		private CollectionCardPresenter CreateCardPresenter()
 		{
 			return Instantiate(cardPrefab);
 		}

@@ -87,14 +87,14 @@ namespace MELROREN.UI
             UpdateLeaderboard();
             // Subscribed after the first refresh and removed again in OnDisable, so a disabled
             // view gets no tournament updates.
-            RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent += OnTournamentEnded;
+            RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent += OnTournamentChanged;
         }
 
         protected virtual void OnDisable()
         {
             // Disabling stops a fetch coroutine still waiting for GameSparks; OnEnable starts one again.
             _isFetchingCurrentLeaderboard = false;
-            RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent -= OnTournamentEnded;
+            RootController.Instance.GameSparksControllerGame.TournamentController.TournamentChangedEvent -= OnTournamentChanged;
         }
 
         public override void ShowContent(bool show)
@@ -240,7 +240,7 @@ namespace MELROREN.UI
         /// <summary>
         /// Handles TournamentChangedEvent and refreshes only while the tab is shown.
         /// </summary>
-        private void OnTournamentEnded()
+        private void OnTournamentChanged()
         {
             NotifyLeaderboardChanged();
         }

@@ -144,7 +144,7 @@ namespace MELROREN.UI
 			_previewCardAnimator = previewCardParent.GetComponent<Animator>();
 			_originalPreviewCardPosition = (previewCardParent.transform as RectTransform).anchoredPosition;
 
-			_collectionPresenters = new IXBERO.Pool<CollectionCardPresenter>(onCreateCardPresenter);
+			_collectionPresenters = new IXBERO.Pool<CollectionCardPresenter>(CreateCardPresenter);
 		}
 
 		protected override void OnEnable()
@@ -334,8 +334,7 @@ namespace MELROREN.UI
 			}
 			var rect = GetCardPresenterRect(presenter);
 			// Returns the top left corner of the card in world space, with z at zero.
-			var pos  = new Vector3(rect.xMin, rect.yMax);
-			return pos;
+			return new Vector3(rect.xMin, rect.yMax);
 		}
 
 		public RectTransform GetCardSize(PlayerCard card)
@@ -624,7 +623,6 @@ namespace MELROREN.UI
 			bool upgradeAllowed = presenter.Card.CanLevelUp();
 			
 			bool infoShown = _infoButtonShownPredicate == null || _infoButtonShownPredicate(presenter.Card);
-			bool infoAllowed = infoShown;
 
 			bool useShown = _useButtonShownPredicate == null || _useButtonShownPredicate(presenter.Card);
 			// Use is offered only for owned cards that are not yet in the active deck.
@@ -632,7 +630,7 @@ namespace MELROREN.UI
 			
 			_selectedCardPresenter.OpenMenu(useAllowed, 
 				!upgradeAllowed && infoShown, 
-				upgradeAllowed && infoAllowed);
+				upgradeAllowed && infoShown);
 		}
 
 		private void CloseCardMenu()
@@ -711,7 +709,7 @@ namespace MELROREN.UI
 		{
 			if (_battleDeckPresenters.Count == 0) {
 				// Always 8 slots, the first 4 in the top row and the rest in the bottom row.
-				for (int i = 0; i < 8; i++) {
+				for (int i = 0; i < Constants.NumCardsPerDeck; i++) {
 					var go = Instantiate(cardPrefab.gameObject);
 					go.transform.SetParent(i < 4 ? topBattleDeckRow : bottomBattleDeckRow, false);
 					_battleDeckPresenters.Add(go.GetComponent<CollectionCardPresenter>());
@@ -831,16 +829,16 @@ namespace MELROREN.UI
 			notFoundActiveDeckCards.Sort(OwnedCardComparer);
             FillList(notFoundActiveDeckCards.ConvertAll(x => x.Name), collectionSection);
 
-            var campaignInterface = new CampaignProperties();
+            var campaignProperties = new CampaignProperties();
             
 			var allCards = CardProperties.AllCardProperties;
 			var foundCardsByBattleground = new List<List<CardProperties>>();
 
-			if (campaignInterface.TerritoryCount != battlegroundSections.Length) {
-				Debug.LogErrorFormat("The number of territories ({0}) doesn't match the number of linked battleground parents ({1}).", campaignInterface.TerritoryCount, battlegroundSections.Length);
+			if (campaignProperties.TerritoryCount != battlegroundSections.Length) {
+				Debug.LogErrorFormat("The number of territories ({0}) doesn't match the number of linked battleground parents ({1}).", campaignProperties.TerritoryCount, battlegroundSections.Length);
 			}
 
-			for (int i = 0; i < campaignInterface.TerritoryCount; i++) {
+			for (int i = 0; i < campaignProperties.TerritoryCount; i++) {
 				foundCardsByBattleground.Add(new List<CardProperties>());
 			}
 
@@ -854,7 +852,7 @@ namespace MELROREN.UI
 					foundCardsByBattleground[cardProperties.UnlockTerritory - 1].Add(cardProperties);
 				}
 				else {
-					Debug.LogErrorFormat("'{0}' has an UnlockTerritory property of {1}, which is larged than the number of territories ({2}).", cardProperties.BaseKey, cardProperties.UnlockTerritory, campaignInterface.TerritoryCount);
+					Debug.LogErrorFormat("'{0}' has an UnlockTerritory property of {1}, which is larged than the number of territories ({2}).", cardProperties.BaseKey, cardProperties.UnlockTerritory, campaignProperties.TerritoryCount);
 				}
 			}
 
@@ -877,7 +875,7 @@ namespace MELROREN.UI
 
 			battleDeck.Sort(OwnedCardComparer);
 			// Expects the deck to hold at least 8 cards.
-			for (int i = 0; i < 8; i++) {
+			for (int i = 0; i < Constants.NumCardsPerDeck; i++) {
 				var battleDeckCard = battleDeck[i];
 				var presenter = _battleDeckPresenters[i];
 				InitCard(battleDeckCard, presenter);
@@ -950,7 +948,7 @@ namespace MELROREN.UI
 			return Player.ActiveBattleDeck.Contains(x => x.Name == card.Name);
 		}
 
-		private CollectionCardPresenter onCreateCardPresenter()
+		private CollectionCardPresenter CreateCardPresenter()
 		{
 			return Instantiate(cardPrefab);
 		}

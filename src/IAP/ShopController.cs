@@ -571,7 +571,8 @@ namespace MELROREN.IAP
                         if (System.DateTime.UtcNow > newValidUntil)
                         {
                             newTime = System.DateTime.Today.ToUniversalTime();
-                            newValidUntil = newTime + System.TimeSpan.FromTicks(diff.Ticks * ((System.DateTime.UtcNow - newTime).Ticks / System.Math.Max(1L, diff.Ticks) + 1));
+                            long stepsSinceMidnight = (System.DateTime.UtcNow - newTime).Ticks / System.Math.Max(1L, diff.Ticks);
+                            newValidUntil = newTime + System.TimeSpan.FromTicks(diff.Ticks * (stepsSinceMidnight + 1));
                         }
 
                         _cardShopState.StateValidUntilUtc = newValidUntil;

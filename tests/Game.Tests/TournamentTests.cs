@@ -52,12 +52,13 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Constants.SCENE_REWARDS).isLoaded && SceneManager.sceneCount == 1, 20.0f));
             var rewards = UnityEngine.Object.FindObjectOfType<RewardsSceneController>();
             ChestPresenter[] chests = UnityEngine.Object.FindObjectsOfType<ChestPresenter>();
-            // The first chest is free, the second costs 20 diamonds: two taps, the opening tap, then one to take the reward.
+            // The first chest is free, the second costs 20 diamonds: two taps, the opening tap, then one to take the reward;
+            // a titanium pack takes a tap for each of its cards as well.
             foreach (var chest in new[] { chests[0], chests[1] })
             {
                 long spent = RootController.Instance.GameStats.DiamondsSpent;
                 chest.OnPointerClick(null);
-                for (int tap = 0; tap < 20 && !chest.WasOpened; tap++)
+                for (int tap = 0; tap < 60 && !chest.WasOpened; tap++)
                 {
                     EngineLoop.RunSeconds(0.5f);
                     TestGame.Press(rewards, "OnScreenClicked");

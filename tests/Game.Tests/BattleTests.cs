@@ -77,8 +77,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The opponent is one hit from defeat; the player drops whatever hand card it can pay for
-        /// on a free slot until the battle ends.
+        /// The opponent is one hit from defeat and the player is kept at full health, so a strong
+        /// opponent can't win first; the player drops whatever hand card it can pay for on a free
+        /// slot until the battle ends.
         /// </summary>
         public static void WinAgainstAnOpponentOneHitFromDefeat(BattleControllerBase battle)
         {
@@ -90,6 +91,7 @@ namespace Game.Tests
                 var table = Array.FindIndex(battle.Player.Table, card => card == null);
                 if (hand >= 0 && table >= 0)
                     DropOnSlot(links.handCardSlots[hand].Card, links.playerTableCardSlots[table]);
+                battle.Player.CurrentHealth = battle.Player.MaxHealth;
                 EngineLoop.Frame();
                 Assert.True(battle.SecondsElapsedInBattle < 200);
             }
@@ -252,6 +254,7 @@ namespace Game.Tests
                         }
                     }
                 }
+                battle.Player.CurrentHealth = battle.Player.MaxHealth;
                 EngineLoop.Frame();
                 Assert.True(battle.SecondsElapsedInBattle < 200);
             }

@@ -254,7 +254,6 @@ namespace Game.Tests
                         }
                     }
                 }
-                battle.Player.CurrentHealth = battle.Player.MaxHealth;
                 EngineLoop.Frame();
                 Assert.True(battle.SecondsElapsedInBattle < 200);
             }

@@ -104,8 +104,9 @@ namespace MELROREN.GameSparks
         }
 
         /// <summary>
-        /// Logs in to an existing account. Wrong details give InvalidUserOrPassword; without a
-        /// connection nothing is sent and the result is NoConnection.
+        /// Logs in to an existing account, which registers it on this install: RegisteredEvent,
+        /// then LoggedInEvent. Wrong details give InvalidUserOrPassword; without a connection
+        /// nothing is sent and the result is NoConnection.
         /// </summary>
         public void Login(string userName, string password, Action<Result> callback)
         {
@@ -125,6 +126,7 @@ namespace MELROREN.GameSparks
                     if (result.Success)
                     {
                         SetAccount(response.UserId, response.DisplayName);
+                        EventTools.Fire(RegisteredEvent);
                         EventTools.Fire(LoggedInEvent);
                         RunPendingActions();
                     }

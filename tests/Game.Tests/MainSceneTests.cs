@@ -202,9 +202,21 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        [Fact]
-        public void APlayerSwipesToTheTournamentTabRegistersThereAndEntersTheTournamentByItsButtons()
+        [Theory]
+        [InlineData("OnRegisterClicked")]
+        [InlineData("OnLoginClicked")]
+        public void APlayerSwipesToTheTournamentTabRegistersThereAndEntersTheTournamentByItsButtons(string accountButton)
         {
+            GameSparksAuthenticator authenticator = RootController.Instance.GameSparksControllerForever.Authenticator;
+            if (accountButton == "OnLoginClicked")
+            {
+                // An account made on another install: this one starts logged out.
+                Assert.True(EngineLoop.RunUntil(() => RootController.Instance.GameSparksControllerForever.HasInitializedConnection, 1.0f));
+                authenticator.Register("Ann", "ann", "secret", r => { });
+                EngineLoop.RunSeconds(0.1f);
+                authenticator.Logout();
+            }
+
             // A fast drag to the left moves from the campaign to the next tab, the tournament's.
             PointerEventData drag = new PointerEventData(null) { pointerId = 0, pressPosition = new Vector2(600f, 300f), position = new Vector2(600f, 300f) };
             SwipeTrigger swipe = UnityEngine.Object.FindObjectOfType<SwipeTrigger>();
@@ -221,9 +233,9 @@ namespace Game.Tests
             ALDEFENLoginAlert login = AlertController.Instance.GetAlert<ALDEFENLoginAlert>();
             login.GetComponentsInChildren<InputField>().Single(field => field.name == "OnUserNameChanged").text = "ann";
             login.GetComponentsInChildren<InputField>().Single(field => field.name == "OnPasswordChanged").text = "secret";
-            TestGame.Press(login, "OnRegisterClicked");
+            TestGame.Press(login, accountButton);
             Assert.True(EngineLoop.RunUntil(() => login.Status == AlertStatus.Hidden, 5.0f));
-            Assert.True(RootController.Instance.GameSparksControllerForever.Authenticator.IsLoggedIn);
+            Assert.True(authenticator.IsLoggedIn);
 
             Assert.True(EngineLoop.RunUntil(() => pvp.transform.Find("enterButton").gameObject.activeSelf, 5.0f));
             TestGame.Press(pvp, "enterButton");

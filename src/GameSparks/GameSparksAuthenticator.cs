@@ -89,10 +89,7 @@ namespace MELROREN.GameSparks
                     Result result = FormulateResult(response);
                     if (result.Success)
                     {
-                        SetAccount(response.UserId, response.DisplayName);
-                        EventTools.Fire(RegisteredEvent);
-                        EventTools.Fire(LoggedInEvent);
-                        RunPendingActions();
+                        EnterAccount(response.UserId, response.DisplayName);
                     }
                     else
                     {
@@ -125,10 +122,7 @@ namespace MELROREN.GameSparks
                     Result result = FormulateResult(response);
                     if (result.Success)
                     {
-                        SetAccount(response.UserId, response.DisplayName);
-                        EventTools.Fire(RegisteredEvent);
-                        EventTools.Fire(LoggedInEvent);
-                        RunPendingActions();
+                        EnterAccount(response.UserId, response.DisplayName);
                     }
                     else
                     {
@@ -171,6 +165,18 @@ namespace MELROREN.GameSparks
                 return;
             }
 
+            RunPendingActions();
+        }
+
+        /// <summary>
+        /// Keeps the account that a registration or a log-in entered, reports it to both events
+        /// and runs the actions that waited for the session.
+        /// </summary>
+        private void EnterAccount(string userId, string displayName)
+        {
+            SetAccount(userId, displayName);
+            EventTools.Fire(RegisteredEvent);
+            EventTools.Fire(LoggedInEvent);
             RunPendingActions();
         }
 
